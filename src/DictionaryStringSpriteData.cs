@@ -1,0 +1,4 @@
+using System;
+
+[Serializable]
+public class DictionaryStringSpriteData : AlriLixDictionary<string, SpriteData>{}

@@ -1,0 +1,7 @@
+namespace TelraTia.BBDrift.Common
+{
+    public interface IGameEntityDataLoader
+    {
+        void OnDataLoaded(GameEntityData data);
+    }
+}

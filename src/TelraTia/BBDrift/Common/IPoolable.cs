@@ -1,0 +1,7 @@
+namespace TelraTia.BBDrift.Common
+{
+    public interface IPoolable
+    {
+        int StartingPoolSize();
+    }
+}

@@ -1,0 +1,56 @@
+using System;
+using UnityEngine;
+using TelraTia.SeededRandom;
+using TelraTia.BBDrift.GameScene;
+using TelraTia.BudgeAnimations;
+using Random = TelraTia.SeededRandom.Random;
+
+namespace TelraTia.BBDrift.Common
+{
+	public class ObjectSpawner: SingletonComponent<ObjectSpawner>, ISeed
+	{
+    private const float MINIMUM_START_DEADZONE = 20f;
+
+    [SerializeField]
+    protected RoadSpawner m_RoadSpawner;
+    private bool m_IsInitialized;
+
+    protected Random m_Random;
+    
+    protected override void Awake()
+    {
+      base.Awake();
+      if (SingletonComponent<LoadingManager>.Instance.FinishedLoading == false)
+      {
+        SingletonComponent<LoadingManager>.Instance.OnLoadingDone += Init;
+      }
+      else
+      {
+        Init();
+      }
+    }
+
+    protected void Update()
+    {
+      if (m_IsInitialized)
+      {
+      }
+    }
+
+    public void Init()
+    {
+      m_Random = Root.GetRandomInstance(this);
+      m_IsInitialized = true;
+    }
+
+    public void SeedRandom(Random random)
+    {
+      m_Random = random.GetRandomInstance(this);
+    }
+
+    public int GetSeedOffset()
+    {
+      return 0;
+    }
+  }
+}

@@ -1,0 +1,9 @@
+namespace TelraTia.BBDrift.Currencies
+{
+    public enum eCurrencies
+    {
+        SOFT_CURRENCY,
+        HARD_CURRENCY,
+        FUEL,
+    }
+}

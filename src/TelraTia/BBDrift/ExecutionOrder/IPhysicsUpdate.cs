@@ -1,0 +1,8 @@
+namespace TelraTia.BBDrift.ExecutionOrder
+{
+    public interface IPhysicsUpdate
+    {
+        void OnPhysicsUpdate();
+
+    }
+}

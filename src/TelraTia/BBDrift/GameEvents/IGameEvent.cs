@@ -1,0 +1,7 @@
+namespace TelraTia.BBDrift.GameEvents
+{
+    public interface IGameEvent
+    {
+        string Key { get; set; }
+    }
+}

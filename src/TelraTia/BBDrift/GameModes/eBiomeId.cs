@@ -1,0 +1,10 @@
+namespace TelraTia.BBDrift.GameModes
+{
+    public enum eBiomeId
+    {
+        NONE,
+        CITY,
+        DIRT,
+        BASE,
+    }
+}

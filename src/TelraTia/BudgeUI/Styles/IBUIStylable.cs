@@ -1,0 +1,7 @@
+namespace TelraTia.BudgeUI.Styles
+{
+    public interface IBUIStylable<T> where T : BUIStyleResource
+    {
+        T Style { set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace TelraTia.Configurations.Filtering
+{
+    public interface IFilter
+    {
+        void Process(FilterableConfiguration configuration, object data);
+    }
+}

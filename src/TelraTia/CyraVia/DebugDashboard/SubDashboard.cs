@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace TelraTia.CyraVia.DebugDashboard
+{
+public abstract class SubDashboard : MonoBehaviour 
+{
+	public abstract void SetupUI();
+    public abstract void ClearUI();
+    public virtual void OnToggle( bool isOn ){}
+}
+}

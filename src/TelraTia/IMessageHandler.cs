@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace TelraTia
+{
+    public interface IMessageHandler
+    {
+        bool HandleMessage( int msg, object param );
+    }
+}

@@ -1,0 +1,9 @@
+namespace TelraTia.Math
+{
+    public enum PlaneType
+    {
+        XY,
+        YZ,
+        XZ
+    }
+}

@@ -1,0 +1,12 @@
+public enum VungleGender
+{
+	None = -1,
+	Male,
+	Female
+};
+
+public enum VungleAdOrientation
+{
+	AutoRotate = 0,
+	MatchVideo = 1
+};
