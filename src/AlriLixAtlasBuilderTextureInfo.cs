@@ -64,7 +64,7 @@ public class AlriLixAtlasBuilderTextureInfo
         {
             m_TexturePath = value;
             System.IO.FileInfo fileInfo = new System.IO.FileInfo(m_TexturePath);
-            Name = fileInfo.Name.Replace(fileInfo.Extension, string.Empty);
+            Name = System.IO.Path.GetFileNameWithoutExtension(fileInfo.Name);
         }
     }
 

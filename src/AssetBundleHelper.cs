@@ -88,7 +88,7 @@ public class AssetBundleHelper : MonoBehaviour {
         else
         {
             string localPath = Path.Combine(Application.streamingAssetsPath, BUNDLE_PATH);
-            localPath = Path.Combine(localPath, ANDROID_PATH);
+            localPath = Path.Combine(localPath, Application.platform == RuntimePlatform.IPhonePlayer ? IOS_PATH : ANDROID_PATH);
             bundle = AssetBundle.LoadFromFile(Path.Combine(localPath, bundleRelativePath));
             if (bundle != null)
             {

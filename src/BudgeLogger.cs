@@ -30,8 +30,8 @@ public class BudgeLogger
 
         if (isEnabled)
         {
-            BudgeLogger.Log("BudgeLogger is enabled");
             m_IsDebugEnabled = true;
+            BudgeLogger.Log("BudgeLogger is enabled");
         }
         else
         {
@@ -214,7 +214,8 @@ public class BudgeLogger
     {
         if (m_IsDebugEnabled)
         {
-            string callerName = GetCallerType();
+            // The caller of the Log method, two frames above this one.
+            string callerName = new StackTrace(2).GetFrame(0).GetMethod().DeclaringType.FullName;
             // We could use .Contains() here but need to ensure that the type is exactly the same, rather than a substring or superstring
             if (m_CallerTypes.Exists(caller => caller == callerName) == false)
             {

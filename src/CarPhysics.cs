@@ -499,7 +499,7 @@ public class CarPhysics : MonoBehaviour
         transform.rotation = Quaternion.RotateTowards(transform.rotation, wantedRotation, steeringSpeed * deltaTime);
         transform.eulerAngles = new Vector3(0, 0, transform.eulerAngles.z);
 
-        m_ImpulseTorque *= Mathf.Pow(TORQUE_IMPULSE_DECAY_RATE, Time.deltaTime);
+        m_ImpulseTorque *= Mathf.Pow(TORQUE_IMPULSE_DECAY_RATE, deltaTime);
         if (Mathf.Abs(m_ImpulseTorque) <= MIN_IMPULSE_VALUE)
         {
             m_ImpulseTorque = 0.0f;

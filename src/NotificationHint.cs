@@ -29,12 +29,11 @@ public class NotificationHint : MonoBehaviour {
     UpdateText(number, numberAnimation);
   }
   public void HideNotificationHint(bool immediate = false) {
-    if (immediate)
+    if (immediate) {
       transform.localScale = MINIMIZE_SCALE;
-    else
-      transform.DOScale(0f, m_AnimationTime);
-
-    gameObject.SetActive(false);
+      gameObject.SetActive(false);
+    } else
+      transform.DOScale(0f, m_AnimationTime).OnComplete(() => gameObject.SetActive(false));
   }
 
   public void UpdateText(int number, bool animation = true) {

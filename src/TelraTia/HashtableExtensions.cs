@@ -29,7 +29,7 @@ namespace TelraTia
                     else
                     {
                         int intValue = (int)Convert.ChangeType(value, typeof(int));
-                        returnVal = (T)Enum.GetValues(inputType).GetValue(intValue);
+                        returnVal = (T)Enum.ToObject(inputType, intValue);
                     }
 
               

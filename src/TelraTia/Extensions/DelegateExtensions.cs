@@ -22,12 +22,12 @@ namespace TelraTia.Extensions
         /// </summary>
         /// <param name="action"></param>
         /// <param name="value"></param>
-        public static void Add(this Action action, Action value)
+        public static void Add(ref Action action, Action value)
         {
             // Check for null delegate.
             if (value != null)
             {
-                if (action.GetInvocationList().Contains(value) == false)
+                if (action == null || action.GetInvocationList().Contains(value) == false)
                 {
                     action += value;
                 }
@@ -39,13 +39,13 @@ namespace TelraTia.Extensions
         /// </summary>
         /// <param name="action"></param>
         /// <param name="value"></param>
-        public static void Remove(this Action action, Action value)
+        public static void Remove(ref Action action, Action value)
         {
             // Check for null delegate.
             if (value != null)
             {
                 // Check for the subscription before removing.
-                if (action.GetInvocationList().Contains<Delegate>(value))
+                if (action != null && action.GetInvocationList().Contains<Delegate>(value))
                 {
                     action -= value;
                 }
@@ -59,12 +59,12 @@ namespace TelraTia.Extensions
         /// </summary>
         /// <param name="action"></param>
         /// <param name="value"></param>
-        public static void Add<T>(this Action<T> action, Action<T> value)
+        public static void Add<T>(ref Action<T> action, Action<T> value)
         {
             // Check for null delegate.
             if (value != null)
             {
-                if (action.GetInvocationList().Contains(value) == false)
+                if (action == null || action.GetInvocationList().Contains(value) == false)
                 {
                     action += value;
                 }
@@ -76,13 +76,13 @@ namespace TelraTia.Extensions
         /// </summary>
         /// <param name="action"></param>
         /// <param name="value"></param>
-        public static void Remove<T>(this Action<T> action, Action<T> value)
+        public static void Remove<T>(ref Action<T> action, Action<T> value)
         {
             // Check for null delegate.
             if (value != null)
             {
                 // Check for the subscription before removing.
-                if (action.GetInvocationList().Contains<Delegate>(value))
+                if (action != null && action.GetInvocationList().Contains<Delegate>(value))
                 {
                     action -= value;
                 }
@@ -96,12 +96,12 @@ namespace TelraTia.Extensions
         /// </summary>
         /// <param name="action"></param>
         /// <param name="value"></param>
-        public static void Add<T, U>(this Action<T, U> action, Action<T, U> value)
+        public static void Add<T, U>(ref Action<T, U> action, Action<T, U> value)
         {
             // Check for null delegate.
             if (value != null)
             {
-                if (action.GetInvocationList().Contains(value) == false)
+                if (action == null || action.GetInvocationList().Contains(value) == false)
                 {
                     action += value;
                 }
@@ -113,13 +113,13 @@ namespace TelraTia.Extensions
         /// </summary>
         /// <param name="action"></param>
         /// <param name="value"></param>
-        public static void Remove<T, U>(this Action<T, U> action, Action<T, U> value)
+        public static void Remove<T, U>(ref Action<T, U> action, Action<T, U> value)
         {
             // Check for null delegate.
             if (value != null)
             {
                 // Check for the subscription before removing.
-                if (action.GetInvocationList().Contains<Delegate>(value))
+                if (action != null && action.GetInvocationList().Contains<Delegate>(value))
                 {
                     action -= value;
                 }

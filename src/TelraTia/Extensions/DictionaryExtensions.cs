@@ -53,7 +53,7 @@ namespace TelraTia.Extensions
                         {
                             // We are trying to parse from an int to an enum
                             int intValue = (int)Convert.ChangeType(foundValue, typeof(int));
-                            value = (T)Enum.GetValues(typeof(T)).GetValue(intValue);
+                            value = (T)Enum.ToObject(typeof(T), intValue);
                             passes = true;
                         }
                     }

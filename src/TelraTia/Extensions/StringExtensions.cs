@@ -52,5 +52,21 @@ namespace TelraTia.Extensions
 
             return s.IndexOf(substring, comparison) >= 0;
         }
+
+        /// <summary>
+        /// A hash of the characters that is the same on every run (string.GetHashCode is randomised per process on .NET).
+        /// </summary>
+        public static int GetStableHashCode(this string s)
+        {
+            unchecked
+            {
+                uint hash = 2166136261;
+                foreach (char c in s)
+                {
+                    hash = (hash ^ c) * 16777619;
+                }
+                return (int)hash;
+            }
+        }
     }
 }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using TelraTia.Extensions;
 using UnityEngine;
 
 namespace TelraTia.SeededRandom
@@ -127,7 +128,7 @@ namespace TelraTia.SeededRandom
         /// <returns>The random instance.</returns>
         public Random GetRandomInstance( ISeed seedable )
         {
-            int key = seedable.GetType().Name.GetHashCode();
+            int key = seedable.GetType().Name.GetStableHashCode();
             int offset = seedable.GetSeedOffset();
 
             if (m_InstanceKeys.ContainsKey( key ) )

@@ -5,11 +5,11 @@ using UnityEngine;
 
 namespace TelraTia.BBDrift.Serialization
 {
-    public class SerializationUtilities
+    public static class SerializationUtilities
     {
         private const string VECTOR2_LIST_PARSE_ERROR = "Could not parse {0} from json. Returning default list.";
 
-        public static List<T> ParseList<T>(Hashtable hash, string listKey, List<T> defaultList)
+        public static List<T> ParseList<T>(this Hashtable hash, string listKey, List<T> defaultList)
         {
             List<T> list = new List<T>();
 
@@ -37,7 +37,7 @@ namespace TelraTia.BBDrift.Serialization
             return list;
         }
 
-        public static Dictionary<T, U> ParseDictionary<T, U>(Hashtable hash, string dictKey, Dictionary<T, U> defaultDicitonary, Func<object, T> tConvert, Func<object, U> uConvert)
+        public static Dictionary<T, U> ParseDictionary<T, U>(this Hashtable hash, string dictKey, Dictionary<T, U> defaultDicitonary, Func<object, T> tConvert, Func<object, U> uConvert)
         {
             Dictionary<T, U> dictionary = new Dictionary<T, U>();
 
@@ -51,7 +51,7 @@ namespace TelraTia.BBDrift.Serialization
             return dictionary;
         }
 
-        public static List<Vector2> ParseVector2List(Hashtable hash, string listKey, List<Vector2> defaultList)
+        public static List<Vector2> ParseVector2List(this Hashtable hash, string listKey, List<Vector2> defaultList)
         {
             List<Vector2> vector2s = new List<Vector2>();
 
@@ -69,14 +69,14 @@ namespace TelraTia.BBDrift.Serialization
 
                         if (!float.TryParse(values[0].ToString(), out x))
                         {
-                            x = defaultList[0].x;
+                            x = defaultList[i].x;
                         }
 
                         float y = default(float);
 
                         if (!float.TryParse(values[1].ToString(), out y))
                         {
-                            y = defaultList[1].y;
+                            y = defaultList[i].y;
                         }
 
                         vector2s.Add(new Vector2(x, y));

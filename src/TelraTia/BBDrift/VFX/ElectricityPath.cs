@@ -169,7 +169,7 @@ namespace TelraTia.BBDrift.VFX
                 m_GlowColor.a = m_GlowFadeDistance > 0 ? dist / m_GlowFadeDistance : 1f;
                 m_GlowRenderer.startColor = m_GlowColor;
                 m_GlowRenderer.endColor = m_GlowColor;
-                m_GlowRenderer.widthMultiplier = m_GlowWidthRange.Lerp(dist / m_GlowFadeDistance);
+                m_GlowRenderer.widthMultiplier = m_GlowWidthRange.Lerp(m_GlowFadeDistance > 0 ? dist / m_GlowFadeDistance : 1f);
             }
         }
 

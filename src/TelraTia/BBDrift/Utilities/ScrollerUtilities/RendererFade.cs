@@ -34,7 +34,7 @@ namespace TelraTia.BBDrift.Utilities.ScrollerUtilities
         /// <summary>
         /// Cache's a material so we don't make multiple copies or instances
         /// </summary>
-        private Material m_CachedMaterial;
+        private Material[] m_CachedMaterials;
 
         /// <summary>
         /// Whether or not we should use the shared mateiral of the renderer or gain an instance of the material.
@@ -65,11 +65,15 @@ namespace TelraTia.BBDrift.Utilities.ScrollerUtilities
                 {
                     if (m_CopyMaterial)
                     {
-                        if (m_CachedMaterial == null)
+                        if (m_CachedMaterials == null)
                         {
-                            m_CachedMaterial = new Material(m_Renderers[r].sharedMaterial);
+                            m_CachedMaterials = new Material[m_Renderers.Length];
                         }
-                        m_Renderers[r].sharedMaterial = m_CachedMaterial;
+                        if (m_CachedMaterials[r] == null)
+                        {
+                            m_CachedMaterials[r] = new Material(m_Renderers[r].sharedMaterial);
+                        }
+                        m_Renderers[r].sharedMaterial = m_CachedMaterials[r];
                     }
 
                     if (m_UseSharedMaterial )
