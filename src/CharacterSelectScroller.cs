@@ -1,7 +1,7 @@
-using TelraTia.CyraVia;
-using TelraTia.CyraVia.Character;
-using TelraTia.CyraVia.Configs;
-using static TelraTia.CyraVia.CarUtilities;
+using TelraTia.BBDrift;
+using TelraTia.BBDrift.Character;
+using TelraTia.BBDrift.Configs;
+using static TelraTia.BBDrift.CarUtilities;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -65,6 +65,6 @@ public class DebugGUI : SingletonComponent<DebugGUI>
         base.Awake();
 
         m_IsGUIOn = SaveManager.Instance.Load(DEBUG_GUI_ON_KEY, false);
-        m_SeededRandomSeed = SeededRandom.Root.Seed.ToString();
+        m_SeededRandomSeed = TelraTia.SeededRandom.Root.Seed.ToString();
     }
 }

@@ -1,6 +1,6 @@
 using UnityEngine;
 using HedgehogTeam.EasyTouch;
-using TelraTia.CyraVia;
+using TelraTia.BBDrift;
 
 public class EditorFinger : MonoBehaviour, ITouchable
 {

@@ -1,7 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using TelraTia.CyraVia.Utilities.Storage;
-using TelraTia.CyraVia.Analytics;
 using UnityEngine.SceneManagement;
 
 public static class FlowManagerUtility

@@ -4,7 +4,7 @@ using TelraTia.BBDrift.Configs;
 using TelraTia.BBDrift.Currencies;
 using TelraTia.BBDrift.FTUX;
 using TelraTia.BBDrift.WorldWideEvents;
-using TelraTia.LandanoAnimations;
+using TelraTia.BudgeAnimations;
 using TelraTia.VirtualCurrencies;
 using TMPro;
 using UnityEngine;
@@ -24,7 +24,7 @@ public class FuelTimerUI : MonoBehaviour
     private float m_Speed = 1f;
 
     [SerializeField] private TextMeshPro m_FuelTimerText;
-    [SerializeField] private LandanoAnimator m_TimerClock;
+    [SerializeField] private BudgeAnimator m_TimerClock;
     private DateTime m_PauseStartTime = new DateTime();
 
     private bool m_IsPaused = false;
@@ -151,7 +151,7 @@ public class FuelTimerUI : MonoBehaviour
         {
 
             var hashtable = new System.Collections.Hashtable();
-            hashtable.Add(LandanoAnimator.eAnimationParameters.WRAP_MODE, WrapMode.Loop);
+            hashtable.Add(BudgeAnimator.eAnimationParameters.WRAP_MODE, WrapMode.Loop);
 
             if(FuelDataManager.Instance.FuelObserver.IsFasterRefillActive)
             {

@@ -11,7 +11,7 @@ public class PlayerMagnetVisual : PlayerBoostVisual
       if( !string.IsNullOrEmpty( m_Animations[i].FadeOutAnimationKey ) && m_Animations[i].Animator.IsPlaying( m_Animations[i].FadeOutAnimationKey ) )
       { m_Animations[i].Animator.Stop(); }
       if( !string.IsNullOrEmpty( m_Animations[i].LoopAnimationKey ) )
-      { m_Animations[i].Animator.Play( m_Animations[i].LoopAnimationKey, new Hashtable{ { TelraTia.CyteTec.PelviMex.eAnimationParameters.WRAP_MODE, WrapMode.Loop } } ); }
+      { m_Animations[i].Animator.Play( m_Animations[i].LoopAnimationKey, new Hashtable{ { TelraTia.BudgeAnimations.BudgeAnimator.eAnimationParameters.WRAP_MODE, WrapMode.Loop } } ); }
     }
   }
 }

@@ -1,9 +1,9 @@
 using System.Collections.Generic;
-using TelraTia.CyraVia.Common;
-using TelraTia.CyraVia.GameModes;
+using TelraTia.BBDrift.Common;
+using TelraTia.BBDrift.GameModes;
 using TelraTia.SeededRandom;
 using UnityEngine;
-using GameModes = TelraTia.CyraVia.GameModes;
+using GameModes = TelraTia.BBDrift.GameModes;
 using Random = TelraTia.SeededRandom.Random;
 
 public class SegmentDataManager : Singleton<SegmentDataManager>, ISeed

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using TelraTia.BBDrift.CarUtilities;
+using static TelraTia.BBDrift.CarUtilities;
 using TelraTia.BBDrift.GameEvents;
 using UnityEngine;
 using UnityEngine.SceneManagement;

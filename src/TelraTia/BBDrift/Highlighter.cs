@@ -81,7 +81,7 @@ namespace TelraTia.BBDrift
             ClearHighlights();
         }
 
-        public void Highlight(Transform target, bool isHighlighted, float zOffset = 0f)
+        public void Highlight(Transform target, bool isHighlighted = true, float zOffset = 0f)
         {
             if (isHighlighted)      // Highlight Gameobject
             {

@@ -1,13 +1,12 @@
-using TelraTia.CyraVia.Character;
-using TelraTia.CyraVia.FTUX;
+using TelraTia.BBDrift.Character;
+using TelraTia.BBDrift.FTUX;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using TelraTia.CyraVia.Configs;
-using TelraTia.CyraVia.Currencies;
-using TelraTia.CyraVia.Tracking;
-using TelraTia.CyraVia.Common;
+using TelraTia.BBDrift.Configs;
+using TelraTia.BBDrift.Currencies;
+using TelraTia.BBDrift.Common;
 
-namespace TelraTia.CyraVia
+namespace TelraTia.BBDrift
 {
     public class CharacterSelectFTUXHandler : MonoBehaviour
     {

@@ -1,8 +1,8 @@
 using UnityEngine;
-using TelraTia.CyraVia.Utilities.Animations;
+using TelraTia.BBDrift.Utilities.Animations;
 using UnityEngine.Serialization;
 
-namespace TelraTia.CyraVia
+namespace TelraTia.BBDrift
 {
     public class FTUXUIButton : ActionUIButton
     {

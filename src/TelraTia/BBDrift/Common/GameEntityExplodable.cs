@@ -1,3 +1,4 @@
+using TelraTia.BBDrift.GameScene;
 using TelraTia.BBDrift.GameScene.Cameras;
 using TelraTia.BBDrift.GameScene.Health;
 using TelraTia.BBDrift.Utilities.Particle;

@@ -40,7 +40,7 @@ namespace TelraTia.BBDrift.Common
         {
             base.DoTriggerExit(other);
 
-            if (other.ColliderType() == CollisionMediator.eColliderType.PLAYER_KART)
+            if (other.ColliderType() == CollisionMediator.eColliderType.PLAYER_CAR)
             {
                 PlayerCar.MovementController.TireTracks.ChangeTerrain(
                     ID,

@@ -163,7 +163,7 @@ namespace TelraTia.BBDrift.Common
                 isSpecialBoss = bossType == BossUtilities.eBossTypes.NONE || bossType == BossUtilities.eBossTypes.PLANE;
             }
 
-            if (other.ColliderType() == CollisionMediator.eColliderType.PLAYER
+            if (other.ColliderType() == CollisionMediator.eColliderType.PLAYER_CAR
                 && other is PlayerMovementController
                 && PlayerCar != null)
             {

@@ -21,7 +21,7 @@ namespace TelraTia.BBDrift.Common
 
 		public override void DoTriggerEnter(ICollisionHandler other)
 		{
-			if(other.ColliderType() == CollisionMediator.eColliderType.TRACK)
+			if(other.ColliderType() == CollisionMediator.eColliderType.PLAYER_CAR)
 			{
 				SingletonComponent<TimeScaler>.Instance.SetTargetTimeScale(m_SpeedMultiplier, m_SpeedLerpTime);
 			}

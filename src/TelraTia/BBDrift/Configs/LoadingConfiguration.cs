@@ -25,7 +25,7 @@ namespace TelraTia.BBDrift.Configs
 
         protected override void LoadFromJsonFile(JSONFile configuration)
         {
-            CurrentLoadingData = JsonConvert.DeserializeObject<LoadingData>(configuration.ToJson());
+            CurrentLoadingData = Newtonsoft.Json.JsonConvert.DeserializeObject<LoadingData>(configuration.ToJson());
         }
 
     }

@@ -411,7 +411,7 @@ namespace TelraTia.BBDrift.Enemy
 
         protected void StartDeathSequence()
         {
-            GameObject visualParent = GameObject.Instantiate(SingletonComponent<LoadingManager>.Instance.GetAsset("Prefabs/GameEntities/Enemies/DeathSequence") as GameObject);
+            GameObject visualParent = Instantiate(SingletonComponent<LoadingManager>.Instance.GetAsset("Prefabs/GameEntities/Enemies/DeathSequence") as GameObject);
 
             visualParent.transform.parent = transform;
             visualParent.transform.localPosition = Vector3.back * 1f;

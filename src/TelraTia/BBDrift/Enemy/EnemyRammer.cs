@@ -682,7 +682,7 @@ namespace TelraTia.BBDrift.Enemy
         {
             base.DoCollisionEnter(other, collisionInfo);
 
-            if (other.ColliderType() == CollisionMediator.eColliderType.PLAYER_MOVEMENT && other is PlayerMovementController)
+            if (other.ColliderType() == CollisionMediator.eColliderType.PLAYER_CAR && other is PlayerMovementController)
             {
                 if (m_State == eAttackState.ATTACKING || m_State == eAttackState.ATTACK_END_DELAY || m_State == eAttackState.RETURNING)
                 {
@@ -721,7 +721,7 @@ namespace TelraTia.BBDrift.Enemy
         {
             base.DoCollisionEnterNoDamage(other, collisionInfo);
 
-            if (other.ColliderType() == CollisionMediator.eColliderType.PLAYER_MOVEMENT)
+            if (other.ColliderType() == CollisionMediator.eColliderType.PLAYER_CAR)
             {
                 AudioManager.Instance.PlaySFX(m_OnHitSFX);
                 OnAttackDelayComplete();

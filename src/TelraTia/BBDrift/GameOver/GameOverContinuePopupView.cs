@@ -3,7 +3,7 @@ using TelraTia.BBDrift.Currencies;
 using TelraTia.BBDrift.GameScene;
 using TelraTia.BBDrift.PlayerInsights;
 using TelraTia.SeededRandom;
-using CarUtilities;
+using static TelraTia.BBDrift.CarUtilities;
 using System;
 using System.Collections.Generic;
 using System.Linq;

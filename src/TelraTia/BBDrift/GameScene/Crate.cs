@@ -49,7 +49,7 @@ namespace TelraTia.BBDrift.GameScene
 			//Note: temp fix to deal with initial seed issues on first run after open
 			if(FlowManager.IsInstanceNull)
 			{		
-				m_Random = new Random(GetSeedOffset());
+				m_Random = new TelraTia.SeededRandom.Random(GetSeedOffset());
 			}
 			
 			m_HardCurrencySpawnController = InGameServiceLocator.Instance.GetService<HardCurrencySpawnController>();

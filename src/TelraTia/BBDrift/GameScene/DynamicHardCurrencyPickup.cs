@@ -2,6 +2,7 @@ using TelraTia.BBDrift.Common;
 using TelraTia.BBDrift.Configs;
 using TelraTia.BBDrift.Currencies;
 using TelraTia.BBDrift.GameScene;
+using TelraTia.BudgeAnimations;
 using UnityEngine;
 
 namespace TelraTia.BBDrift.GameScene
@@ -27,7 +28,7 @@ namespace TelraTia.BBDrift.GameScene
         [SerializeField]
         private AudioClip m_HardCurrencySFX;
 
-        private LandanoAnimatorStarter m_AnimatorStarter;
+        private BudgeAnimatorStarter m_AnimatorStarter;
 
         private bool m_IsHardCurrency = false;
 
@@ -48,7 +49,7 @@ namespace TelraTia.BBDrift.GameScene
         {
             base.Awake();
 
-            m_AnimatorStarter = GetComponentInChildren<LandanoAnimatorStarter>();
+            m_AnimatorStarter = GetComponentInChildren<BudgeAnimatorStarter>();
         }
 
         protected override void InternalInit()

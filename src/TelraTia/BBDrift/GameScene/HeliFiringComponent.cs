@@ -438,7 +438,7 @@ namespace TelraTia.BBDrift.GameScene
 
         private void SpawnPickup(FlyingBossEntity.sShot shot)
         {
-            if (shot.Pickup != eMapPickupType.None && m_ParentEntity.Random.value <= shot.SpawnAbovePickupOdds)
+            if (shot.Pickup != CarUtilities.ePickup.NONE && m_ParentEntity.Random.value <= shot.SpawnAbovePickupOdds)
             {
                 Vector3 pos = m_ParentEntity.transform.position;
                 pos.z = -30.0f;

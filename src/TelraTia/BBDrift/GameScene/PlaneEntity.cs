@@ -198,7 +198,7 @@ namespace TelraTia.BBDrift.GameScene
             m_CamerasController = InGameServiceLocator.Instance.GetService<CamerasController>();
         }
 
-        public override void DoTriggerEnter(TelraTia.BBDrift.Common.ICollisionHandler other)
+        public override void DoTriggerEnter(ICollisionHandler other)
         {
             base.DoTriggerEnter(other);
             if ((int)other.ColliderType() == 0)

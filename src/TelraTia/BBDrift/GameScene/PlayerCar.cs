@@ -27,7 +27,7 @@ namespace TelraTia.BBDrift.GameScene
         [SerializeField] private BoostController m_BoostController;
         [SerializeField] private PlayerMovementController m_MovementController;
         [SerializeField] private Cameras.CamerasController m_CamerasController;
-        [SerializeField] private Score.ScoreController m_ScoreController;
+        [SerializeField] private TelraTia.BBDrift.Score.ScoreController m_ScoreController;
         [SerializeField] private FiringComponent m_FiringComponent;
         [SerializeField] private FiringComponent m_SpecialFiringComponent;
         [SerializeField] private FiringComponent m_LeftLaserFiringComponent;

@@ -232,7 +232,7 @@ namespace TelraTia.BBDrift.Score
 
 		public void LoadCharacterScoreMultiplier()
 		{
-			int currentCar = InGameServiceLocator.Instance.GetService<PlayerCar>().CurrentCar;
+			CarUtilities.eCars currentCar = InGameServiceLocator.Instance.GetService<PlayerCar>().CurrentCar;
 			int currentEvoLevel = SingletonComponent<PlayerCarsDataManager>.Instance.CurrentEvolutionLevel(
 							SingletonComponent<PlayerCarsDataManager>.Instance.Config.Cars[currentCar]);
 

@@ -714,7 +714,7 @@ namespace TelraTia.BBDrift.WorldWideEvents
         {
             base.Initialize();
 
-            m_HasInternet = LandanoInternetReachability.Instance.IsInternetReachable;
+            m_HasInternet = BudgeInternetReachability.Instance.IsInternetReachable;
 
             AddEncryptedKeys();
 
@@ -732,7 +732,7 @@ namespace TelraTia.BBDrift.WorldWideEvents
 
             RefreshCurrentEventState();
 
-            LandanoInternetReachability.Instance.RegisterCallback(OnInternetStatusChanged);
+            BudgeInternetReachability.Instance.RegisterCallback(OnInternetStatusChanged);
 
             m_DeviceTimeValidator = new GameObject("DeviceTimeValidator").AddComponent<DeviceTimeValidator>();
             m_DeviceTimeValidator.OnDeviceTimeModified += OnDeviceTimeModified;

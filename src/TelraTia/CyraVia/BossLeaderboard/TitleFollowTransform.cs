@@ -1,6 +1,6 @@
 using UnityEngine;
 
-namespace TelraTia.CyraVia.BossLeaderboard
+namespace TelraTia.BBDrift.BossLeaderboard
 {
     public class TitleFollowTransform : MonoBehaviour
     {

@@ -1,8 +1,8 @@
-using TelraTia.CyraVia.Configs;
-using TelraTia.CyraVia.GameScene;
+using TelraTia.BBDrift.Configs;
+using TelraTia.BBDrift.GameScene;
 using UnityEngine;
 
-namespace TelraTia.CyraVia.Character
+namespace TelraTia.BBDrift.Character
 {
     public class CarPreviewInitializer : MonoBehaviour
     {

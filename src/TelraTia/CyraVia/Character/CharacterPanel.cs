@@ -1,9 +1,9 @@
-using TelraTia.CyraVia.Configs;
+using TelraTia.BBDrift.Configs;
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.Playables;
 
-namespace TelraTia.CyraVia.Character
+namespace TelraTia.BBDrift.Character
 {
     public class CharacterPanel : MonoBehaviour
     {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 
-namespace TelraTia.CyraVia.Common
+namespace TelraTia.BBDrift.Common
 {
 	public class DetectUnusedPrefabs : MonoBehaviour
 	{

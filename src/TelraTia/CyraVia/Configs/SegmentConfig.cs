@@ -1,7 +1,7 @@
-namespace TelraTia.CyraVia.Configs
+namespace TelraTia.BBDrift.Configs
 {
     using System.Collections.Generic;
-    using TelraTia.CyraVia.Common;
+    using TelraTia.BBDrift.Common;
     using TelraTia.JsonUtilities;
     using UnityEngine;
     using static CarUtilities;

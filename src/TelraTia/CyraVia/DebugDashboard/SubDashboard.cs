@@ -1,6 +1,6 @@
 using UnityEngine;
 
-namespace TelraTia.CyraVia.DebugDashboard
+namespace TelraTia.BBDrift.DebugDashboard
 {
 public abstract class SubDashboard : MonoBehaviour 
 {

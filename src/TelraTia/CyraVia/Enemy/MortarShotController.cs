@@ -1,18 +1,18 @@
 using System;
 using System.Collections.Generic;
-using TelraTia.CyraVia.Common;
-using TelraTia.CyraVia.Configs;
-using TelraTia.CyraVia.Enemy.Aiming;
-using TelraTia.CyraVia.GameModes;
-using TelraTia.CyraVia.GameScene;
-using TelraTia.CyraVia.GameScene.Cameras;
+using TelraTia.BBDrift.Common;
+using TelraTia.BBDrift.Configs;
+using TelraTia.BBDrift.Enemy.Aiming;
+using TelraTia.BBDrift.GameModes;
+using TelraTia.BBDrift.GameScene;
+using TelraTia.BBDrift.GameScene.Cameras;
 using TelraTia.Patterns.Pooling.Generic;
 using TelraTia.SeededRandom;
 using UnityEngine;
 using UnityEngine.Assertions;
 using Random = TelraTia.SeededRandom.Random;
 
-namespace TelraTia.CyraVia.Enemy
+namespace TelraTia.BBDrift.Enemy
 {
   public class MortarShotController : MonoBehaviour, ISeed
   {
@@ -143,7 +143,7 @@ namespace TelraTia.CyraVia.Enemy
     private List<eShotType> m_ShotTypeBag = new List<eShotType>();
     private int m_ShotDifficulty = 1;
     private List<MortarShotPattern> m_PatternsForShotDifficulty = new List<MortarShotPattern>();
-    private CyraViaTimer m_ShotIntervalTimer = new CyraViaTimer(0f, true);
+    private BBDriftTimer m_ShotIntervalTimer = new BBDriftTimer(0f, true);
     private List<int> m_DelayCallIDs = new List<int>();
 
     private float m_MissileDamage;

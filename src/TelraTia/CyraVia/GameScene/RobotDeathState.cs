@@ -1,4 +1,4 @@
-namespace TelraTia.CyraVia.GameScene
+namespace TelraTia.BBDrift.GameScene
 {
     /// <summary>
     /// The state of the robot when the car is dead.

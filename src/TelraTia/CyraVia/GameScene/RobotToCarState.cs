@@ -1,4 +1,4 @@
-namespace TelraTia.CyraVia.GameScene
+namespace TelraTia.BBDrift.GameScene
 {
     /// <summary>
     /// The state of the robot when he/she is turning back into a car.
@@ -55,7 +55,7 @@ namespace TelraTia.CyraVia.GameScene
             if(ShouldPlayAudio)
             {
                 CarContext context = (CarContext)CurrentContext;
-                Common.AudioManager.Instance.PlaySFX(context.CurrentCharacterData.m_EngineStartSFX, false, context.CurrentCharacterData.m_EngineSFXStartDelay, 1.0f);
+                AudioManager.Instance.PlaySFX(context.CurrentCharacterData.m_EngineStartSFX, false, context.CurrentCharacterData.m_EngineSFXStartDelay, 1.0f);
             }
             
         }

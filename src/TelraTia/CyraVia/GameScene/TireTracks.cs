@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 using UnityEngine;
-using TelraTia.CyraVia.Common;
+using TelraTia.BBDrift.Common;
 
-namespace TelraTia.CyraVia.GameScene
+namespace TelraTia.BBDrift.GameScene
 {
     /// <summary>
     /// A component that renders tire tracks.

@@ -1,9 +1,9 @@
-namespace TelraTia.CyraVia.GameScene
+namespace TelraTia.BBDrift.GameScene
 {
     using UnityEngine;
     using TelraTia.BudgeAnimations;
-    using TelraTia.CyraVia.GameScene.Health;
-    using TelraTia.CyraVia.Common;
+    using TelraTia.BBDrift.GameScene.Health;
+    using TelraTia.BBDrift.Common;
 
     /// <summary>
     /// A state that makes the car invulnerable and blocks pausing while its animation plays, then goes to the end state.

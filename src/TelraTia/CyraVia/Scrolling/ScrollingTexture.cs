@@ -1,4 +1,4 @@
-namespace TelraTia.CyraVia.Scrolling
+namespace TelraTia.BBDrift.Scrolling
 {
     using UnityEngine;
 

@@ -1,8 +1,8 @@
-using TelraTia.CyraVia.Utilities;
+using TelraTia.BBDrift.Utilities;
 using UnityEngine;
 using UnityEngine.UI;
 
-namespace TelraTia.CyraVia.DebugDashboard.Samples
+namespace TelraTia.BBDrift.DebugDashboard.Samples
 {
 public class SampleDashboard : DebugDashboard
 {
