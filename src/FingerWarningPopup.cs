@@ -172,7 +172,7 @@ public class FingerWarningPopup : MonoBehaviour
                     m_HasPlayedOutro = false;
                 }
 
-                m_OutroFinishedLastFrame = m_OutroFinished;
+                m_IntroFinishedLastFrame = m_IntroFinished;
                 break;
             case eFingureWarningStates.IDLE:
                 if (m_IdleFinished && m_IdleFinishedLastFrame == false)

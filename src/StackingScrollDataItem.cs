@@ -19,6 +19,7 @@ public class StackingScrollDataItem : ScrollDataItem
   private static int CompareGreaterThan(sSortedListZip a, sSortedListZip b)
   {
     int compare = a.SortPair.cost.CompareTo(b.SortPair.cost);
+    if (compare == 0) return 0;
 
     //ugly checking the "objects" here since since it is more important to sort by item deck position.
     //in the event two objects have the same cost (ie both are $text$)

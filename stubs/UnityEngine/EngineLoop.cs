@@ -177,13 +177,14 @@ namespace UnityEngine
                 if (!go.m_IsDestroyed && go.transform.parent == null) go.DestroyNow();
             }
             GameObject.s_All.Clear();
+            foreach (ScriptableObject so in ScriptableObject.s_All.ToArray()) so.DestroyNow();
+            ScriptableObject.s_All.Clear();
             s_Behaviours.Clear();
             s_Coroutines.Clear();
             s_Invokes.Clear();
             s_DestroyQueue.Clear();
             s_TimedDestroys.Clear();
             s_Exceptions.Clear();
-            ScriptableObject.s_All.Clear();
             SceneManagement.SceneManager.Reset();
             Time.Reset();
             ResetHooks?.Invoke();

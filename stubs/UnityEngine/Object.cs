@@ -270,7 +270,8 @@ namespace UnityEngine
             if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return IsSerializableType(t.GetGenericArguments()[0]);
             if (typeof(Delegate).IsAssignableFrom(t) || t.IsInterface || t.IsAbstract || t.IsPointer) return false;
             if (t.IsValueType) return true;
-            return t.IsSerializable && !(typeof(IDictionary).IsAssignableFrom(t)) && !t.IsGenericTypeDefinition;
+            // Unity serializes the project's [Serializable] classes, not the class library's (Dictionary, Hashtable...).
+            return t.IsSerializable && !t.IsGenericTypeDefinition && t.Assembly != typeof(object).Assembly;
         }
 
         internal static void CopyFields(object source, object target, Dictionary<Object, Object> map)

@@ -1,5 +1,9 @@
 using System;
+using System.Collections;
 using System.IO;
+using System.Reflection;
+using TelraTia.BBDrift.Currencies;
+using TelraTia.BBDrift.GameEvents;
 using UnityEngine;
 using Xunit;
 
@@ -19,6 +23,47 @@ namespace BBDrift.Tests
         {
             m_DataPath = Path.Combine(Path.GetTempPath(), "bbdrift-tests", Guid.NewGuid().ToString("N"));
             StandIn.Reset(m_DataPath);
+            RestartSingletons();
+            // Listeners that a previous test's objects left on the game's static event hubs.
+            ClearStatic(typeof(GameEventDispatcher), "m_Handlers");
+            ClearStatic(typeof(PlayerFunds), "m_ValueChanged");
+        }
+
+        private static void ClearStatic(Type type, string name)
+        {
+            ((IDictionary)type.GetField(name, BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
+        }
+
+        /// <summary>
+        /// Forgets every Singleton and SingletonComponent instance, as a restart of the game would.
+        /// </summary>
+        protected static void RestartSingletons()
+        {
+            foreach (Type type in typeof(UpdateRunner).Assembly.GetTypes())
+            {
+                Type baseType = type.BaseType;
+                if (baseType == null || !baseType.IsGenericType || baseType.ContainsGenericParameters) continue;
+                Type definition = baseType.GetGenericTypeDefinition();
+                if (definition != typeof(Singleton<>) && definition != typeof(SingletonComponent<>)) continue;
+                baseType.GetField("m_Instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            }
+        }
+
+        /// <summary>
+        /// Sets a serialized field, as the scene or prefab that holds the object would.
+        /// </summary>
+        protected static void SetField(object target, string name, object value)
+        {
+            for (Type type = target.GetType(); type != null; type = type.BaseType)
+            {
+                FieldInfo field = type.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+                if (field != null)
+                {
+                    field.SetValue(target, value);
+                    return;
+                }
+            }
+            throw new MissingFieldException(target.GetType().Name, name);
         }
 
         public virtual void Dispose()

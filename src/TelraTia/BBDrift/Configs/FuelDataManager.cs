@@ -1,6 +1,5 @@
 using UnityEngine;
 using TelraTia.BBDrift.Common;
-using TelraTia.Common;
 
 namespace TelraTia.BBDrift.Configs
 {

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using TelraTia.BBDrift.Common;
 using TelraTia.BBDrift.Configs;
 using TelraTia.BBDrift.Currencies;
-using TelraTia.BBDrift.EvolveSales;
 using TelraTia.BBDrift.FTUX;
 using TelraTia.BBDrift.GameEvents;
 using System;

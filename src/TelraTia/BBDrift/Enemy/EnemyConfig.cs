@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections;
 using UnityEngine;
-using TelraTia.Logging;
 using TelraTia.BBDrift.Common;
-using TelraTia.BBDrift.AB;
 using TelraTia.JsonUtilities;
 
 namespace TelraTia.BBDrift.Enemy

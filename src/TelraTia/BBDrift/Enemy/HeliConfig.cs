@@ -1,4 +1,3 @@
-using TelraTia.Base;
 using TelraTia.BBDrift.Common;
 using TelraTia.JsonUtilities;
 using System.Collections;

@@ -1,0 +1,11 @@
+using TelraTia.VirtualCurrencies;
+
+namespace TelraTia.BBDrift.Currencies
+{
+    /// <summary>
+    /// Fuel, refilled over time (FuelRewardObserver).
+    /// </summary>
+    public class Fuel : ICurrency
+    {
+    }
+}

@@ -1,0 +1,10 @@
+namespace TelraTia.BBDrift.GameEvents
+{
+    /// <summary>
+    /// An event that carries only its key.
+    /// </summary>
+    public class BaseGameEvent : IGameEvent
+    {
+        public string Key { get; set; }
+    }
+}

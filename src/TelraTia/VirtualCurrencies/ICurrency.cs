@@ -1,0 +1,9 @@
+namespace TelraTia.VirtualCurrencies
+{
+    /// <summary>
+    /// A virtual currency; its type names it (wallet keys, product valuations).
+    /// </summary>
+    public interface ICurrency
+    {
+    }
+}
