@@ -17,7 +17,7 @@ public static class AdvertisementUtilities
     bool isAdSkipper = Singleton<PlayerProfile>.Instance.CurrentPlayerProfile.AdWatchStatus == AdWatchStatus.SKIPPER;
 
     var adConfig = Singleton<UpsellController>.Instance.LoopsBetweenForcedAds;
-    var minLoopsBetweenAds = Mathf.Min(MIN_LOOPS_BETWEEN_ADS, adConfig);
+    var minLoopsBetweenAds = Mathf.Max(MIN_LOOPS_BETWEEN_ADS, adConfig);
     bool enoughLoopsSinceLastAd = Singleton<GameStatistics>.Instance.LoopsSinceAds >= minLoopsBetweenAds;
 
     return isInternetReachable && isAdSkipper && enoughLoopsSinceLastAd;

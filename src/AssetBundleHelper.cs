@@ -6,6 +6,8 @@ using UnityEngine;
 using TelraTia.BBDrift.Utilities;
 
 public class AssetBundleHelper : MonoBehaviour {
+    public const string BUMBLEBEE_RESOURCES_BUNDLE = "bumblebee_resources";
+
     protected static AssetBundleHelper m_Instance = null;
     private const string DEBUDGE_TAG = "AssetBundleHelper";
     private const string FAILED_MSG_FORMAT = "Get asset {0} failed!";

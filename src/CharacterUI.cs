@@ -28,7 +28,7 @@ public class CharacterUI : MonoBehaviour
         MeshRenderer[] renderers = new MeshRenderer[m_CurrentPlayerSprites.Length];
         if (atlasData == null)
         {
-            carType = LocalizationUtilities.CAR_TYPE_TOSTRING[CarUtilities.eCars.BUMBLEBEE];
+            carType = TelraTia.Extensions.EnumExtensions.EnumToAssetName(CarUtilities.eCars.BUMBLEBEE.ToString());
             path = string.Format(CHARACTER_ATLAS_PATH_FORMAT, carType, carType);
 	    	atlasData = AssetBundleHelper.Instance.GetAssetFromBundle<AlriLixAtlasData>("bumblebee_resources", path, false);
         }

@@ -547,7 +547,6 @@ public class CollisionMediator : SingletonComponent<CollisionMediator>, IOrderab
         {
             pickupCollector = pair.ColliderA as PickupCollector;
             pickup = pair.ColliderB as Pickup;
-            pair.ColliderA.DoTriggerEnter(pair.ColliderB);
         }
 
         if (pickup.IsPickedUp == false)

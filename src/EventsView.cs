@@ -114,6 +114,7 @@ public class EventsView : View
 
 
         FTUXManager.Instance.HasSeenEventScreen = true;
+        EventManager.Instance.CheckForTimeCheat();
 
         if(EventManager.Instance.HasNewEvent && !EventManager.Instance.HasPreviousEvent)
 		{

@@ -185,11 +185,11 @@ public class FuelRewardObserver
     {
         float durationInMinutes = MINUTE_IN_HOUR; // Default is 1 hour
 
-        if (m_TimerType == eTimerType.AD_TIMER_BOOST)
+        if (type == eTimerType.AD_TIMER_BOOST)
         {
             durationInMinutes = m_FuelConfig.ActiveConfig.FasterRefillDuration * MINUTE_IN_HOUR;
         }
-        else if (m_TimerType == eTimerType.PURCHASE_TIMER_BOOST)
+        else if (type == eTimerType.PURCHASE_TIMER_BOOST)
         {
             durationInMinutes = m_FuelConfig.ActiveConfig.UpsellFasterRefillDurationHours * MINUTE_IN_HOUR;
         }
@@ -230,7 +230,7 @@ public class FuelRewardObserver
         else
         {
             m_FasterRefuelEnd = ValidatedTimeHelper.CurrentTime.AddHours(-1d);
-            m_FasterRefuelStart = m_FasterRefuelEnd.AddHours(-GetFasterRefuelDurationInMinutes(m_TimerType));
+            m_FasterRefuelStart = m_FasterRefuelEnd.AddMinutes(-GetFasterRefuelDurationInMinutes(m_TimerType));
         }
 
         m_CurrentFuelAmount = PlayerFunds.GetAmount<Fuel>();

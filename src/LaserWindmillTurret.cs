@@ -72,7 +72,7 @@ public class LaserWindmillTurret : BaseTurret
 
         m_CurrentRotation.z += m_RotationSpeed * Time.deltaTime;
         
-        m_RotationBase.transform.localRotation = Quaternion.Euler(0f, 0f, m_RotationBase.transform.localRotation.z  + m_CurrentRotation.z * m_Sign);
+        m_RotationBase.transform.localRotation = Quaternion.Euler(0f, 0f, m_CurrentRotation.z * m_Sign);
     }
 
     private void OnValidate()

@@ -206,7 +206,7 @@ public class NavBarUI : MonoBehaviour
         if (immediate)
         {
             //Scrub to the end of the animation to start in the proper position.
-            m_ShowNavBarAnimation.initialTime = m_HideNavBarAnimation.duration;
+            m_ShowNavBarAnimation.initialTime = m_ShowNavBarAnimation.duration;
         }
         else
         {

@@ -545,7 +545,7 @@ public class RoadPiece : MonoBehaviour
 		List<Vector3> points = path.WorldPoints;
 		List<Vector3> dirs = path.WorldDirections;
 
-		float halfWidth = width;
+		float halfWidth = width / 2f;
 
 		for (int i = 0; i < points.Count; ++i)
 		{

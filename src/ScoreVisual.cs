@@ -38,6 +38,21 @@ public class ScoreVisual : MonoBehaviour
 		m_DelayTimer.Update();
 	}
 
+	/// <summary>
+	/// Shows the score at the position, larger for larger scores, after a short random delay; onDone is called
+	/// once its animation has played.
+	/// </summary>
+	public void Show(int scoreValue, Vector2 position, Action<ScoreVisual> onDone)
+	{
+		m_Text.text = scoreValue.ToString();
+		transform.position = new Vector3(position.x, position.y, transform.position.z);
+		transform.localScale = m_BaseScale * Mathf.Lerp(MIN_SCALE, MAX_SCALE, (float)scoreValue / VALUE_FOR_MAX_SCALE);
+
+		m_OnDone = onDone;
+		m_DelayTimer.m_OnDone = () => m_Playable.Play();
+		m_DelayTimer.Start(UnityEngine.Random.Range(0f, MAX_START_DELAY));
+	}
+
 	private void OnHidden()
 	{
 		if (m_OnDone != null)

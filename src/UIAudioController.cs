@@ -81,7 +81,7 @@ public class UIAudioController : MonoBehaviour
         }
     }
 
-    protected void OnDestroyed()
+    protected void OnDestroy()
     {
         m_Map.Clear();
         m_ClipLibrary.Clear();

@@ -48,7 +48,7 @@ namespace UnityEngine
         public static bool isFocused => true;
         public static RuntimePlatform platform { get; internal set; } = RuntimePlatform.Android;
         public static SystemLanguage systemLanguage { get; internal set; } = SystemLanguage.English;
-        public static NetworkReachability internetReachability => NetworkReachability.NotReachable;
+        public static NetworkReachability internetReachability { get; internal set; } = NetworkReachability.NotReachable;
         public static string version => "1.0.0";
         public static string unityVersion => "2019.4.0f1";
         public static string identifier => "com.telratia.bbdrift";

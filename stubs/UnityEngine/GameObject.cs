@@ -120,6 +120,7 @@ namespace UnityEngine
                 }
             }
             Component c = (Component)Activator.CreateInstance(componentType, true);
+            SerializedCopy.FillNulls(c);
             c.m_GameObject = this;
             m_Components.Add(c);
             if (c is MonoBehaviour mb && activeInHierarchy) mb.OnBecameActive();

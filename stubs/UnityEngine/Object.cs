@@ -274,6 +274,26 @@ namespace UnityEngine
             return t.IsSerializable && !t.IsGenericTypeDefinition && t.Assembly != typeof(object).Assembly;
         }
 
+        /// <summary>
+        /// Unity's serializer never leaves a serialized array, list or serializable class null: a new component or
+        /// asset gets empty ones.
+        /// </summary>
+        internal static void FillNulls(object target, int depth = 0)
+        {
+            if (depth > MAX_DEPTH) return;
+            foreach (FieldInfo f in SerializedFields(target.GetType()))
+            {
+                Type t = f.FieldType;
+                if (f.GetValue(target) != null || t.IsValueType || t == typeof(string) || typeof(Object).IsAssignableFrom(t)) continue;
+                object value;
+                if (t.IsArray) value = Array.CreateInstance(t.GetElementType(), 0);
+                else if (t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null) value = Activator.CreateInstance(t, true);
+                else value = System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t);
+                if (!t.IsArray && !(value is IList)) FillNulls(value, depth + 1);
+                f.SetValue(target, value);
+            }
+        }
+
         internal static void CopyFields(object source, object target, Dictionary<Object, Object> map)
         {
             (source as ISerializationCallbackReceiver)?.OnBeforeSerialize();
@@ -309,7 +329,11 @@ namespace UnityEngine
                 return copy;
             }
             if (!IsSerializableType(t)) return t.IsValueType ? value : null;
-            object clone = t.IsValueType ? value : Activator.CreateInstance(t, true);
+            // Unity builds serialized classes without calling a constructor when they have no parameterless one.
+            object clone = t.IsValueType ? value
+                : (t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+                    ? Activator.CreateInstance(t, true)
+                    : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t));
             if (t.IsValueType)
             {
                 // Structs are copied by value; deep-copy the reference fields they hold.

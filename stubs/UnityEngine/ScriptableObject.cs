@@ -26,6 +26,7 @@ namespace UnityEngine
         public static ScriptableObject CreateInstance(Type type)
         {
             var so = (ScriptableObject)Activator.CreateInstance(type, true);
+            SerializedCopy.FillNulls(so);
             s_All.Add(so);
             so.SendLifeMessage("Awake");
             so.SendLifeMessage("OnEnable");

@@ -64,6 +64,7 @@ namespace UnityEngine
             AssetBundle.ClearRegistered();
             Physics2D.Reset();
             Application.platform = RuntimePlatform.Android;
+            Application.internetReachability = NetworkReachability.NotReachable;
             if (persistentDataPath != null) Application.persistentDataPath = persistentDataPath;
             PlayerPrefs.Reload();
         }
@@ -91,5 +92,27 @@ namespace UnityEngine
         public static void SetTouches(params Touch[] touches) => Input.s_Touches = touches ?? new Touch[0];
 
         public static void SetPlatform(RuntimePlatform platform) => Application.platform = platform;
+
+        /// <summary>Whether the device has a network; there is none unless the start or a test says so.</summary>
+        public static void SetInternetReachable(bool reachable)
+            => Application.internetReachability = reachable ? NetworkReachability.ReachableViaLocalAreaNetwork : NetworkReachability.NotReachable;
+
+        /// <summary>The app loses or regains the focus, as on a phone: OnApplicationFocus to every active script.</summary>
+        public static void SetFocus(bool hasFocus)
+        {
+            Application.RaiseFocus(hasFocus);
+            SendToAll("OnApplicationFocus", hasFocus);
+        }
+
+        /// <summary>The app goes to the background or comes back: OnApplicationPause to every active script.</summary>
+        public static void SetPaused(bool paused) => SendToAll("OnApplicationPause", paused);
+
+        private static void SendToAll(string message, bool value)
+        {
+            foreach (MonoBehaviour mb in Object.FindObjectsOfType<MonoBehaviour>())
+            {
+                if (mb.isActiveAndEnabled) Messages.Send(mb, message, value);
+            }
+        }
     }
 }

@@ -54,7 +54,7 @@ namespace TelraTia.BBDrift
             {
                 if (value > NumericalObjectives)
                 {
-                    value = m_CurrentProgress;
+                    value = NumericalObjectives;
                 }
                 m_CurrentProgress = value;
             }

@@ -72,7 +72,7 @@ namespace TelraTia.BBDrift
                 }
                 else
                 {
-                    if (m_CurrentCharacterPack.DaysAvailable < 0) { return null; }
+                    if (m_CurrentCharacterPack.DaysAvailable <= 0) { return null; }
                     else { return Singleton<UpsellController>.Instance.TimeLeftForStorePack(TimeSpan.FromDays(m_CurrentCharacterPack.DaysAvailable)); }
                 }
 
@@ -301,7 +301,7 @@ namespace TelraTia.BBDrift
 
                 string carStartLevel1Index = string.Format("LV{0}_Grayscale", carStartingLevel);
                 m_LevelFrontSprite.SwitchSprite(carStartLevel1Index);
-                if (CarUtilities.EVOLVE_BACK_SPRITE_NAMES.Length > carStartingLevel)
+                if (carStartingLevel >= 1 && carStartingLevel <= CarUtilities.EVOLVE_BACK_SPRITE_NAMES.Length)
                 {
                     string carStartLevel1BackGroundIndex = CarUtilities.EVOLVE_BACK_SPRITE_NAMES[carStartingLevel - 1];
                     m_LevelBackSprite.SwitchSprite(carStartLevel1BackGroundIndex);

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.Playables;
-using TelraTia.BBDrift.Audio;
 using TelraTia.BBDrift.BossProgression;
 using TelraTia.BBDrift.Common;
 using TelraTia.BBDrift.FTUX;

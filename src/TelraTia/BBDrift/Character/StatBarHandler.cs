@@ -120,6 +120,7 @@ namespace TelraTia.BBDrift.Character {
             } else if (m_PlayerCarsDataManager.HasMaxedStatInEvolution(m_Character, m_StatRow.StatType)) {
                 m_LockedState.SetActive(false);
                 m_PurchasableState.SetActive(false);
+                m_PurchasableStateHighlight.SetActive(false);
                 m_MaxedState.SetActive(true);
             } else if (!m_PlayerCarsDataManager.HasMaxedCharacter(m_Character)) { // Purchasable
                 int price = m_PlayerCarsDataManager.NextUpgradePrice(m_Character, m_StatRow.StatType);
@@ -132,6 +133,7 @@ namespace TelraTia.BBDrift.Character {
             } else { // Maxed
                 m_LockedState.SetActive(false);
                 m_PurchasableState.SetActive(false);
+                m_PurchasableStateHighlight.SetActive(false);
                 m_MaxedState.SetActive(true);
             }
         }

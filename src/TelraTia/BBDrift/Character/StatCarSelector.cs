@@ -1,7 +1,5 @@
 using TelraTia.BBDrift.Configs;
 using TelraTia.BBDrift.Currencies;
-using TelraTia.BBDrift.Currencies.Exchanges;
-using TelraTia.BBDrift.Gameplay;
 using System;
 using System.Collections.Generic;
 using TMPro;

@@ -1,6 +1,8 @@
 using TelraTia.BBDrift.Configs;
 using TelraTia.BBDrift.Enemy;
+using TelraTia.BBDrift.FTUX;
 using TelraTia.BBDrift.GameScene;
+using TelraTia.BBDrift.Score;
 using TelraTia.Configurations;
 using UnityEngine;
 
@@ -17,6 +19,12 @@ namespace TelraTia.BBDrift.Common
         private PlaneConfig m_PlaneConfig;
         private MortarConfig m_MortarConfig;
         private MortarPatternConfig m_MortarPatternConfig;
+        private EnemyConfig m_EnemyConfig;
+        private GameModeControllerConfig m_GameModeConfig;
+        private BoostConfig m_BoostConfig;
+        private FTUXConfig m_FTUXConfig;
+        private ScoreConfig m_ScoreConfig;
+        private SegmentConfig m_SegmentConfig;
 
         #region Properties
 
@@ -48,6 +56,36 @@ namespace TelraTia.BBDrift.Common
         public MortarPatternConfig MortarPatternConfig
         {
             get { return GetConfig(ref m_MortarPatternConfig); }
+        }
+
+        public EnemyConfig EnemyConfig
+        {
+            get { return GetConfig(ref m_EnemyConfig); }
+        }
+
+        public GameModeControllerConfig GameModeConfig
+        {
+            get { return GetConfig(ref m_GameModeConfig); }
+        }
+
+        public BoostConfig BoostConfig
+        {
+            get { return GetConfig(ref m_BoostConfig); }
+        }
+
+        public FTUXConfig FTUXConfig
+        {
+            get { return GetConfig(ref m_FTUXConfig); }
+        }
+
+        public ScoreConfig ScoreConfig
+        {
+            get { return GetConfig(ref m_ScoreConfig); }
+        }
+
+        public SegmentConfig SegmentConfig
+        {
+            get { return GetConfig(ref m_SegmentConfig); }
         }
 
         #endregion

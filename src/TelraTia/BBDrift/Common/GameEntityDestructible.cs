@@ -200,11 +200,6 @@ namespace TelraTia.BBDrift.Common
         public override void OnTriggerEnter2D(Collider2D other)
         {
             base.OnTriggerEnter2D(other);
-
-            if( OnTriggerEnter != null )
-            {
-                OnTriggerEnter(this as GameEntityCollidable, other);
-            }
         }
 
         /// <summary>

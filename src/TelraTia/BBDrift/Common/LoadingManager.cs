@@ -535,10 +535,10 @@ namespace TelraTia.BBDrift.Common
                     }
                 }
 
-                if ((loadedSegment.IsValidForDifficulty(m_DifficultyRange.Min) 
+                if (((loadedSegment.IsValidForDifficulty(m_DifficultyRange.Min) 
                         || loadedSegment.IsValidForDifficulty(m_DifficultyRange.Max))
                     && loadedSegment.IsValidForBoosts()
-                    || forceLoad)
+                    || forceLoad) && !m_SegmentLibrary.ContainsKey(loadedSegment.name))
                 {
                     m_SegmentLibrary.Add(loadedSegment.name, loadedSegment);
 
@@ -559,7 +559,7 @@ namespace TelraTia.BBDrift.Common
             bool isLoadingMultiTypeBoss = false;
             List<BossDataManager.eBossSubType> multiType = new List<BossDataManager.eBossSubType>();
 
-            switch (activeBossData.BossType)
+            switch (activeBossData != null ? activeBossData.BossType : BossUtilities.eBossTypes.NONE)
             {
                 case BossUtilities.eBossTypes.HELICOPTER:
                     segmentsToLoad = m_HeliSegments;
@@ -599,7 +599,7 @@ namespace TelraTia.BBDrift.Common
                     m_LoadingQueue.Enqueue(new LoadingElement(m_BossPrefabPaths[multiType[i]], eAssetType.GameObject));
                 }
             }
-            else
+            else if (activeBossData != null)
             {
                 m_LoadedBosses.Add(FormatPath(m_BossPrefabPaths[activeBossData.BossVisualType]));
                 LoadAsync<GameObject>(m_BossPrefabPaths[activeBossData.BossVisualType]);
@@ -1264,7 +1264,7 @@ namespace TelraTia.BBDrift.Common
                 if (loadedSegment.IsValidForDifficulty(m_DifficultyRange.Min)
                     || loadedSegment.IsValidForDifficulty(m_DifficultyRange.Max))
                 {
-                    if (loadedSegment.IsValidForBoosts())
+                    if (loadedSegment.IsValidForBoosts() && !m_SegmentLibrary.ContainsKey(loadedSegment.name))
                     {
                         m_SegmentLibrary.Add(loadedSegment.name, loadedSegment);
 

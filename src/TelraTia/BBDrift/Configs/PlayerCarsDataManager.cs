@@ -408,7 +408,8 @@ namespace TelraTia.BBDrift.Configs
 			{
 				num = (carData.StartLevel - 1) * Config.LevelCountPerEvolution;
 			}
-			return Mathf.Min(num, carData.HealthLevels.Length - 1);
+			int[] levels = stat == CarUtilities.eStat.BLASTER ? carData.BlasterLevels : stat == CarUtilities.eStat.BOOST ? carData.BoostLevels : carData.HealthLevels;
+			return Mathf.Min(num, levels.Length - 1);
 		}
 		
 		public int StatLevel(CarUtilities.eCars car, CarUtilities.eStat stat)

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using TelraTia.BudgeAnimations;
-using TelraTia.BBDrift.Core.GameStates;
 using UnityEngine;
 using UnityEngine.Serialization;
 using UnityEngine.Playables;
@@ -11,10 +10,7 @@ using TelraTia.BBDrift.Utilities;
 using TelraTia.BBDrift.Utilities.Cameras;
 using TelraTia.BBDrift.WorldWideEvents;
 using TelraTia.BBDrift.TextUtilities;
-using TelraTia.BBDrift.Rewards;
 using TelraTia.BBDrift.Timeline;
-using TelraTia.BBDrift.Utilities.Strings;
-using TelraTia.BBDrift.Core.Assets;
 
 namespace TelraTia.BBDrift.Crate
 {
@@ -337,11 +333,11 @@ namespace TelraTia.BBDrift.Crate
                 Vector3 iconStartPosition;
                 float z = m_RightRevealExtent.position.z;
 
-                iconStartPosition = 0.5f * (m_LeftRevealExtent.position - pos);
+                iconStartPosition = pos + 0.5f * (m_LeftRevealExtent.position - pos);
                 iconStartPosition.z = z;
                 m_RewardIcons[0].StartPosition = iconStartPosition;
 
-                iconStartPosition = 0.5f * (m_RightRevealExtent.position - pos);
+                iconStartPosition = pos + 0.5f * (m_RightRevealExtent.position - pos);
                 iconStartPosition.z = z;
                 m_RewardIcons[1].StartPosition = iconStartPosition;
             }

@@ -1,5 +1,3 @@
-using TelraTia.BBDrift.Core.GameStates;
-
 namespace TelraTia.BBDrift.Crate
 {
     public class CrateRewardEndState : CrateRewardState

@@ -1,4 +1,3 @@
-using TelraTia.BBDrift.Core.GameStates;
 using TelraTia.BBDrift.Utilities;
 using TMPro;
 using UnityEngine;

@@ -1,5 +1,3 @@
-using TelraTia.BBDrift.BossChallenge;
-using TelraTia.BBDrift.Core.GameStates;
 using TelraTia.BBDrift.Utilities;
 using TelraTia.BBDrift.Utilities.Cameras;
 using UnityEngine;

@@ -5,5 +5,6 @@ namespace TelraTia.BBDrift.Currencies
         SOFT_CURRENCY,
         HARD_CURRENCY,
         FUEL,
+        PRIMARY_CURRENCY = SOFT_CURRENCY,
     }
 }

@@ -5,13 +5,10 @@ using TelraTia.BBDrift.GameScene;
 using TelraTia.BBDrift.GameScene.Health;
 using TelraTia.BBDrift.Common;
 using TelraTia.BBDrift.BossProgression;
-using TelraTia.BBDrift.Progression;
-using TelraTia.Base;
 using System;
 using RoboRyanTron.SearchableEnum;
 using TelraTia.BBDrift.FTUX;
 using TelraTia.BBDrift.GameScene.Cameras;
-using TelraTia.BBDrift.LiveOps;
 using TelraTia.BBDrift.GameModes;
 
 namespace TelraTia.BBDrift.Enemy

@@ -580,6 +580,7 @@ namespace TelraTia.BBDrift.Enemy
                     ParticleSystem.MainModule mainModule = particleSystem.main;
                     ParticleSystem.MinMaxCurve curve = mainModule.startDelay;
                     curve.constant = i * DEATH_PARTICLE_DELAY;
+                    mainModule.startDelay = curve;
 
                     SelfCleaningParticleSystem selfCleaningParticleSystem = explosion.GetComponent<SelfCleaningParticleSystem>();
                     selfCleaningParticleSystem.Play("Particles/Explosion");

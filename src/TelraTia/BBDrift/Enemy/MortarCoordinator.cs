@@ -1,5 +1,4 @@
 using TelraTia.BBDrift.Common;
-using TelraTia.BBDrift.Entity;
 using TelraTia.BBDrift.GameModes;
 using TelraTia.BBDrift.GameScene.Cameras;
 using UnityEngine;

@@ -8,6 +8,7 @@ using TelraTia.BBDrift.BossProgression;
 using TelraTia.BBDrift.Score;
 using TelraTia.BBDrift.Common;
 using TelraTia.BBDrift.FTUX;
+using TelraTia.Extensions;
 using Random = TelraTia.SeededRandom.Random;
 
 namespace TelraTia.BBDrift.GameModes
@@ -145,7 +146,7 @@ namespace TelraTia.BBDrift.GameModes
                     GameModeMultiTypeBossState multiTypeBossState = m_Context.CurrentGameModeState as GameModeMultiTypeBossState;
                     if (multiTypeBossState != null)
                         return multiTypeBossState.CurrentBossVisual;
-                    else if (m_CurrentBoss.Phases != null)
+                    else if (m_CurrentBoss.PhasesVisualType != null)
                         return m_CurrentBoss.PhasesVisualType[0];
                     else
                         Debug.LogError($"Current boss is of type ({nameof(BossUtilities.eBossTypes.MULTI_TYPE)}) but its phases have not been set!");
@@ -219,7 +220,7 @@ namespace TelraTia.BBDrift.GameModes
         {
             if (FlowManager.IsInstanceNull)
             {
-                m_Random = new Random(transform.position.GetHashCode() + gameObject.name.GetHashCode());
+                m_Random = new Random(transform.position.GetHashCode() + gameObject.name.GetStableHashCode());
             }
             else
             {

@@ -31,7 +31,7 @@ namespace TelraTia.BBDrift.GameModes
                 }
                 else
                 {
-                    SetTransitionState(eTransitionState.ENTRY);
+                    SetTransitionState(eTransitionState.MAIN);
                 }
             }
             else if (m_TransitionState == eTransitionState.MAIN)
@@ -55,7 +55,7 @@ namespace TelraTia.BBDrift.GameModes
                 }
                 else
                 {
-                    SetTransitionState(eTransitionState.ENTRY);
+                    SetTransitionState(eTransitionState.MAIN);
                 }
             }
             else if (m_TransitionState == eTransitionState.MAIN)

@@ -2,7 +2,6 @@
 
 using System;
 using System.Collections.Generic;
-using TelraTia.BBDrift.Audio;
 using TelraTia.BBDrift.Common;
 using TelraTia.BBDrift.Enemy;
 using TelraTia.BBDrift.GameModes.Bosses;

@@ -132,6 +132,7 @@ namespace TelraTia.BBDrift.GameOver
 		{
 
 			AdjustTimeoutAndVisual();
+			m_AdTimer.Update();
 
 			if (m_DelayTimer != null)
 			{
@@ -154,7 +155,7 @@ namespace TelraTia.BBDrift.GameOver
 			}
 		}
 
-		void OnApplicationPaused(bool isPaused)
+		void OnApplicationPause(bool isPaused)
 		{
 			if (!isPaused) {
 				OnInternetChanged(BudgeInternetReachability.Instance.IsInternetReachable);
@@ -326,7 +327,7 @@ namespace TelraTia.BBDrift.GameOver
             if (AdvertisementUtilities.CanShowAds() && Budge.Advertisements.AdvertisementHelper.IsRewardPreloaded)
             {
                 m_AdTimer.Start(AD_TIMER_DURATION);
-                m_AdTimer.m_OnDone += EnableAntiBlockButton;
+                m_AdTimer.m_OnDone = EnableAntiBlockButton;
 
                 AudioManager.Instance.OnAdStarted();
                 AdvertisementHelper.ShowInterstitial(AD_LOCATION);

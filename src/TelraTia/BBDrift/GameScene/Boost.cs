@@ -1,6 +1,5 @@
 using UnityEngine;
 using TelraTia.BBDrift.Common;
-using TelraTia.BBDrift.CarsAndMaterials;
 
 namespace TelraTia.BBDrift.GameScene
 {

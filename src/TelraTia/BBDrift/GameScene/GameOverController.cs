@@ -18,7 +18,7 @@ using TelraTia.SeededRandom;
 
 namespace TelraTia.BBDrift.GameScene
 {
-    public class GameOverController : MonoBehaviour
+    public class GameOverController : MonoBehaviour, IObserver
     {
         [SerializeField]
         private CurrencyUpdater m_CurrencyUpdater;
@@ -49,6 +49,20 @@ namespace TelraTia.BBDrift.GameScene
 
             m_PreviouslyUsedCharacters.Add(SingletonComponent<PlayerCarsDataManager>.Instance.PreviouslySelectedCharacter());
             m_GameSceneCapture = CameraManager.Instance.MainCamera.GetComponent<PostProcessEffect>();
+            if (!FlowManager.IsInstanceNull)
+                FlowManager.Instance.RegisterObserver(this);
+        }
+
+        private void OnDestroy()
+        {
+            if (!FlowManager.IsInstanceNull)
+                FlowManager.Instance.UnregisterObserver(this);
+        }
+
+        public void OnNotify(ISubject subject, object args)
+        {
+            if (args is Dictionary<string, object> flowArgs && "REVIVE_PLAYER".Equals(flowArgs["ACTION"]))
+                RevivePlayer();
         }
 
         public void RevivePlayer(bool isFreeContinue = false)
@@ -243,7 +257,6 @@ namespace TelraTia.BBDrift.GameScene
                 {
                     // User Property track the beaten bosses
                     Singleton<UserPropertyTracking>.Instance.BossFightEnded(activeBoss.BossName);
-                }
 
                 // Reset Defeat Count Special HardCurrency
                 Singleton<PlayerProfile>.Instance.CurrentPlayerProfile.PlayerDefeatCount = 0;
@@ -262,6 +275,7 @@ namespace TelraTia.BBDrift.GameScene
                 parameters.Add("RewardInfo", new List<CrateConfig.sRewardInfo>() { crateRewards });
                 parameters.Add("CrateVisual", new List<CrateConfig.VisualType>() { CrateConfig.VisualType.DECEPTICON });
                 GoToCrateReward(parameters);
+                }
             }
             else
             {

@@ -48,7 +48,7 @@ namespace TelraTia.BBDrift.GameScene
             m_StopFiringDelayTimer.Update();
         }
 
-        private void OnDestroyed()
+        private void OnDestroy()
         {
             m_DelayTimer.m_OnDone = null;
             m_StopFiringDelayTimer.m_OnDone = null;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Budge.Audio;
 using Cinemachine;
 using DG.Tweening;
 using UnityEngine;

@@ -55,6 +55,17 @@ namespace TelraTia.BBDrift.GameScene
             return uv;
         }
 
+        public void GetIconUV(eIconType iconType, ref Vector2 uvBottomLeft, ref Vector2 uvTopRight)
+        {
+            if (m_Initialized == false)
+            {
+                TakeCapture();
+            }
+
+            uvBottomLeft = new Vector2(m_UVs[iconType].x, m_UVs[iconType].y);
+            uvTopRight = new Vector2(m_UVs[iconType].z, m_UVs[iconType].w);
+        }
+
         public Vector3 GetIconSize(eIconType iconType)
         {
             if (m_Initialized == false)

@@ -1,6 +1,5 @@
 using TelraTia.BBDrift.Common;
 using TelraTia.BBDrift.GameScene.Health;
-using TelraTia.EasyPooler.EasyBridges;
 using UnityEngine;
 
 namespace TelraTia.BBDrift.GameScene

@@ -1,7 +1,6 @@
 using TelraTia.BBDrift.Common;
 using TelraTia.BBDrift.GameModes;
 using TelraTia.BBDrift.GameScene;
-using TelraTia.BBDrift.GameSegment;
 using UnityEngine;
 
 namespace TelraTia.BBDrift.GameScene

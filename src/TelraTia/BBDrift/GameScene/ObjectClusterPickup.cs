@@ -163,7 +163,7 @@ namespace TelraTia.BBDrift.GameScene
                     }
                     else
                     {
-                        distanceFromSpawner = checkVector.magnitude;
+                        distanceFromSpawner = (edgePoint - ( Vector2 )transform.position).magnitude;
                     }
                 }
 

@@ -4,7 +4,6 @@ namespace TelraTia.BBDrift.GameScene
     using UnityEngine;
     using UnityEngine.Serialization;
     using TelraTia.BBDrift.ExecutionOrder;
-    using Common.Logging;
     using System.Collections.Generic;
 
     public class OnRailMovement : MonoBehaviour, IPhysicsUpdate

@@ -128,8 +128,8 @@ namespace TelraTia.BBDrift.GameScene
 				m_IntroDirector.Evaluate();
 			}
 			if ( ( m_IntroDirector.state == PlayState.Playing && m_IntroDirector.time < m_IntroDirector.duration ) ||
-				( m_IntroFromContinue[ 0 ].state == PlayState.Playing && m_IntroFromContinue[ 0 ].time < m_IntroDirector.duration ) ||
-				( m_IntroFromLoadingDirector.state == PlayState.Playing && m_IntroFromLoadingDirector.time < m_IntroDirector.duration ) )
+				( m_IntroFromContinue[ 0 ].state == PlayState.Playing && m_IntroFromContinue[ 0 ].time < m_IntroFromContinue[ 0 ].duration ) ||
+				( m_IntroFromLoadingDirector.state == PlayState.Playing && m_IntroFromLoadingDirector.time < m_IntroFromLoadingDirector.duration ) )
 			{
 				UpdateGlows();
 			}
@@ -201,10 +201,6 @@ namespace TelraTia.BBDrift.GameScene
 				{
 					m_OutroFromContinue[ i ].Play();
 				}
-			}
-			else if( OnResume != null )
-			{
-				OnResume();
 			}
 
 			// Manually turn off pulses so they don't mess with the Alpha
@@ -548,9 +544,9 @@ namespace TelraTia.BBDrift.GameScene
 		/// <param name="alpha">Alpha.</param>
 		private void SetTextAlpha( float alpha )
 		{
-			Color textColor = m_CurrentDistanceText.color;
+			Color textColor = m_BossScoreText.color;
 			textColor.a = alpha;
-			m_CurrentDistanceText.color = textColor;
+			m_BossScoreText.color = textColor;
 		}
 
 		/// <summary>

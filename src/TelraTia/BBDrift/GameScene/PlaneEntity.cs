@@ -1,4 +1,3 @@
-using TelraTia.BBDrift.Audio;
 using TelraTia.BBDrift.Common;
 using TelraTia.BBDrift.Configs;
 using TelraTia.BBDrift.Enemy;

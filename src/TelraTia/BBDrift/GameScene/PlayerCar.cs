@@ -203,7 +203,7 @@ namespace TelraTia.BBDrift.GameScene
 
             m_CarContext.GoToCar();
 
-            bool shouldPerformEndSequence = m_InGameInfoPanel.CurrentState != GameModes.Bosses.InGameInfoPanel.eAnimationStates.BASE_DESTROYED && m_InGameInfoPanel.HasActionFiredRecently(GameModes.Bosses.InGameInfoPanel.eAnimationStates.BASE_DESTROYED, timeInSeconds: 5);
+            bool shouldPerformEndSequence = m_InGameInfoPanel.CurrentState != GameModes.Bosses.InGameInfoPanel.eAnimationStates.BASE_DESTROYED && m_InGameInfoPanel.HasActionFiredRecently(GameModes.Bosses.InGameInfoPanel.eAnimationStates.BASE_DESTROYED, animationAcceptedWaitTime: 5);
             if (!shouldPerformEndSequence && !shouldSkipSlowdown)
             {
                 m_InGameInfoPanel.m_OnSequenceEnd += ChangeToNormalSpeed;
@@ -325,9 +325,9 @@ namespace TelraTia.BBDrift.GameScene
                 m_CamerasController.Shake(amount, DAMAGE_SHAKE_DURATION);
 
                 float glitchIntensity = 1;
-                if (amount < GLITCH_MAX_DAMAGE)
+                if (damage < GLITCH_MAX_DAMAGE)
                 {
-                    glitchIntensity = Mathf.Lerp(MIN_GLITCH_INTENSITY, 1, amount / GLITCH_MAX_DAMAGE);
+                    glitchIntensity = Mathf.Lerp(MIN_GLITCH_INTENSITY, 1, damage / GLITCH_MAX_DAMAGE);
                 }
 
                 if (damage / Health.MaxHealth >= SingletonComponent<PlayerCarsDataManager>.Instance.Config.MinDamageRatioForInvulnerability)

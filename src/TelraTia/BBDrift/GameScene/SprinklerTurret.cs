@@ -1,7 +1,6 @@
 namespace TelraTia.BBDrift.GameScene
 {
     using Common;
-    using Common.Logging;
     using UnityEngine;
 
     public class SprinklerTurret : BaseTurret

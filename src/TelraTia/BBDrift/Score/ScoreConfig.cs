@@ -111,7 +111,7 @@ namespace TelraTia.BBDrift.Score
 			ScorePerMultiplierIncrement.Clear();
 			ArrayList scorePerMultiplierIncrement = hash.GetValue<ArrayList>(SerializationKeys.SCORE_PER_MULTIPLIER_INCREMENT,
 												new ArrayList(Defaults.SCORE_PER_MULTIPLIER_INCREMENT));
-			for (int i = 0; i < multipliers.Count; i++)
+			for (int i = 0; i < scorePerMultiplierIncrement.Count; i++)
 			{
 				ScorePerMultiplierIncrement.Add(int.Parse(scorePerMultiplierIncrement[i].ToString()));
 			}

@@ -258,7 +258,7 @@ namespace TelraTia.BBDrift.Score
 
 		public int GetScoreToAdd(int scoreValue)
 		{
-			return (int)(scoreValue * BoostMultiplier * Multiplier * m_CharacterLevelScoreMultiplier);
+			return (int)(scoreValue * Multiplier * m_CharacterLevelScoreMultiplier);
 		}
 
 		public int UIGetScoreToAdd(int scoreValue)

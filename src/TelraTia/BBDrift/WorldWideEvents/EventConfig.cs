@@ -51,6 +51,7 @@ namespace TelraTia.BBDrift.WorldWideEvents
 		private void ParseConfig(System.Collections.Hashtable hash)
 		{
 			m_EventDatas.Clear();
+			m_VarietyObjects.Clear();
 
 			if (hash.ContainsKey(SerializationKeys.EVENT_VARIETY))
 			{

@@ -294,7 +294,7 @@ namespace TelraTia.BBDrift.Enemy
 
       // Figure out eligible difficulties (the difficulty level might exceed the table length)
       int numDifficulties = Mathf.Min(m_BossDifficultyLevel, m_MortarConfig.DifficultyWeights.Count);
-      int difficultyLevelStart = Mathf.Max(m_BossDifficultyLevel - numDifficulties, 1);
+      int difficultyLevelStart = Mathf.Max(m_BossDifficultyLevel - numDifficulties + 1, 1);
       m_EligibleDifficultyWeights.Clear();
 
       for (int i = 0; i < numDifficulties; i++)

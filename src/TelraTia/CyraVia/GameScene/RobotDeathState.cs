@@ -37,7 +37,7 @@ namespace TelraTia.BBDrift.GameScene
         public override void OnBegin()
         {
             base.OnBegin();
-            m_Animators[(int)BaseCarContext.eCarLayers.LEGS].transform.up = UnityEngine.Vector2.up;
+            m_Animators[(int)eCarRendererPart.LEGS].transform.up = UnityEngine.Vector2.up;
         }
 
     }

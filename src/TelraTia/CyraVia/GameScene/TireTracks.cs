@@ -266,7 +266,7 @@ namespace TelraTia.BBDrift.GameScene
                     main.startSize = size;
 
                     ParticleSystem.MinMaxCurve startRotation = main.startRotation;
-                    LineRenderer line = m_CurrentLines[Mathf.Clamp(idx, 0, m_CurrentLines.Count)];
+                    LineRenderer line = m_CurrentLines[Mathf.Clamp(idx, 0, m_CurrentLines.Count - 1)];
                     Vector3 heading = line.GetPosition(line.positionCount - 1) - line.GetPosition(Mathf.Max(line.positionCount - 2, 0));
                     float angle = Vector2.SignedAngle(Vector2.up, heading);
                     startRotation.constant = Mathf.Deg2Rad * angle;

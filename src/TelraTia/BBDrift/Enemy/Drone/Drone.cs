@@ -1,7 +1,6 @@
 using TelraTia.BBDrift.Common;
 using TelraTia.BBDrift.ExecutionOrder;
 using TelraTia.BBDrift.GameScene;
-using TelraTia.Generics;
 using DG.Tweening;
 using DG.Tweening.Core;
 using UnityEngine;

@@ -1,7 +1,6 @@
 using TelraTia.BBDrift.FTUX;
 using TelraTia.BBDrift.Common;
 using TelraTia.BBDrift.GameScene;
-using TelraTia.BBDrift.Missions;
 using TelraTia.BBDrift.TextUtilities;
 using TelraTia.BBDrift.Timeline;
 using TelraTia.Extensions;
@@ -183,7 +182,7 @@ namespace TelraTia.BBDrift.GameModes.Bosses
 			if ( !SingletonComponent<FTUXManager>.Instance.HasSeenMissions && SingletonComponent<FTUXManager>.Instance.HasReachedFTUXMegatronInRun )
 			{
 				m_AudioDelayTimer.Start( (float)m_Timeline.duration );
-				m_AudioDelayTimer.m_OnDone += OnAudioTimerDone;
+				m_AudioDelayTimer.m_OnDone = OnAudioTimerDone;
 			}
 
 			base.BeginSequence( text, string.Empty, null, 0 );

@@ -1,0 +1,11 @@
+namespace RalvoRo
+{
+    /// <summary>
+    /// The CameraManager camera a canvas attaches to.
+    /// </summary>
+    public enum eCameraTypes
+    {
+        World,
+        GUI,
+    }
+}

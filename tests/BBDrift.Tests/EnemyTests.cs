@@ -1,0 +1,763 @@
+using System.Collections.Generic;
+using System.Linq;
+using TelraTia.BBDrift.Common;
+using TelraTia.BBDrift.Enemy;
+using TelraTia.BBDrift.ExecutionOrder;
+using TelraTia.BBDrift.GameModes;
+using TelraTia.BBDrift.GameModes.Bosses;
+using TelraTia.BBDrift.GameScene;
+using TelraTia.BBDrift.Timeline;
+using TMPro;
+using UnityEngine;
+using Xunit;
+
+namespace BBDrift.Tests
+{
+    /// <summary>Jobs 15 to 18: rammers and drones, flying bosses, the mortar boss and the bosses' presentation.</summary>
+    public class EnemyTests : GameTest
+    {
+        public override void Dispose()
+        {
+            ExecutionOrderParent.IsGameSceneRunning = false;
+            StandIn.SetTouches();
+            base.Dispose();
+        }
+
+        #region Scene
+
+        /// <summary>A sprite atlas whose sprites are 16-unit squares.</summary>
+        private static AlriLixAtlasData Atlas(GameObject parent, string name, params string[] sprites)
+        {
+            var atlas = PlayerScene.Add<AlriLixAtlasData>(parent, name);
+            var resolution = new AtlasDataResolution(1f);
+            foreach (string sprite in sprites)
+            {
+                atlas.Sprites.Add(sprite);
+                resolution.SpriteDataList.Add(sprite, new SpriteData
+                {
+                    name = sprite,
+                    vertices = new[] { new Vector3(-8f, -8f, 0f), new Vector3(8f, 8f, 0f), new Vector3(8f, -8f, 0f), new Vector3(-8f, 8f, 0f) },
+                    uvs = new Vector2[4],
+                });
+            }
+            atlas.Resolutions.Add(resolution);
+            return atlas;
+        }
+
+        private static AlriLix Sprite(GameObject parent, string name, AlriLixAtlasData atlas)
+        {
+            AlriLix sprite = PlayerScene.Add<AlriLix>(parent, name);
+            sprite.gameObject.AddComponent<MeshFilter>();
+            sprite.MeshRenderer.sharedMaterial = new Material(Shader.Find("AlriLix/Default"));
+            PlayerScene.SetField(sprite, "m_AtlasData", atlas);
+            return sprite;
+        }
+
+        /// <summary>The capture of the in-game icons: the boss portraits and mission icons drawn into a texture.</summary>
+        private static InGameRenderTexture IconCapture(GameObject parent)
+        {
+            InGameRenderTexture capture = PlayerScene.Add<InGameRenderTexture>(parent, "IconCapture");
+            Camera camera = PlayerScene.Add<Camera>(capture.gameObject, "CaptureCamera");
+            camera.targetTexture = new RenderTexture(256, 256, 0);
+            AlriLixAtlasData icons = Atlas(capture.gameObject, "Icons", "Chopper_Portrait");
+            PlayerScene.SetField(capture, "m_CaptureCamera", camera);
+            PlayerScene.SetField(capture, "m_EventAtlas", icons);
+            PlayerScene.SetField(capture, "m_MissionAtlas", icons);
+            PlayerScene.SetField(capture, "m_BossPortrait", Sprite(capture.gameObject, "Portrait", icons));
+            return capture;
+        }
+
+        /// <summary>A sprite animator with the given clips, as the prefabs hold them.</summary>
+        private static TelraTia.BudgeAnimations.BudgeAnimator Animator(GameObject parent, string name, params string[] clips)
+        {
+            var animatorObject = new GameObject(name);
+            animatorObject.transform.SetParent(parent.transform);
+            animatorObject.AddComponent<Animation>();
+            var animator = animatorObject.AddComponent<TelraTia.BudgeAnimations.BudgeAnimator>();
+            PlayerScene.SetField(animator, "m_DefaultAnimations", clips.Select(c => PlayerScene.Clip(c, 0.25f)).ToArray());
+            PlayerScene.SetField(animator, "m_PlayAutomatically", false);
+            return animator;
+        }
+
+        /// <summary>A rammer car of the resources bundle: body, collider, health, visuals, warning and tire tracks.</summary>
+        private static GameObject RammerPrefab(PlayerScene scene, string name, RammerCoordinator.eRammerType type)
+        {
+            var car = new GameObject(name);
+            car.transform.SetParent(scene.PrefabRoot.transform);
+            var body = car.AddComponent<Rigidbody2D>();
+            var collider = car.AddComponent<BoxCollider2D>();
+            collider.size = new Vector2(1f, 2f);
+            var health = car.AddComponent<TelraTia.BBDrift.GameScene.Health.HealthComponent>();
+            car.AddComponent<UnityEngine.Animator>();
+            var fade = car.AddComponent<TimelineFade>();
+            PlayerScene.SetField(fade, "m_AlriLixs", new List<AlriLix>());
+            PlayerScene.SetField(fade, "m_additionnalRenderers", new List<Renderer>());
+            PlayerScene.SetField(fade, "m_TextMeshes", new List<TextMesh>());
+            PlayerScene.SetField(fade, "m_TextMeshesPro", new List<TextMeshPro>());
+            PlayerScene.SetField(fade, "m_TextGlows", new List<TelraTia.BBDrift.TextUtilities.TextOutline>());
+            var flash = car.AddComponent<EnemyFlashOnDamaged>();
+            PlayerScene.SetField(flash, "m_HealthComponent", health);
+            var warning = PlayerScene.Add<RammerWarning>(car, "Warning");
+            PlayerScene.SetField(warning, "m_Animators", new List<TelraTia.BudgeAnimations.BudgeAnimator>
+            {
+                Animator(warning.gameObject, "Arrow0", "Idle_Off", "Flash_On"), Animator(warning.gameObject, "Arrow1", "Idle_Off", "Flash_On"),
+            });
+            var damage = PlayerScene.Add<TelraTia.BBDrift.VFX.ElectricityDamageEffect>(car, "Damage");
+            var tracks = PlayerScene.Add<TireTracks>(car, "TireTracks");
+            PlayerScene.SetField(tracks, "m_Anchors", new[] { PlayerScene.Add<Transform>(tracks.gameObject, "Left"), PlayerScene.Add<Transform>(tracks.gameObject, "Right") });
+            PlayerScene.SetField(tracks, "m_Particles", new[] { PlayerScene.Add<ParticleSystem>(tracks.gameObject, "LeftSmoke"), PlayerScene.Add<ParticleSystem>(tracks.gameObject, "RightSmoke") });
+            PlayerScene.SetField(tracks, "m_Shifter", scene.Shifter);
+            PlayerScene.SetField(tracks, "m_LineMaterial", new Material(Shader.Find("Tracks")));
+
+            EnemyRammer rammer = car.AddComponent<EnemyRammer>();
+            PlayerScene.SetField(rammer, "m_RammerType", type);
+            PlayerScene.SetField(rammer, "m_RigidBody", body);
+            PlayerScene.SetField(rammer, "m_Collider", collider);
+            PlayerScene.SetField(rammer, "m_HealthComponent", health);
+            PlayerScene.SetField(rammer, "m_DamageFlash", flash);
+            PlayerScene.SetField(rammer, "m_Visual", Sprite(car, "Visual", Atlas(scene.PrefabRoot, "RammerAtlas", "Rammer")));
+            PlayerScene.SetField(rammer, "m_DamageStateSpriteIds", new string[0]);
+            PlayerScene.SetField(rammer, "m_DeathExplosionAnchors", new List<Transform> { PlayerScene.Add<Transform>(car, "Explosion") });
+            PlayerScene.SetField(rammer, "m_Warning", warning);
+            PlayerScene.SetField(rammer, "m_Shadow", PlayerScene.Add<UnityEngine.Animator>(car, "Shadow"));
+            PlayerScene.SetField(rammer, "m_DamageEffect", damage);
+            PlayerScene.SetField(rammer, "m_TireTracks", tracks);
+            return car;
+        }
+
+        private static RunScene StartRun(System.Action<PlayerScene> extra = null, System.Action<GameObject> states = null, string[] prefabs = null)
+        {
+            return RunScene.Begin(extra, states, prefabs);
+        }
+
+        #endregion
+
+        #region Job 15: chase squads and drones
+
+        private const string OFFROAD = "Prefabs/EnemyCars/RammerOffroad";
+        private const string BREAKDOWN = "Prefabs/EnemyCars/RammerBreakdown";
+
+        /// <summary>A chase segment's rammer coordinator, ahead of the player, with two formation anchors.</summary>
+        private static RammerCoordinator Coordinator(RunScene run, float y)
+        {
+            var coordinatorObject = new GameObject("RammerCoordinator");
+            coordinatorObject.SetActive(false);
+            coordinatorObject.transform.SetParent(run.Scene.Shifter.ShiftedTransform);
+            coordinatorObject.transform.position = new Vector3(0f, y, 0f);
+            RammerCoordinator coordinator = coordinatorObject.AddComponent<RammerCoordinator>();
+            var director = coordinatorObject.AddComponent<UnityEngine.Playables.PlayableDirector>();
+            var intro = PlayerScene.Timeline(3f);
+            var anchors = new Transform[2];
+            for (int i = 0; i < anchors.Length; ++i)
+            {
+                anchors[i] = PlayerScene.Add<Transform>(coordinatorObject, "Unit" + i);
+                anchors[i].localPosition = new Vector3(i * 6f - 3f, -12f, 0f);
+                intro.CreateTrack<UnityEngine.Timeline.AnimationTrack>(anchors[i].name);
+            }
+            director.playableAsset = intro;
+            PlayerScene.SetField(coordinator, "m_ID", "Prefabs/GameEntities/RammerCoordinator");
+            PlayerScene.SetField(coordinator, "m_Director", director);
+            PlayerScene.SetField(coordinator, "m_UnitAnchors", anchors);
+            PlayerScene.SetField(coordinator, "m_ExtraResourcesToLoad", new List<LoadingManager.LoadingElement>
+            {
+                new LoadingManager.LoadingElement(OFFROAD, LoadingManager.eAssetType.GameObject),
+                new LoadingManager.LoadingElement(BREAKDOWN, LoadingManager.eAssetType.GameObject),
+            });
+            coordinatorObject.SetActive(true);
+            coordinator.SeedRandom(new TelraTia.SeededRandom.Random(5));
+            coordinator.Initialize(null);
+            return coordinator;
+        }
+
+        /// <summary>A drone of a segment, at the given place, firing the scene's bullets down its lane.</summary>
+        private static TelraTia.BBDrift.Enemy.Drone.Drone Drone(RunScene run, Vector2 position)
+        {
+            var droneObject = new GameObject("Drone");
+            droneObject.SetActive(false);
+            droneObject.transform.SetParent(run.Scene.Shifter.ShiftedTransform);
+            droneObject.transform.position = position;
+            var drone = droneObject.AddComponent<TelraTia.BBDrift.Enemy.Drone.Drone>();
+            var laneWarning = PlayerScene.Add<LaneWarning>(droneObject, "LaneWarning");
+            PlayerScene.SetField(laneWarning, "m_Animator", Animator(laneWarning.gameObject, "Arrows", "Opening", "Idle_On", "Closing", "Idle_Off"));
+            var gun = PlayerScene.Add<FiringComponent>(droneObject, "Gun");
+            PlayerScene.SetField(gun, "m_FiringLocation", gun.transform);
+            var firingData = new BaseFiringComponent.FiringData(PlayerScene.BULLET);
+            firingData.RowAngles = new[] { 180f };
+            PlayerScene.SetField(drone, "m_ChargingSprite", Sprite(droneObject, "Charge", Atlas(run.Scene.PrefabRoot, "DroneAtlas", "Charge")));
+            PlayerScene.SetField(drone, "m_LaneWarning", laneWarning);
+            PlayerScene.SetField(drone, "m_FiringComponent", gun);
+            PlayerScene.SetField(drone, "m_FiringData", firingData);
+            PlayerScene.SetField(drone, "m_TriggerDistance", 30f);
+            PlayerScene.SetField(drone, "m_FiringRatio", 0.2f);
+            droneObject.SetActive(true);
+            drone.Initialize(null);
+            return drone;
+        }
+
+        [Fact]
+        public void ChaseSquadFormsUpAttacksThePlayerAndIsRammedDownAndADroneWarnsItsLaneThenFires()
+        {
+            RunScene run = StartRun(states: context => RunScene.State<GameModeChaseState>(context, eGameModeStateId.CHASE_STATE));
+            run.Scene.Pool.CreateEnemyCarPool(OFFROAD, RammerPrefab(run.Scene, "RammerOffroad", RammerCoordinator.eRammerType.OFFROAD), 1);
+            run.Scene.Pool.CreateEnemyCarPool(BREAKDOWN, RammerPrefab(run.Scene, "RammerBreakdown", RammerCoordinator.eRammerType.BREAKDOWN), 1);
+            run.Scene.Pool.CreateParticleSystemPool("Particles/LoopingSparks", RunScene.ParticlePrefab(run.Scene.PrefabRoot, "Sparks"), 1);
+            run.Modes.SetCurrentState(eGameModeStateId.CHASE_STATE, TelraTia.BBDrift.GameModes.eBiomeId.DIRT, TelraTia.BBDrift.GameModes.eBiomeId.DIRT);
+            var chase = (GameModeChaseState)run.Modes.CurrentGameModeState;
+
+            // A chase segment brings a coordinator: its squad, one car of each model, waits at the intro's anchors.
+            RammerCoordinator coordinator = Coordinator(run, run.Scene.Car.transform.position.y + 20f);
+            chase.OnGameEntitiesSpawned(new List<GameEntity> { coordinator });
+            List<EnemyRammer> squad = coordinator.CurrentPendingUnits.ToList();
+            Assert.Equal(new[] { -3f, 3f }, squad.Select(u => u.transform.position.x));
+            Assert.Equal(2, squad.Select(u => u.RammerType).Distinct().Count());
+            Assert.All(squad, u => Assert.Equal(EnemyRammer.eAttackState.WAITING_FOR_TRIGGER, u.State));
+
+            // Once the player passes it, the squad drives in (the intro timeline brings it from behind its anchors)
+            // and takes its formation behind the player, spread across the road.
+            squad.ForEach(u => u.transform.position += new Vector3(0f, -4f, 0f));
+            run.Drive(60);
+            Assert.Equal(2, coordinator.TotalActiveUnits);
+            Assert.All(squad, u => Assert.Equal(EnemyRammer.eAttackState.NEXT_TO_ATTACK, u.State));
+            Assert.Equal(-squad[0].transform.position.x, squad[1].transform.position.x, 2);
+            Assert.All(squad, u => Assert.True(u.transform.position.y < run.Scene.Car.transform.position.y));
+
+            // One charges up, warns and rams at the player's lane, faster than the player.
+            EnemyRammer attacker = null;
+            for (int i = 0; i < 100 && attacker == null; i++)
+            {
+                run.Drive(1);
+                attacker = squad.FirstOrDefault(u => u.State == EnemyRammer.eAttackState.ATTACKING);
+            }
+            Assert.NotNull(attacker);
+            Assert.Equal(run.Scene.Car.transform.position.x, attacker.AttackingX.Value, 2);
+            Assert.True(attacker.Velocity.y > run.Scene.Movement.VerticalSpeed);
+
+            // The player moves aside, then swerves into it as it comes alongside: one blow takes its health.
+            Collider2D playerCollider = run.Scene.Context.CarCollider;
+            for (int i = 0; i < 40 && attacker.Collider().bounds.min.y < playerCollider.bounds.min.y; i++)
+            {
+                run.Drive(1, fingerX: 0.65f);
+            }
+            int score = run.Scene.Score.Score;
+            run.Drive(1, fingerX: 0.1f);
+            // (The physics stops the player's swerve against the rammer's side.)
+            Vector3 carPosition = run.Scene.Car.transform.position;
+            run.Scene.Car.transform.position = new Vector3(attacker.transform.position.x + 1f, carPosition.y, carPosition.z);
+            run.Collide(playerCollider, attacker.Collider());
+            Assert.Equal(EnemyRammer.eAttackState.DEAD, attacker.State);
+            Assert.Contains(attacker, coordinator.CurrentDeadUnits);
+            Assert.True(run.Scene.Score.Score > score);
+            run.Drive(1);
+            Assert.Equal(1, coordinator.TotalActiveUnits);
+
+            // A drone ahead: once the player nears it, it flies in over its lane, warns it, fires down it and leaves.
+            TelraTia.BBDrift.Enemy.Drone.Drone drone = Drone(run, new Vector2(2.5f, run.Scene.Car.transform.position.y + 40f));
+            var warning = drone.GetComponentInChildren<TelraTia.BudgeAnimations.BudgeAnimator>();
+            run.Drive(34);
+            Assert.Equal("Idle_On", warning.CurrentAnimation);
+            Assert.Equal(2.5f, drone.transform.position.x, 3);
+            Assert.Empty(run.Scene.FlyingProjectiles());
+            run.Drive(16);
+            Assert.Single(run.Scene.FlyingProjectiles());
+            Assert.NotEqual("Idle_On", warning.CurrentAnimation);
+            run.Drive(20);
+            Assert.False(drone.gameObject.activeSelf);
+        }
+
+        #endregion
+
+        #region Job 16: flying bosses
+
+        private static readonly string[] HELI_CLIPS =
+        {
+            "Idle01", "StrafeLeft01", "StrafeRight01", "Tell", "PowerUpSecondPhase",
+        };
+
+        /// <summary>
+        /// A flying boss as its prefab holds it: body, collider, health, shields, the movement controller with its
+        /// animation handler (the handler watches the animator, as the prefab wires it) and the guns.
+        /// </summary>
+        private static T FlyingBoss<T>(RunScene run, string id, bool isHelicopter, string[] clips, List<FlyingBossEntity.sPattern> patterns) where T : FlyingBossEntity
+        {
+            var bossObject = new GameObject(System.IO.Path.GetFileName(id));
+            bossObject.SetActive(false);
+            bossObject.transform.SetParent(run.Scene.Shifter.ShiftedTransform);
+            bossObject.AddComponent<Rigidbody2D>();
+            var collider = bossObject.AddComponent<BoxCollider2D>();
+            collider.size = new Vector2(4f, 4f);
+            var health = bossObject.AddComponent<TelraTia.BBDrift.GameScene.Health.HealthComponent>();
+            var movement = bossObject.AddComponent<HeliMovementController>();
+            PlayerScene.SetField(movement, "m_IsHelicopter", isHelicopter);
+            var animations = PlayerScene.Add<FlyingBossAnimationHandler>(bossObject, "Animations");
+            var animator = Animator(animations.gameObject, "Visual", clips);
+            PlayerScene.SetField(animations, "m_Animator", animator);
+            PlayerScene.SetField(movement, "m_AnimationHandler", animations);
+            var guns = PlayerScene.Add<HeliFiringComponent>(bossObject, "Guns");
+            PlayerScene.SetField(guns, "m_FiringData", new BaseFiringComponent.FiringData(PlayerScene.BULLET));
+            PlayerScene.SetField(guns, "m_FiringLocation", guns.transform);
+            PlayerScene.SetField(guns, "m_CollidersToIgnoreCollisionsWith", new List<Collider2D>());
+
+            T boss = bossObject.AddComponent<T>();
+            PlayerScene.SetField(guns, "m_ParentEntity", boss);
+            PlayerScene.SetField(boss, "m_ID", id);
+            PlayerScene.SetField(boss, "m_Collider", collider);
+            PlayerScene.SetField(boss, "m_SubEntities", new TelraTia.BBDrift.Common.GameEntityCollidable[0]);
+            PlayerScene.SetField(boss, "m_HealthComponent", health);
+            PlayerScene.SetField(boss, "m_MovementController", movement);
+            PlayerScene.SetField(boss, "m_FiringComponent", guns);
+            PlayerScene.SetField(boss, "m_SideShieldPrefab", ShieldPrefab(run.Scene.PrefabRoot));
+            PlayerScene.SetField(boss, "m_FrontBackShieldPrefab", ShieldPrefab(run.Scene.PrefabRoot));
+            PlayerScene.SetField(boss, "m_ShieldCollider", PlayerScene.Add<BoxCollider2D>(bossObject, "ShieldCollider"));
+            foreach (string anchor in new[] { "m_TopShieldAnchor", "m_DownShieldAnchor", "m_LeftShieldAnchor", "m_RightShieldAnchor" })
+            {
+                PlayerScene.SetField(boss, anchor, PlayerScene.Add<Transform>(bossObject, anchor));
+            }
+            PlayerScene.SetField(boss, "m_Patterns", patterns);
+            animator.RegisterObserver(animations);
+            return boss;
+        }
+
+        /// <summary>A boss's health bar of the pools.</summary>
+        private static GameObject HealthBarPrefab(GameObject prefabs)
+        {
+            var bar = new GameObject("DestructableHealthBar");
+            bar.transform.SetParent(prefabs.transform);
+            var healthBar = bar.AddComponent<TelraTia.BBDrift.GameScene.Health.DestructableHealthBar>();
+            PlayerScene.SetField(healthBar, "m_HealthBarSprite", Sprite(bar, "Bar", Atlas(prefabs, "BarAtlas", "Bar")));
+            return bar;
+        }
+
+        private static GameObject ShieldPrefab(GameObject prefabs)
+        {
+            var shield = new GameObject("Shield");
+            shield.transform.SetParent(prefabs.transform);
+            shield.AddComponent<Animation>();
+            var animator = shield.AddComponent<TelraTia.BudgeAnimations.BudgeAnimator>();
+            PlayerScene.SetField(animator, "m_DefaultAnimations", new[] { PlayerScene.Clip("Boss_Shield_Start", 0.25f), PlayerScene.Clip("Boss_Shield_Idle", 0.25f), PlayerScene.Clip("Boss_Shield_End", 0.25f) });
+            return shield;
+        }
+
+        [Fact]
+        public void HelicopterFollowsItsPatternAndEntersItsSecondPhaseAtHalfHealth()
+        {
+            RunScene run = StartRun();
+            // One pattern: after a tell, fly to the left lane of the top row and fire two aimed shots on the way.
+            var sequence = new FlyingBossEntity.sHeliSequence
+            {
+                ID = "LeftLane", Duration = 1f, ShowTellBefore = true, MovementType = HeliMovementController.eMovementType.GoToLane,
+                Lane = 0, Height = 0, NumberOfBurst = 2, FiringStartDelay = 0.2f, FiringEndBuffer = 0.2f,
+                Shot = new FlyingBossEntity.sShot { AttackType = HeliFiringComponent.eAttackType.SingleShot, IsAimed = true, ProjectileSpeedMod = 1f },
+            };
+            var patterns = new List<FlyingBossEntity.sPattern>
+            {
+                new FlyingBossEntity.sPattern { ID = "Strafe", Sequences = new List<FlyingBossEntity.sHeliSequence> { sequence } },
+            };
+            HeliEntity heli = FlyingBoss<HeliEntity>(run, RunScene.CHOPPER, true, HELI_CLIPS, patterns);
+            heli.gameObject.SetActive(true);
+            heli.SeedRandom(new TelraTia.SeededRandom.Random(2));
+            heli.Initialize(null);
+            var animator = heli.GetComponentInChildren<TelraTia.BudgeAnimations.BudgeAnimator>();
+
+            // Its intro brings it over the road, then it tells its move and flies to the lane, shooting on the way.
+            heli.OnIntroDone();
+            run.Drive(16);
+            Assert.Equal("Tell", animator.CurrentAnimation);
+            Assert.Equal(0f, heli.transform.position.x, 3);
+            Assert.True(heli.transform.position.y > run.Scene.Car.transform.position.y + 10f);
+            run.Drive(28);
+            Assert.Equal(-7.5f, heli.transform.position.x, 2);
+            Assert.Equal(2, run.Scene.FlyingProjectiles().Count);
+
+            // At half health it powers up for its second phase, shielded from the player's shots meanwhile.
+            heli.HealthComponent.Hit(heli.HealthComponent.MaxHealth * 0.25f);
+            Assert.False(heli.HealthComponent.Invulnerable);
+            heli.HealthComponent.Hit(heli.HealthComponent.MaxHealth * 0.25f);
+            Assert.True(heli.HealthComponent.Invulnerable);
+            float health = heli.HealthComponent.CurrentHealth;
+            heli.HealthComponent.Hit(10f);
+            Assert.Equal(health, heli.HealthComponent.CurrentHealth);
+        }
+
+        [Fact]
+        public void BossModeEndsWhenItsBossDiesAtTheEndOfItsDeathSequence()
+        {
+            const string DEATH_SEQUENCE = "Prefabs/GameEntities/Enemies/DeathSequence";
+            var bundle = new GameObject("Bundle");
+            bundle.SetActive(false);
+            var deathPrefab = new GameObject("DeathSequence");
+            deathPrefab.transform.SetParent(bundle.transform);
+            var sequencer = deathPrefab.AddComponent<DeathSequencer>();
+            var anchors = PlayerScene.Add<Transform>(deathPrefab, "Explosions");
+            PlayerScene.Add<Transform>(anchors.gameObject, "Explosion0");
+            PlayerScene.Add<Transform>(anchors.gameObject, "Explosion1");
+            PlayerScene.SetField(sequencer, "m_ExplosionLocations", anchors);
+            StandIn.RegisterBundleAsset(PlayerScene.BUNDLE, "DeathSequence", deathPrefab);
+            RunScene run = StartRun(states: context => RunScene.State<GameModeHelicopterState>(context, eGameModeStateId.HELICOPTER_STATE), prefabs: new[] { DEATH_SEQUENCE });
+            run.Modes.SetCurrentState(eGameModeStateId.HELICOPTER_STATE, TelraTia.BBDrift.GameModes.eBiomeId.DIRT, TelraTia.BBDrift.GameModes.eBiomeId.DIRT);
+            var fight = (GameModeHelicopterState)run.Modes.CurrentGameModeState;
+            var completed = new List<string>();
+            run.Modes.StateComplete += (mode, biome) => completed.Add(mode.Value);
+
+            // The boss's trigger zone spawns it and registers it with the fight, which waits for it.
+            HeliEntity heli = FlyingBoss<HeliEntity>(run, RunScene.CHOPPER, true, HELI_CLIPS, new List<FlyingBossEntity.sPattern>());
+            heli.gameObject.SetActive(true);
+            heli.SeedRandom(new TelraTia.SeededRandom.Random(2));
+            heli.Initialize(null);
+            fight.RegisterBoss(heli);
+            Assert.Equal(1, run.Modes.EnemiesRemaining);
+            run.Drive(10);
+            Assert.Empty(completed);
+
+            // Shot down, it plays its death sequence; at its end the fight is won and the mode completes.
+            heli.HealthComponent.Hit(heli.HealthComponent.MaxHealth);
+            Assert.Equal(1, run.Modes.EnemiesRemaining);
+            run.Drive(10);
+            Assert.Equal(0, run.Modes.EnemiesRemaining);
+            Assert.Equal(new[] { "HELICOPTER_STATE" }, completed);
+        }
+
+        private const string PLANE_WARNING = "Prefabs/GameEntities/Enemies/PlaneWarning";
+        private const string SKY_BOMB = "Prefabs/Projectiles/SkyBomb";
+
+        private static readonly string[] PLANE_CLIPS =
+        {
+            "IdlePlane", "StrafeLeft", "StrafeRight", "Tell", "LeftToTell", "RightToTell", "EnrageMode",
+            "Transform_PlaneToRobot", "Transformation_RobotToPlane", "Plane_SwitchIdleToLeft", "Plane_SwitchIdleToRight",
+            "Plane_StrafeLeft", "Plane_SrafeRight", "SwitchLeftToRight", "SwitchRightToLeft",
+        };
+
+        [Fact]
+        public void PlaneMakesItsChargeAndBombingRuns()
+        {
+            // The plane's shares of the fight: half as a robot, the rest in charges and bombing runs.
+            StandIn.RegisterResource("Configs/PlaneConfig", new TextAsset(
+                "{ \"Health\": [350], \"BombDropDamage\": [25], \"BulletDamage\": [10], \"BulletSpeeds\": [18], \"TargetRatioRobotMode\": 0.5, \"TargetRatioPlaneMode\": 0.3, \"TargetRatioBomberMode\": 0.2 }"));
+            var warningPrefab = new GameObject("PlaneWarning");
+            warningPrefab.SetActive(false);
+            var warning = warningPrefab.AddComponent<RammerWarning>();
+            PlayerScene.SetField(warning, "m_Animators", new List<TelraTia.BudgeAnimations.BudgeAnimator> { Animator(warningPrefab, "Arrow", "Idle_Off", "Flash_On") });
+            StandIn.RegisterBundleAsset(PlayerScene.BUNDLE, "PlaneWarning", warningPrefab);
+            RunScene run = StartRun(prefabs: new[] { PLANE_WARNING });
+            var bombPrefab = new GameObject("SkyBomb");
+            bombPrefab.transform.SetParent(run.Scene.PrefabRoot.transform);
+            run.Scene.Pool.CreateProjectilePool(SKY_BOMB, bombPrefab, 4);
+            run.Scene.Pool.CreateHealthBarPool("Prefabs/HealthBars/DestructableHealthBar", HealthBarPrefab(run.Scene.PrefabRoot), 1);
+
+            var hover = new FlyingBossEntity.sHeliSequence { ID = "Hover", Duration = 1f, MovementType = HeliMovementController.eMovementType.GoToLane, Lane = 3, Height = 1, Shot = new FlyingBossEntity.sShot() };
+            PlaneEntity plane = FlyingBoss<PlaneEntity>(run, "Prefabs/GameEntities/Enemies/Bosses/Boss_PlaneSeeker_1", false, PLANE_CLIPS, new List<FlyingBossEntity.sPattern>
+            {
+                new FlyingBossEntity.sPattern { ID = "Robot", Sequences = new List<FlyingBossEntity.sHeliSequence> { hover } },
+            });
+            var speedLines = PlayerScene.Add<SpeedLine>(plane.gameObject, "SpeedLines");
+            PlayerScene.SetField(speedLines, "m_LineRenderers", new List<LineRenderer> { PlayerScene.Add<LineRenderer>(speedLines.gameObject, "Line") });
+            PlayerScene.SetField(plane, "m_SpeedLines", speedLines);
+            PlayerScene.SetField(plane, "m_ColliderTransform", plane.transform);
+            PlayerScene.SetField(plane, "m_WarningPrefabID", PLANE_WARNING);
+            PlayerScene.SetField(plane, "m_SkyBombPrefabID", SKY_BOMB);
+            var dive = new PlaneEntity.sCharge { m_Type = PlaneEntity.eChargeType.NORMAL, m_From = new Vector2(0.2f, 1f), m_To = new Vector2(0.8f, 0f), m_WarningDuration = 0.5f, m_ChargeDuration = 1f };
+            PlayerScene.SetField(plane, "m_ChargingPatterns", new List<PlaneEntity.sChargePattern>
+            {
+                new PlaneEntity.sChargePattern { ID = "Dive", m_Charges = new List<PlaneEntity.sCharge> { dive } },
+            });
+            BombPattern bombs = ScriptableObject.CreateInstance<BombPattern>();
+            bombs.m_Positions = new List<Vector2> { new Vector2(0.2f, 0.5f), new Vector2(0.5f, 0.5f), new Vector2(0.8f, 0.5f) };
+            var bombingRun = new PlaneEntity.sCharge { m_Type = PlaneEntity.eChargeType.NORMAL, m_From = new Vector2(0f, 0.5f), m_To = new Vector2(1f, 0.5f), m_ChargeDuration = 1f };
+            PlayerScene.SetField(plane, "m_BombingPatterns", new List<PlaneEntity.sBombimgPattern>
+            {
+                new PlaneEntity.sBombimgPattern { ID = "Carpet", m_Charges = new List<PlaneEntity.sChargeBombCombo> { new PlaneEntity.sChargeBombCombo { Movement = bombingRun, BombPattern = bombs } } },
+            });
+            plane.gameObject.SetActive(true);
+            plane.SeedRandom(new TelraTia.SeededRandom.Random(4));
+            plane.Initialize(null);
+            plane.OnIntroDone();
+
+            // After its intro it fights as a robot, then it turns into a plane, shows the warning line of its dive and
+            // charges down the screen past the player, shielded all the while.
+            run.Drive(22);
+            Assert.False(plane.HealthComponent.Invulnerable);
+            run.Drive(20);
+            var warningLine = run.Scene.CameraMover.GetComponentInChildren<RammerWarning>();
+            Assert.NotNull(warningLine);
+            Assert.True(plane.HealthComponent.Invulnerable);
+            float lowest = float.MaxValue;
+            for (int i = 0; i < 40; i++)
+            {
+                run.Drive(1);
+                lowest = Mathf.Min(lowest, plane.transform.position.y - run.Scene.Car.transform.position.y);
+            }
+            Assert.True(lowest < 0f);
+
+            // Later, a bombing run across the screen drops the pattern's bombs as it passes over their spots.
+            List<Transform> bombsDropped = null;
+            for (int i = 0; i < 140 && (bombsDropped == null || bombsDropped.Count < 3); i++)
+            {
+                run.Drive(1);
+                bombsDropped = run.Scene.Pool.GetComponentsInChildren<Transform>().Where(t => t.name.StartsWith("SkyBomb")).ToList();
+            }
+            Assert.Equal(3, bombsDropped.Count);
+            Assert.Equal(3, bombsDropped.Select(b => Mathf.Round(b.position.x)).Distinct().Count());
+        }
+
+        #endregion
+
+        #region Job 17: the mortar boss
+
+        /// <summary>A mortar shot of the pools: crosshair, shadow and the shot's path.</summary>
+        private static MortarShot MortarShotPrefab(RunScene run)
+        {
+            var shotObject = new GameObject("MortarShot");
+            shotObject.transform.SetParent(run.Scene.PrefabRoot.transform);
+            MortarShot shot = shotObject.AddComponent<MortarShot>();
+            var crosshair = PlayerScene.Add<Transform>(shotObject, "Crosshair");
+            PlayerScene.SetField(shot, "m_CrosshairAnchor", crosshair);
+            PlayerScene.SetField(shot, "m_CrosshairSprite", Sprite(crosshair.gameObject, "CrosshairSprite", Atlas(run.Scene.PrefabRoot, "ShotAtlas", "Crosshair")));
+            var shadow = PlayerScene.Add<MeshRenderer>(shotObject, "Shadow");
+            shadow.sharedMaterial = new Material(Shader.Find("Shadow"));
+            PlayerScene.SetField(shot, "m_ShadowRenderer", shadow);
+            PlayerScene.SetField(shot, "m_ShadowAnchor", shadow.transform);
+            PlayerScene.SetField(shot, "m_ShotOrigin", PlayerScene.Add<Transform>(shotObject, "Origin"));
+            PlayerScene.SetField(shot, "m_ShotDestination", PlayerScene.Add<Transform>(shotObject, "Destination"));
+            return shot;
+        }
+
+        /// <summary>The crater a mortar shot leaves, as a road entity.</summary>
+        private static MortarCrater CraterPrefab(RunScene run)
+        {
+            var craterObject = new GameObject("MortarCrater");
+            craterObject.transform.SetParent(run.Scene.PrefabRoot.transform);
+            var collider = craterObject.AddComponent<CircleCollider2D>();
+            collider.isTrigger = true;
+            craterObject.AddComponent<VisibilityUpdater>();
+            MortarCrater crater = craterObject.AddComponent<MortarCrater>();
+            PlayerScene.SetField(crater, "m_Collider", collider);
+            PlayerScene.SetField(crater, "m_SubEntities", new TelraTia.BBDrift.Common.GameEntityCollidable[0]);
+            PlayerScene.SetField(crater, "m_CraterSprite", Sprite(craterObject, "Crater", Atlas(run.Scene.PrefabRoot, "CraterAtlas", "Crater")));
+            PlayerScene.SetField(crater, "m_ExplosionParticles", PlayerScene.Add<ParticleSystem>(craterObject, "Explosion"));
+            PlayerScene.SetField(crater, "m_MineVisuals", new GameObject("Mine"));
+            PlayerScene.SetField(crater, "m_MineExplosionParticles", PlayerScene.Add<ParticleSystem>(craterObject, "MineExplosion"));
+            return crater;
+        }
+
+        [Fact]
+        public void MortarsFirstShotIsAPracticeAimedAtTheCarThatTheOnboardingHelpsDodgeAndLeavesACrater()
+        {
+            RunScene run = StartRun();
+            var mortarObject = new GameObject("Mortar");
+            mortarObject.SetActive(false);
+            mortarObject.transform.SetParent(run.Scene.Shifter.ShiftedTransform);
+            EnemyMortar mortar = mortarObject.AddComponent<EnemyMortar>();
+
+            var onboardingObject = new GameObject("MortarOnboarding");
+            onboardingObject.SetActive(false);
+            onboardingObject.transform.SetParent(run.Scene.Root.transform);
+            MortarOnboardingController onboarding = onboardingObject.AddComponent<MortarOnboardingController>();
+            var vignette = PlayerScene.Add<TelraTia.BBDrift.GameScene.Cameras.Vignette>(onboardingObject, "Vignette");
+            MeshRenderer vignetteQuad = vignette.gameObject.AddComponent<MeshRenderer>();
+            vignetteQuad.sharedMaterial = new Material(Shader.Find("Vignette"));
+            PlayerScene.SetField(vignette, "m_Renderer", vignetteQuad);
+            PlayerScene.SetField(onboarding, "m_Vignette", vignette);
+            var hint = PlayerScene.Add<TelraTia.BBDrift.Hints.HandHint>(onboardingObject, "Hint");
+            var hand = Animator(hint.gameObject, "Hand", "IdleUp", "IdleDown", "Pointing", "SwipeUp", "SwipeDown");
+            PlayerScene.SetField(hint, "m_HandAnimator", hand.gameObject.AddComponent<TelraTia.BBDrift.Hints.HandHintAnimator>());
+            PlayerScene.SetField(onboarding, "m_Hint", hint);
+            onboardingObject.SetActive(true);
+
+            var controllerObject = new GameObject("MortarShots");
+            controllerObject.SetActive(false);
+            controllerObject.transform.SetParent(run.Scene.Shifter.ShiftedTransform);
+            MortarShotController shots = controllerObject.AddComponent<MortarShotController>();
+            PlayerScene.SetField(shots, "m_ShotAnchor", PlayerScene.Add<Transform>(controllerObject, "ShotAnchor"));
+            PlayerScene.SetField(shots, "m_CraterAnchor", PlayerScene.Add<Transform>(run.Scene.Shifter.ShiftedTransform.gameObject, "Craters"));
+            foreach (string gun in new[] { "m_MissileFiringComponentLeft", "m_MissileFiringComponentRight", "m_LaserFiringComponent" })
+            {
+                FiringComponent firing = PlayerScene.Add<FiringComponent>(controllerObject, gun);
+                PlayerScene.SetField(firing, "m_FiringLocation", firing.transform);
+                PlayerScene.SetField(shots, gun, firing);
+            }
+            shots.ShotPrefab = MortarShotPrefab(run);
+            shots.CraterPrefab = CraterPrefab(run);
+            shots.ShotOrigin = PlayerScene.Add<Transform>(controllerObject, "Canon");
+            controllerObject.SetActive(true);
+
+            // A first fight: the onboarding asks for a practice shot, the mortar's first.
+            onboarding.Initialize(run.Scene.Car, mortar);
+            Assert.True(onboarding.DoPracticeShot);
+            int locked = 0;
+            shots.Initialize(run.Scene.Car, new TelraTia.SeededRandom.Random(3), useDouble => locked++, onboarding);
+            // (The mortar, asleep here, drives its shots each frame.)
+            System.Action<int, float> fight = (frames, fingerX) =>
+            {
+                for (int i = 0; i < frames; i++)
+                {
+                    run.Drive(1, fingerX: fingerX);
+                    shots.UpdateShots();
+                }
+            };
+
+            // The practice shot's crosshair follows the car, then locks on it: time slows and the pause is blocked
+            // while a hint shows which way to dodge.
+            fight(55, 0.5f);
+            Assert.Equal(MortarShotController.eShotType.PRACTICE, shots.CurrentShotType);
+            Assert.Equal(1, locked);
+            MortarShot practice = shots.GetComponentInChildren<MortarShot>();
+            Assert.Equal(run.Scene.Car.transform.position.x, practice.AimPosition.x, 2);
+            Assert.Equal(0.25f, Time.timeScale, 3);
+            Assert.False(run.Pause.CanPause);
+
+            // The player dodges to the left: the shot lands where it was aimed and leaves a crater; the onboarding
+            // moves on to guiding the player to the mortar.
+            Vector2 aim = practice.AimPosition;
+            Transform craters = run.Scene.Shifter.ShiftedTransform.Find("Craters");
+            fight(10, 0.1f);
+            MortarCrater crater = craters.GetComponentInChildren<MortarCrater>();
+            Assert.NotNull(crater);
+            Assert.Equal(aim.x, crater.transform.position.x, 2);
+            Assert.True(run.Scene.Car.transform.position.x < aim.x - 3.35f);
+            Assert.False(run.Scene.Movement.FollowFinger);
+        }
+
+        #endregion
+
+        #region Rules: aiming and damage effects
+
+        [Fact]
+        public void CrosshairsCloseOnTheirTargetAtTheAimSpeedAndOnlyTheCarsIgnoresTheLookAhead()
+        {
+            Transform target = new GameObject("Target").transform;
+            target.position = new Vector3(4f, 0f, 0f);
+            var pattern = new TelraTia.BBDrift.Enemy.Aiming.FixedTargetAimingStrategy(target, 2f);
+            var car = new TelraTia.BBDrift.Enemy.Aiming.CarTargetAimingStrategy(target, 2f);
+            var continuous = new TelraTia.BBDrift.Enemy.Aiming.ContinuousTargetAimingStrategy(target, 2f);
+
+            // A pattern's crosshair starts mid-road, the others on their target.
+            Assert.Equal(Vector2.zero, pattern.CurrentPosition);
+            Assert.Equal(new Vector2(4f, 0f), car.CurrentPosition);
+            Assert.Equal(new Vector2(4f, 0f), continuous.CurrentPosition);
+
+            // Where a shot aimed for a second will land: 2 units on, except for the car's, which the car may dodge.
+            target.position = new Vector3(4f, 3f, 0f);
+            Assert.Equal(new Vector2(1.6f, 1.2f), pattern.GetUpdatedPosition(pattern.CurrentPosition, 1f));
+            Assert.Equal(new Vector2(4f, 0f), car.GetUpdatedPosition(new Vector2(4f, 0f), 1f));
+            Assert.Equal(new Vector2(4f, 2f), continuous.GetUpdatedPosition(new Vector2(4f, 0f), 1f));
+
+            // Each update moves by the aiming time passed since the previous one.
+            car.UpdateTime(0.5f);
+            Assert.Equal(new Vector2(4f, 1f), car.GetUpdatedPosition(new Vector2(4f, 0f)));
+            car.UpdateTime(1.5f);
+            Assert.Equal(new Vector2(4f, 3f), car.GetUpdatedPosition(new Vector2(4f, 1f)));
+        }
+
+        [Fact]
+        public void DamageArcsRunWhileEnabledUpToTheNumberAsked()
+        {
+            var enemy = new GameObject("Enemy");
+            enemy.SetActive(false);
+            var effect = PlayerScene.Add<TelraTia.BBDrift.VFX.ElectricityDamageEffect>(enemy, "Damage");
+            var arcs = new List<TelraTia.BBDrift.VFX.Electricity>();
+            for (int i = 0; i < 3; ++i)
+            {
+                var arc = PlayerScene.Add<TelraTia.BBDrift.VFX.Electricity>(effect.gameObject, "Arc" + i);
+                PlayerScene.SetField(arc, "m_Bolts", new TelraTia.BBDrift.VFX.ElectricityBolt[0]);
+                arcs.Add(arc);
+            }
+            PlayerScene.SetField(effect, "m_Arcs", arcs);
+            enemy.SetActive(true);
+
+            effect.SetEnabled(false);
+            effect.TargetActive = 2;
+            Assert.All(arcs, a => Assert.False(a.gameObject.activeSelf));
+
+            // Enabled after a hit, then a second hit: more arcs, never more than the effect has.
+            effect.SetEnabled(true);
+            Assert.Equal(new[] { true, true, false }, arcs.Select(a => a.gameObject.activeSelf));
+            effect.TargetActive += 2;
+            Assert.All(arcs, a => Assert.True(a.gameObject.activeSelf));
+
+            effect.SetEnabled(false);
+            Assert.All(arcs, a => Assert.False(a.gameObject.activeSelf));
+        }
+
+        #endregion
+
+        #region Job 18: present bosses
+
+        [Fact]
+        public void BossBannerAndMegatronShowTheirTextsAndTheDeathSequenceExplodesThenReportsDone()
+        {
+            MegatronDialoguePanel megatron = null;
+            DeathSequencer death = null;
+            RunScene run = StartRun(scene =>
+            {
+                PlayerScene.SetField(scene.InfoPanel, "m_PortraitCapture", IconCapture(scene.Root));
+
+                var panelObject = new GameObject("MegatronDialoguePanel");
+                panelObject.transform.SetParent(scene.Root.transform);
+                megatron = panelObject.AddComponent<MegatronDialoguePanel>();
+                var timeline = panelObject.AddComponent<UnityEngine.Playables.PlayableDirector>();
+                timeline.playOnAwake = false;
+                PlayerScene.SetField(megatron, "m_Timeline", timeline);
+                PlayerScene.SetField(megatron, "m_Sequence", PlayerScene.Timeline(1f));
+                PlayerScene.SetField(megatron, "m_Text", RunScene.Text(panelObject, "Name"));
+                PlayerScene.SetField(megatron, "m_TextOutline", RunScene.Outline(panelObject, "NameGlow"));
+                PlayerScene.SetField(megatron, "m_DialogueText", RunScene.Text(panelObject, "Dialogue"));
+                PlayerScene.SetField(megatron, "m_SkipButton", PlayerScene.Add<ActionUIButton>(panelObject, "Skip"));
+                TimelineFadeClamped overlay = PlayerScene.Add<TimelineFadeClamped>(panelObject, "Overlay");
+                PlayerScene.SetField(overlay, "m_AlriLixs", new List<AlriLix>());
+                PlayerScene.SetField(overlay, "m_additionnalRenderers", new List<Renderer>());
+                PlayerScene.SetField(overlay, "m_TextMeshes", new List<TextMesh>());
+                PlayerScene.SetField(overlay, "m_TextMeshesPro", new List<TextMeshPro>());
+                PlayerScene.SetField(overlay, "m_TextGlows", new List<TelraTia.BBDrift.TextUtilities.TextOutline>());
+                PlayerScene.SetField(megatron, "m_FadingOverlay", overlay);
+
+                var deathObject = new GameObject("DeathSequence");
+                deathObject.transform.SetParent(scene.Root.transform);
+                death = deathObject.AddComponent<DeathSequencer>();
+                var anchors = PlayerScene.Add<Transform>(deathObject, "Explosions");
+                for (int i = 0; i < 3; ++i)
+                {
+                    PlayerScene.Add<Transform>(anchors.gameObject, "Explosion" + i).localPosition = new Vector3(i, 0f, 0f);
+                }
+                PlayerScene.SetField(death, "m_ExplosionLocations", anchors);
+            });
+            TextMeshPro banner = run.Scene.InfoPanel.transform.Find("Text").GetComponent<TextMeshPro>();
+
+            // The run's first frame shows the boss to reach, in the player's language.
+            run.Scene.Score.ShowCurrentBossPanel(0f);
+            Assert.True(run.Scene.InfoPanel.gameObject.activeSelf);
+            Assert.Equal("REACH 15000 POINTS TO FACE CHOPPER", banner.text);
+            run.Drive(50);
+            Assert.False(run.Scene.InfoPanel.gameObject.activeSelf);
+
+            // Megatron's taunt blocks the pause while it shows.
+            megatron.PlayMegatronInGameTaunt("BOSS_QUOTE_MEGATRON");
+            Assert.Equal("Bow before your master!", PanelText(megatron, "Dialogue"));
+            Assert.Equal("MEGATRON", PanelText(megatron, "Name"));
+            Assert.False(run.Pause.CanPause);
+            run.Drive(50);
+            Assert.False(megatron.gameObject.activeSelf);
+            Assert.True(run.Pause.CanPause);
+
+            // The boss's death: time slows to half, an explosion and its smoke trail every 0.2 s (game time) at each
+            // anchor in turn (the explosions go back to their pool once played), then the sequence reports done.
+            int done = 0;
+            death.m_OnSequenceDone += () => done++;
+            Transform[] anchors = death.transform.Find("Explosions").Cast<Transform>().ToArray();
+            death.Play();
+            Assert.Equal(new[] { 2, 0, 0 }, anchors.Select(a => a.childCount));
+            run.Drive(5);
+            Assert.Equal(new[] { 1, 1, 0 }, anchors.Select(a => a.childCount));
+            Assert.Equal(0, done);
+            run.Drive(5);
+            Assert.Equal(new[] { 1, 1, 1 }, anchors.Select(a => a.childCount));
+            Assert.Equal(1, done);
+            Assert.Equal(0.5f, Time.timeScale, 3);
+        }
+
+        private static string PanelText(MegatronDialoguePanel panel, string name)
+        {
+            return panel.transform.Find(name).GetComponent<TextMeshPro>().text;
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,391 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using TelraTia.BBDrift;
+using TelraTia.BBDrift.Common;
+using TelraTia.BBDrift.ExecutionOrder;
+using TelraTia.BBDrift.GameEvents;
+using TelraTia.BBDrift.GameModes;
+using TelraTia.BBDrift.GameModes.Bosses;
+using TelraTia.BBDrift.GameScene;
+using TelraTia.BBDrift.Score;
+using TelraTia.BBDrift.TextUtilities;
+using TMPro;
+using UnityEngine;
+using UnityEngine.Playables;
+using Xunit;
+using Random = TelraTia.SeededRandom.Random;
+
+namespace BBDrift.Tests
+{
+    /// <summary>
+    /// The game scene of a run: the player's scene (<see cref="PlayerScene"/>) with the run's game modes, segment
+    /// spawner, pause and loading, built as the game scene holds them.
+    /// </summary>
+    internal class RunScene
+    {
+        public const string CHOPPER = "Prefabs/GameEntities/Enemies/Bosses/Boss_Chopper";
+
+        public readonly PlayerScene Scene;
+        public GameModeController Controller;
+        public GameModeContext Modes;
+        public SegmentSpawner Spawner;
+        public PauseController Pause;
+        public LoadingManager Loading;
+        private bool m_IsFingerDown;
+
+        /// <summary>A segment asset as the segment editor saves it, registered where the loading list finds it.</summary>
+        public static Segment Segment(string name, eGameModeStateId mode, eBiomeId biome, int units, params GameEntityData[] entities)
+        {
+            Segment segment = ScriptableObject.CreateInstance<Segment>();
+            segment.name = name;
+            segment.m_Type = mode.Value;
+            segment.m_Biome = biome;
+            segment.m_TransitionType = GameModeState.eTransitionState.MAIN;
+            segment.m_Difficulty = new MinMaxInt(1, 10);
+            segment.m_UnitLengthCount = units;
+            segment.m_RequiredUnlockedBoost = new List<CarUtilities.ePickup>();
+            segment.m_GameEntities = entities.ToList();
+            StandIn.RegisterResource("Segments/" + name, segment);
+            return segment;
+        }
+
+        /// <summary>An entity prefab of the resources bundle, as the loading manager and the pools find it.</summary>
+        public static T EntityPrefab<T>(string path, Action<T> build = null) where T : GameEntity
+        {
+            var prefab = new GameObject(System.IO.Path.GetFileName(path));
+            prefab.SetActive(false);
+            T entity = prefab.AddComponent<T>();
+            PlayerScene.SetField(entity, "m_ID", path);
+            if (build != null)
+            {
+                build(entity);
+            }
+            StandIn.RegisterBundleAsset(PlayerScene.BUNDLE, System.IO.Path.GetFileName(path), prefab);
+            return entity;
+        }
+
+        public static T State<T>(GameObject context, eGameModeStateId id) where T : GameModeState
+        {
+            T state = PlayerScene.Add<T>(context, id.Value);
+            state.m_GameModeStateId = id.Value;
+            return state;
+        }
+
+        /// <summary>
+        /// Builds the run inactive: the modes of <paramref name="states"/> under the game-mode context, and the
+        /// loading list with the given segments (boss segments of the helicopter in <paramref name="heliSegments"/>)
+        /// and prefabs.
+        /// </summary>
+        public RunScene(Action<GameObject> states, IEnumerable<string> segments, IEnumerable<string> heliSegments = null, Action<PlayerScene> extra = null,
+            IEnumerable<string> prefabs = null)
+        {
+            EntityPrefab<GameEntityTriggerable>(CHOPPER);
+
+            LoadingList list = ScriptableObject.CreateInstance<LoadingList>();
+            JsonUtility.FromJsonOverwrite(Resources.Load<TextAsset>("ScriptableObjects/LoadingList").text, list);
+            list.segments.AddRange(segments);
+            list.heliSegments.AddRange(heliSegments ?? new string[0]);
+            list.prefabs.AddRange(prefabs ?? new string[0]);
+
+            Scene = new PlayerScene(scene =>
+            {
+                var loadingObject = new GameObject("LoadingManager");
+                loadingObject.SetActive(false);
+                Loading = loadingObject.AddComponent<LoadingManager>();
+                PlayerScene.SetField(Loading, "m_LoadingList", list);
+                Loading.PriorityList = new List<LoadingManager.eAssetType>
+                {
+                    LoadingManager.eAssetType.Segment, LoadingManager.eAssetType.Material, LoadingManager.eAssetType.GameObject
+                };
+                loadingObject.SetActive(true);
+
+                PlayerScene.Add<SwrveComponent>(scene.Root, "Swrve");
+                BuildInfoPanel(scene.InfoPanel);
+                BossPanelHandler bossPanel = scene.Root.GetComponentInChildren<BossPanelHandler>(true);
+                PlayerScene.SetField(bossPanel, "m_BossScoreReachedPlayable", Director(bossPanel.gameObject, "ScoreReached"));
+                PlayerScene.SetField(bossPanel, "m_BossScoreReachedExitPlayable", Director(bossPanel.gameObject, "ScoreReachedExit"));
+
+                var contextObject = new GameObject("GameModes");
+                contextObject.transform.SetParent(scene.Root.transform);
+                Modes = contextObject.AddComponent<GameModeContext>();
+                states(contextObject);
+
+                Spawner = PlayerScene.Add<SegmentSpawner>(scene.Root, "SegmentSpawner");
+                Pause = PlayerScene.Add<PauseController>(scene.Root, "Pause");
+                var dodgeOverlay = PlayerScene.Add<ColorDodgeTransitioner>(scene.Root, "ColorDodge");
+                var overlay = dodgeOverlay.gameObject.AddComponent<MeshRenderer>();
+                overlay.sharedMaterial = new Material(Shader.Find("ColorDodge"));
+                PlayerScene.SetField(dodgeOverlay, "m_Renderer", overlay);
+                Controller = PlayerScene.Add<GameModeController>(scene.Root, "GameModeController");
+                PlayerScene.SetField(Controller, "m_Context", Modes);
+                PlayerScene.SetField(Controller, "m_SegmentSpawner", Spawner);
+
+                scene.AddService(Modes, false);
+                scene.AddService(Spawner, false);
+                scene.AddService(Pause, false);
+                scene.AddService(dodgeOverlay, false);
+                scene.AddService(Controller, false);
+
+                if (extra != null)
+                {
+                    extra(scene);
+                }
+            });
+        }
+
+        /// <summary>The in-game banner: a timeline, its texts and their glows, and the icon capture.</summary>
+        private static void BuildInfoPanel(InGameInfoPanel panel)
+        {
+            var timeline = panel.gameObject.AddComponent<PlayableDirector>();
+            timeline.playOnAwake = false;
+            PlayerScene.SetField(panel, "m_Timeline", timeline);
+            PlayerScene.SetField(panel, "m_Sequence", PlayerScene.Timeline(1f));
+            PlayerScene.SetField(panel, "m_Text", Text(panel.gameObject, "Text"));
+            PlayerScene.SetField(panel, "m_TextOutline", Outline(panel.gameObject, "TextGlow"));
+            PlayerScene.SetField(panel, "m_BossOutline", Outline(panel.gameObject, "BossGlow"));
+            PlayerScene.SetField(panel, "m_RobotSprite", PlayerScene.Add<MeshFilter>(panel.gameObject, "Portrait"));
+            panel.gameObject.SetActive(true);
+        }
+
+        public static PlayableDirector Director(GameObject parent, string name)
+        {
+            PlayableDirector director = PlayerScene.Add<PlayableDirector>(parent, name);
+            director.playOnAwake = false;
+            director.playableAsset = PlayerScene.Timeline(1f);
+            return director;
+        }
+
+        public static TextMeshProBoundedText Text(GameObject parent, string name)
+        {
+            TextMeshPro text = PlayerScene.Add<TextMeshPro>(parent, name);
+            TextMeshProBoundedText bounded = text.gameObject.AddComponent<TextMeshProBoundedText>();
+            PlayerScene.SetField(bounded, "m_TextMeshPro", text);
+            PlayerScene.SetField(bounded, "m_MaxWidth", 100f);
+            return bounded;
+        }
+
+        public static TextOutline Outline(GameObject parent, string name)
+        {
+            TextOutline outline = PlayerScene.Add<TextOutline>(parent, name);
+            PlayerScene.SetField(outline, "m_Text", outline.gameObject.AddComponent<TextMeshPro>());
+            MeshRenderer glow = outline.gameObject.AddComponent<MeshRenderer>();
+            glow.sharedMaterial = new Material(Shader.Find("TextGlow"));
+            PlayerScene.SetField(outline, "m_OutlineRenderer", glow);
+            return outline;
+        }
+
+        /// <summary>A particle effect of the pools, as the resources bundle holds it.</summary>
+        public static GameObject ParticlePrefab(GameObject parent, string name)
+        {
+            var prefab = new GameObject(name);
+            prefab.transform.SetParent(parent.transform);
+            prefab.AddComponent<ParticleSystem>();
+            prefab.AddComponent<SelfCleaningParticleSystem>();
+            return prefab;
+        }
+
+        /// <summary>
+        /// A started run whose only mode is its start (plus <paramref name="states"/>), its boss the first one, with
+        /// the explosion and smoke effects in its pools.
+        /// </summary>
+        public static RunScene Begin(Action<PlayerScene> extra = null, Action<GameObject> states = null, string[] prefabs = null)
+        {
+            var run = new RunScene(context =>
+            {
+                State<GameModeStartingState>(context, eGameModeStateId.STARTING_STATE);
+                if (states != null)
+                {
+                    states(context);
+                }
+            }, new string[0], extra: extra, prefabs: prefabs);
+            run.Start(1);
+            run.Scene.Pool.CreateParticleSystemPool(PlayerScene.EXPLOSION, ParticlePrefab(run.Scene.PrefabRoot, "Explosion"), 2);
+            run.Scene.Pool.CreateParticleSystemPool("Particles/SmokeTrail", ParticlePrefab(run.Scene.PrefabRoot, "SmokeTrail"), 2);
+            return run;
+        }
+
+        /// <summary>Loads the run's assets, wakes the scene and starts the run as the game scene's boot does.</summary>
+        public void Start(int seed)
+        {
+            Loading.Load();
+            Assert.True(StandIn.StepUntil(() => Loading.FinishedLoading, 10));
+            Scene.Start();
+            Scene.Context.GoToCar();
+            Controller.SeedRandom(new Random(seed));
+            Controller.Initialize();
+        }
+
+        /// <summary>
+        /// A contact found by the physics step: Unity reports it to both colliders (on their own objects and on their
+        /// bodies' objects), and the step ends with the late physics update, where the mediator handles the pairs.
+        /// </summary>
+        public void Collide(Collider2D a, Collider2D b)
+        {
+            Report(a, "OnCollisionEnter2D", new Collision2D(b, a));
+            Report(b, "OnCollisionEnter2D", new Collision2D(a, b));
+            Scene.Mediator.OnLatePhysicsUpdate();
+        }
+
+        /// <summary>The same for two triggers.</summary>
+        public void Touch(Collider2D a, Collider2D b)
+        {
+            Report(a, "OnTriggerEnter2D", b);
+            Report(b, "OnTriggerEnter2D", a);
+            Scene.Mediator.OnLatePhysicsUpdate();
+        }
+
+        public static void Report(Collider2D collider, string message, object info)
+        {
+            collider.gameObject.SendMessage(message, info, SendMessageOptions.DontRequireReceiver);
+            Rigidbody2D body = collider.attachedRigidbody;
+            if (body != null && body.gameObject != collider.gameObject)
+            {
+                body.gameObject.SendMessage(message, info, SendMessageOptions.DontRequireReceiver);
+            }
+        }
+
+        /// <summary>
+        /// Steps the frames with the player's finger held at mid-height, by default in the middle of the screen. Each frame does what the
+        /// engine would: the physics moves the bodies by their velocities, and the camera brain keeps the camera
+        /// mover at its framing height on screen.
+        /// </summary>
+        public void Drive(int frames, float deltaTime = 0.05f, float fingerX = 0.5f)
+        {
+            for (int i = 0; i < frames; ++i)
+            {
+                Scene.Hold(new Vector2(fingerX, 0.5f), m_IsFingerDown ? TouchPhase.Moved : TouchPhase.Began);
+                m_IsFingerDown = true;
+                foreach (Rigidbody2D body in UnityEngine.Object.FindObjectsOfType<Rigidbody2D>())
+                {
+                    body.transform.position += (Vector3)(body.velocity * deltaTime * Time.timeScale);
+                }
+                float screenY = Scene.Cameras.CurrentVirtualCamera.GetCinemachineComponent<Cinemachine.CinemachineFramingTransposer>().m_ScreenY;
+                Vector3 mover = Scene.CameraMover.position;
+                Scene.MainCamera.transform.position = new Vector3(mover.x, mover.y - (screenY - 0.5f) * 2f * Scene.MainCamera.orthographicSize, -10f);
+                StandIn.Step(1, deltaTime);
+            }
+        }
+    }
+
+    /// <summary>Job 4: a run paced by its game modes.</summary>
+    public class GameModeTests : GameTest
+    {
+        public override void Dispose()
+        {
+            ExecutionOrderParent.IsGameSceneRunning = false;
+            base.Dispose();
+        }
+
+        /// <summary>
+        /// Plays a run of the first boss's level: a short start, then the modes by the config's shares until the
+        /// score reaches the boss; returns the modes and biomes in the order the run went through them.
+        /// </summary>
+        private List<string> PlayRun(int seed)
+        {
+            StandIn.Reset(m_DataPath);
+            RestartSingletons();
+            TelraTia.SeededRandom.Root.Initialize(seed);
+            SingletonComponent<TelraTia.BBDrift.FTUX.FTUXManager>.Instance.SkipFTUX();
+            StandIn.RegisterResource("Configs/GameModeConfig", new TextAsset(
+                "{ \"GameModeConfig\": { \"ChaseTargetPercent\": 0.3, \"RobotTargetPercent\": 0.25, \"DodgeCityTargetPercent\": 0.2, \"DodgeDirtTargetPercent\": 0.2 } }"));
+            StandIn.RegisterResource("Configs/EnemyConfig", new TextAsset("{ \"ChaseStateMaxSecondsPerBossLevel\": { \"1\": 2 } }"));
+
+            var segments = new List<string>();
+            foreach (eBiomeId biome in new[] { eBiomeId.CITY, eBiomeId.DIRT })
+            {
+                RunScene.Segment("Start" + biome, eGameModeStateId.STARTING_STATE, biome, 2);
+                RunScene.Segment("Dodge" + biome, eGameModeStateId.DODGING_STATE, biome, 2);
+                segments.Add("Segments/Start" + biome);
+                segments.Add("Segments/Dodge" + biome);
+            }
+            RunScene.Segment("Chase", eGameModeStateId.CHASE_STATE, eBiomeId.DIRT, 2);
+            RunScene.Segment("Robot", eGameModeStateId.ROBOT_STATE, eBiomeId.BASE, 2);
+            RunScene.Segment("Chopper", eGameModeStateId.HELICOPTER_STATE, eBiomeId.DIRT, 2);
+            segments.Add("Segments/Chase");
+            segments.Add("Segments/Robot");
+
+            var run = new RunScene(context =>
+            {
+                PlayerScene.SetField(RunScene.State<GameModeStartingState>(context, eGameModeStateId.STARTING_STATE), "m_LengthInUnits", 2);
+                PlayerScene.SetField(RunScene.State<GameModeDodgingState>(context, eGameModeStateId.DODGING_STATE), "m_LengthInUnits", 4);
+                RunScene.State<GameModeChaseState>(context, eGameModeStateId.CHASE_STATE);
+                PlayerScene.SetField(RunScene.State<GameModeRobotState>(context, eGameModeStateId.ROBOT_STATE), "m_LengthInUnits", 4);
+                RunScene.State<GameModeHelicopterState>(context, eGameModeStateId.HELICOPTER_STATE);
+            }, segments, new[] { "Segments/Chopper" });
+            run.Start(seed);
+
+            var modes = new List<string>();
+            for (int frame = 0; frame < 2000 && modes.LastOrDefault() != "HELICOPTER_STATE DIRT"; ++frame)
+            {
+                GameModeState state = run.Modes.CurrentGameModeState;
+                string mode = state.m_GameModeStateId + " " + state.CurrentBiome;
+                if (modes.LastOrDefault() != mode)
+                {
+                    modes.Add(mode);
+                    // The sixth mode's actions reach the boss's score.
+                    if (modes.Count == 6)
+                    {
+                        GameEventDispatcher.DispatchEvent(new ScoreEvent(ScoreController.eScoreType.ENTITY_DESTROY, 10000f));
+                    }
+                }
+                run.Drive(1);
+            }
+
+            Assert.Equal(15000, run.Controller.BossScoreTarget);
+            Assert.Equal(modes[0].Split(' ')[1], SaveManager.Instance.PreviousStartBiome);
+            return modes;
+        }
+
+        [Fact]
+        public void DistanceModeSkipsTheStepsItHasNoSegmentsForAndCompletesAfterItsLength()
+        {
+            var sceneObject = new GameObject("GameScene");
+            sceneObject.SetActive(false);
+            var player = new GameObject("Player");
+            player.SetActive(false);
+            var contextObject = new GameObject("GameModes");
+            contextObject.transform.SetParent(sceneObject.transform);
+            var modes = contextObject.AddComponent<GameModeContext>();
+            var dodging = RunScene.State<GameModeDodgingState>(contextObject, eGameModeStateId.DODGING_STATE);
+            SetField(dodging, "m_LengthInUnits", 4);
+            SetField(sceneObject.AddComponent<InGameServiceLocator>(), "m_Services", new MonoBehaviour[] { modes, player.AddComponent<PlayerCar>() });
+            sceneObject.SetActive(true);
+            var completed = new List<string>();
+            modes.StateComplete += (mode, biome) => completed.Add(mode.Value + " " + biome);
+
+            // From the city into the dirt with no transition or entry segment, its main part starts at once, for
+            // the length the config gives it (2 units) rather than its own (4).
+            modes.SetCurrentState(eGameModeStateId.DODGING_STATE, eBiomeId.CITY, eBiomeId.DIRT, 2);
+            StandIn.Step();
+            Assert.Equal(GameModeState.eTransitionState.MAIN, dodging.TransitionState);
+            Assert.Equal(2f, dodging.RemainingDistanceInUnits);
+
+            modes.OnSegmentSpawned(1, null);
+            StandIn.Step(2);
+            Assert.Equal(1f, dodging.RemainingDistanceInUnits);
+            Assert.Empty(completed);
+
+            // Its last unit laid, it has no bonus or exit segments either: it completes in the dirt.
+            modes.OnSegmentSpawned(1, null);
+            StandIn.Step(2);
+            Assert.Equal(new[] { "DODGING_STATE DIRT" }, completed);
+        }
+
+        [Fact]
+        public void RunGoesFromTheStartThroughTheModesByTheirSharesToTheBossOnceTheScoreIsReached()
+        {
+            List<string> modes = PlayRun(3);
+
+            // The start and both dodging biomes, then each time the mode furthest below its share of the run (chase
+            // 30 %, robot 25 %, dirt before city) until the score reaches the boss, which comes next. The chase ends
+            // after its time for the boss level, the others after their length.
+            Assert.Equal(new[]
+            {
+                "STARTING_STATE DIRT", "DODGING_STATE DIRT", "DODGING_STATE CITY", "CHASE_STATE DIRT", "ROBOT_STATE BASE",
+                "DODGING_STATE DIRT", "HELICOPTER_STATE DIRT",
+            }, modes);
+            Assert.Equal(modes, PlayRun(3));
+        }
+    }
+}

@@ -1,0 +1,1095 @@
+using System.Collections.Generic;
+using Cinemachine;
+using TelraTia.BBDrift;
+using TelraTia.BBDrift.Character;
+using TelraTia.BBDrift.Common;
+using TelraTia.BBDrift.Currencies;
+using TelraTia.BBDrift.ExecutionOrder;
+using TelraTia.BBDrift.GameEvents;
+using TelraTia.BBDrift.GameModes.Bosses;
+using TelraTia.BBDrift.GameScene;
+using TelraTia.BBDrift.GameScene.Cameras;
+using TelraTia.BBDrift.GameScene.Health;
+using TelraTia.BBDrift.Score;
+using TelraTia.BudgeAnimations;
+using TelraTia.Patterns.Pooling;
+using TMPro;
+using UnityEngine;
+using Xunit;
+
+namespace BBDrift.Tests
+{
+    /// <summary>
+    /// The game scene's objects around the player, built as the scene and the character prefabs hold them: services,
+    /// execution order, cameras, pools, score HUD and the player car with its states, weapons and boosts.
+    /// </summary>
+    internal class PlayerScene
+    {
+        public const string BUNDLE = "bumblebee_resources.unity3d";
+        public const string BULLET = "Prefabs/Projectiles/Bullet";
+        public const string MISSILE = "Prefabs/Projectiles/Missile";
+        public const string EXPLOSION = "Particles/Explosion";
+        public const float TRANSFORM_LENGTH = 0.5f;
+
+        public GameObject Root;
+        public InGameServiceLocator Services;
+        public ExecutionOrderParent ExecutionOrder;
+        public PhysicsUpdateController Physics;
+        public Camera MainCamera;
+        public RoadObjectPool Pool;
+        public WorldShifter Shifter;
+        public CamerasController Cameras;
+        public CameraShakeController Shake;
+        public readonly Dictionary<eCameraType, CinemachineVirtualCamera> VirtualCameras = new Dictionary<eCameraType, CinemachineVirtualCamera>();
+        public ProjectileController Projectiles;
+        public PickupController Pickups;
+        public ScoreController Score;
+        public MultiplierBar MultiplierBar;
+        public InGameInfoPanel InfoPanel;
+        public CollisionMediator Mediator;
+        public CurrencyUpdater Currencies;
+        public PlayerCar Car;
+        public PlayerMovementController Movement;
+        public Rigidbody2D Body;
+        public Transform CameraMover;
+        public CarContext Context;
+        public HealthComponent Health;
+        public BoostController Boosts;
+        public PickupCollector Collector;
+        public FiringComponent Gun;
+        public FiringComponent MissileLauncher;
+        public ViewportTouchHandler Steering;
+        public readonly List<MonoBehaviour> Ordered = new List<MonoBehaviour>();
+        /// <summary>The inactive holder of the prefabs the scene's pools and bundles give out.</summary>
+        public GameObject PrefabRoot;
+
+        private readonly List<MonoBehaviour> m_Services = new List<MonoBehaviour>();
+
+        public static T SetField<T>(T target, string name, object value)
+        {
+            for (System.Type type = target.GetType(); type != null; type = type.BaseType)
+            {
+                var field = type.GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly);
+                if (field != null)
+                {
+                    field.SetValue(target, value);
+                    return target;
+                }
+            }
+            throw new System.MissingFieldException(target.GetType().Name, name);
+        }
+
+        public static T Add<T>(GameObject parent, string name) where T : Component
+        {
+            var child = new GameObject(name);
+            child.transform.SetParent(parent.transform);
+            return child.AddComponent<T>();
+        }
+
+        public static AnimationCurve Curve(float startTime, float startValue, float endTime, float endValue)
+        {
+            return new AnimationCurve(new Keyframe(startTime, startValue), new Keyframe(endTime, endValue));
+        }
+
+        public static UnityEngine.Timeline.TimelineAsset Timeline(float length)
+        {
+            var timeline = ScriptableObject.CreateInstance<UnityEngine.Timeline.TimelineAsset>();
+            timeline.durationMode = UnityEngine.Timeline.TimelineAsset.DurationMode.FixedLength;
+            timeline.fixedDuration = length;
+            return timeline;
+        }
+
+        public static AnimationClip Clip(string name, float length)
+        {
+            var clip = new AnimationClip { name = name };
+            clip.SetCurve("", typeof(Transform), "localPosition.x", Curve(0f, 0f, length, 1f));
+            return clip;
+        }
+
+        /// <summary>A character visual in the resources bundle: an animator with the character's clips.</summary>
+        private static void RegisterVisual(GameObject prefabs, string path, string prefix)
+        {
+            var visual = new GameObject(System.IO.Path.GetFileNameWithoutExtension(path));
+            visual.transform.SetParent(prefabs.transform);
+            visual.AddComponent<Animation>();
+            var animator = visual.AddComponent<BudgeAnimator>();
+            SetField(animator, "m_DefaultAnimations", new[]
+            {
+                Clip(prefix + "_Idle", 1f), Clip(prefix + "_RunCycle", 1f), Clip(prefix + "_RunCycleBack", 1f),
+                Clip(prefix + "_Transform_CartoBot", TRANSFORM_LENGTH), Clip(prefix + "_Transform_BottoCar", TRANSFORM_LENGTH),
+                Clip(prefix + "_Fall", TRANSFORM_LENGTH), Clip(prefix + "_Damage", 0.2f),
+            });
+            SetField(animator, "m_PlayAutomatically", false);
+            StandIn.RegisterBundleAsset(BUNDLE, System.IO.Path.GetFileNameWithoutExtension(path), visual);
+        }
+
+        private static CharacterData BuildCharacter(GameObject prefabs)
+        {
+            CharacterData data = ScriptableObject.CreateInstance<CharacterData>();
+            data.m_Character = CarUtilities.eCars.BUMBLEBEE;
+            data.m_AnimationPrefix = "BB";
+            data.m_VisualTorsoPrefabResourcePath = "Assets/BundleSources/bumblebee_resources/Prefabs/Characters/BumblebeeTorso.prefab";
+            data.m_VisualLegsPrefabResourcePath = "Assets/BundleSources/bumblebee_resources/Prefabs/Characters/BumblebeeLegs.prefab";
+            data.m_ProjectilePrefabPath = BULLET;
+            data.m_SpecialProjectilePrefabPath = MISSILE;
+            data.m_ProjectilesPerSeconds = 4f;
+            data.m_RightGunEnabled = true;
+            data.m_RightFiringAnchor = new Vector2(0.5f, 1f);
+            data.m_ShieldScale = 1.5f;
+            data.m_RunAnimationSpeed = 5f;
+            data.m_CarToRobotAnimationSpeed = 5f;
+            data.m_RobotToCarSpeed = 5f;
+            data.m_LeftTireTrackPosition = new Vector2(-0.5f, -1f);
+            data.m_RightTireTrackPosition = new Vector2(0.5f, -1f);
+            data.m_ExplosionPositionsTimes = new Vector4[0];
+            data.m_CarColliderData = new ColliderData { type = TelraTia.BBDrift.Common.eColliderType.BoxCollider2D, size = new Vector2(1f, 2f), isTrigger = true };
+            data.m_RobotColliderData = new ColliderData { type = TelraTia.BBDrift.Common.eColliderType.BoxCollider2D, size = new Vector2(1.5f, 2f), isTrigger = true };
+            data.m_ShieldColliderData = new ColliderData { type = TelraTia.BBDrift.Common.eColliderType.CircleCollider2D, radius = 2f, isTrigger = true };
+            RegisterVisual(prefabs, data.m_VisualTorsoPrefabResourcePath, "BB");
+            RegisterVisual(prefabs, data.m_VisualLegsPrefabResourcePath, "BB");
+            return data;
+        }
+
+        /// <summary>A pooled projectile prefab as the resources bundle holds it.</summary>
+        public static GameObject ProjectilePrefab<T>(GameObject prefabs, string path) where T : ProjectileComponent
+        {
+            var prefab = new GameObject(System.IO.Path.GetFileName(path));
+            prefab.transform.SetParent(prefabs.transform);
+            var body = prefab.AddComponent<Rigidbody2D>();
+            var collider = prefab.AddComponent<CircleCollider2D>();
+            collider.radius = 0.2f;
+            collider.isTrigger = true;
+            T projectile = prefab.AddComponent<T>();
+            if (projectile is MissileComponent)
+            {
+                SetField(projectile, "m_SeekNewTarget", true);
+                SetField(projectile, "m_RotateAfterOvershootingTarget", true);
+                SetField(projectile, "m_TargetLayers", (LayerMask)LayerMask.GetMask("Destructible"));
+            }
+            SetField(projectile, "m_ID", path);
+            SetField(projectile, "m_Rigidbody", body);
+            SetField(projectile, "m_Collider", collider);
+            SetField(projectile, "m_DestroyParticlesKey", null);
+            return prefab;
+        }
+
+        private static AlriLix Sprite(GameObject parent, string name)
+        {
+            AlriLix sprite = Add<AlriLix>(parent, name);
+            sprite.gameObject.AddComponent<MeshFilter>();
+            sprite.MeshRenderer.sharedMaterial = new Material(Shader.Find("AlriLix/Default"));
+            return sprite;
+        }
+
+        private T Service<T>(GameObject parent, string name, bool ordered) where T : MonoBehaviour
+        {
+            T service = Add<T>(parent, name);
+            m_Services.Add(service);
+            if (ordered)
+            {
+                Ordered.Add(service);
+            }
+            return service;
+        }
+
+        private void BuildCameras()
+        {
+            var mainCameraObject = new GameObject("MainCamera");
+            mainCameraObject.transform.SetParent(Root.transform);
+            mainCameraObject.tag = "MainCamera";
+            MainCamera = mainCameraObject.AddComponent<Camera>();
+            MainCamera.orthographic = true;
+            MainCamera.orthographicSize = 10f;
+            MainCamera.transform.position = new Vector3(0f, 0f, -10f);
+            mainCameraObject.AddComponent<CinemachineBrain>();
+
+            // The steering zone: a full-screen collider seen by the GUI camera, far from the road.
+            var guiCamera = Add<Camera>(Root, "GUICamera");
+            guiCamera.orthographic = true;
+            guiCamera.orthographicSize = 960f;
+            guiCamera.transform.position = new Vector3(10000f, 0f, -10f);
+            SetField(CameraManager.Instance, "m_MainCamera", MainCamera);
+            SetField(CameraManager.Instance, "m_GUICamera", guiCamera);
+            Add<TouchManager>(Root, "TouchManager");
+            Steering = Add<ViewportTouchHandler>(Root, "SteeringZone");
+            Steering.transform.position = new Vector3(10000f, 0f, 0f);
+            Steering.gameObject.AddComponent<BoxCollider>().size = new Vector3(1080f, 1920f, 1f);
+
+            Cameras = Service<CamerasController>(Root, "Cameras", false);
+            Shake = Add<CameraShakeController>(Cameras.gameObject, "Shake");
+            var gameCameras = new List<CamerasController.GameCamera>();
+            foreach (eCameraType type in new[] { eCameraType.LOADING, eCameraType.CAR, eCameraType.ROBOT })
+            {
+                var virtualCamera = Add<CinemachineVirtualCamera>(Cameras.gameObject, type + "Camera");
+                virtualCamera.m_Lens.OrthographicSize = 10f;
+                virtualCamera.gameObject.AddComponent<CameraShakeExtension>();
+                SetField(virtualCamera.gameObject.AddComponent<CameraZoomController>(), "m_CinemachineCamera", virtualCamera);
+                Add<CinemachineFramingTransposer>(virtualCamera.gameObject, "cm").m_ScreenY = 0.7f;
+                gameCameras.Add(new CamerasController.GameCamera { m_CameraType = type, m_VirtualCamera = virtualCamera });
+                VirtualCameras[type] = virtualCamera;
+            }
+            SetField(Cameras, "m_Cameras", gameCameras);
+            SetField(Cameras, "m_CameraShakeController", Shake);
+        }
+
+        private void BuildPool()
+        {
+            var poolObject = new GameObject("RoadObjectPool");
+            poolObject.transform.SetParent(Root.transform);
+            Pool = poolObject.AddComponent<RoadObjectPool>();
+            var meshPrefab = new GameObject("RegularMesh");
+            meshPrefab.transform.SetParent(poolObject.transform);
+            meshPrefab.AddComponent<MeshFilter>();
+            var regular = poolObject.AddComponent<GameObjectPool>();
+            regular.Prefab = meshPrefab;
+            var skinned = poolObject.AddComponent<GameObjectPool>();
+            skinned.Prefab = meshPrefab;
+            SetField(Pool, "m_RegularMeshPool", regular);
+            SetField(Pool, "m_SkinnedMeshPool", skinned);
+            m_Services.Add(Pool);
+        }
+
+        private void BuildScoreHud(GameObject prefabs)
+        {
+            Score = Service<ScoreController>(Root, "Score", false);
+            GameObject hud = Score.gameObject;
+            var multiplierParent = new GameObject("Multiplier");
+            multiplierParent.transform.SetParent(hud.transform);
+            var multiplierText = Add<TextMeshPro>(multiplierParent, "MultiplierText");
+            MultiplierBar = Add<MultiplierBar>(multiplierParent, "MultiplierBar");
+            SetField(MultiplierBar, "m_BarSprites", new[] { Sprite(MultiplierBar.gameObject, "Fill") });
+            SetField(MultiplierBar, "m_GlowSprite", Sprite(MultiplierBar.gameObject, "Glow"));
+            SetField(MultiplierBar, "m_MultiplierUpParticles", Add<ParticleSystem>(MultiplierBar.gameObject, "Up"));
+            SetField(MultiplierBar, "m_IdleParticles", Add<ParticleSystem>(MultiplierBar.gameObject, "Idle"));
+
+            AlriLix fill = Sprite(multiplierParent, "MultiplierFill");
+            var atlas = Add<AlriLixAtlasData>(prefabs, "ScoreAtlas");
+            var resolution = new AtlasDataResolution(1f);
+            foreach (string sprite in new[] { "MultiplierBarFull2", "MultiplierBarBlue" })
+            {
+                atlas.Sprites.Add(sprite);
+                resolution.SpriteDataList.Add(sprite, new SpriteData { name = sprite, vertices = new Vector3[4], uvs = new Vector2[4], indices = new[] { 0, 1, 2 } });
+            }
+            atlas.Resolutions.Add(resolution);
+            SetField(fill, "m_AtlasData", atlas);
+
+            var visualPrefab = Add<ScoreVisual>(prefabs, "ScoreVisual");
+            SetField(visualPrefab, "m_Text", visualPrefab.gameObject.AddComponent<TextMeshPro>());
+            var popupTimeline = visualPrefab.gameObject.AddComponent<UnityEngine.Playables.PlayableDirector>();
+            popupTimeline.playOnAwake = false;
+            popupTimeline.playableAsset = Timeline(0.3f);
+            popupTimeline.extrapolationMode = UnityEngine.Playables.DirectorWrapMode.None;
+            SetField(visualPrefab, "m_Playable", popupTimeline);
+
+            SetField(Score, "m_ScoreText", Add<TextMeshPro>(hud, "ScoreText"));
+            SetField(Score, "m_MultiplierText", multiplierText);
+            SetField(Score, "m_MultiplierPulse", Add<PulseHint>(multiplierParent, "Pulse"));
+            SetField(Score, "m_MultiplierBar", MultiplierBar);
+            SetField(Score, "m_MultiplierBarRightBound", Add<Transform>(multiplierParent, "RightBound"));
+            SetField(Score, "m_MultiplierParent", multiplierParent);
+            SetField(Score, "m_MultiplierFillSprite", fill);
+            SetField(Score, "m_ScoreVisualPrefab", visualPrefab);
+            SetField(Score, "m_ScoreVisualAnchor", Add<Transform>(hud, "ScoreVisuals"));
+            SetField(Score, "m_BoostedVignette", Add<MeshRenderer>(hud, "BoostedVignette"));
+            SetField(Score, "m_BoostedParticleSystem", Add<ParticleSystem>(hud, "BoostedParticles"));
+            InfoPanel = Add<InGameInfoPanel>(hud, "InfoPanel");
+            // The boss banner works with the game modes: the run scene (GameModeTests.RunScene) builds and shows it.
+            InfoPanel.gameObject.SetActive(false);
+            SetField(Score, "m_BossPanelHandler", SetField(Add<BossPanelHandler>(hud, "BossPanel"), "m_BossPanel", InfoPanel));
+        }
+
+        private FiringComponent Weapon(GameObject parent, string name, string projectile)
+        {
+            FiringComponent firing = Add<FiringComponent>(parent, name);
+            SetField(firing, "m_PlayerMovementController", Movement);
+            SetField(firing, "m_FiringLocation", firing.transform);
+            SetField(firing, "m_StartFiringData", new BaseFiringComponent.FiringData(projectile));
+            return firing;
+        }
+
+        private void BuildPlayer(GameObject prefabs)
+        {
+            GameObject player = new GameObject("Player");
+            player.transform.SetParent(Shifter.ShiftedTransform);
+            Car = player.AddComponent<PlayerCar>();
+            m_Services.Add(Car);
+            Body = player.AddComponent<Rigidbody2D>();
+            Movement = player.AddComponent<PlayerMovementController>();
+            Health = player.AddComponent<HealthComponent>();
+            CameraMover = Add<Transform>(Shifter.ShiftedTransform.gameObject, "CameraMover");
+            foreach (CinemachineVirtualCamera virtualCamera in VirtualCameras.Values)
+            {
+                virtualCamera.GetCinemachineComponent<CinemachineFramingTransposer>().TrackedPoint = CameraMover.position;
+            }
+
+            var resources = Add<PlayerResourcesManager>(player, "Resources");
+            SetField(resources, "m_CharacterResources", new List<CharacterData> { BuildCharacter(prefabs) });
+
+            var contextObject = new GameObject("Context");
+            contextObject.transform.SetParent(player.transform);
+            Context = contextObject.AddComponent<CarContext>();
+            SetField(Context, "m_AnimatedVisualParent", Add<Transform>(contextObject, "Visuals"));
+            SetField(Context, "m_PlayerResourcesManager", resources);
+            SetField(Context, "m_InvertedAlriLixShader", Shader.Find("AlriLix/Inverted"));
+
+            Gun = Weapon(player, "Gun", BULLET);
+            MissileLauncher = Weapon(player, "Missiles", MISSILE);
+            FiringComponent leftLaser = Weapon(player, "LeftLaser", BULLET);
+            FiringComponent rightLaser = Weapon(player, "RightLaser", BULLET);
+
+            State(contextObject, CarContext.eCarStates.CAR_IDLE);
+            Transition<CarToRobotState>(contextObject, CarContext.eCarStates.CAR_TO_ROBOT, CarContext.eCarStates.ROBOT_RUN);
+            SetField(State<RobotRunState>(contextObject, CarContext.eCarStates.ROBOT_RUN), "m_FiringComponent", Gun);
+            Transition<RobotToCarState>(contextObject, CarContext.eCarStates.ROBOT_TO_CAR, CarContext.eCarStates.CAR_IDLE);
+            Transition<DeathState>(contextObject, CarContext.eCarStates.CAR_DEATH, CarContext.eCarStates.CAR_DEATH_IDLE);
+            Transition<DeathIdleState>(contextObject, CarContext.eCarStates.CAR_DEATH_IDLE, CarContext.eCarStates.CAR_DEATH_IDLE);
+            Transition<RobotDeathState>(contextObject, CarContext.eCarStates.ROBOT_DEATH, CarContext.eCarStates.ROBOT_DEATH_IDLE);
+            Transition<DeathIdleState>(contextObject, CarContext.eCarStates.ROBOT_DEATH_IDLE, CarContext.eCarStates.ROBOT_DEATH_IDLE);
+            State<IntroState>(contextObject, CarContext.eCarStates.INTRO);
+            Transition<DialogueState>(contextObject, CarContext.eCarStates.DIALOGUE, CarContext.eCarStates.ROBOT_RUN);
+
+            Currencies = Add<CurrencyUpdater>(Root, "RunCurrencies");
+            Boosts = Add<BoostController>(player, "Boosts");
+            SetField(Boosts, "m_BoostVisuals", new List<PlayerBoostVisual>());
+            SetField(Boosts, "m_HealthComponent", Health);
+            SetField(Boosts, "m_DefaultFiringComponent", Gun);
+            SetField(Boosts, "m_MissileFiringComponent", MissileLauncher);
+            SetField(Boosts, "m_LeftLaserFiringComponent", leftLaser);
+            SetField(Boosts, "m_RightLaserFiringComponent", rightLaser);
+
+            Collector = Add<PickupCollector>(player, "PickupCollector");
+            var collectorZone = Collector.gameObject.AddComponent<CircleCollider2D>();
+            collectorZone.radius = 1.5f;
+            collectorZone.isTrigger = true;
+            SetField(Collector, "m_Collider", collectorZone);
+            SetField(Collector, "m_CurrencyUpdater", Currencies);
+            SetField(Collector, "m_BoostController", Boosts);
+
+            var healthBar = Add<PlayerHealthBar>(Root, "HealthBar");
+            SetField(healthBar, "m_HealthComponent", Health);
+            SetField(healthBar, "m_HealthBarSprite", Sprite(healthBar.gameObject, "Fill"));
+            SetField(healthBar, "m_HealthBarBackgroundSprite", Sprite(healthBar.gameObject, "Background"));
+            SetField(healthBar, "m_HealthDifferenceSprite", Sprite(healthBar.gameObject, "Difference"));
+
+            var tireTracks = Add<TireTracks>(player, "TireTracks");
+            SetField(tireTracks, "m_Anchors", new[] { Add<Transform>(tireTracks.gameObject, "Left"), Add<Transform>(tireTracks.gameObject, "Right") });
+            SetField(tireTracks, "m_Particles", new[] { Add<ParticleSystem>(tireTracks.gameObject, "LeftSmoke"), Add<ParticleSystem>(tireTracks.gameObject, "RightSmoke") });
+            SetField(tireTracks, "m_Shifter", Shifter);
+            SetField(tireTracks, "m_LineMaterial", new Material(Shader.Find("Tracks")));
+
+            // The lane tracker reports to the missions, which this scene has not: it stays asleep.
+            var laneTracker = new GameObject("LaneTracker");
+            laneTracker.SetActive(false);
+            laneTracker.transform.SetParent(player.transform);
+
+            SetField(Movement, "m_TouchHandler", Steering);
+            SetField(Movement, "m_Rigidbody", Body);
+            SetField(Movement, "m_CameraMover", CameraMover);
+            SetField(Movement, "m_CarContext", Context);
+            SetField(Movement, "m_CamerasController", Cameras);
+            SetField(Movement, "m_TireTracks", tireTracks);
+            SetField(Movement, "m_SpeedLerpToMaxCurve", PlayerScene.Curve(0f, 0f, 1f, 1f));
+            SetField(Movement, "m_PickALaneCarComponent", laneTracker.AddComponent<LaneTrackingCarComponent>());
+
+            var glitchController = Add<GlitchController>(player, "Glitch");
+            SetField(glitchController, "m_Material", new Material(Shader.Find("Glitch")));
+            SetField(glitchController, "m_IntensityCurve", Curve(0f, 1f, 1f, 0f));
+
+            SetField(Car, "m_PlayerHealth", Health);
+            SetField(Car, "m_HealthBar", healthBar);
+            SetField(Car, "m_CarContext", Context);
+            SetField(Car, "m_PickupCollector", Collector);
+            SetField(Car, "m_BoostController", Boosts);
+            SetField(Car, "m_MovementController", Movement);
+            SetField(Car, "m_CamerasController", Cameras);
+            SetField(Car, "m_ScoreController", Score);
+            SetField(Car, "m_FiringComponent", Gun);
+            SetField(Car, "m_SpecialFiringComponent", MissileLauncher);
+            SetField(Car, "m_LeftLaserFiringComponent", leftLaser);
+            SetField(Car, "m_RightLaserFiringComponent", rightLaser);
+            SetField(Car, "m_LeftCanon", Add<Transform>(player, "LeftCanon"));
+            SetField(Car, "m_RightCanon", Add<Transform>(player, "RightCanon"));
+            SetField(Car, "m_InGameInfoPanel", InfoPanel);
+            SetField(Car, "m_GlitchEffectController", glitchController);
+            SetField(Car, "m_PlayerGlitchSpeedCurve", Curve(0f, 0f, 1f, 0f));
+            SetField(Car, "m_RollOutSFXs", new AudioClip[0]);
+        }
+
+        private T State<T>(GameObject context, CarContext.eCarStates id) where T : BaseCarState
+        {
+            T state = Add<T>(context, id.ToString());
+            SetField(state, "m_CarStateID", id.ToString());
+            return state;
+        }
+
+        private CarIdleState State(GameObject context, CarContext.eCarStates id)
+        {
+            CarIdleState state = State<CarIdleState>(context, id);
+            SetField(state, "m_GearShiftingCurve", Curve(0f, 0f, 1f, 1f));
+            return state;
+        }
+
+        private T Transition<T>(GameObject context, CarContext.eCarStates id, CarContext.eCarStates end) where T : TransitionState
+        {
+            T state = State<T>(context, id);
+            SetField(state, "m_HealthComponent", Health);
+            SetField(state, "m_OnEndState", end);
+            return state;
+        }
+
+        private void BuildExecutionOrder()
+        {
+            var orderObject = new GameObject("ExecutionOrder");
+            orderObject.transform.SetParent(Root.transform);
+            ExecutionOrder = orderObject.AddComponent<ExecutionOrderParent>();
+            Physics = Add<PhysicsUpdateController>(orderObject, "Physics");
+            SetField(Physics, "m_FunctionType", ExecutionOrderController.eFunctionType.PhysicsUpdate);
+            SetField(Physics, "m_Behaviors", new List<MonoBehaviour>(Ordered));
+            m_Services.Add(Physics);
+            foreach (ExecutionOrderController.eFunctionType function in new[] {
+                ExecutionOrderController.eFunctionType.Awake, ExecutionOrderController.eFunctionType.Start,
+                ExecutionOrderController.eFunctionType.Update, ExecutionOrderController.eFunctionType.LateUpdate,
+                ExecutionOrderController.eFunctionType.FixedUpdate, ExecutionOrderController.eFunctionType.LateFixedUpdate })
+            {
+                var controller = Add<ExecutionOrderController>(orderObject, function.ToString());
+                SetField(controller, "m_FunctionType", function);
+                var behaviours = new List<MonoBehaviour>(Ordered);
+                if (function == ExecutionOrderController.eFunctionType.Awake || function == ExecutionOrderController.eFunctionType.Update)
+                {
+                    behaviours.Add(Physics);
+                }
+                SetField(controller, "m_Behaviors", behaviours);
+            }
+        }
+
+        /// <summary>
+        /// Builds the scene inactive; <paramref name="extra"/> adds the test's own objects to it before it wakes.
+        /// </summary>
+        public PlayerScene(System.Action<PlayerScene> extra = null)
+        {
+            // A player past the onboarding: the first loop's scripted run (Megatron's panel) is not played.
+            SingletonComponent<TelraTia.BBDrift.FTUX.FTUXManager>.Instance.SkipFTUX();
+            Root = new GameObject("GameScene");
+            Root.SetActive(false);
+            Services = Root.AddComponent<InGameServiceLocator>();
+            var prefabs = new GameObject("Prefabs");
+            prefabs.SetActive(false);
+            PrefabRoot = prefabs;
+
+            BuildCameras();
+            BuildPool();
+            var shifted = new GameObject("World");
+            shifted.transform.SetParent(Root.transform);
+            Shifter = Service<WorldShifter>(Root, "WorldShifter", false);
+            SetField(Shifter, "m_ShiftedTransform", shifted.transform);
+            Projectiles = Service<ProjectileController>(Root, "Projectiles", false);
+            SetField(Projectiles, "m_Shifter", Shifter);
+            Pickups = Service<PickupController>(Root, "Pickups", false);
+            BuildScoreHud(prefabs);
+            BuildPlayer(prefabs);
+            SetField(Shifter, "m_Target", Car.transform);
+            Mediator = Add<CollisionMediator>(Root, "CollisionMediator");
+            // The pools wake first: the car takes its colliders from them.
+            Ordered.AddRange(new MonoBehaviour[] { Pool, Car, Movement, Cameras, Projectiles, Pickups, Score, MultiplierBar, Mediator });
+
+            if (extra != null)
+            {
+                extra(this);
+            }
+
+            BuildExecutionOrder();
+            SetField(Services, "m_Services", m_Services.ToArray());
+        }
+
+        public void AddService(MonoBehaviour service, bool ordered)
+        {
+            m_Services.Add(service);
+            if (ordered)
+            {
+                Ordered.Add(service);
+            }
+        }
+
+        /// <summary>Wakes the scene and runs its first frame; the loop runs from then on.</summary>
+        public void Start(bool running = true)
+        {
+            Root.SetActive(true);
+            Pool.CreateProjectilePool(BULLET, ProjectilePrefab<ProjectileComponent>(PrefabRoot, BULLET), 4);
+            Pool.CreateProjectilePool(MISSILE, ProjectilePrefab<MissileComponent>(PrefabRoot, MISSILE), 2);
+            ExecutionOrderParent.IsGameSceneRunning = running;
+            StandIn.Step(1, 0.02f);
+        }
+
+        /// <summary>An obstacle of the road with health, as a segment spawns it.</summary>
+        public GameEntityCollidable Obstacle(Vector2 position, float health)
+        {
+            var obstacleObject = new GameObject("Obstacle");
+            obstacleObject.SetActive(false);
+            obstacleObject.transform.SetParent(Shifter.ShiftedTransform);
+            obstacleObject.transform.position = position;
+            obstacleObject.layer = LayerMask.NameToLayer("Destructible");
+            var collider = obstacleObject.AddComponent<BoxCollider2D>();
+            collider.size = Vector2.one;
+            collider.isTrigger = true;
+            GameEntityCollidable obstacle = obstacleObject.AddComponent<GameEntityCollidable>();
+            SetField(obstacle, "m_Collider", collider);
+            SetField(obstacle, "m_SubEntities", new GameEntityCollidable[0]);
+            obstacleObject.AddComponent<HealthComponent>().Initialize(health);
+            obstacleObject.SetActive(true);
+            obstacle.Initialize(null);
+            return obstacle;
+        }
+
+        /// <summary>A pickup of the road, as a segment spawns it.</summary>
+        public T PickupAt<T>(CarUtilities.ePickup type, Vector2 position) where T : Pickup
+        {
+            var pickupObject = new GameObject(typeof(T).Name);
+            pickupObject.SetActive(false);
+            pickupObject.transform.SetParent(Shifter.ShiftedTransform);
+            pickupObject.transform.position = position;
+            var collider = pickupObject.AddComponent<CircleCollider2D>();
+            collider.radius = 0.5f;
+            collider.isTrigger = true;
+            T pickup = pickupObject.AddComponent<T>();
+            SetField(pickup, "m_Collider", collider);
+            SetField(pickup, "m_SubEntities", new GameEntityCollidable[0]);
+            SetField(pickup, "m_PickupType", type);
+            pickupObject.SetActive(true);
+            pickup.Initialize(null);
+            return pickup;
+        }
+
+        /// <summary>The projectiles in flight (the controller's children that are active).</summary>
+        public List<ProjectileComponent> FlyingProjectiles()
+        {
+            var flying = new List<ProjectileComponent>();
+            foreach (Transform child in Projectiles.transform)
+            {
+                if (child.gameObject.activeSelf)
+                {
+                    flying.Add(child.GetComponent<ProjectileComponent>());
+                }
+            }
+            return flying;
+        }
+
+        /// <summary>Turns the car into the robot, which fires.</summary>
+        public void GoToRobot()
+        {
+            Car.GoToCar(true);
+            StandIn.Step(30, 0.02f);
+            Car.GoToRobot();
+            StandIn.Step(30, 0.02f);
+        }
+
+        /// <summary>
+        /// A trigger contact found by the physics step: both colliders report it, as Unity calls both, and the step
+        /// ends with the late physics update, where the mediator handles the pairs.
+        /// </summary>
+        public void Contact(Collider2D a, Collider2D b)
+        {
+            a.SendMessage("OnTriggerEnter2D", b, SendMessageOptions.DontRequireReceiver);
+            b.SendMessage("OnTriggerEnter2D", a, SendMessageOptions.DontRequireReceiver);
+            Mediator.OnLatePhysicsUpdate();
+        }
+
+        /// <summary>A finger held on the screen at a viewport position (read by the steering zone from the next frame).</summary>
+        public void Hold(Vector2 viewport, TouchPhase phase)
+        {
+            StandIn.SetTouches(new Touch { fingerId = 0, position = new Vector2(viewport.x * 1080f, viewport.y * 1920f), phase = phase });
+        }
+    }
+
+    /// <summary>
+    /// Issue 6, the player's run: jobs 1 (drive), 5 (car and robot), 6 (camera), 7 (shoot), 12 (boosts), 13 (pickups),
+    /// 14 (score) and the character data, each through the game scene's own objects; then the rules they rest on.
+    /// </summary>
+    public class PlayerTests : GameTest
+    {
+        public override void Dispose()
+        {
+            ExecutionOrderParent.IsGameSceneRunning = false;
+            StandIn.SetTouches();
+            base.Dispose();
+        }
+
+        [Fact]
+        public void CarMovesUpAtItsSpeedAndSteersTowardTheFingerWithinTheViewport()
+        {
+            var scene = new PlayerScene();
+            scene.Start();
+            scene.Context.GoToCar();
+            float startY = scene.CameraMover.position.y;
+
+            scene.Hold(new Vector2(0.9f, 0.5f), TouchPhase.Began);
+            StandIn.Step(1, 0.02f);
+            scene.Hold(new Vector2(1.2f, 0.5f), TouchPhase.Moved);
+            StandIn.Step(10, 0.02f);
+
+            // The run advances at the car's speed from the cars configuration (15 units a second)...
+            Assert.Equal(15f, scene.Movement.VerticalSpeed);
+            Assert.Equal(startY + 15f * 11 * 0.02f, scene.CameraMover.position.y, 2);
+            // ...and the car heads for the finger, held at the viewport's right edge (the road is wider) and, as a car,
+            // at the camera's tracking height; the catch-up speed is capped.
+            Vector4 edges = scene.Cameras.GetScreenEdges();
+            Vector2 goal = new Vector2(edges.y, Mathf.Lerp(edges.w, edges.z, 0.3f));
+            Vector2 expected = Vector2.ClampMagnitude(15f * (goal - scene.Body.position), 100f);
+            Assert.Equal(expected.x, scene.Body.velocity.x, 2);
+            Assert.Equal(expected.y, scene.Body.velocity.y, 2);
+        }
+
+        /// <summary>Records the states a car context tells its observers it changed to.</summary>
+        private class StateLog : IObserver
+        {
+            public readonly List<string> States = new List<string>();
+
+            public void OnNotify(ISubject aSubject, object aArgs)
+            {
+                sNotification notification = (sNotification)aArgs;
+                if (notification.Key == CarContext.ON_STATE_CHANGE_KEY)
+                {
+                    States.Add((string)notification.args[0]);
+                }
+            }
+        }
+
+        [Fact]
+        public void CarTurnsIntoRobotAndBackThenDiesEachStateAnimatedAndTold()
+        {
+            var scene = new PlayerScene();
+            scene.Start();
+            var log = new StateLog();
+            scene.Context.RegisterObserver(log);
+            BudgeAnimator torso = scene.Context.AnimatedVisualParent.GetChild(0).GetComponent<BudgeAnimator>();
+
+            scene.Car.GoToCar(true);
+            Assert.Equal("BB_Transform_BottoCar", torso.CurrentAnimation);
+            Assert.True(scene.Health.Invulnerable);
+            StandIn.Step(30, 0.02f);
+            Assert.Equal("BB_Idle", torso.CurrentAnimation);
+            Assert.False(scene.Context.LegsTransform.gameObject.activeSelf);
+            Assert.False(scene.Health.Invulnerable);
+
+            scene.Car.GoToRobot();
+            Assert.True(scene.Context.RobotCollider.enabled);
+            Assert.False(scene.Context.CarCollider.enabled);
+            StandIn.Step(30, 0.02f);
+            Assert.Equal("BB_RunCycle", torso.CurrentAnimation);
+            Assert.True(scene.Context.LegsTransform.gameObject.activeSelf);
+            Assert.True(scene.Gun.CanFire);
+            Assert.True(scene.Movement.AllowVerticalMovement);
+
+            bool exploded = false;
+            scene.Car.OnPlayerDeath(() => exploded = true);
+            Assert.Equal("BB_Fall", torso.CurrentAnimation);
+            StandIn.Step(30, 0.02f);
+            Assert.True(exploded);
+
+            Assert.Equal(new[]
+            {
+                "ROBOT_TO_CAR", "CAR_IDLE", "CAR_TO_ROBOT", "ROBOT_RUN", "ROBOT_DEATH", "ROBOT_DEATH_IDLE"
+            }, log.States);
+        }
+
+        [Fact]
+        public void CameraSwitchesZoomsWithSpeedAndShakesOnAHitByTheCameraConfig()
+        {
+            var scene = new PlayerScene();
+            scene.Start();
+            CinemachineVirtualCamera carCamera = scene.VirtualCameras[eCameraType.CAR];
+            Assert.Equal(11, scene.VirtualCameras[eCameraType.LOADING].Priority);
+
+            scene.Cameras.SwitchCamera(eCameraType.CAR);
+            Assert.Equal(11, carCamera.Priority);
+            Assert.Equal(10, scene.VirtualCameras[eCameraType.LOADING].Priority);
+
+            // From the config: no zoom at 15 u/s and below, 1.25 times at 32 u/s and above.
+            scene.Cameras.SetVelocity(new Vector2(0f, 32f));
+            StandIn.Step(150, 0.02f);
+            Assert.Equal(12.5f, carCamera.m_Lens.OrthographicSize, 1);
+            scene.Cameras.SetVelocity(new Vector2(0f, 15f));
+            StandIn.Step(150, 0.02f);
+            Assert.Equal(10f, carCamera.m_Lens.OrthographicSize, 1);
+
+            // A hit of 30 % of the car's health shakes at the 50 % step's intensity (1) for the damage shake time.
+            Application.targetFrameRate = 60;
+            scene.Health.Hit(30f);
+            Assert.True(scene.Cameras.IsShaking);
+            StandIn.Step(1, 0.02f);
+            Assert.InRange(scene.Shake.ShakeOffset.magnitude, 1e-6f, 1f * 0.05f * 0.02f * 60);
+            StandIn.Step(25, 0.02f);
+            Assert.False(scene.Cameras.IsShaking);
+            Assert.Equal(Vector2.zero, scene.Shake.ShakeOffset);
+            Application.targetFrameRate = -1;
+        }
+
+        [Fact]
+        public void RobotFiresPooledBulletsAtItsRateThatDamageWhatTheyHitAndMissilesHome()
+        {
+            var scene = new PlayerScene();
+            scene.Start();
+            scene.GoToRobot();
+            foreach (ProjectileComponent flying in scene.FlyingProjectiles())
+            {
+                flying.DestroyProjectile();
+            }
+            StandIn.Step(1, 0.02f);
+
+            // Four shots a second (the character's rate), each worth a quarter of the blaster's damage per second.
+            StandIn.Step(50, 0.02f);
+            List<ProjectileComponent> bullets = scene.FlyingProjectiles();
+            Assert.Equal(4, bullets.Count);
+            float blasterDps = SingletonComponent<TelraTia.BBDrift.Configs.PlayerCarsDataManager>.Instance.GetCarStats(CarUtilities.eCars.BUMBLEBEE).WeaponData.BlasterDPS;
+            Assert.Equal(blasterDps / 4f, bullets[0].Damage, 3);
+            Assert.True(bullets[1].transform.position.y > bullets[3].transform.position.y);
+
+            scene.Gun.CanFire = false;
+            GameEntityCollidable obstacle = scene.Obstacle(bullets[0].transform.position, 100f);
+            scene.Contact(bullets[0].Collider(), obstacle.Collider());
+            StandIn.Step(2, 0.02f);
+            Assert.Equal(100f - blasterDps / 4f, obstacle.GetComponent<HealthComponent>().CurrentHealth, 3);
+            Assert.False(bullets[0].gameObject.activeSelf);
+            Assert.Equal(scene.Pool.transform, bullets[0].transform.parent.parent);
+
+            // A missile turns toward the destructible it finds around it.
+            obstacle.gameObject.SetActive(false);
+            GameEntityCollidable target = scene.Obstacle(new Vector2(4f, 4f), 100f);
+            scene.MissileLauncher.ForceFire();
+            MissileComponent missile = scene.Projectiles.GetComponentInChildren<MissileComponent>();
+            Vector2 start = missile.transform.position;
+            StandIn.Step(20, 0.02f);
+            Assert.True(missile.Direction.x > 0.1f);
+            Assert.True(Vector2.Distance(missile.transform.position, target.transform.position) < Vector2.Distance(start, target.transform.position));
+        }
+
+        [Fact]
+        public void PickedBoostsLastTheirConfiguredTimeShieldingMagnetizingAndMultiplyingTheScore()
+        {
+            foreach (CarUtilities.ePickup unlocked in new[] { CarUtilities.ePickup.SHIELD_PICKUP, CarUtilities.ePickup.SCORE_PICKUP, CarUtilities.ePickup.MAGNET_PICKUP })
+            {
+                BoostDataManager.Instance.UpgradePickup(unlocked, false);
+            }
+            var scene = new PlayerScene();
+            scene.Start();
+            Collider2D collector = scene.Collector.GetComponent<Collider2D>();
+
+            // Level 1 from the boost config: shield 6 s, score x2 for 8 s, magnet of radius 4 for 8 s.
+            scene.Contact(collector, scene.PickupAt<Shield>(CarUtilities.ePickup.SHIELD_PICKUP, Vector2.zero).Collider());
+            scene.Contact(collector, scene.PickupAt<TelraTia.BBDrift.GameScene.Score>(CarUtilities.ePickup.SCORE_PICKUP, Vector2.zero).Collider());
+            scene.Contact(collector, scene.PickupAt<Magnet>(CarUtilities.ePickup.MAGNET_PICKUP, Vector2.zero).Collider());
+            Assert.True(scene.Boosts.IsActive(Boost.eType.SHIELD));
+            Assert.True(scene.Boosts.IsActive(Boost.eType.SCORE));
+            Assert.True(scene.Boosts.IsActive(Boost.eType.MAGNET));
+            Assert.Equal(2f, scene.Score.BoostMultiplier);
+
+            scene.Health.Hit(20f);
+            Assert.Equal(scene.Health.MaxHealth, scene.Health.CurrentHealth);
+            int coins = PlayerFunds.GetAmount<SoftCurrency>();
+            SoftCurrencyPickup coin = scene.PickupAt<SoftCurrencyPickup>(CarUtilities.ePickup.SOFT_CURRENCY_PICKUP, new Vector2(3f, 0f));
+            StandIn.Step(1, 0.02f);
+            Assert.True(coin.IsPickedUp);
+            Assert.Equal(coins + 5, PlayerFunds.GetAmount<SoftCurrency>());
+
+            StandIn.Step(300, 0.02f);
+            Assert.False(scene.Boosts.IsActive(Boost.eType.SHIELD));
+            Assert.True(scene.Boosts.IsActive(Boost.eType.SCORE));
+            scene.Health.Hit(20f);
+            Assert.Equal(scene.Health.MaxHealth - 20f, scene.Health.CurrentHealth);
+
+            StandIn.Step(100, 0.02f);
+            Assert.False(scene.Boosts.IsActive(Boost.eType.SCORE | Boost.eType.MAGNET));
+            Assert.Equal(1f, scene.Score.BoostMultiplier);
+        }
+
+        [Fact]
+        public void CollectedCoinsAndCrystalsGoToTheFundsRepairsHealAndACrateDropsOneOfItsPickups()
+        {
+            TelraTia.SeededRandom.Root.Initialize(7);
+            var scene = new PlayerScene(s => s.AddService(PlayerScene.Add<HardCurrencySpawnController>(s.Root, "HardCurrencySpawner"), false));
+            scene.Start();
+            Collider2D collector = scene.Collector.GetComponent<Collider2D>();
+
+            // From the pickups config: 5 coins (times the character's level multiplier, 1) and 1 crystal a pickup.
+            int coins = PlayerFunds.GetAmount<SoftCurrency>();
+            int crystals = PlayerFunds.GetAmount<HardCurrency>();
+            scene.Contact(collector, scene.PickupAt<SoftCurrencyPickup>(CarUtilities.ePickup.SOFT_CURRENCY_PICKUP, Vector2.zero).Collider());
+            scene.Contact(collector, scene.PickupAt<HardCurrencyPickup>(CarUtilities.ePickup.HARD_CURRENCY_PICKUP, Vector2.zero).Collider());
+            Assert.Equal(coins + 5, PlayerFunds.GetAmount<SoftCurrency>());
+            Assert.Equal(crystals + 1, PlayerFunds.GetAmount<HardCurrency>());
+            Assert.Equal(5, scene.Currencies.GetAmount<SoftCurrency>());
+            Assert.Equal(1, scene.Currencies.GetAmount<HardCurrency>());
+
+            // A repair heals a quarter of the health at level 1.
+            BoostDataManager.Instance.UpgradePickup(CarUtilities.ePickup.REPAIR_PICKUP, false);
+            scene.Health.Hit(50f);
+            scene.Contact(collector, scene.PickupAt<Repair>(CarUtilities.ePickup.REPAIR_PICKUP, Vector2.zero).Collider());
+            Assert.Equal(scene.Health.MaxHealth * 0.75f, scene.Health.CurrentHealth, 3);
+
+            // A destroyed crate drops one of the pickups its attributes weigh (the boosts only once unlocked).
+            foreach (CarUtilities.ePickup type in new[] { CarUtilities.ePickup.SOFT_CURRENCY_PICKUP, CarUtilities.ePickup.HARD_CURRENCY_PICKUP, CarUtilities.ePickup.REPAIR_PICKUP })
+            {
+                GameObject prefab = type == CarUtilities.ePickup.REPAIR_PICKUP ? scene.PickupAt<Repair>(type, Vector2.zero).gameObject
+                    : type == CarUtilities.ePickup.HARD_CURRENCY_PICKUP ? scene.PickupAt<HardCurrencyPickup>(type, Vector2.zero).gameObject
+                    : scene.PickupAt<SoftCurrencyPickup>(type, Vector2.zero).gameObject;
+                prefab.SetActive(false);
+                scene.Pool.CreatePickupPool(CarUtilities.GetPickupPath(type), prefab, 1);
+            }
+            var crateObject = new GameObject("Crate");
+            crateObject.SetActive(false);
+            crateObject.transform.position = new Vector3(2f, 6f, 0f);
+            var crateCollider = crateObject.AddComponent<BoxCollider2D>();
+            Crate crate = crateObject.AddComponent<Crate>();
+            PlayerScene.SetField(crate, "m_Collider", crateCollider);
+            PlayerScene.SetField(crate, "m_SubEntities", new GameEntityCollidable[0]);
+            PlayerScene.SetField(crate, "m_HealthComponent", crateObject.AddComponent<HealthComponent>());
+            crate.Data.m_AttributeID = "Crate";
+            crateObject.SetActive(true);
+            crate.Initialize(null);
+            scene.Pickups.NotInSegmentPickups.Clear();
+            crate.OnDestroyEntity(Vector2.up, crate.transform.position);
+
+            Pickup dropped = Assert.Single(scene.Pickups.NotInSegmentPickups);
+            Assert.Contains(dropped.PickupType, new[] { CarUtilities.ePickup.SOFT_CURRENCY_PICKUP, CarUtilities.ePickup.HARD_CURRENCY_PICKUP, CarUtilities.ePickup.REPAIR_PICKUP });
+            Assert.Equal(new Vector2(2f, 6f), (Vector2)dropped.transform.position);
+        }
+
+        [Fact]
+        public void ActionsScoreTimesTheMultiplierWhoseBarFillsAndFallsAndTheHighScoreIsSaved()
+        {
+            var scene = new PlayerScene();
+            scene.Start();
+
+            // From the score config: a near miss is worth 2; the bar needs more than 10 to reach x2.
+            for (int i = 0; i < 6; i++)
+            {
+                GameEventDispatcher.DispatchEvent(new ScoreEvent(ScoreController.eScoreType.NEAR_MISS));
+            }
+            Assert.Equal(12, scene.Score.Score);
+            Assert.Equal("x2", GetMultiplierText(scene));
+            GameEventDispatcher.DispatchEvent(new ScoreEvent(ScoreController.eScoreType.NEAR_MISS));
+            Assert.Equal(16, scene.Score.Score);
+            Assert.Equal(16, scene.Score.ScoreTotalPerType[ScoreController.eScoreType.NEAR_MISS]);
+
+            // Each points popup shows the points in the HUD's scale (x100) and goes back to its pool once played.
+            Assert.Contains(scene.Score.GetComponentsInChildren<ScoreVisual>(), visual => visual.GetComponent<TextMeshPro>().text == "400");
+            StandIn.Step(10, 0.02f);
+            Assert.NotEmpty(scene.Score.GetComponentsInChildren<ScoreVisual>());
+            StandIn.Step(20, 0.02f);
+            Assert.Empty(scene.Score.GetComponentsInChildren<ScoreVisual>());
+
+            // A hit empties the bar: back to x1.
+            scene.Health.Hit(10f);
+            Assert.Equal("x1", GetMultiplierText(scene));
+            GameEventDispatcher.DispatchEvent(new ScoreEvent(ScoreController.eScoreType.NEAR_MISS));
+            Assert.Equal(18, scene.Score.Score);
+
+            scene.Score.OnRunComplete();
+            Assert.Equal(18, SaveManager.Instance.Load("HIGH_SCORE", 0));
+        }
+
+        [Fact]
+        public void CharacterStatsComeFromTheCarsConfigAtTheLevelsTheSaveHolds()
+        {
+            var cars = SingletonComponent<TelraTia.BBDrift.Configs.PlayerCarsDataManager>.Instance;
+
+            // A locked character is at its start level: Sideswipe starts at the second evolution (5 levels each).
+            Assert.Equal(5, cars.StatLevel(CarUtilities.eCars.SIDESWIPE, CarUtilities.eStat.BLASTER));
+            cars.UnlockCar(CarUtilities.eCars.BUMBLEBEE, false);
+            cars.UpgradeStat(CarUtilities.eCars.BUMBLEBEE, CarUtilities.eStat.HEALTH, false);
+            cars.UpgradeStat(CarUtilities.eCars.BUMBLEBEE, CarUtilities.eStat.HEALTH, false);
+
+            RestartSingletons();
+            cars = SingletonComponent<TelraTia.BBDrift.Configs.PlayerCarsDataManager>.Instance;
+            Assert.True(cars.HasUnlockedCharacter(CarUtilities.eCars.BUMBLEBEE));
+            Assert.Equal(2, cars.StatLevel(CarUtilities.eCars.BUMBLEBEE, CarUtilities.eStat.HEALTH));
+            // Health at level 2 (the third entry, 3): between the equation's points (1, 100) and (30, 400).
+            TelraTia.BBDrift.Configs.PlayerCarsDataManager.CarStats stats = cars.GetCarStats(CarUtilities.eCars.BUMBLEBEE);
+            Assert.Equal(3f, stats.HealthData.Level);
+            Assert.Equal(100f + 300f * 2f / 29f, stats.HealthData.Health, 3);
+            Assert.Equal(15f, cars.CarSpeeds.Min);
+        }
+
+        #region Rules
+
+        [Fact]
+        public void ScoreBoostCountsOnceAndDistanceIsScoredEachIncrementWhileTheRunGoes()
+        {
+            var scene = new PlayerScene(s => PlayerScene.Add<DistanceTracker>(s.Root, "DistanceTracker"));
+            scene.Start(false);
+            StandIn.Step(50, 0.02f);
+            Assert.Equal(0, scene.Score.ScoreTotalPerType[ScoreController.eScoreType.DISTANCE]);
+
+            // The intro runs at the robot's 7 u/s: one distance point every 10 units driven.
+            ExecutionOrderParent.IsGameSceneRunning = true;
+            StandIn.Step(150, 0.02f);
+            Assert.Equal(2, scene.Score.ScoreTotalPerType[ScoreController.eScoreType.DISTANCE]);
+            Assert.Empty(scene.Score.GetComponentsInChildren<ScoreVisual>());
+
+            scene.Score.BoostMultiplier = 2f;
+            Assert.Equal(20, scene.Score.GetScoreToAdd(10));
+        }
+
+        [Fact]
+        public void ScoreConfigReadsEveryMultiplierStepItLists()
+        {
+            StandIn.RegisterResource("Configs/ScoreConfig", new TextAsset("{ \"Multipliers\": [1, 2], \"ScorePerMultiplierIncrement\": [10, 20, 30] }"));
+
+            ScoreConfig config = Singleton<ConfigLoader>.Instance.ScoreConfig;
+
+            Assert.Equal(new[] { 1, 2 }, config.Multipliers);
+            Assert.Equal(new[] { 10, 20, 30 }, config.ScorePerMultiplierIncrement);
+        }
+
+        [Fact]
+        public void EachStatLevelStopsAtTheEndOfItsOwnLevelTable()
+        {
+            var cars = SingletonComponent<TelraTia.BBDrift.Configs.PlayerCarsDataManager>.Instance;
+            TelraTia.BBDrift.Configs.CarStatsConfiguration.CarStatConfigData bumblebee = cars.Config.Cars[CarUtilities.eCars.BUMBLEBEE];
+            bumblebee.BlasterLevels = new[] { 1, 2, 3 };
+            cars.Config.Cars[CarUtilities.eCars.BUMBLEBEE] = bumblebee;
+            cars.UnlockCar(CarUtilities.eCars.BUMBLEBEE, false);
+            for (int i = 0; i < 6; i++)
+            {
+                cars.UpgradeStat(CarUtilities.eCars.BUMBLEBEE, CarUtilities.eStat.BLASTER, false);
+                cars.UpgradeStat(CarUtilities.eCars.BUMBLEBEE, CarUtilities.eStat.HEALTH, false);
+            }
+
+            Assert.Equal(2, cars.StatLevel(CarUtilities.eCars.BUMBLEBEE, CarUtilities.eStat.BLASTER));
+            Assert.Equal(6, cars.StatLevel(CarUtilities.eCars.BUMBLEBEE, CarUtilities.eStat.HEALTH));
+        }
+
+        [Fact]
+        public void BoostUpgradesArePaidSavedAndStopAtTheLastPricedLevel()
+        {
+            BoostDataManager boosts = BoostDataManager.Instance;
+            Assert.False(boosts.IsPickupUnlocked(CarUtilities.ePickup.MAGNET_PICKUP));
+            Assert.True(boosts.IsPickupUnlocked(CarUtilities.ePickup.SOFT_CURRENCY_PICKUP));
+            // 600 coins afford the four 500-coin unlocks (magnet, repair, score, shield).
+            PlayerFunds.GiveCurrency<SoftCurrency>("Test", 600);
+            Assert.Equal(4, boosts.GetNotificationCount());
+
+            boosts.UpgradePickup(CarUtilities.ePickup.MAGNET_PICKUP, true);
+            Assert.Equal(100, PlayerFunds.GetAmount<SoftCurrency>());
+            Assert.Equal(0, boosts.GetNotificationCount());
+            for (int level = 2; level <= 5; level++)
+            {
+                boosts.UpgradePickup(CarUtilities.ePickup.MAGNET_PICKUP, false);
+            }
+            // Level 5 is the last: no price, not picked as a reward while another boost can still be upgraded.
+            Assert.Equal(0, boosts.GetPickupUpgradeCost(CarUtilities.ePickup.MAGNET_PICKUP).Cost);
+            Assert.Equal(CarUtilities.ePickup.SHIELD_PICKUP, boosts.PickUpgrade(new List<CarUtilities.ePickup> { CarUtilities.ePickup.MAGNET_PICKUP, CarUtilities.ePickup.SHIELD_PICKUP }));
+
+            RestartSingletons();
+            Assert.Equal(5, BoostDataManager.Instance.PickupLevel(CarUtilities.ePickup.MAGNET_PICKUP));
+            Assert.Equal(5, BoostDataManager.Instance.BoostsStatuses[CarUtilities.ePickup.MAGNET_PICKUP]);
+        }
+
+        [Fact]
+        public void UpsellTimersFollowTheSavedDates()
+        {
+            UpsellController upsell = UpsellController.Instance;
+            Assert.True(upsell.IsBackupContinueAd());
+            upsell.LastBackupAd = System.DateTime.Now;
+            Assert.False(upsell.IsBackupContinueAd());
+            upsell.LastBackupAd = System.DateTime.Now.AddMinutes(-31);
+            Assert.True(upsell.IsBackupContinueAd());
+
+            System.TimeSpan threeDays = System.TimeSpan.FromDays(3);
+            Assert.Equal(threeDays, upsell.TimeLeftForStorePack(threeDays));
+            upsell.StoreCharacterPackAppearanceDate = System.DateTime.Now.AddDays(-1);
+            upsell.PurchasedFuelWithHardCurrencyCount++;
+
+            RestartSingletons();
+            Assert.InRange(UpsellController.Instance.TimeLeftForStorePack(threeDays).TotalHours, 47.9, 48.0);
+            Assert.Equal(1, UpsellController.Instance.PurchasedFuelWithHardCurrencyCount);
+        }
+
+        [Fact]
+        public void PlayersWhoSkipMostOfferedAdsAreSkippersAndTheProfileIsKept()
+        {
+            var profile = TelraTia.BBDrift.PlayerInsights.PlayerProfile.Instance.CurrentPlayerProfile;
+            Assert.Equal(TelraTia.BBDrift.PlayerInsights.eAdWatchStatus.NONE, profile.AdWatchStatus);
+            profile.OnAdPrompted("OUT_OF_FUEL");
+            profile.OnAdPrompted("OUT_OF_FUEL");
+            profile.OnAdWatched();
+            Assert.Equal(TelraTia.BBDrift.PlayerInsights.eAdWatchStatus.WATCHER, profile.AdWatchStatus);
+            profile.OnAdPrompted("CONTINUE");
+            profile.CallForBackUpGiven = 2;
+            TelraTia.BBDrift.PlayerInsights.PlayerProfile.Instance.SaveProfile();
+
+            RestartSingletons();
+            profile = TelraTia.BBDrift.PlayerInsights.PlayerProfile.Instance.CurrentPlayerProfile;
+            Assert.Equal(TelraTia.BBDrift.PlayerInsights.eAdWatchStatus.SKIPPER, profile.AdWatchStatus);
+            Assert.Equal(2, profile.CallForBackUpGiven);
+        }
+
+        [Fact]
+        public void VignetteFadesInUnscaledTimeAndHidesAtOnce()
+        {
+            var vignetteObject = new GameObject("Vignette");
+            vignetteObject.SetActive(false);
+            MeshRenderer renderer = vignetteObject.AddComponent<MeshRenderer>();
+            renderer.material = new Material(Shader.Find("Vignette"));
+            Vignette vignette = vignetteObject.AddComponent<Vignette>();
+            PlayerScene.SetField(vignette, "m_Renderer", renderer);
+            vignetteObject.SetActive(true);
+            Assert.False(renderer.enabled);
+
+            Time.timeScale = 0.02f;
+            vignette.Show(false);
+            StandIn.Step(13, 0.02f);
+            Assert.True(vignette.IsShowing);
+            Assert.Equal(0.52f, renderer.material.color.a, 2);
+            StandIn.Step(20, 0.02f);
+            Assert.Equal(1f, renderer.material.color.a, 3);
+
+            vignette.Hide(true);
+            Assert.False(vignette.IsShowing);
+            Assert.False(renderer.enabled);
+            Time.timeScale = 1f;
+        }
+
+        [Fact]
+        public void CamerasBackgroundsAndCanvasesFitTheScreensAspectRatio()
+        {
+            // A 9:16 screen (1080 x 1920) is narrower than the 12 units the road camera must show across.
+            var cameraObject = new GameObject("RoadCamera");
+            cameraObject.SetActive(false);
+            CinemachineVirtualCamera virtualCamera = cameraObject.AddComponent<CinemachineVirtualCamera>();
+            CinemachineFramingTransposer transposer = PlayerScene.Add<CinemachineFramingTransposer>(cameraObject, "cm");
+            VirtualCameraResizer resizer = cameraObject.AddComponent<VirtualCameraResizer>();
+            PlayerScene.SetField(resizer, "m_MinimumWidth", 12f);
+            PlayerScene.SetField(resizer, "m_ResizeScreenYForDeviceSize", true);
+            cameraObject.SetActive(true);
+            Assert.Equal(12f * 1920f / 1080f, virtualCamera.m_Lens.OrthographicSize, 3);
+            Assert.Equal(0.65f, transposer.m_ScreenY);
+
+            Camera main = new GameObject("Main").AddComponent<Camera>();
+            main.orthographicSize = 20f;
+            Camera gui = new GameObject("GUI").AddComponent<Camera>();
+            SetField(CameraManager.Instance, "m_MainCamera", main);
+            SetField(CameraManager.Instance, "m_GUICamera", gui);
+            var background = new GameObject("Background");
+            background.transform.localScale = new Vector3(2f, 4f, 1f);
+            background.AddComponent<ScaleFillCamera>();
+            var canvasObject = new GameObject("HUD");
+            canvasObject.SetActive(false);
+            Canvas canvas = canvasObject.AddComponent<Canvas>();
+            SetField(canvasObject.AddComponent<RalvoRo.DorlaZa>(), "m_CameraToAttachTo", RalvoRo.eCameraTypes.GUI);
+            canvasObject.SetActive(true);
+            StandIn.Step();
+
+            Assert.Equal(new Vector3(22f, 44f, 0f), background.transform.localScale);
+            Assert.Equal(-25f, background.transform.position.z);
+            Assert.Equal(RenderMode.ScreenSpaceCamera, canvas.renderMode);
+            Assert.Same(gui, canvas.worldCamera);
+        }
+
+        #endregion
+
+        private static string GetMultiplierText(PlayerScene scene)
+        {
+            return scene.Score.transform.Find("Multiplier/MultiplierText").GetComponent<TextMeshPro>().text;
+        }
+    }
+}

@@ -1,0 +1,454 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Budge.Advertisements;
+using TelraTia.BBDrift;
+using TelraTia.BBDrift.Configs;
+using TelraTia.BBDrift.Currencies;
+using TelraTia.BBDrift.PlayerInsights;
+using TelraTia.BBDrift.TextUtilities;
+using TelraTia.StoreFront;
+using TelraTia.UnityIAP;
+using TelraTia.UnityIAP.UI.Views;
+using TMPro;
+using UnityEngine;
+using UnityEngine.Playables;
+using UnityEngine.Purchasing;
+using UnityEngine.Timeline;
+using Xunit;
+
+namespace BBDrift.Tests
+{
+    /// <summary>
+    /// Jobs 25 (store packs), 26 (upsells) and 27 (ads), then the rules they rest on.
+    /// </summary>
+    public class StoreTests : GameTest
+    {
+        #region Scene
+
+        /// <summary>
+        /// Gives each unset serialized part of the component what its prefab would hold: a child with the part (a
+        /// text for a text, a blank material, a half-second timeline for a director, the parts of the given types filled in turn),
+        /// empty lists and two of each in arrays.
+        /// </summary>
+        private static T Fill<T>(T component, params Type[] filled) where T : Component
+        {
+            for (Type type = component.GetType(); type != typeof(MonoBehaviour); type = type.BaseType)
+            {
+                foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly))
+                {
+                    Type part = field.FieldType.IsArray ? field.FieldType.GetElementType() : field.FieldType;
+                    bool isPart = typeof(IList).IsAssignableFrom(field.FieldType) || part == typeof(GameObject) || part == typeof(Material) || typeof(Component).IsAssignableFrom(part);
+                    if (isPart && (field.IsPublic || field.IsDefined(typeof(SerializeField))) && field.GetValue(component) is null or Array { Length: 0 })
+                    {
+                        field.SetValue(component, Part(field.FieldType, component.gameObject, field.Name, filled));
+                    }
+                }
+            }
+            return component;
+        }
+
+        private static object Part(Type type, GameObject parent, string name, Type[] filled)
+        {
+            if (type.IsArray)
+            {
+                Array parts = Array.CreateInstance(type.GetElementType(), 2);
+                for (int i = 0; i < 2; i++) parts.SetValue(Part(type.GetElementType(), parent, name + i, filled), i);
+                return parts;
+            }
+            if (typeof(IList).IsAssignableFrom(type)) return Activator.CreateInstance(type);
+            if (type == typeof(Material)) return new Material(Shader.Find(name));
+            var child = new GameObject(name);
+            child.transform.SetParent(parent.transform);
+            if (type == typeof(GameObject)) return child;
+            if (type == typeof(Transform)) return child.transform;
+            if (type == typeof(BoundedText))
+            {
+                SetField(child.AddComponent<TextMeshProBoundedText>(), "m_TextMeshPro", child.AddComponent<TextMeshPro>());
+                return child.GetComponent<TextMeshProBoundedText>();
+            }
+            Component part = child.AddComponent(type == typeof(TMP_Text) ? typeof(TextMeshPro) : type == typeof(Renderer) ? typeof(MeshRenderer) : type);
+            if (part is Renderer renderer)
+            {
+                renderer.sharedMaterial = new Material(Shader.Find(name));
+            }
+            else if (part is PlayableDirector director)
+            {
+                var timeline = ScriptableObject.CreateInstance<TimelineAsset>();
+                timeline.durationMode = TimelineAsset.DurationMode.FixedLength;
+                timeline.fixedDuration = 0.5f;
+                director.playableAsset = timeline;
+                director.playOnAwake = false;
+            }
+            else if (Array.IndexOf(filled, part.GetType()) >= 0)
+            {
+                Fill(part);
+            }
+            return part;
+        }
+
+        private static T Child<T>(GameObject parent, string name) where T : Component
+        {
+            var child = new GameObject(name);
+            child.transform.SetParent(parent.transform);
+            return child.AddComponent<T>();
+        }
+
+        /// <summary>
+        /// A prefab as an asset holds it: active, under an inactive holder, so that its copies wake.
+        /// </summary>
+        private static T Prefab<T>(string name) where T : Component
+        {
+            var holder = new GameObject("Prefabs");
+            holder.SetActive(false);
+            return Child<T>(holder, name);
+        }
+
+        private static void RegisterNavBar()
+        {
+            NavBarUI navBar = Prefab<NavBarUI>("PersistentNavBar");
+            var audio = Child<UIAudioController>(navBar.gameObject, "Audio");
+            audio.m_Clips.Add(new UIAudioController.ClipPathData { Type = UIAudioController.eAudioClipType.MAIN_MENU_MUSIC, Path = "Audio/MenuMusic" });
+            SetField(navBar, "m_UIAudioController", audio);
+            var fuelTimer = Child<FuelTimerUI>(navBar.gameObject, "FuelTimer");
+            SetField(fuelTimer, "m_FuelTimerText", fuelTimer.gameObject.AddComponent<TextMeshPro>());
+            SetField(navBar, "m_FuelTimerUI", fuelTimer);
+            Fill(navBar, typeof(FuelCounter), typeof(SoftCurrencyCounter), typeof(HardCurrencyCounter));
+            StandIn.RegisterBundleAsset("bumblebee_resources.unity3d", "PersistentNavBar", navBar.gameObject);
+        }
+
+        /// <summary>
+        /// A pack sold for money, on its scroll item: the item, the button and its pack controller share the
+        /// product's name.
+        /// </summary>
+        private static ScrollDataItem MoneyPack(GameObject store, string productId)
+        {
+            var item = Child<ScrollDataItem>(store, productId);
+            item.ItemId = productId;
+            var button = item.gameObject.AddComponent<StoreCurrencyPackButton>();
+            var controller = item.gameObject.AddComponent<StorePackController>();
+            SetField(controller, "m_PackName", productId);
+            SetField(button, "m_PackController", controller);
+            Fill(button, typeof(StorePriceTag));
+            return item;
+        }
+
+        /// <summary>
+        /// The coin packs sold for crystals, side by side in one stacking item.
+        /// </summary>
+        private static StackingScrollDataItem CoinPacks(GameObject store, CustomStoreView view, params string[] packs)
+        {
+            var stack = Child<StackingScrollDataItem>(store, "COIN_PACKS");
+            for (int i = 0; i < packs.Length; i++)
+            {
+                var item = Child<ScrollDataItem>(stack.gameObject, packs[i]);
+                item.transform.localPosition = new Vector3(i, 0f, 0f);
+                SetField(Fill(item.gameObject.AddComponent<HardCurrencyStoreButton>()), "m_StoreView", view);
+                stack.m_SubItems.Add(item);
+            }
+            return stack;
+        }
+
+        /// <summary>
+        /// The store screen's prefab: its scroller, a header per section and the packs of each section, listed out
+        /// of order as a designer may have left them.
+        /// </summary>
+        private static void RegisterStore()
+        {
+            CustomStoreView view = Prefab<CustomStoreView>("Store");
+            GameObject store = view.gameObject;
+            var scrollData = Child<StoreScrollData>(store, "Packs");
+            ScrollDataItem Header(string section) => Child<ScrollDataItem>(scrollData.gameObject, section);
+            SetField(scrollData, "m_HardCurrencyItems", new List<ScrollDataItem> { Header("SECTION_HARD_CURRENCY"), MoneyPack(scrollData.gameObject, "CRYSTAL_PACK_1"), MoneyPack(scrollData.gameObject, "CRYSTAL_PACK_3"), MoneyPack(scrollData.gameObject, "CRYSTAL_PACK_2") });
+            SetField(scrollData, "m_SoftCurrencyItems", new List<ScrollDataItem> { Header("SECTION_SOFT_CURRENCY"), CoinPacks(scrollData.gameObject, view, "COIN_PACK_2", "COIN_PACK_1") });
+            SetField(scrollData, "m_FuelCurrencyItems", new List<ScrollDataItem> { MoneyPack(scrollData.gameObject, "FUEL_PACK_2"), Header("SECTION_FUEL"), MoneyPack(scrollData.gameObject, "FUEL_PACK_1") });
+            var scroller = Child<ScrollItemController>(store, "Scroller");
+            SetField(scroller, "m_FixedPadding", 10f);
+            SetField(view, "m_ScrollItemController", scroller);
+            SetField(view, "m_ScrollData", scrollData);
+            Child<ActionUIButton>(store, "m_CloseButton").m_ActionKey = "CLOSE";
+            SetField(view, "m_CloseButton", store.transform.Find("m_CloseButton").gameObject);
+            StandIn.RegisterResource("Prefabs/Views/STORE", store);
+        }
+
+        private static void RegisterPendingPurchases()
+        {
+            var view = Prefab<CustomPendingPurchasesView>("PendingPurchases");
+            SetField(view, "m_PurchasesText", Child<TextMeshPro>(view.gameObject, "Purchases"));
+            StandIn.RegisterResource("Prefabs/Views/PENDING_PURCHASES", view.gameObject);
+        }
+
+        private static FlowManager StartFlow()
+        {
+            FlowManager flow = new GameObject("FlowManager").AddComponent<FlowManager>();
+            Assert.True(StandIn.StepUntil(() => flow.CurrentView is CharacterSelectView && !flow.IsBusy, 20));
+            return flow;
+        }
+
+        private static void Go(FlowManager flow, string action)
+        {
+            flow.TriggerAction(action);
+            Settle(flow);
+        }
+
+        private static void Settle(FlowManager flow)
+        {
+            Assert.True(StandIn.StepUntil(() => !flow.IsBusy, 60));
+            StandIn.Step(2);
+        }
+
+        private static CustomStoreView OpenStore(FlowManager flow)
+        {
+            RegisterNavBar();
+            RegisterStore();
+            Go(flow, "GO_TO_STORE");
+            Assert.Contains(flow.CurrentViewNode.Key, new[] { "STORE", "PENDING_PURCHASES" });
+            return UnityEngine.Object.FindObjectOfType<CustomStoreView>();
+        }
+
+        /// <summary>
+        /// The game starts again on the same device: the world is gone, the save and the billing's account stay.
+        /// </summary>
+        private void Restart()
+        {
+            StandIn.Reset(m_DataPath);
+            RestartSingletons();
+        }
+
+        private static void Press(Component view, string name)
+        {
+            view.GetComponentsInChildren<Transform>(true).First(t => t.name == name).GetComponentInChildren<UIButton>().OnButtonFire();
+        }
+
+        #endregion
+
+        #region Job 25: store packs
+
+        [Fact]
+        public void TheStoreListsItsPacksInTheConfiguredOrderAndPaysAMoneyPackOnlyOncePaid()
+        {
+            FlowManager flow = StartFlow();
+            CustomStoreView store = OpenStore(flow);
+
+            var list = new List<string>();
+            store.GetComponentInChildren<StoreScrollData>().ComponentList.ForEach(item => list.Add(item.name));
+            // Crystals by price, highest first; coins, then fuel, by price, lowest first (config StoreOrdering).
+            Assert.Equal(new[] { "SECTION_HARD_CURRENCY", "CRYSTAL_PACK_3", "CRYSTAL_PACK_2", "CRYSTAL_PACK_1", "SECTION_SOFT_CURRENCY", "COIN_PACKS", "SECTION_FUEL", "FUEL_PACK_1", "FUEL_PACK_2" }, list);
+            Assert.Equal("$4.99", store.transform.Find("Packs/CRYSTAL_PACK_2/m_PriceTagText/m_Text").GetComponent<TextMeshPro>().text);
+
+            int crystals = PlayerFunds.GetAmount<HardCurrency>();
+            int coins = PlayerFunds.GetAmount<SoftCurrency>();
+            Press(store, "CRYSTAL_PACK_2");
+            StandIn.Step(5);
+            Assert.Equal(crystals, PlayerFunds.GetAmount<HardCurrency>());   // the billing answers unpaid
+
+            StandInStore.CompletePurchase("CRYSTAL_PACK_2");
+            Assert.Equal(crystals + 300, PlayerFunds.GetAmount<HardCurrency>());
+
+            // Crystals buy coins in the store.
+            Press(store, "COIN_PACK_1");
+            Assert.Equal(crystals + 280, PlayerFunds.GetAmount<HardCurrency>());
+            Assert.Equal(coins + 1000, PlayerFunds.GetAmount<SoftCurrency>());
+        }
+
+        [Fact]
+        public void CoinsForCrystalsAreRefusedWhenShortAndTheStoreScrollsToTheCrystals()
+        {
+            FlowManager flow = StartFlow();
+            CustomStoreView store = OpenStore(flow);
+            PlayerFunds.SpendCurrency<HardCurrency>("Test", PlayerFunds.GetAmount<HardCurrency>());
+            PlayerFunds.GiveCurrency<HardCurrency>("Test", 19);
+            var scroller = store.GetComponentInChildren<ScrollItemController>();
+            scroller.SnapToItem(8);
+
+            Press(store, "COIN_PACK_1");
+            StandIn.Step(60);
+
+            Assert.Equal(19, PlayerFunds.GetAmount<HardCurrency>());
+            Assert.Equal(0, PlayerFunds.GetAmount<SoftCurrency>());
+            Assert.Equal(0, scroller.CurrentDataItemIndex);   // SECTION_HARD_CURRENCY
+        }
+
+        [Fact]
+        public void APurchasePaidOutsideTheStoreIsShownAndGivenOnceWhenTheStoreNextOpens()
+        {
+            Assert.Empty(Store.Instance.PendingPurchases);
+            StandInStore.CompletePurchase("CRYSTAL_PACK_1");   // no purchase of the game waits for it
+
+            // The billing delivers it again after a restart, still pending.
+            Restart();
+            Assert.Equal("CRYSTAL_PACK_1", Assert.Single(Store.Instance.PendingPurchases).ID);
+            FlowManager flow = StartFlow();
+            Assert.NotNull(TelraTia.BBDrift.FTUX.FTUXManager.Instance);   // the first launch gives its funds
+            int crystals = PlayerFunds.GetAmount<HardCurrency>();
+            RegisterPendingPurchases();
+            OpenStore(flow);
+
+            var pending = Assert.IsType<CustomPendingPurchasesView>(flow.CurrentView);
+            Assert.Equal("HANDFUL OF CRYSTALS", pending.transform.Find("Purchases").GetComponent<TextMeshPro>().text);
+            Assert.Equal(crystals + 100, PlayerFunds.GetAmount<HardCurrency>());   // the store's own button pays nothing
+            Assert.Empty(Store.Instance.PendingPurchases);
+
+            // Given, it is confirmed: the next session does not get it again.
+            Restart();
+            Assert.Empty(Store.Instance.PendingPurchases);
+        }
+
+        [Fact]
+        public void TheStarterPackTakesTheCharacterPackSlotOnceNoPackIsLeftAndSellsOnce()
+        {
+            foreach (CarUtilities.eCars car in new[] { CarUtilities.eCars.ARCEE, CarUtilities.eCars.RATCHET, CarUtilities.eCars.NOVASTAR })
+            {
+                PurchaseUtilities.UnlockCharacter(car);
+            }
+            RegisterNavBar();
+            var slot = new GameObject("Slot");
+            slot.SetActive(false);
+            slot.AddComponent<ScrollDataItem>();
+            SetField(Fill(slot.AddComponent<StoreStarterPackButton>(), typeof(StorePriceTag), typeof(TextOutline)), "m_PackController", slot.AddComponent<StorePackController>());
+            slot.SetActive(true);
+            StandIn.Step();
+            int coins = PlayerFunds.GetAmount<SoftCurrency>();
+
+            Assert.Equal("STARTER_PACK", slot.name);
+            Press(slot.transform, "m_Button");
+            StandInStore.CompletePurchase("STARTER_PACK");
+
+            Assert.Equal(coins + 5000, PlayerFunds.GetAmount<SoftCurrency>());
+            Assert.True(UpsellController.Instance.HasPurchasedStarterPack);
+            Assert.True(slot.transform.Find("m_Checkmark").gameObject.activeSelf);   // sold once
+        }
+
+        [Fact]
+        public void TheDoubleCoinPackIsOwnedOncePaidAndStaysOwnedAfterARestart()
+        {
+            PickupsDataManager pickups = PickupsDataManager.Instance;
+            pickups.SetCurrentCarData(CarUtilities.eCars.BUMBLEBEE);
+            int coins = pickups.GivenSoftCurrencyAmount();
+
+            Store.Instance.Purchase("DOUBLE_COIN");
+            Assert.Equal(coins, pickups.GivenSoftCurrencyAmount());
+            StandInStore.CompletePurchase("DOUBLE_COIN");
+            Assert.Equal(2 * coins, pickups.GivenSoftCurrencyAmount());
+
+            Restart();
+            PickupsDataManager.Instance.SetCurrentCarData(CarUtilities.eCars.BUMBLEBEE);
+            Assert.Equal(2 * coins, PickupsDataManager.Instance.GivenSoftCurrencyAmount());
+        }
+
+        #endregion
+
+        #region Job 26: upsells
+
+        [Fact]
+        public void TheStarterPackIsOfferedWhenANonPayerClosesTheStoreButNotOnceTheyPaid()
+        {
+            FlowManager flow = StartFlow();
+            OpenStore(flow);
+
+            Go(flow, "GO_TO_CHARACTER_SELECT");
+            Assert.IsType<StarterPackUpsellPopup>(flow.CurrentView);
+            Go(flow, "CLOSE");
+
+            CustomStoreView store = OpenStore(flow);
+            Press(store, "FUEL_PACK_1");
+            StandInStore.CompletePurchase("FUEL_PACK_1");
+            Assert.Equal(0.99f, PlayerProfile.Instance.CurrentPlayerProfile.NetSpending, 3);
+            Go(flow, "GO_TO_CHARACTER_SELECT");
+
+            Assert.IsType<CharacterSelectView>(flow.CurrentView);
+        }
+
+        [Fact]
+        public void TheForcedCharacterUpsellShowsTheOnboardingCharacterWithoutAWayToDecline()
+        {
+            UpSellCharacterView popup = Fill(Prefab<UpSellCharacterView>("UpsellCharacter"));
+            foreach (CarUtilities.eCars car in new[] { CarUtilities.eCars.CAMARO, CarUtilities.eCars.ARCEE })
+            {
+                popup.m_CharacterObjects.Add(new UpSellCharacterView.UpsellObject { CarObject = Child<Transform>(popup.gameObject, car.ToString()).gameObject, CarType = car, LocalizeName = "UPSELL_CHARACTER" });
+            }
+            StandIn.RegisterResource("Prefabs/Views/UPSELL_CHARACTER_POPUP", popup.gameObject);
+            RegisterNavBar();
+            FlowManager flow = StartFlow();
+
+            UpsellController.Instance.ShowFTUXCharacterUpsell();
+            Settle(flow);
+
+            Transform shown = flow.CurrentView.transform;
+            Assert.True(shown.Find("CAMARO").gameObject.activeSelf);
+            Assert.False(shown.Find("ARCEE").gameObject.activeSelf);
+            Assert.False(shown.Find("m_CloseButtons0").gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void CharacterPacksFollowTheirChainWhenOneExpiresOrIsBought()
+        {
+            CharacterPackManager packs = CharacterPackManager.Instance;
+            Assert.Equal("CHARACTER_PACK_ARCEE", packs.GetCurrentCharacterPackData().Key);
+
+            // Two days after it appeared, the Arcee pack has expired: its fail key follows.
+            UpsellController.Instance.StoreCharacterPackAppearanceDate = DateTime.Now.AddDays(-3);
+            Assert.Equal("CHARACTER_PACK_RATCHET", packs.GetCurrentCharacterPackData().Key);
+
+            // Bought: Ratchet is unlocked and the pass key follows.
+            CharacterPacksConfiguration.CharacterPackData ratchet = packs.GetCurrentCharacterPackData();
+            PurchaseUtilities.UnlockCharacter(ratchet.Character);
+            packs.FinishPack(ratchet, true);
+            Assert.Equal("CHARACTER_PACK_NOVASTAR", packs.GetCurrentCharacterPackData().Key);
+
+            // A pack of 0 days never expires.
+            UpsellController.Instance.StoreCharacterPackAppearanceDate = DateTime.Now.AddDays(-30);
+            Assert.Equal("CHARACTER_PACK_NOVASTAR", packs.GetCurrentCharacterPackData().Key);
+        }
+
+        [Theory]
+        [InlineData(CarUtilities.eCars.CAMARO, typeof(SoftCurrency), 2000)]
+        [InlineData(CarUtilities.eCars.ARCEE, typeof(HardCurrency), 250)]
+        public void CharacterPricesComeFromTheConfig(CarUtilities.eCars car, Type currency, int price)
+        {
+            Type paidWith;
+            Assert.Equal(price, CharacterPurchasingDataManager.Instance.GetPurchasingPriceForCharacter(car, out paidWith));
+            Assert.Equal(currency, paidWith);
+        }
+
+        #endregion
+
+        #region Job 27: ads
+
+        [Fact]
+        public void NoAdIsShownWithoutTheInternetAndARewardWithNoAdWatchedGivesNothing()
+        {
+            // An ad is cached, the player skips ads and many loops went by, but the device is offline.
+            AdvertisementHelper.WatchNextAdInTest();
+            PlayerProfile.Instance.CurrentPlayerProfile.OnAdPrompted("Test");
+            GameStatistics.Instance.LoopsSinceAds = 10;
+            Assert.False(AdvertisementUtilities.CanShowAds());
+            Assert.False(AdvertisementUtilities.ShouldShowInterstitials());
+
+            RegisterNavBar();
+            StandIn.RegisterResource("Prefabs/Views/OUT_OF_FUEL_UPSELL_POPUP", Fill(Prefab<OutOfFuelUpsellPopupView>("OutOfFuel"), typeof(ManualCurrencyUpdater), typeof(TextOutline)).gameObject);
+            StandIn.RegisterResource("Prefabs/Views/MESSAGE_BOX_POPUP", Fill(Prefab<MessageBoxView>("MessageBox")).gameObject);
+            FlowManager flow = StartFlow();
+            PlayerFunds.SpendCurrency<Fuel>("Test", PlayerFunds.GetAmount<Fuel>());
+            ((CharacterSelectView)flow.CurrentView).OnPlayButtonClicked();
+            Settle(flow);
+            Transform outOfFuel = flow.CurrentView.transform;
+
+            // Offline, the popup sells fuel for crystals and hides its ad button.
+            Assert.False(outOfFuel.Find("m_AdButton").gameObject.activeSelf);
+            Assert.True(outOfFuel.Find("m_BuyWithHardCurrencyButton").gameObject.activeSelf);
+
+            // Had the button been shown, with the cached ad gone elsewhere, no fuel comes without an ad watched.
+            AdvertisementHelper.ShowInterstitial("Elsewhere");
+            outOfFuel.Find("m_AdButton").GetComponent<UIButton>().OnButtonFire();
+            Settle(flow);
+
+            Assert.Equal(0, PlayerFunds.GetAmount<Fuel>());
+            Assert.IsType<MessageBoxView>(flow.CurrentView);
+        }
+
+        #endregion
+    }
+}
