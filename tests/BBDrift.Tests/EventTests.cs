@@ -99,30 +99,11 @@ namespace BBDrift.Tests
         private static PlayerScene StartRun(out NotificationPanel panel)
         {
             NotificationPanel scenePanel = null;
-            var scene = new PlayerScene(s =>
+            PlayerScene scene = RunScene.Boot(s =>
             {
-                LoadingList list = ScriptableObject.CreateInstance<LoadingList>();
-                JsonUtility.FromJsonOverwrite(Resources.Load<TextAsset>("ScriptableObjects/LoadingList").text, list);
-                foreach (LoadingList.BossAsset boss in list.bosses)
-                {
-                    StandIn.RegisterBundleAsset(PlayerScene.BUNDLE, System.IO.Path.GetFileName(boss.Path), new GameObject(boss.Path));
-                }
-                LoadingManager loading = PlayerScene.Add<LoadingManager>(s.Root, "LoadingManager");
-                PlayerScene.SetField(loading, "m_LoadingList", list);
-                loading.PriorityList = new List<LoadingManager.eAssetType> { LoadingManager.eAssetType.Segment, LoadingManager.eAssetType.GameObject };
-                PauseController pause = PlayerScene.Add<PauseController>(s.Root, "PauseController");
-                PauseMenu pauseMenu = PlayerScene.Add<PauseMenu>(pause.gameObject, "PauseMenu");
-                pauseMenu.gameObject.SetActive(false);
-                PlayerScene.SetField(pauseMenu, "m_IntroFromLoadingDirector", MenuPrefabs.Director(pause.gameObject, "IntroFromLoading", 1f));
-                PlayerScene.SetField(pauseMenu, "m_AlphaPulses", new TelraTia.BBDrift.Utilities.Animations.PulseAlpha[0]);
-                PlayerScene.SetField(pauseMenu, "m_EnergyBalls", new MenuFrame[0]);
-                PlayerScene.SetField(pause, "m_PauseMenu", pauseMenu);
-                s.AddService(pause, false);
-                // The boss banner sleeps until a boss comes, which no run here reaches.
-                s.InfoPanel.gameObject.SetActive(false);
                 scenePanel = Panel(s.Root);
-                PlayerScene.SetField(PlayerScene.Add<GameScene>(s.Root, "GameScene"), "m_NotificationPanel", scenePanel);
-            });
+                PlayerScene.SetField(s.Root.GetComponentInChildren<GameScene>(true), "m_NotificationPanel", scenePanel);
+            }).Scene;
             scene.Root.SetActive(true);
             Assert.True(StandIn.StepUntil(() => ExecutionOrderParent.IsGameSceneRunning, 10, 0.02f));
             panel = scenePanel;

@@ -205,6 +205,31 @@ namespace BBDrift.Tests
             return run;
         }
 
+        /// <summary>
+        /// A run left to the game scene's boot (GameScene), inactive until the root wakes: its mode is its start, the
+        /// pause shows the intro from loading, the pools are filled once loaded, and the game over takes the run's random.
+        /// </summary>
+        public static RunScene Boot(Action<PlayerScene> extra = null, string[] prefabs = null)
+        {
+            return new RunScene(context => State<GameModeStartingState>(context, eGameModeStateId.STARTING_STATE), new string[0], extra: scene =>
+            {
+                PauseController pause = scene.Root.GetComponentInChildren<PauseController>(true);
+                PauseMenu pauseMenu = PlayerScene.Add<PauseMenu>(pause.gameObject, "PauseMenu");
+                pauseMenu.gameObject.SetActive(false);
+                PlayerScene.SetField(pauseMenu, "m_IntroFromLoadingDirector", Director(pause.gameObject, "IntroFromLoading"));
+                PlayerScene.SetField(pause, "m_PauseMenu", pauseMenu);
+                var gameOver = PlayerScene.Add<GameOverController>(scene.Root, "GameOver");
+                PlayerScene.SetField(gameOver, "m_CurrencyUpdater", scene.Currencies);
+                PlayerScene.SetField(gameOver, "m_DistanceTracker", PlayerScene.Add<DistanceTracker>(scene.Root, "Distance"));
+                PlayerScene.SetField(PlayerScene.Add<ObjectPoolFiller>(scene.Root, "ObjectPoolFiller"), "m_Pools", scene.Pool);
+                PlayerScene.SetField(PlayerScene.Add<GameScene>(scene.Root, "GameScene"), "m_GameOverController", gameOver);
+                if (extra != null)
+                {
+                    extra(scene);
+                }
+            }, prefabs: prefabs);
+        }
+
         /// <summary>Loads the run's assets, wakes the scene and starts the run as the game scene's boot does.</summary>
         public void Start(int seed)
         {

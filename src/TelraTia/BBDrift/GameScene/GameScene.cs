@@ -1,5 +1,6 @@
 using TelraTia.BBDrift.Common;
 using TelraTia.BBDrift.ExecutionOrder;
+using TelraTia.BBDrift.GameModes;
 using TelraTia.BBDrift.WorldWideEvents;
 using TelraTia.SeededRandom;
 using UnityEngine;
@@ -10,13 +11,16 @@ namespace TelraTia.BBDrift.GameScene
     /// <summary>
     /// The game scene's root, which starts a run: it seeds the root random and takes the run's random from it (on
     /// Awake, before the scene's objects ask for theirs), loads the run's assets, and once they are loaded starts the
-    /// game loop and the intro. The world-wide event counts the run's hits from then until the scene ends, and shows
+    /// game modes, hands the random to the game over, and starts the game loop and the intro. The world-wide event counts the run's hits from then until the scene ends, and shows
     /// its toasts on the scene's notification panel.
     /// </summary>
     public class GameScene : MonoBehaviour, ISeed
     {
         [SerializeField]
         private NotificationPanel m_NotificationPanel;
+
+        [SerializeField]
+        private GameOverController m_GameOverController;
 
         private Random m_Random;
 
@@ -68,6 +72,11 @@ namespace TelraTia.BBDrift.GameScene
 
         private void OnLoadingDone()
         {
+            GameModeController gameModeController = InGameServiceLocator.Instance.GetService<GameModeController>();
+            gameModeController.SeedRandom(m_Random);
+            gameModeController.Initialize();
+            m_GameOverController.Random = m_Random;
+
             ExecutionOrderParent.IsGameSceneRunning = true;
             EventManager.Instance.OnEnterGameScene(m_NotificationPanel);
 
