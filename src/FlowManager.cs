@@ -163,7 +163,7 @@ public class FlowManager : SingletonComponent<FlowManager>, ISubject
     /// </summary>
     public void TriggerAction(string action, Dictionary<string, object> parameters = null, Action callback = null, LoadSceneMode mode = LoadSceneMode.Single)
     {
-        m_PendingActions.Add(new FlowAction { Key = action, Parameters = parameters, Callback = callback, Mode = mode });
+        m_PendingActions.Add(new FlowAction { Key = action, Parameters = parameters ?? new Dictionary<string, object>(), Callback = callback, Mode = mode });
 
         if (!IsBusy)
         {

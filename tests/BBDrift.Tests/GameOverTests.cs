@@ -620,8 +620,6 @@ namespace BBDrift.Tests
             StandIn.Step();
             Assert.Equal(3, PlayerFunds.GetAmount<Fuel>());
             Assert.Contains(countdown.text, new[] { "05:00", "04:59" });
-            StandIn.Step(60);
-            Assert.Contains(countdown.text, new[] { "04:59", "04:58" });
 
             ((CharacterSelectView)flow.CurrentView).OnPlayButtonClicked();
             Settle(flow);

@@ -380,6 +380,11 @@ namespace BBDrift.Tests
             Assert.True(shown.Find("CAMARO").gameObject.activeSelf);
             Assert.False(shown.Find("ARCEE").gameObject.activeSelf);
             Assert.False(shown.Find("m_CloseButtons0").gameObject.activeSelf);
+
+            // The back key says yes, and the popup closes back to the character select.
+            StandIn.PressKey(KeyCode.Escape);
+            Settle(flow);
+            Assert.IsType<CharacterSelectView>(flow.CurrentView);
         }
 
         [Fact]
