@@ -16,7 +16,9 @@ using UnityEngine;
 using UnityEngine.Playables;
 using UnityEngine.SceneManagement;
 using UnityEngine.Timeline;
+using BBDrift.Scenes;
 using Xunit;
+using static BBDrift.Scenes.Prefabs;
 
 namespace BBDrift.Tests
 {
@@ -25,113 +27,6 @@ namespace BBDrift.Tests
     /// </summary>
     internal static class MenuPrefabs
     {
-        public static void SetField(object target, string name, object value)
-        {
-            PlayerScene.SetField(target, name, value);
-        }
-
-        public static T Child<T>(GameObject parent, string name) where T : Component
-        {
-            return PlayerScene.Add<T>(parent, name);
-        }
-
-        /// <summary>
-        /// A prefab as an asset holds it: active, under an inactive holder, so that its copies wake; like an asset it
-        /// outlives the scenes.
-        /// </summary>
-        public static T Prefab<T>(string name) where T : Component
-        {
-            var holder = new GameObject("Prefabs");
-            holder.SetActive(false);
-            UnityEngine.Object.DontDestroyOnLoad(holder);
-            return Child<T>(holder, name);
-        }
-
-        public static PlayableDirector Director(GameObject parent, string name, float length, DirectorWrapMode mode = DirectorWrapMode.Hold)
-        {
-            PlayableDirector director = Child<PlayableDirector>(parent, name);
-            director.playOnAwake = false;
-            director.extrapolationMode = mode;
-            director.playableAsset = PlayerScene.Timeline(length);
-            return director;
-        }
-
-        /// <summary>
-        /// Gives each serialized part of the component that is still empty an object of its own (a child with the
-        /// part, a text for a text, a short timeline for a director); the parts of the given types are filled too.
-        /// </summary>
-        public static T Fill<T>(T component, params Type[] filledParts) where T : Component
-        {
-            for (Type type = component.GetType(); type != typeof(MonoBehaviour); type = type.BaseType)
-            {
-                foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly))
-                {
-                    Type part = field.FieldType.IsArray ? field.FieldType.GetElementType() : field.FieldType;
-                    bool isPart = part == typeof(GameObject) || typeof(Component).IsAssignableFrom(part) || typeof(IList).IsAssignableFrom(field.FieldType);
-                    if (isPart && (field.IsPublic || field.IsDefined(typeof(SerializeField))) && field.GetValue(component) is null or Array { Length: 0 })
-                    {
-                        field.SetValue(component, Part(field.FieldType, component.gameObject, field.Name, filledParts));
-                    }
-                }
-            }
-            return component;
-        }
-
-        private static object Part(Type type, GameObject parent, string name, Type[] filledParts)
-        {
-            if (type.IsArray)
-            {
-                return Array.CreateInstance(type.GetElementType(), 0);
-            }
-            if (typeof(IList).IsAssignableFrom(type))
-            {
-                return Activator.CreateInstance(type);
-            }
-            var child = new GameObject(name);
-            child.transform.SetParent(parent.transform);
-            if (type == typeof(GameObject))
-            {
-                return child;
-            }
-            if (type == typeof(Transform))
-            {
-                return child.transform;
-            }
-            if (type == typeof(TMP_Text))
-            {
-                type = typeof(TextMeshPro);
-            }
-            if (type == typeof(Renderer))
-            {
-                type = typeof(MeshRenderer);
-            }
-            if (typeof(BoundedText).IsAssignableFrom(type))
-            {
-                TextMeshPro text = child.AddComponent<TextMeshPro>();
-                if (type == typeof(BoundedText))
-                {
-                    TextMeshProBoundedText bounded = child.AddComponent<TextMeshProBoundedText>();
-                    SetField(bounded, "m_TextMeshPro", text);
-                    return bounded;
-                }
-            }
-            Component component = child.AddComponent(type);
-            if (component is Renderer renderer)
-            {
-                renderer.sharedMaterial = new Material(Shader.Find(name));
-            }
-            if (component is PlayableDirector director)
-            {
-                director.playOnAwake = false;
-                director.playableAsset = PlayerScene.Timeline(0.5f);
-            }
-            if (Array.IndexOf(filledParts, type) >= 0)
-            {
-                Fill(component);
-            }
-            return component;
-        }
-
         /// <summary>The persistent nav bar in the resources bundle, with its currency counters.</summary>
         public static void RegisterNavBar()
         {
@@ -345,26 +240,26 @@ namespace BBDrift.Tests
         /// <summary>A boss's panel of the ladder, its looks played by timelines named after them.</summary>
         private static BossLeaderboardScrollDataItem BossPanelPrefab(string name, AlriLixAtlasData portraits)
         {
-            BossLeaderboardScrollDataItem item = MenuPrefabs.Prefab<BossLeaderboardScrollDataItem>(name);
+            BossLeaderboardScrollDataItem item = Prefabs.Prefab<BossLeaderboardScrollDataItem>(name);
             item.gameObject.AddComponent<BoxCollider>();
-            BossLeaderboardPanel panel = MenuPrefabs.Child<BossLeaderboardPanel>(item.gameObject, "Panel");
+            BossLeaderboardPanel panel = Prefabs.Child<BossLeaderboardPanel>(item.gameObject, "Panel");
             foreach (string sequence in PANEL_SEQUENCES)
             {
                 TimelineAsset timeline = PlayerScene.Timeline(1f);
                 timeline.name = sequence;
-                MenuPrefabs.SetField(panel, "m_" + sequence, timeline);
+                Prefabs.SetField(panel, "m_" + sequence, timeline);
             }
-            AlriLix portrait = MenuPrefabs.Child<AlriLix>(panel.gameObject, "m_Portrait");
+            AlriLix portrait = Prefabs.Child<AlriLix>(panel.gameObject, "m_Portrait");
             portrait.gameObject.AddComponent<MeshFilter>();
             portrait.MeshRenderer.sharedMaterial = new Material(Shader.Find("AlriLix/Default"));
-            MenuPrefabs.SetField(portrait, "m_AtlasData", portraits);
-            MenuPrefabs.SetField(panel, "m_Portrait", portrait);
-            MenuPrefabs.SetField(item, "m_BossPanel", panel);
-            MenuPrefabs.Fill(panel, typeof(TextOutline));
+            Prefabs.SetField(portrait, "m_AtlasData", portraits);
+            Prefabs.SetField(panel, "m_Portrait", portrait);
+            Prefabs.SetField(item, "m_BossPanel", panel);
+            Prefabs.Fill(panel, typeof(TextOutline));
             // The panel's crate sprites are left out.
             foreach (string crate in new[] { "m_CrateSpriteA", "m_CrateSpriteB", "m_CrateSpriteC", "m_CrateLogoSprite", "m_CrateGlowSprite" })
             {
-                MenuPrefabs.SetField(panel, crate, null);
+                Prefabs.SetField(panel, crate, null);
             }
             return item;
         }
@@ -381,18 +276,18 @@ namespace BBDrift.Tests
             }
             portraits.Resolutions.Add(resolution);
 
-            BossLeaderboardView view = MenuPrefabs.Prefab<BossLeaderboardView>("BOSS_LEADERBOARD");
-            BossLeaderboardSequencer sequencer = MenuPrefabs.Child<BossLeaderboardSequencer>(view.gameObject, "Sequencer");
-            var scroller = MenuPrefabs.Child<BossLeaderboardScrollItemController>(sequencer.gameObject, "Ladder");
+            BossLeaderboardView view = Prefabs.Prefab<BossLeaderboardView>("BOSS_LEADERBOARD");
+            BossLeaderboardSequencer sequencer = Prefabs.Child<BossLeaderboardSequencer>(view.gameObject, "Sequencer");
+            var scroller = Prefabs.Child<BossLeaderboardScrollItemController>(sequencer.gameObject, "Ladder");
             scroller.FixedPadding = 300f;
-            MenuPrefabs.SetField(scroller, "m_Axis", ScrollItemController.eScrollAxis.VERTICAL);
-            MenuPrefabs.Fill(scroller);
-            MenuPrefabs.SetField(sequencer, "m_ScrollItemController", scroller);
-            MenuPrefabs.SetField(sequencer, "m_BossPanelPrefab", BossPanelPrefab("BossPanel", portraits));
-            MenuPrefabs.SetField(sequencer, "m_FinalBossPanelPrefa", BossPanelPrefab("FinalBossPanel", portraits));
-            MenuPrefabs.SetField(sequencer, "m_ScrollerIntro", PlayerScene.Timeline(0.5f));
-            MenuPrefabs.Fill(sequencer);
-            MenuPrefabs.SetField(view, "m_Sequencer", sequencer);
+            Prefabs.SetField(scroller, "m_Axis", ScrollItemController.eScrollAxis.VERTICAL);
+            Prefabs.Fill(scroller);
+            Prefabs.SetField(sequencer, "m_ScrollItemController", scroller);
+            Prefabs.SetField(sequencer, "m_BossPanelPrefab", BossPanelPrefab("BossPanel", portraits));
+            Prefabs.SetField(sequencer, "m_FinalBossPanelPrefa", BossPanelPrefab("FinalBossPanel", portraits));
+            Prefabs.SetField(sequencer, "m_ScrollerIntro", PlayerScene.Timeline(0.5f));
+            Prefabs.Fill(sequencer);
+            Prefabs.SetField(view, "m_Sequencer", sequencer);
             StandIn.RegisterResource("Prefabs/Views/BOSS_LEADERBOARD", view.gameObject);
         }
 
@@ -401,9 +296,9 @@ namespace BBDrift.Tests
         {
             PlayableDirector director = panel.transform.Find("m_Director").GetComponent<PlayableDirector>();
             Assert.True(StandIn.StepUntil(() => director.playableAsset.name == sequence, 300));
-            MenuPrefabs.SetField(panel, "m_Animating", true);
+            Prefabs.SetField(panel, "m_Animating", true);
             StandIn.Step();
-            MenuPrefabs.SetField(panel, "m_Animating", false);
+            Prefabs.SetField(panel, "m_Animating", false);
             StandIn.Step();
         }
 

@@ -10,6 +10,7 @@ using TelraTia.BBDrift.ExecutionOrder;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using BBDrift.Scenes;
 using Xunit;
 
 namespace BBDrift.Tests

@@ -9,6 +9,7 @@ using TelraTia.BBDrift.GameScene;
 using TelraTia.BBDrift.Timeline;
 using TMPro;
 using UnityEngine;
+using BBDrift.Scenes;
 using Xunit;
 
 namespace BBDrift.Tests
@@ -127,7 +128,7 @@ namespace BBDrift.Tests
 
         private static RunScene StartRun(System.Action<PlayerScene> extra = null, System.Action<GameObject> states = null, string[] prefabs = null)
         {
-            return RunScene.Begin(extra, states, prefabs);
+            return RunSceneTesting.Begin(extra, states, prefabs);
         }
 
         #endregion

@@ -8,6 +8,7 @@ using TelraTia.BBDrift.ExecutionOrder;
 using TelraTia.BBDrift.GameModes;
 using TelraTia.BBDrift.GameScene.Health;
 using UnityEngine;
+using BBDrift.Scenes;
 using Xunit;
 
 namespace BBDrift.Tests
@@ -50,7 +51,7 @@ namespace BBDrift.Tests
         [Fact]
         public void MediatorHandlesAContactOnceBothSidesReportedIt()
         {
-            RunScene run = RunScene.Begin();
+            RunScene run = RunSceneTesting.Begin();
             run.Drive(30);
             var wall = Obstacle<GameEntityCollidable>(run, "BreakableWall", run.Scene.Car.transform.position);
             int entered = 0;
@@ -104,7 +105,7 @@ namespace BBDrift.Tests
         [Fact]
         public void ShotBarrelExplodesHurtingThePlayerNearbyAndDestroyingTheWallBesideIt()
         {
-            RunScene run = RunScene.Begin();
+            RunScene run = RunSceneTesting.Begin();
             run.Scene.Context.CarCollider.gameObject.layer = LayerMask.NameToLayer("Player");
             run.Drive(30);
             // The barrel lies where the car will be when it goes off.
@@ -134,7 +135,7 @@ namespace BBDrift.Tests
         [Fact]
         public void TurretFiresItsBurstsOnlyWhileSeenAndStopsOncePassed()
         {
-            RunScene run = RunScene.Begin();
+            RunScene run = RunSceneTesting.Begin();
             run.Drive(30);
             var turretObject = new GameObject("Turret");
             turretObject.SetActive(false);
@@ -216,7 +217,7 @@ namespace BBDrift.Tests
         [Fact]
         public void TransformZoneTurnsTheCarIntoTheRobotOnlyInRobotModeAndFiresItsLinkedTriggerables()
         {
-            RunScene run = RunScene.Begin(states: context =>
+            RunScene run = RunSceneTesting.Begin(states: context =>
             {
                 RunScene.State<GameModeDodgingState>(context, eGameModeStateId.DODGING_STATE);
                 RunScene.State<GameModeRobotState>(context, eGameModeStateId.ROBOT_STATE);

@@ -11,6 +11,7 @@ using TelraTia.BBDrift.GameEvents;
 using TelraTia.BBDrift.WorldWideEvents;
 using TMPro;
 using UnityEngine;
+using BBDrift.Scenes;
 using Xunit;
 
 namespace BBDrift.Tests
@@ -89,7 +90,7 @@ namespace BBDrift.Tests
             PlayerScene.SetField(panel, "m_EventIcon", eventIcon);
             PlayerScene.SetField(panel, "m_IconRender", capture);
             PlayerScene.SetField(panel, "m_PanelWidth", 300f);
-            return MenuPrefabs.Fill(panel);
+            return Prefabs.Fill(panel);
         }
 
         /// <summary>
@@ -141,7 +142,7 @@ namespace BBDrift.Tests
         {
             TierVisual tier = PlayerScene.Add<TierVisual>(parent, name);
             PlayerScene.SetField(tier, "m_ScrollDataItem", tier.gameObject.AddComponent<ScrollDataItem>());
-            return MenuPrefabs.Fill(tier);
+            return Prefabs.Fill(tier);
         }
 
         /// <summary>
@@ -151,7 +152,7 @@ namespace BBDrift.Tests
         /// </summary>
         private static void RegisterEventScreen()
         {
-            EventsView view = MenuPrefabs.Prefab<EventsView>("EVENTS");
+            EventsView view = Prefabs.Prefab<EventsView>("EVENTS");
             ScrollItemController scroller = PlayerScene.Add<ScrollItemController>(view.gameObject, "Scroller");
             PlayerScene.SetField(scroller, "m_ScrollData", PlayerScene.Add<ScrollData>(scroller.gameObject, "ScrollData"));
             PlayerScene.SetField(view, "m_Scroller", scroller);
@@ -165,10 +166,10 @@ namespace BBDrift.Tests
             AlriLixAtlasData icons = Atlas("EventIcon_Background", "EventIcon_Snowflake");
             PlayerScene.SetField(icon, "m_Background", Sprite(icon.gameObject, "Background", icons));
             PlayerScene.SetField(icon, "m_Foreground", Sprite(icon.gameObject, "Foreground", icons));
-            PlayerScene.SetField(view, "m_EventVisual", MenuPrefabs.Fill(icon));
+            PlayerScene.SetField(view, "m_EventVisual", Prefabs.Fill(icon));
             // The screen draws the icon with its own camera, not from the run's icon capture.
             PlayerScene.SetField(icon, "m_IconCapture", null);
-            MenuPrefabs.Fill(view);
+            Prefabs.Fill(view);
             view.transform.Find("m_CameraMax").position = new Vector3(0f, 500f, 0f);
             view.transform.Find("m_CameraMin").position = new Vector3(0f, -500f, 0f);
             StandIn.RegisterResource("Prefabs/Views/EVENTS", view.gameObject);
@@ -273,7 +274,7 @@ namespace BBDrift.Tests
             // The character select's event button counts the first tier's crate, and opens the screen.
             var menu = new GameObject("CharacterSelectMenu");
             menu.SetActive(false);
-            EventButton button = MenuPrefabs.Fill(PlayerScene.Add<EventButton>(menu, "EventButton"), typeof(NotificationHint));
+            EventButton button = Prefabs.Fill(PlayerScene.Add<EventButton>(menu, "EventButton"), typeof(NotificationHint));
             menu.SetActive(true);
             button.ShowEventNotifications();
             Assert.Equal("1", button.GetComponentInChildren<TextMesh>().text);

@@ -13,178 +13,15 @@ using TelraTia.BBDrift.TextUtilities;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Playables;
+using BBDrift.Scenes;
 using Xunit;
 using Random = TelraTia.SeededRandom.Random;
 
 namespace BBDrift.Tests
 {
-    /// <summary>
-    /// The game scene of a run: the player's scene (<see cref="PlayerScene"/>) with the run's game modes, segment
-    /// spawner, pause and loading, built as the game scene holds them.
-    /// </summary>
-    internal class RunScene
+    /// <summary>The tests' own runs: started by hand with a seed, without the game scene's boot.</summary>
+    internal static class RunSceneTesting
     {
-        public const string CHOPPER = "Prefabs/GameEntities/Enemies/Bosses/Boss_Chopper";
-
-        public readonly PlayerScene Scene;
-        public GameModeController Controller;
-        public GameModeContext Modes;
-        public SegmentSpawner Spawner;
-        public PauseController Pause;
-        public LoadingManager Loading;
-        private bool m_IsFingerDown;
-
-        /// <summary>A segment asset as the segment editor saves it, registered where the loading list finds it.</summary>
-        public static Segment Segment(string name, eGameModeStateId mode, eBiomeId biome, int units, params GameEntityData[] entities)
-        {
-            Segment segment = ScriptableObject.CreateInstance<Segment>();
-            segment.name = name;
-            segment.m_Type = mode.Value;
-            segment.m_Biome = biome;
-            segment.m_TransitionType = GameModeState.eTransitionState.MAIN;
-            segment.m_Difficulty = new MinMaxInt(1, 10);
-            segment.m_UnitLengthCount = units;
-            segment.m_RequiredUnlockedBoost = new List<CarUtilities.ePickup>();
-            segment.m_GameEntities = entities.ToList();
-            StandIn.RegisterResource("Segments/" + name, segment);
-            return segment;
-        }
-
-        /// <summary>An entity prefab of the resources bundle, as the loading manager and the pools find it.</summary>
-        public static T EntityPrefab<T>(string path, Action<T> build = null) where T : GameEntity
-        {
-            var prefab = new GameObject(System.IO.Path.GetFileName(path));
-            prefab.SetActive(false);
-            T entity = prefab.AddComponent<T>();
-            PlayerScene.SetField(entity, "m_ID", path);
-            if (build != null)
-            {
-                build(entity);
-            }
-            StandIn.RegisterBundleAsset(PlayerScene.BUNDLE, System.IO.Path.GetFileName(path), prefab);
-            return entity;
-        }
-
-        public static T State<T>(GameObject context, eGameModeStateId id) where T : GameModeState
-        {
-            T state = PlayerScene.Add<T>(context, id.Value);
-            state.m_GameModeStateId = id.Value;
-            return state;
-        }
-
-        /// <summary>
-        /// Builds the run inactive: the modes of <paramref name="states"/> under the game-mode context, and the
-        /// loading list with the given segments (boss segments of the helicopter in <paramref name="heliSegments"/>)
-        /// and prefabs.
-        /// </summary>
-        public RunScene(Action<GameObject> states, IEnumerable<string> segments, IEnumerable<string> heliSegments = null, Action<PlayerScene> extra = null,
-            IEnumerable<string> prefabs = null)
-        {
-            EntityPrefab<GameEntityTriggerable>(CHOPPER);
-
-            LoadingList list = ScriptableObject.CreateInstance<LoadingList>();
-            JsonUtility.FromJsonOverwrite(Resources.Load<TextAsset>("ScriptableObjects/LoadingList").text, list);
-            list.segments.AddRange(segments);
-            list.heliSegments.AddRange(heliSegments ?? new string[0]);
-            list.prefabs.AddRange(prefabs ?? new string[0]);
-
-            Scene = new PlayerScene(scene =>
-            {
-                var loadingObject = new GameObject("LoadingManager");
-                loadingObject.SetActive(false);
-                Loading = loadingObject.AddComponent<LoadingManager>();
-                PlayerScene.SetField(Loading, "m_LoadingList", list);
-                Loading.PriorityList = new List<LoadingManager.eAssetType>
-                {
-                    LoadingManager.eAssetType.Segment, LoadingManager.eAssetType.Material, LoadingManager.eAssetType.GameObject
-                };
-                loadingObject.SetActive(true);
-
-                PlayerScene.Add<SwrveComponent>(scene.Root, "Swrve");
-                BuildInfoPanel(scene.InfoPanel);
-                BossPanelHandler bossPanel = scene.Root.GetComponentInChildren<BossPanelHandler>(true);
-                PlayerScene.SetField(bossPanel, "m_BossScoreReachedPlayable", Director(bossPanel.gameObject, "ScoreReached"));
-                PlayerScene.SetField(bossPanel, "m_BossScoreReachedExitPlayable", Director(bossPanel.gameObject, "ScoreReachedExit"));
-
-                var contextObject = new GameObject("GameModes");
-                contextObject.transform.SetParent(scene.Root.transform);
-                Modes = contextObject.AddComponent<GameModeContext>();
-                states(contextObject);
-
-                Spawner = PlayerScene.Add<SegmentSpawner>(scene.Root, "SegmentSpawner");
-                Pause = PlayerScene.Add<PauseController>(scene.Root, "Pause");
-                var dodgeOverlay = PlayerScene.Add<ColorDodgeTransitioner>(scene.Root, "ColorDodge");
-                var overlay = dodgeOverlay.gameObject.AddComponent<MeshRenderer>();
-                overlay.sharedMaterial = new Material(Shader.Find("ColorDodge"));
-                PlayerScene.SetField(dodgeOverlay, "m_Renderer", overlay);
-                Controller = PlayerScene.Add<GameModeController>(scene.Root, "GameModeController");
-                PlayerScene.SetField(Controller, "m_Context", Modes);
-                PlayerScene.SetField(Controller, "m_SegmentSpawner", Spawner);
-
-                scene.AddService(Modes, false);
-                scene.AddService(Spawner, false);
-                scene.AddService(Pause, false);
-                scene.AddService(dodgeOverlay, false);
-                scene.AddService(Controller, false);
-
-                if (extra != null)
-                {
-                    extra(scene);
-                }
-            });
-        }
-
-        /// <summary>The in-game banner: a timeline, its texts and their glows, and the icon capture.</summary>
-        private static void BuildInfoPanel(InGameInfoPanel panel)
-        {
-            var timeline = panel.gameObject.AddComponent<PlayableDirector>();
-            timeline.playOnAwake = false;
-            PlayerScene.SetField(panel, "m_Timeline", timeline);
-            PlayerScene.SetField(panel, "m_Sequence", PlayerScene.Timeline(1f));
-            PlayerScene.SetField(panel, "m_Text", Text(panel.gameObject, "Text"));
-            PlayerScene.SetField(panel, "m_TextOutline", Outline(panel.gameObject, "TextGlow"));
-            PlayerScene.SetField(panel, "m_BossOutline", Outline(panel.gameObject, "BossGlow"));
-            PlayerScene.SetField(panel, "m_RobotSprite", PlayerScene.Add<MeshFilter>(panel.gameObject, "Portrait"));
-            panel.gameObject.SetActive(true);
-        }
-
-        public static PlayableDirector Director(GameObject parent, string name)
-        {
-            PlayableDirector director = PlayerScene.Add<PlayableDirector>(parent, name);
-            director.playOnAwake = false;
-            director.playableAsset = PlayerScene.Timeline(1f);
-            return director;
-        }
-
-        public static TextMeshProBoundedText Text(GameObject parent, string name)
-        {
-            TextMeshPro text = PlayerScene.Add<TextMeshPro>(parent, name);
-            TextMeshProBoundedText bounded = text.gameObject.AddComponent<TextMeshProBoundedText>();
-            PlayerScene.SetField(bounded, "m_TextMeshPro", text);
-            PlayerScene.SetField(bounded, "m_MaxWidth", 100f);
-            return bounded;
-        }
-
-        public static TextOutline Outline(GameObject parent, string name)
-        {
-            TextOutline outline = PlayerScene.Add<TextOutline>(parent, name);
-            PlayerScene.SetField(outline, "m_Text", outline.gameObject.AddComponent<TextMeshPro>());
-            MeshRenderer glow = outline.gameObject.AddComponent<MeshRenderer>();
-            glow.sharedMaterial = new Material(Shader.Find("TextGlow"));
-            PlayerScene.SetField(outline, "m_OutlineRenderer", glow);
-            return outline;
-        }
-
-        /// <summary>A particle effect of the pools, as the resources bundle holds it.</summary>
-        public static GameObject ParticlePrefab(GameObject parent, string name)
-        {
-            var prefab = new GameObject(name);
-            prefab.transform.SetParent(parent.transform);
-            prefab.AddComponent<ParticleSystem>();
-            prefab.AddComponent<SelfCleaningParticleSystem>();
-            return prefab;
-        }
-
         /// <summary>
         /// A started run whose only mode is its start (plus <paramref name="states"/>), its boss the first one, with
         /// the explosion and smoke effects in its pools.
@@ -193,104 +30,29 @@ namespace BBDrift.Tests
         {
             var run = new RunScene(context =>
             {
-                State<GameModeStartingState>(context, eGameModeStateId.STARTING_STATE);
+                RunScene.State<GameModeStartingState>(context, eGameModeStateId.STARTING_STATE);
                 if (states != null)
                 {
                     states(context);
                 }
             }, new string[0], extra: extra, prefabs: prefabs);
             run.Start(1);
-            run.Scene.Pool.CreateParticleSystemPool(PlayerScene.EXPLOSION, ParticlePrefab(run.Scene.PrefabRoot, "Explosion"), 2);
-            run.Scene.Pool.CreateParticleSystemPool("Particles/SmokeTrail", ParticlePrefab(run.Scene.PrefabRoot, "SmokeTrail"), 2);
+            run.Scene.Pool.CreateParticleSystemPool(PlayerScene.EXPLOSION, RunScene.ParticlePrefab(run.Scene.PrefabRoot, "Explosion"), 2);
+            run.Scene.Pool.CreateParticleSystemPool("Particles/SmokeTrail", RunScene.ParticlePrefab(run.Scene.PrefabRoot, "SmokeTrail"), 2);
             return run;
         }
 
-        /// <summary>
-        /// A run left to the game scene's boot (GameScene), inactive until the root wakes: its mode is its start, the
-        /// pause shows the intro from loading, the pools are filled once loaded, and the game over takes the run's random.
-        /// </summary>
-        public static RunScene Boot(Action<PlayerScene> extra = null, string[] prefabs = null)
-        {
-            return new RunScene(context => State<GameModeStartingState>(context, eGameModeStateId.STARTING_STATE), new string[0], extra: scene =>
-            {
-                PauseController pause = scene.Root.GetComponentInChildren<PauseController>(true);
-                PauseMenu pauseMenu = PlayerScene.Add<PauseMenu>(pause.gameObject, "PauseMenu");
-                pauseMenu.gameObject.SetActive(false);
-                PlayerScene.SetField(pauseMenu, "m_IntroFromLoadingDirector", Director(pause.gameObject, "IntroFromLoading"));
-                PlayerScene.SetField(pause, "m_PauseMenu", pauseMenu);
-                var gameOver = PlayerScene.Add<GameOverController>(scene.Root, "GameOver");
-                PlayerScene.SetField(gameOver, "m_CurrencyUpdater", scene.Currencies);
-                PlayerScene.SetField(gameOver, "m_DistanceTracker", PlayerScene.Add<DistanceTracker>(scene.Root, "Distance"));
-                PlayerScene.SetField(PlayerScene.Add<ObjectPoolFiller>(scene.Root, "ObjectPoolFiller"), "m_Pools", scene.Pool);
-                PlayerScene.SetField(PlayerScene.Add<GameScene>(scene.Root, "GameScene"), "m_GameOverController", gameOver);
-                if (extra != null)
-                {
-                    extra(scene);
-                }
-            }, prefabs: prefabs);
-        }
-
         /// <summary>Loads the run's assets, wakes the scene and starts the run as the game scene's boot does.</summary>
-        public void Start(int seed)
+        public static void Start(this RunScene run, int seed)
         {
-            Loading.Load();
-            Assert.True(StandIn.StepUntil(() => Loading.FinishedLoading, 10));
-            Scene.Start();
-            Scene.Context.GoToCar();
-            Controller.SeedRandom(new Random(seed));
-            Controller.Initialize();
+            run.Loading.Load();
+            Assert.True(StandIn.StepUntil(() => run.Loading.FinishedLoading, 10));
+            run.Scene.Start();
+            run.Scene.Context.GoToCar();
+            run.Controller.SeedRandom(new Random(seed));
+            run.Controller.Initialize();
         }
 
-        /// <summary>
-        /// A contact found by the physics step: Unity reports it to both colliders (on their own objects and on their
-        /// bodies' objects), and the step ends with the late physics update, where the mediator handles the pairs.
-        /// </summary>
-        public void Collide(Collider2D a, Collider2D b)
-        {
-            Report(a, "OnCollisionEnter2D", new Collision2D(b, a));
-            Report(b, "OnCollisionEnter2D", new Collision2D(a, b));
-            Scene.Mediator.OnLatePhysicsUpdate();
-        }
-
-        /// <summary>The same for two triggers.</summary>
-        public void Touch(Collider2D a, Collider2D b)
-        {
-            Report(a, "OnTriggerEnter2D", b);
-            Report(b, "OnTriggerEnter2D", a);
-            Scene.Mediator.OnLatePhysicsUpdate();
-        }
-
-        public static void Report(Collider2D collider, string message, object info)
-        {
-            collider.gameObject.SendMessage(message, info, SendMessageOptions.DontRequireReceiver);
-            Rigidbody2D body = collider.attachedRigidbody;
-            if (body != null && body.gameObject != collider.gameObject)
-            {
-                body.gameObject.SendMessage(message, info, SendMessageOptions.DontRequireReceiver);
-            }
-        }
-
-        /// <summary>
-        /// Steps the frames with the player's finger held at mid-height, by default in the middle of the screen. Each frame does what the
-        /// engine would: the physics moves the bodies by their velocities, and the camera brain keeps the camera
-        /// mover at its framing height on screen.
-        /// </summary>
-        public void Drive(int frames, float deltaTime = 0.05f, float fingerX = 0.5f)
-        {
-            for (int i = 0; i < frames; ++i)
-            {
-                Scene.Hold(new Vector2(fingerX, 0.5f), m_IsFingerDown ? TouchPhase.Moved : TouchPhase.Began);
-                m_IsFingerDown = true;
-                foreach (Rigidbody2D body in UnityEngine.Object.FindObjectsOfType<Rigidbody2D>())
-                {
-                    body.transform.position += (Vector3)(body.velocity * deltaTime * Time.timeScale);
-                }
-                float screenY = Scene.Cameras.CurrentVirtualCamera.GetCinemachineComponent<Cinemachine.CinemachineFramingTransposer>().m_ScreenY;
-                Vector3 mover = Scene.CameraMover.position;
-                Scene.MainCamera.transform.position = new Vector3(mover.x, mover.y - (screenY - 0.5f) * 2f * Scene.MainCamera.orthographicSize, -10f);
-                StandIn.Step(1, deltaTime);
-            }
-        }
     }
 
     /// <summary>Job 4: a run paced by its game modes.</summary>

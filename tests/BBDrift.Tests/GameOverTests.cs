@@ -13,6 +13,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.Playables;
 using UnityEngine.Timeline;
+using BBDrift.Scenes;
 using Xunit;
 
 namespace BBDrift.Tests

@@ -4,6 +4,7 @@ using TelraTia.BBDrift.ExecutionOrder;
 using TelraTia.BBDrift.GameModes;
 using TelraTia.BBDrift.GameScene;
 using UnityEngine;
+using BBDrift.Scenes;
 using Xunit;
 
 namespace BBDrift.Tests
