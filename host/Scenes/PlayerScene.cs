@@ -7,7 +7,6 @@ using TelraTia.BBDrift.Character;
 using TelraTia.BBDrift.Common;
 using TelraTia.BBDrift.Currencies;
 using TelraTia.BBDrift.ExecutionOrder;
-using TelraTia.BBDrift.GameEvents;
 using TelraTia.BBDrift.GameModes.Bosses;
 using TelraTia.BBDrift.GameScene;
 using TelraTia.BBDrift.GameScene.Cameras;

@@ -5,8 +5,6 @@ using System.Collections.Generic;
 using System.Linq;
 using TelraTia.BBDrift;
 using TelraTia.BBDrift.Common;
-using TelraTia.BBDrift.ExecutionOrder;
-using TelraTia.BBDrift.GameEvents;
 using TelraTia.BBDrift.GameModes;
 using TelraTia.BBDrift.GameModes.Bosses;
 using TelraTia.BBDrift.GameScene;
@@ -15,7 +13,6 @@ using TelraTia.BBDrift.TextUtilities;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Playables;
-using Random = TelraTia.SeededRandom.Random;
 
 namespace BBDrift.Scenes
 {
@@ -187,12 +184,17 @@ namespace BBDrift.Scenes
         }
 
         /// <summary>
-        /// A run left to the game scene's boot (GameScene), inactive until the root wakes: its mode is its start, the
+        /// A run left to the game scene's boot (GameScene), inactive until the root wakes: its mode is its start (set up by
+        /// <paramref name="start"/>, its road of <paramref name="segments"/>), the
         /// pause shows the intro from loading, the pools are filled once loaded, and the game over takes the run's random.
         /// </summary>
-        public static RunScene Boot(Action<PlayerScene> extra = null, string[] prefabs = null)
+        public static RunScene Boot(Action<PlayerScene> extra = null, string[] prefabs = null, Action<GameModeStartingState> start = null, IEnumerable<string> segments = null)
         {
-            return new RunScene(context => State<GameModeStartingState>(context, eGameModeStateId.STARTING_STATE), new string[0], extra: scene =>
+            return new RunScene(context =>
+            {
+                GameModeStartingState state = State<GameModeStartingState>(context, eGameModeStateId.STARTING_STATE);
+                start?.Invoke(state);
+            }, segments ?? new string[0], extra: scene =>
             {
                 PauseController pause = scene.Root.GetComponentInChildren<PauseController>(true);
                 PauseMenu pauseMenu = PlayerScene.Add<PauseMenu>(pause.gameObject, "PauseMenu");
@@ -203,7 +205,9 @@ namespace BBDrift.Scenes
                 PlayerScene.SetField(gameOver, "m_CurrencyUpdater", scene.Currencies);
                 PlayerScene.SetField(gameOver, "m_DistanceTracker", PlayerScene.Add<DistanceTracker>(scene.Root, "Distance"));
                 PlayerScene.SetField(PlayerScene.Add<ObjectPoolFiller>(scene.Root, "ObjectPoolFiller"), "m_Pools", scene.Pool);
-                PlayerScene.SetField(PlayerScene.Add<GameScene>(scene.Root, "GameScene"), "m_GameOverController", gameOver);
+                GameScene boot = PlayerScene.Add<GameScene>(scene.Root, "GameScene");
+                PlayerScene.SetField(boot, "m_GameOverController", gameOver);
+                PlayerScene.SetField(scene.Shake, "m_GameScene", boot);
                 if (extra != null)
                 {
                     extra(scene);

@@ -81,9 +81,11 @@ namespace UnityEngine
             Debug.Log("Application.OpenURL: " + url);
         }
 
+        /// <summary>Quits as Unity does: quitting is raised, and the PlayerPrefs are written.</summary>
         public static void Quit()
         {
             quitting?.Invoke();
+            PlayerPrefs.Save();
         }
 
         public static void Quit(int exitCode) => Quit();

@@ -107,7 +107,7 @@ namespace BBDrift.Tests
             Component part = child.AddComponent(type);
             if (part is AlriLix sprite)
             {
-                SetField(sprite, "m_AtlasData", Atlas(name, "Sprite", "FlatLV1_Grayscale", "FlatLV2_Grayscale", "LevelHighlight_Easy", "LevelHighlight_Medium", "LevelHighlight_Hard"));
+                SetField(sprite, "m_AtlasData", Prefabs.Atlas(name, "Sprite", "FlatLV1_Grayscale", "FlatLV2_Grayscale", "LevelHighlight_Easy", "LevelHighlight_Medium", "LevelHighlight_Hard"));
             }
             else if (part is MultiColorRamp || part is MultiColorRampInitilizer)
             {
@@ -135,20 +135,6 @@ namespace BBDrift.Tests
         /// <summary>
         /// A sprite atlas of the given sprites, at one resolution.
         /// </summary>
-        private static AlriLixAtlasData Atlas(string name, params string[] sprites)
-        {
-            var holder = new GameObject("Atlases");
-            holder.SetActive(false);
-            AlriLixAtlasData atlas = Child<AlriLixAtlasData>(holder, name);
-            var resolution = new AtlasDataResolution(1f);
-            foreach (string sprite in sprites)
-            {
-                atlas.Sprites.Add(sprite);
-                resolution.SpriteDataList.Add(sprite, new SpriteData { name = sprite, vertices = new Vector3[4], uvs = new Vector2[4], indices = new[] { 0, 1, 2 } });
-            }
-            atlas.Resolutions.Add(resolution);
-            return atlas;
-        }
 
         /// <summary>
         /// A game scene's pause: the pause controller (a service of the scene) and its menu (asleep until a pause),
@@ -325,31 +311,6 @@ namespace BBDrift.Tests
             StandIn.RegisterBundleAsset("bumblebee_resources.unity3d", "PersistentNavBar", navBar.gameObject);
         }
 
-        /// <summary>
-        /// The continue popup's prefab, with its backup panels, and the portraits of the characters in the resources
-        /// bundle.
-        /// </summary>
-        private static void RegisterContinuePopup()
-        {
-            foreach (CarUtilities.eCars car in Enum.GetValues(typeof(CarUtilities.eCars)))
-            {
-                string asset = car.ToString().EnumToAssetName();
-                StandIn.RegisterBundleAsset("bumblebee_resources.unity3d", "CharacterSelect_" + asset + "Data", Atlas(asset, "CharacterSelect_0", "CharacterSelect_1").gameObject);
-            }
-
-            GameOverContinuePopupView popup = Prefab<GameOverContinuePopupView>("GameOverContinue");
-            var panels = new BackupCharacterPanel[3];
-            for (int i = 0; i < panels.Length; i++)
-            {
-                panels[i] = Child<BackupCharacterPanel>(popup.gameObject, "Backup" + i);
-                SetField(panels[i], "m_SelectButton", Fill(Child<TelraTia.BBDrift.FTUXUIButton>(panels[i].gameObject, "Select")));
-                Fill(panels[i]);
-                panels[i].transform.Find("m_CharacterPortrait").gameObject.AddComponent<TelraTia.BBDrift.Common.WorldSpaceMask>();
-            }
-            SetField(popup, "m_CharacterPanels", panels);
-            Fill(popup, typeof(TelraTia.BBDrift.ContinueFTUXHandler), typeof(TelraTia.BBDrift.CircleTransitionManager), typeof(ScaleToAspectRatio));
-            StandIn.RegisterResource("Prefabs/Views/GAME_OVER_CONTINUE", popup.gameObject);
-        }
 
         #endregion
 
@@ -364,7 +325,7 @@ namespace BBDrift.Tests
         private static RunScene StartEndableRun(out GameOverController gameOver, out FlowManager flow)
         {
             RegisterNavBar();
-            RegisterContinuePopup();
+            Prefabs.RegisterContinuePopup();
             TelraTia.SeededRandom.Root.Initialize(1);
             PlayerCarsDataManager.Instance.UnlockCar(CarUtilities.eCars.CAMARO, false);
             flow = StartFlow();
