@@ -23,7 +23,8 @@ public static class Program
   --seconds S      or the seconds of game time to play
   --action KEY     a flow action to trigger once the first screen is reached, e.g. GO_TO_GAME_SCENE
   --steer X        in a run, the finger held at X of the screen's width, 0 (left) to 1 (right); default 0.5
-  --save DIR       the device's save folder (PlayerPrefs); a second start with it continues the first
+  --save DIR       the device's save folder (PlayerPrefs); a second start with it continues the first;
+                   without it, the start is a first launch and leaves no save
   --help           this text";
 
     private const float RUN_FRAME_LENGTH = 0.05f;
@@ -95,9 +96,13 @@ public static class Program
             }
         }
 
-        Debug.Log(string.Format(CultureInfo.InvariantCulture, "Host: {0} frames, {1:F2} s of game time; coins {2}, crystals {3}; save in {4}",
-            Time.frameCount, Time.time, PlayerFunds.GetAmount<SoftCurrency>(), PlayerFunds.GetAmount<HardCurrency>(), save));
+        Debug.Log(string.Format(CultureInfo.InvariantCulture, "Host: {0} frames, {1:F2} s of game time; coins {2}, crystals {3}",
+            Time.frameCount, Time.time, PlayerFunds.GetAmount<SoftCurrency>(), PlayerFunds.GetAmount<HardCurrency>()));
         Application.Quit();
+        if (saveText == null)
+        {
+            Directory.Delete(save, true);
+        }
         if (StandIn.Exceptions.Count > 0)
         {
             Console.Error.WriteLine("Host: the game threw " + StandIn.Exceptions.Count + " exception(s).");

@@ -99,6 +99,9 @@ namespace UnityEngine.SceneManagement
         {
             s_Loaded.Clear();
             s_Active = default(Scene);
+            sceneLoaded = null;
+            sceneUnloaded = null;
+            activeSceneChanged = null;
         }
     }
 }
