@@ -6,12 +6,10 @@ using UnityEngine;
 /// A state machine whose states are the <see cref="State"/> components on it and its children. It updates the
 /// current state every frame, moves to the next state when the current one is done, and notifies its observers.
 /// </summary>
-public abstract class Context : MonoBehaviour, ISubject
+public abstract class Context : Subject
 {
     protected IEnumerable<State> m_States = new State[0];
     protected State m_CurrentState;
-
-    private readonly List<IObserver> m_Observers = new List<IObserver>();
 
     public State CurrentState
     {
@@ -87,27 +85,6 @@ public abstract class Context : MonoBehaviour, ISubject
         if (nextState != null && m_CurrentState == nextState)
         {
             nextState.OnBegin();
-        }
-    }
-
-    public void RegisterObserver(IObserver aObserver)
-    {
-        if (aObserver != null && !m_Observers.Contains(aObserver))
-        {
-            m_Observers.Add(aObserver);
-        }
-    }
-
-    public void UnregisterObserver(IObserver aObserver)
-    {
-        m_Observers.Remove(aObserver);
-    }
-
-    public void NotifyObservers(object args = null)
-    {
-        foreach (IObserver observer in m_Observers.ToArray())
-        {
-            observer.OnNotify(this, args);
         }
     }
 }
