@@ -338,8 +338,24 @@ namespace BBDrift.Tests
             return shield;
         }
 
+        /// <summary>A player's shot that lands in the next frame's physics step, where the mediator hands out hits.</summary>
+        private class Shot : MonoBehaviour, IPhysicsUpdate
+        {
+            public TelraTia.BBDrift.GameScene.Health.HealthComponent m_Target;
+            public float m_Damage;
+
+            public void OnPhysicsUpdate()
+            {
+                if (m_Target != null)
+                {
+                    m_Target.Hit(m_Damage);
+                    m_Target = null;
+                }
+            }
+        }
+
         [Fact]
-        public void HelicopterFollowsItsPatternAndEntersItsSecondPhaseAtHalfHealth()
+        public void HelicopterFollowsItsPatternAndPowersUpForItsSecondPhaseAtHalfHealth()
         {
             RunScene run = StartRun();
             // One pattern: after a tell, fly to the left lane of the top row and fire two aimed shots on the way.
@@ -369,14 +385,25 @@ namespace BBDrift.Tests
             Assert.Equal(-7.5f, heli.transform.position.x, 2);
             Assert.Equal(2, run.Scene.FlyingProjectiles().Count);
 
-            // At half health it powers up for its second phase, shielded from the player's shots meanwhile.
+            // At half health it holds still and powers up for its second phase, shielded from the player's shots meanwhile.
             heli.HealthComponent.Hit(heli.HealthComponent.MaxHealth * 0.25f);
             Assert.False(heli.HealthComponent.Invulnerable);
-            heli.HealthComponent.Hit(heli.HealthComponent.MaxHealth * 0.25f);
+            var shot = new GameObject("Shot").AddComponent<Shot>();
+            shot.m_Target = heli.HealthComponent;
+            shot.m_Damage = heli.HealthComponent.MaxHealth * 0.25f;
+            run.Scene.Physics.RegisterBehaviour(shot);
+            run.Drive(1);
             Assert.True(heli.HealthComponent.Invulnerable);
+            Assert.Equal("PowerUpSecondPhase", animator.CurrentAnimation);
             float health = heli.HealthComponent.CurrentHealth;
             heli.HealthComponent.Hit(10f);
             Assert.Equal(health, heli.HealthComponent.CurrentHealth);
+
+            // The power-up's end, a frame before the hold's, lifts the shield.
+            run.Drive(4);
+            Assert.False(heli.HealthComponent.Invulnerable);
+            heli.HealthComponent.Hit(10f);
+            Assert.Equal(health - 10f, heli.HealthComponent.CurrentHealth, 3);
         }
 
         [Fact]

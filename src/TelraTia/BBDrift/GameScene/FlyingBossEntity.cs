@@ -346,6 +346,8 @@ namespace TelraTia.BBDrift.GameScene
 
 			var time = m_MovementController.SetToSecondPhase(OnSecondPhaseAnimDone);
 			m_MovementController.SetMovement(HeliMovementController.eMovementType.NoMove, 0, 0, time);
+			// The hold's Animate has played an idle over the power-up: play it again, for the hold.
+			m_MovementController.SetToSecondPhase(OnSecondPhaseAnimDone);
 		}
 
 		protected virtual void OnSecondPhaseAnimDone(string anim)
