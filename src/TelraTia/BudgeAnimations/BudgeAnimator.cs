@@ -13,7 +13,7 @@ namespace TelraTia.BudgeAnimations
     /// then the next queued clip plays, or else, after a clip that stops, one of the idle animations.
     /// </summary>
     [RequireComponent(typeof(Animation))]
-    public class BudgeAnimator : MonoBehaviour, ISubject
+    public class BudgeAnimator : Subject
     {
         public const string ON_ANIMATION_ENDED = "ON_ANIMATION_ENDED";
 
@@ -56,7 +56,6 @@ namespace TelraTia.BudgeAnimations
         private float m_Speed = 1f;
 
         private Animation m_Animation;
-        private readonly List<IObserver> m_Observers = new List<IObserver>();
         private readonly Queue<sQueuedAnimation> m_Queue = new Queue<sQueuedAnimation>();
         private string[] m_IdleAnimations;
 
@@ -297,31 +296,6 @@ namespace TelraTia.BudgeAnimations
                 clips.Add(state.clip);
             }
             return clips;
-        }
-
-        #endregion
-
-        #region ISubject
-
-        public void RegisterObserver(IObserver aObserver)
-        {
-            if (aObserver != null && !m_Observers.Contains(aObserver))
-            {
-                m_Observers.Add(aObserver);
-            }
-        }
-
-        public void UnregisterObserver(IObserver aObserver)
-        {
-            m_Observers.Remove(aObserver);
-        }
-
-        public void NotifyObservers(object args = null)
-        {
-            foreach (IObserver observer in m_Observers.ToArray())
-            {
-                observer.OnNotify(this, args);
-            }
         }
 
         #endregion
