@@ -113,10 +113,11 @@ public static class Program
 
     /// <summary>
     /// The boot scene's objects: the flow first, then the services the menus find in the scene, and the two cameras
-    /// (the main one with the effect that freezes the frame).
+    /// (the main one with the effect that freezes the frame); and the character select's prefab, which the flow loads.
     /// </summary>
     private static FlowManager BuildBootScene()
     {
+        Prefabs.RegisterCharacterSelect();
         FlowManager flow = new GameObject("FlowManager").AddComponent<FlowManager>();
         UnityEngine.Object.DontDestroyOnLoad(flow.gameObject);
         foreach (Type service in new[] { typeof(AudioManager), typeof(TouchManager), typeof(Store), typeof(MissionDataManager), typeof(TelraTia.BBDrift.Common.ReferenceCounter),

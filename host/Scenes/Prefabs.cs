@@ -4,6 +4,8 @@ using System;
 using System.Collections;
 using System.Reflection;
 using TelraTia.BBDrift;
+using TelraTia.BBDrift.Character;
+using TelraTia.BBDrift.Currencies;
 using TelraTia.BBDrift.GameOver;
 using TelraTia.Extensions;
 using TMPro;
@@ -161,11 +163,7 @@ namespace BBDrift.Scenes
         /// </summary>
         public static void RegisterContinuePopup()
         {
-            foreach (CarUtilities.eCars car in Enum.GetValues(typeof(CarUtilities.eCars)))
-            {
-                string asset = car.ToString().EnumToAssetName();
-                StandIn.RegisterBundleAsset("bumblebee_resources.unity3d", "CharacterSelect_" + asset + "Data", Atlas(asset, "CharacterSelect_0", "CharacterSelect_1").gameObject);
-            }
+            RegisterPortraits();
 
             GameOverContinuePopupView popup = Prefab<GameOverContinuePopupView>("GameOverContinue");
             var panels = new BackupCharacterPanel[3];
@@ -179,6 +177,112 @@ namespace BBDrift.Scenes
             SetField(popup, "m_CharacterPanels", panels);
             Fill(popup, typeof(TelraTia.BBDrift.ContinueFTUXHandler), typeof(TelraTia.BBDrift.CircleTransitionManager), typeof(ScaleToAspectRatio));
             StandIn.RegisterResource("Prefabs/Views/GAME_OVER_CONTINUE", popup.gameObject);
+        }
+
+        /// <summary>The portraits of the characters in the resources bundle.</summary>
+        private static void RegisterPortraits()
+        {
+            foreach (CarUtilities.eCars car in Enum.GetValues(typeof(CarUtilities.eCars)))
+            {
+                string asset = car.ToString().EnumToAssetName();
+                StandIn.RegisterBundleAsset("bumblebee_resources.unity3d", "CharacterSelect_" + asset + "Data", Atlas(asset, "CharacterSelect_0", "CharacterSelect_1").gameObject);
+            }
+        }
+
+        /// <summary>
+        /// The persistent nav bar in the resources bundle: its buttons, currency counters, the menus' sounds (one a
+        /// kind) and the onboarding's highlighter, which registers itself when the nav bar is made.
+        /// </summary>
+        public static void RegisterNavBar()
+        {
+            NavBarUI navBar = Prefab<NavBarUI>("PersistentNavBar");
+            UIAudioController audio = Child<UIAudioController>(navBar.gameObject, "Audio");
+            foreach (UIAudioController.eAudioClipType clip in Enum.GetValues(typeof(UIAudioController.eAudioClipType)))
+            {
+                audio.m_Clips.Add(new UIAudioController.ClipPathData { Type = clip, Path = "Audio/UI/" + clip });
+            }
+            SetField(navBar, "m_UIAudioController", audio);
+            Fill(Child<Highlighter>(navBar.gameObject, "Highlighter"), typeof(CircleTransitionManager));
+            Fill(navBar, typeof(FuelCounter), typeof(SoftCurrencyCounter), typeof(HardCurrencyCounter), typeof(FuelTimerUI));
+            StandIn.RegisterBundleAsset("bumblebee_resources.unity3d", "PersistentNavBar", navBar.gameObject);
+        }
+
+        /// <summary>
+        /// The character select's prefab, with the nav bar and portraits it shows: the scroller with a panel per
+        /// character, the stat display (its blaster and armour bars of five notches, the locked and evolve popups),
+        /// the player's character card and the onboarding's handler.
+        /// </summary>
+        public static void RegisterCharacterSelect()
+        {
+            RegisterPortraits();
+            RegisterNavBar();
+            CharacterSelectView view = Prefab<CharacterSelectView>("CharacterSelect");
+
+            ScrollItemController scroller = Child<ScrollItemController>(view.gameObject, "Scroller");
+            CharacterSelectScroller characters = Child<CharacterSelectScroller>(scroller.gameObject, "Characters");
+            foreach (CarUtilities.eCars car in Enum.GetValues(typeof(CarUtilities.eCars)))
+            {
+                ScrollDataItem item = Child<ScrollDataItem>(characters.gameObject, car.ToString());
+                item.ItemId = car.ToString();
+                item.m_ItemCollider = item.gameObject.AddComponent<BoxCollider>();
+                CharacterPanel panel = Child<CharacterPanel>(item.gameObject, "Panel");
+                SetField(panel, "m_Character", car);
+                item.m_ToBeDisplayed = Fill(panel, typeof(ChargedEffect)).gameObject;
+            }
+            SetField(scroller, "m_ScrollData", characters);
+            HintGuide hints = Child<HintGuide>(view.gameObject, "Hints");
+            SetField(hints, "m_CharacterScrollData", characters);
+            var actionHint = new GameObject("ActionHint");
+            actionHint.transform.SetParent(hints.transform);
+            SetField(hints, "m_ButtonHints", new[] { actionHint });
+
+            StatDisplay stats = Child<StatDisplay>(view.gameObject, "StatDisplay");
+            SetField(stats, "m_CharacterSelectView", view);
+            SetField(stats, "m_ScrollItemController", scroller);
+            SetField(stats, "m_HintGuide", hints);
+            SetField(stats, "m_BlasterStatBar", StatBar(stats.gameObject, CarUtilities.eStat.BLASTER));
+            SetField(stats, "m_ArmourStatBar", StatBar(stats.gameObject, CarUtilities.eStat.HEALTH));
+            LockedPopup locked = Fill(Child<LockedPopup>(stats.gameObject, "LockedPopup"), typeof(CharacterPreview), typeof(EvolvePopupAnimator));
+            SetField(stats, "m_LockedPopup", locked);
+            StatCarSelector selector = Child<StatCarSelector>(stats.gameObject, "CarSelector");
+            SetField(selector, "m_LockedPopup", locked);
+            SetField(stats, "m_StatCarSelector", Fill(selector));
+            EvolvePopup evolve = Child<EvolvePopup>(stats.gameObject, "EvolvePopup");
+            SetField(evolve, "m_ScrollTouchCollider", scroller.gameObject.AddComponent<BoxCollider>());
+            SetField(stats, "m_EvolvePopup", Fill(evolve, typeof(EvolvePopupAnimator)));
+            SetField(stats, "m_StatRevealSequence", PlayerScene.Timeline(0.5f));
+            SetField(stats, "m_UnlockSequence", PlayerScene.Timeline(0.5f));
+            Fill(stats);
+
+            CharacterUI card = Child<CharacterUI>(view.gameObject, "CharacterCard");
+            card.gameObject.AddComponent<BoxCollider>();
+            SetField(card, "m_CurrentPlayerSprites", new[] { Child<AlriLix>(card.gameObject, "Car"), Child<AlriLix>(card.gameObject, "Robot") });
+            Fill(card);
+
+            CharacterSelectFTUXHandler ftux = Child<CharacterSelectFTUXHandler>(view.gameObject, "FTUX");
+            SetField(ftux, "m_HintGuide", hints);
+            SetField(ftux, "m_Scroller", scroller);
+            SetField(view, "m_FTUXHandler", Fill(ftux, typeof(EventButton)));
+            SetField(view, "m_StatDisplay", stats);
+            SetField(view, "m_CharacterUI", card);
+            StandIn.RegisterResource("Prefabs/Views/CHARACTER_SELECT", view.gameObject);
+        }
+
+        /// <summary>A stat's bar: its notch row of the stat and its upgrade button.</summary>
+        private static StatBarHandler StatBar(GameObject parent, CarUtilities.eStat stat)
+        {
+            StatBarHandler bar = Child<StatBarHandler>(parent, stat + "Bar");
+            StatRow row = Child<StatRow>(bar.gameObject, "Row");
+            SetField(row, "m_StatType", stat);
+            var notches = new GameObject[5];
+            for (int i = 0; i < notches.Length; i++)
+            {
+                notches[i] = new GameObject("Notch" + i);
+                notches[i].transform.SetParent(row.transform);
+            }
+            SetField(row, "m_LitNotches", notches);
+            SetField(bar, "m_StatRow", Fill(row));
+            return Fill(bar);
         }
     }
 }

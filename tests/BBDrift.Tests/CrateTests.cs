@@ -47,6 +47,7 @@ namespace BBDrift.Tests
         /// <summary>The boot scene's flow manager, run until the character select is open.</summary>
         public static FlowManager StartFlow()
         {
+            Prefabs.RegisterCharacterSelect();
             // A player past the onboarding, who got the first launch's funds.
             FTUXManager.Instance.SkipFTUX();
             FlowManager flow = new GameObject("FlowManager").AddComponent<FlowManager>();

@@ -6,6 +6,7 @@ using TelraTia.BBDrift.Utilities.Animations;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using BBDrift.Scenes;
 using Xunit;
 
 namespace BBDrift.Tests
@@ -38,6 +39,7 @@ namespace BBDrift.Tests
         /// <summary>The boot scene's flow manager, run until its first screen is open.</summary>
         private FlowManager StartFlow()
         {
+            Prefabs.RegisterCharacterSelect();
             FlowManager flow = new GameObject("FlowManager").AddComponent<FlowManager>();
             flow.RegisterObserver(m_Recorder);
             Assert.True(StandIn.StepUntil(() => flow.CurrentView is CharacterSelectView && !flow.IsBusy, 20));

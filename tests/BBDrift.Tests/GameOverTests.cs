@@ -260,6 +260,7 @@ namespace BBDrift.Tests
 
         private static FlowManager StartFlow()
         {
+            Prefabs.RegisterCharacterSelect();
             FlowManager flow = FlowManager.Instance;
             Assert.True(StandIn.StepUntil(() => flow.CurrentView is CharacterSelectView && !flow.IsBusy, 20));
             return flow;
@@ -268,6 +269,17 @@ namespace BBDrift.Tests
         private static void Settle(FlowManager flow)
         {
             Assert.True(StandIn.StepUntil(() => !flow.IsBusy, 60));
+        }
+
+        /// <summary>
+        /// The first launch's funds, which the onboarding gives once the character select starts it, spent: the
+        /// wallet is the test's own.
+        /// </summary>
+        private static void SpendFirstLaunchFunds()
+        {
+            Assert.True(TelraTia.BBDrift.FTUX.FTUXManager.Instance.IsFirstLoop);
+            PlayerFunds.SpendCurrency<Fuel>("Test", PlayerFunds.GetAmount<Fuel>());
+            PlayerFunds.SpendCurrency<HardCurrency>("Test", PlayerFunds.GetAmount<HardCurrency>());
         }
 
         /// <summary>
@@ -570,6 +582,7 @@ namespace BBDrift.Tests
         public void TheFuelToastCountsDownToTheNextUnitWhileRunsSpendFuelAndTimeRefillsIt()
         {
             FlowManager flow = StartFlow();
+            SpendFirstLaunchFunds();
             LeftMinutesAgo(1, 25);
             var toastObject = new GameObject("FuelTimer");
             toastObject.SetActive(false);
@@ -603,6 +616,7 @@ namespace BBDrift.Tests
             StandIn.RegisterResource("Prefabs/Views/OUT_OF_FUEL_UPSELL_POPUP", Fill(Prefab<OutOfFuelUpsellPopupView>("OutOfFuel"), typeof(ManualCurrencyUpdater), typeof(TelraTia.BBDrift.TextUtilities.TextOutline)).gameObject);
             RegisterStorePopup();
             FlowManager flow = StartFlow();
+            SpendFirstLaunchFunds();
             PlayerFunds.GiveCurrency<HardCurrency>("Test", 15);
 
             ((CharacterSelectView)flow.CurrentView).OnPlayButtonClicked();

@@ -17,6 +17,7 @@ using UnityEngine;
 using UnityEngine.Playables;
 using UnityEngine.Purchasing;
 using UnityEngine.Timeline;
+using BBDrift.Scenes;
 using Xunit;
 
 namespace BBDrift.Tests
@@ -182,6 +183,7 @@ namespace BBDrift.Tests
 
         private static FlowManager StartFlow()
         {
+            Prefabs.RegisterCharacterSelect();
             FlowManager flow = new GameObject("FlowManager").AddComponent<FlowManager>();
             Assert.True(StandIn.StepUntil(() => flow.CurrentView is CharacterSelectView && !flow.IsBusy, 20));
             return flow;
