@@ -193,7 +193,7 @@ namespace BBDrift.Scenes
         /// The persistent nav bar in the resources bundle: its buttons, currency counters, the menus' sounds (one a
         /// kind) and the onboarding's highlighter, which registers itself when the nav bar is made.
         /// </summary>
-        public static void RegisterNavBar()
+        private static void RegisterNavBar()
         {
             NavBarUI navBar = Prefab<NavBarUI>("PersistentNavBar");
             UIAudioController audio = Child<UIAudioController>(navBar.gameObject, "Audio");

@@ -1,0 +1,233 @@
+using System.Collections.Generic;
+using System.Linq;
+using TelraTia.BBDrift;
+using TelraTia.BBDrift.BossProgression;
+using TelraTia.BBDrift.Character;
+using TelraTia.BBDrift.Configs;
+using TelraTia.BBDrift.Currencies;
+using TelraTia.BBDrift.FTUX;
+using TMPro;
+using UnityEngine;
+using BBDrift.Scenes;
+using Xunit;
+
+namespace BBDrift.Tests
+{
+    /// <summary>
+    /// Jobs 22 (character select: choose, preview, upgrade) and 32 (onboarding: the narrative over the character
+    /// select), then the rules they rest on: the saved choice, and the unlock that waits for the screen's focus.
+    /// </summary>
+    public class CharacterSelectTests : GameTest
+    {
+        /// <summary>Records the actions the flow follows.</summary>
+        private class ActionRecorder : IObserver
+        {
+            public readonly List<string> m_Actions = new List<string>();
+
+            public void OnNotify(ISubject aSubject, object aArgs)
+            {
+                m_Actions.Add((string)((Dictionary<string, object>)aArgs)["ACTION"]);
+            }
+        }
+
+        /// <summary>A screen that keeps the parameters it was loaded with.</summary>
+        private class ParametersView : View
+        {
+            public Dictionary<string, object> Parameters
+            {
+                get { return m_Parameters; }
+            }
+        }
+
+        private readonly ActionRecorder m_Recorder = new ActionRecorder();
+
+        #region Helpers
+
+        /// <summary>The boot scene's flow, run until the character select is open.</summary>
+        private FlowManager StartFlow()
+        {
+            Prefabs.RegisterCharacterSelect();
+            FlowManager flow = new GameObject("FlowManager").AddComponent<FlowManager>();
+            flow.RegisterObserver(m_Recorder);
+            Assert.True(StandIn.StepUntil(() => flow.CurrentView is CharacterSelectView && !flow.IsBusy, 20));
+            return flow;
+        }
+
+        private static void Settle(FlowManager flow)
+        {
+            Assert.True(StandIn.StepUntil(() => !flow.IsBusy, 60));
+        }
+
+        private static StatBarHandler StatBar(View view, CarUtilities.eStat stat)
+        {
+            return view.GetComponentsInChildren<StatBarHandler>().First(bar => bar.GetComponentInChildren<StatRow>().StatType == stat);
+        }
+
+        private static int LitNotches(StatBarHandler bar)
+        {
+            return bar.GetComponentInChildren<StatRow>().transform.Cast<Transform>().Count(child => child.name.StartsWith("Notch") && child.gameObject.activeSelf);
+        }
+
+        private static string Cost(StatBarHandler bar)
+        {
+            return bar.transform.Find("m_PurchasableStateCost").GetComponent<TextMeshPro>().text;
+        }
+
+        private static void Upgrade(StatBarHandler bar)
+        {
+            bar.transform.Find("m_UpgradeButton").GetComponent<UIButton>().OnButtonFire();
+        }
+
+        /// <summary>Scrolls the character select's scroller to the character, as a swipe ends, and lets it snap.</summary>
+        private static void ScrollTo(View view, CarUtilities.eCars car)
+        {
+            ScrollItemController scroller = view.GetComponentInChildren<ScrollItemController>();
+            scroller.ScrollTo(3000f, scroller.GetItemIndexByItemId(car.ToString()));
+            Assert.True(StandIn.StepUntil(() => !scroller.IsScrolling, 60));
+            StandIn.Step();
+        }
+
+        #endregion
+
+        #region Job 22: character select
+
+        [Fact]
+        public void ScrollingSelectsACarAndShowsItsStatsAndAnUpgradeSpendsCoinsElseGoesToTheStore()
+        {
+            var store = new GameObject("Store");
+            store.SetActive(false);
+            store.AddComponent<ParametersView>();
+            StandIn.RegisterResource("Prefabs/Views/STORE", store);
+            FTUXManager.Instance.SkipFTUX();
+            PlayerCarsDataManager.Instance.UnlockCar(CarUtilities.eCars.BUMBLEBEE, false);
+            PlayerCarsDataManager.Instance.UnlockCar(CarUtilities.eCars.CAMARO, false);
+            FlowManager flow = StartFlow();
+            View view = flow.CurrentView;
+
+            ScrollTo(view, CarUtilities.eCars.CAMARO);
+            Assert.Equal("CAMARO", SaveManager.Instance.Load(StatDisplay.PREVIOUS_SELECTED_CHARACTER_KEY, string.Empty));
+            StatBarHandler blaster = StatBar(view, CarUtilities.eStat.BLASTER);
+            Assert.Equal(1, LitNotches(blaster));
+            Assert.Equal("100", Cost(blaster));
+
+            // The blaster's first upgrade costs 100 coins.
+            PlayerFunds.GiveCurrency<SoftCurrency>("Test", 120);
+            Upgrade(blaster);
+            Assert.Equal(20, PlayerFunds.GetAmount<SoftCurrency>());
+            Assert.Equal(1, PlayerCarsDataManager.Instance.StatLevel(CarUtilities.eCars.CAMARO, CarUtilities.eStat.BLASTER));
+            Assert.Equal(2, LitNotches(blaster));
+            Assert.Equal("150", Cost(blaster));
+
+            // The next costs 150: short of coins, the bar refuses it and sends the player to the store with the amount
+            // needed.
+            Upgrade(blaster);
+            Assert.Equal(20, PlayerFunds.GetAmount<SoftCurrency>());
+            Assert.Equal(1, PlayerCarsDataManager.Instance.StatLevel(CarUtilities.eCars.CAMARO, CarUtilities.eStat.BLASTER));
+            Settle(flow);
+            ParametersView storeView = Assert.IsType<ParametersView>(flow.CurrentView);
+            Assert.Equal(150, storeView.Parameters["UPSELL_REQUIRED_SOFT_CURRENCY_KEY"]);
+        }
+
+        #endregion
+
+        #region Job 32: onboarding
+
+        [Fact]
+        public void InTheOnboardingsFourthLoopTheCharacterSelectOpensTheNarrativeOnceAfterTheFirstBoss()
+        {
+            StandIn.RegisterResource("Prefabs/Views/NARRATIVE_POPUP", Prefabs.Fill(Prefabs.Prefab<NarrativePopupView>("Narrative")).gameObject);
+            // A new player who has played the onboarding's first three loops and beaten the first boss.
+            FTUXManager ftux = FTUXManager.Instance;
+            ftux.CompletedPhase(eFTUXStateId.FIRST_LOOP_STATE);
+            ftux.CompletedPhase(eFTUXStateId.SECOND_LOOP_STATE);
+            ftux.CompletedPhase(eFTUXStateId.THIRD_LOOP_STATE);
+            BossDataManager.Instance.GetBossAtDifficulty(1).UpdateState(BossData.eBossState.DEFEATED);
+            FlowManager flow = StartFlow();
+
+            // Once the nav bar is in, the onboarding's step for the screen opens the narrative over it.
+            Assert.True(StandIn.StepUntil(() => flow.CurrentView is NarrativePopupView && !flow.IsBusy, 120));
+            Assert.Equal(new[] { "PLAY_MOVIE", "GO_TO_CHARACTER_SELECT", "GO_TO_NARRATIVE_POPUP" }, m_Recorder.m_Actions);
+
+            // It plays to its end and closes, saved as seen.
+            Assert.True(StandIn.StepUntil(() => flow.CurrentView is CharacterSelectView && !flow.IsBusy, 120));
+            Assert.True(SaveManager.Instance.FTUXHasSeenNarrative);
+
+            // Past the onboarding, the character select opens it no more (the player has a second character: with one,
+            // the onboarding's forced purchase of a second would follow).
+            ftux.SkipFTUX();
+            PlayerCarsDataManager.Instance.UnlockCar(CarUtilities.eCars.CAMARO, false);
+            flow.TriggerAction("GO_TO_MISSIONS");
+            Settle(flow);
+            flow.TriggerAction("GO_TO_CHARACTER_SELECT");
+            Settle(flow);
+            StandIn.Step(120);
+            Assert.IsType<CharacterSelectView>(flow.CurrentView);
+            Assert.Single(m_Recorder.m_Actions, "GO_TO_NARRATIVE_POPUP");
+        }
+
+        #endregion
+
+        #region Rules
+
+        [Fact]
+        public void OnAFirstLaunchTheOnboardingsFirstLoopOpensNoNarrative()
+        {
+            FlowManager flow = StartFlow();
+            StandIn.Step(120);
+
+            Assert.True(FTUXManager.Instance.IsFirstLoop);
+            Assert.IsType<CharacterSelectView>(flow.CurrentView);
+            Assert.Equal(new[] { "PLAY_MOVIE", "GO_TO_CHARACTER_SELECT" }, m_Recorder.m_Actions);
+        }
+
+        [Fact]
+        public void TheScreenOpensOnTheSavedChoiceAndTheCardShowsIt()
+        {
+            FTUXManager.Instance.SkipFTUX();
+            PlayerCarsDataManager.Instance.UnlockCar(CarUtilities.eCars.BUMBLEBEE, false);
+            PlayerCarsDataManager.Instance.UnlockCar(CarUtilities.eCars.CAMARO, false);
+            SaveManager.Instance.Save(StatDisplay.PREVIOUS_SELECTED_CHARACTER_KEY, "CAMARO");
+
+            FlowManager flow = StartFlow();
+
+            Assert.Equal("CAMARO", flow.CurrentView.GetComponentInChildren<ScrollItemController>().GetSelectedComponent().ItemId);
+            Transform card = flow.CurrentView.GetComponentInChildren<CharacterUI>().transform;
+            Assert.Equal("AUTOBOT_NAME_UNDERCOVERBUMBLEBEE", card.Find("m_CharacterName").GetComponent<TextMesh>().text);
+            Assert.Equal("1", card.Find("m_CharacterLevel").GetComponent<TextMesh>().text);
+        }
+
+        [Fact]
+        public void ACharacterBoughtWhileAPopupIsOverTheScreenIsRevealedWhenTheScreenGetsTheFocusBack()
+        {
+            StandIn.RegisterResource("Prefabs/Views/MESSAGE_BOX_POPUP", Prefabs.Fill(Prefabs.Prefab<MessageBoxView>("MessageBox")).gameObject);
+            FTUXManager.Instance.SkipFTUX();
+            PlayerCarsDataManager.Instance.UnlockCar(CarUtilities.eCars.BUMBLEBEE, false);
+            FlowManager flow = StartFlow();
+            View view = flow.CurrentView;
+            ScrollTo(view, CarUtilities.eCars.CAMARO);
+            Transform stats = view.GetComponentInChildren<StatDisplay>().transform;
+            StatBarHandler blaster = StatBar(view, CarUtilities.eStat.BLASTER);
+            Assert.False(stats.Find("m_StatBarsAnchor").gameObject.activeSelf);
+
+            // Camaro is bought for money while a message box is over the screen: the store's character button tells
+            // the stat display, which waits for the screen, and the purchase unlocks Camaro.
+            FlowManagerUtility.ShowMessageBox("Thank you");
+            Settle(flow);
+            stats.GetComponent<StatDisplay>().PurchasedCharacterWithMoney();
+            PlayerCarsDataManager.Instance.UnlockCar(CarUtilities.eCars.CAMARO, false);
+            StandIn.Step(60);
+            Assert.False(stats.Find("m_StatBarsAnchor").gameObject.activeSelf);
+
+            // The box closes: the unlock plays, then Camaro's bars offer their upgrades.
+            flow.TriggerAction("CLOSE");
+            Settle(flow);
+            Assert.Same(view, flow.CurrentView);
+            Assert.True(stats.Find("m_StatBarsAnchor").gameObject.activeSelf);
+            StandIn.Step(60);
+            Assert.True(blaster.transform.Find("m_PurchasableState").gameObject.activeSelf);
+            Assert.Equal("100", Cost(blaster));
+        }
+
+        #endregion
+    }
+}
