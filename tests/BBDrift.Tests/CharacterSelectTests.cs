@@ -126,6 +126,18 @@ namespace BBDrift.Tests
             Settle(flow);
             ParametersView storeView = Assert.IsType<ParametersView>(flow.CurrentView);
             Assert.Equal(150, storeView.Parameters["UPSELL_REQUIRED_SOFT_CURRENCY_KEY"]);
+
+            // Back without buying: no upgrade. Back with the coins bought: the upgrade waiting for them is made.
+            flow.TriggerAction("GO_TO_CHARACTER_SELECT");
+            Settle(flow);
+            Assert.Equal(1, PlayerCarsDataManager.Instance.StatLevel(CarUtilities.eCars.CAMARO, CarUtilities.eStat.BLASTER));
+            Upgrade(StatBar(flow.CurrentView, CarUtilities.eStat.BLASTER));
+            Settle(flow);
+            PlayerFunds.GiveCurrency<SoftCurrency>("Test", 200);
+            flow.TriggerAction("GO_TO_CHARACTER_SELECT");
+            Settle(flow);
+            Assert.Equal(2, PlayerCarsDataManager.Instance.StatLevel(CarUtilities.eCars.CAMARO, CarUtilities.eStat.BLASTER));
+            Assert.Equal(70, PlayerFunds.GetAmount<SoftCurrency>());
         }
 
         #endregion

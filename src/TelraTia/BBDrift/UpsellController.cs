@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using TelraTia.BBDrift.Configs;
+using TelraTia.BBDrift.Currencies;
 using TelraTia.BBDrift.FTUX;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -12,7 +13,7 @@ namespace TelraTia.BBDrift
     /// Decides when the store, fuel, starter-pack and backup upsells and the forced ads may show, keeps their
     /// timestamps in the save, and opens the upsells through the flow.
     /// </summary>
-    public class UpsellController : Singleton<UpsellController>
+    public class UpsellController : Singleton<UpsellController>, IObserver
     {
         #region Constants
 
@@ -31,6 +32,14 @@ namespace TelraTia.BBDrift
         private const string GO_TO_UPSELL_CHARACTER_POPUP_ACTION = "GO_TO_UPSELL_CHARACTER_POPUP";
         private const string CAR_TYPE_PARAM = "CAR_TYPE";
         private const string FORCED_PURCHASE_UPSELL_PARAM = "FORCED_PURCHASE_UPSELL";
+
+        #endregion
+
+        #region Fields
+
+        private int m_RequiredSoftCurrency;
+        private Action m_OnSoftCurrencyPurchased;
+        private View m_UpsellStore;
 
         #endregion
 
@@ -180,14 +189,38 @@ namespace TelraTia.BBDrift
 
         /// <summary>
         /// Opens the store on the coin packs, for a purchase that needs the given amount of coins; onPurchased is
-        /// called when the flow comes back from it.
+        /// called when the player leaves the store with those coins.
         /// </summary>
         public void ShowNotEnoughSoftCurrencyUpsell(int requiredSoftCurrency, Action onPurchased)
         {
             Dictionary<string, object> parameters = new Dictionary<string, object>();
             parameters.Add(UPSELL_REQUIRED_SOFT_CURRENCY_PARAM, requiredSoftCurrency);
 
-            ShowUpsell(GO_TO_STORE_ACTION, parameters, onPurchased);
+            m_RequiredSoftCurrency = requiredSoftCurrency;
+            m_OnSoftCurrencyPurchased = onPurchased;
+            ShowUpsell(GO_TO_STORE_ACTION, parameters, () =>
+            {
+                m_UpsellStore = FlowManager.Instance.CurrentView;
+                FlowManager.Instance.RegisterObserver(this);
+            });
+        }
+
+        /// <summary>
+        /// Once the flow has left the store of a coin upsell, makes the purchase that waited for the coins if the
+        /// player bought them.
+        /// </summary>
+        public void OnNotify(ISubject subject, object args)
+        {
+            if (m_UpsellStore != null)
+            {
+                return;
+            }
+
+            FlowManager.Instance.UnregisterObserver(this);
+            if (PlayerFunds.GetAmount<SoftCurrency>() >= m_RequiredSoftCurrency && m_OnSoftCurrencyPurchased != null)
+            {
+                m_OnSoftCurrencyPurchased();
+            }
         }
 
         /// <summary>
