@@ -27,6 +27,13 @@ namespace BBDrift.Tests
             // Listeners that a previous test's objects left on the game's static event hubs.
             ClearStatic(typeof(GameEventDispatcher), "m_Handlers");
             ClearStatic(typeof(PlayerFunds), "m_ValueChanged");
+            // The ad service's listeners and readied ad, and the flags a previous test's run or popup left set.
+            foreach (FieldInfo field in typeof(Budge.Advertisements.AdvertisementHelper).GetFields(BindingFlags.Static | BindingFlags.NonPublic))
+            {
+                field.SetValue(null, field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null);
+            }
+            TelraTia.BBDrift.ExecutionOrder.ExecutionOrderParent.IsGameSceneRunning = false;
+            TelraTia.BBDrift.CharacterSelectView.ShouldShowErrorOnAdFail = false;
         }
 
         private static void ClearStatic(Type type, string name)
