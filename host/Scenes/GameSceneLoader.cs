@@ -59,6 +59,8 @@ namespace BBDrift.Scenes
             });
 
             Prefabs.RegisterContinuePopup();
+            // A player past the onboarding: a first loop's death before Megatron replays the run, not the game-over popup.
+            SingletonComponent<TelraTia.BBDrift.FTUX.FTUXManager>.Instance.SkipFTUX();
             Run = RunScene.Boot(run =>
             {
                 StandIn.RegisterBundleAsset(PlayerScene.BUNDLE, "Bullet", PlayerScene.ProjectilePrefab<ProjectileComponent>(run.PrefabRoot, PlayerScene.BULLET));

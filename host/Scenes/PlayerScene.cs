@@ -467,8 +467,6 @@ namespace BBDrift.Scenes
         /// </summary>
         public PlayerScene(System.Action<PlayerScene> extra = null)
         {
-            // A player past the onboarding: the first loop's scripted run (Megatron's panel) is not played.
-            SingletonComponent<TelraTia.BBDrift.FTUX.FTUXManager>.Instance.SkipFTUX();
             Root = new GameObject("GameScene");
             Root.SetActive(false);
             Services = Root.AddComponent<InGameServiceLocator>();

@@ -78,6 +78,8 @@ namespace BBDrift.Tests
             GodModeDebug godMode = null;
             UIButton button = null;
             TextMeshPro label = null;
+            // A player past the onboarding.
+            SingletonComponent<TelraTia.BBDrift.FTUX.FTUXManager>.Instance.SkipFTUX();
             var scene = new PlayerScene(s =>
             {
                 // The debug panel's god mode button and the god mode mark on the car, as the scene holds them.

@@ -23,11 +23,12 @@ namespace BBDrift.Tests
     internal static class RunSceneTesting
     {
         /// <summary>
-        /// A started run whose only mode is its start (plus <paramref name="states"/>), its boss the first one, with
-        /// the explosion and smoke effects in its pools.
+        /// A started run of a player past the onboarding, whose only mode is its start (plus <paramref name="states"/>),
+        /// its boss the first one, with the explosion and smoke effects in its pools.
         /// </summary>
         public static RunScene Begin(Action<PlayerScene> extra = null, Action<GameObject> states = null, string[] prefabs = null)
         {
+            SingletonComponent<TelraTia.BBDrift.FTUX.FTUXManager>.Instance.SkipFTUX();
             var run = new RunScene(context =>
             {
                 RunScene.State<GameModeStartingState>(context, eGameModeStateId.STARTING_STATE);

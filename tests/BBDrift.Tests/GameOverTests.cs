@@ -346,6 +346,7 @@ namespace BBDrift.Tests
             Settle(flow);
 
             GameOverController controller = null;
+            TelraTia.BBDrift.FTUX.FTUXManager.Instance.SkipFTUX();   // a player past the onboarding
             RunScene.Segment("Start", TelraTia.BBDrift.GameModes.eGameModeStateId.STARTING_STATE, TelraTia.BBDrift.GameModes.eBiomeId.CITY, 2);
             var run = new RunScene(context => SetField(RunScene.State<TelraTia.BBDrift.GameModes.GameModeStartingState>(context, TelraTia.BBDrift.GameModes.eGameModeStateId.STARTING_STATE), "m_LengthInUnits", 100),
                 new[] { "Segments/Start" }, extra: scene =>

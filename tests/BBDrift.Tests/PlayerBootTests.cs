@@ -22,6 +22,8 @@ namespace BBDrift.Tests
         [Fact]
         public void GameSceneSeedsLoadsTheRunThenStartsTheLoopAndTheCarMoves()
         {
+            // A player past the onboarding.
+            SingletonComponent<TelraTia.BBDrift.FTUX.FTUXManager>.Instance.SkipFTUX();
             var run = RunScene.Boot(s =>
             {
                 // The character's projectiles in the resources bundle.

@@ -114,6 +114,12 @@ namespace BBDrift.Tests
     /// </summary>
     public class PlayerTests : GameTest
     {
+        /// <summary>The scenes are those of a player past the onboarding.</summary>
+        public PlayerTests()
+        {
+            SingletonComponent<TelraTia.BBDrift.FTUX.FTUXManager>.Instance.SkipFTUX();
+        }
+
         public override void Dispose()
         {
             ExecutionOrderParent.IsGameSceneRunning = false;
