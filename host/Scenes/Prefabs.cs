@@ -6,7 +6,10 @@ using System.Reflection;
 using TelraTia.BBDrift;
 using TelraTia.BBDrift.Character;
 using TelraTia.BBDrift.Currencies;
+using TelraTia.BBDrift.GameModes.Bosses;
 using TelraTia.BBDrift.GameOver;
+using TelraTia.BBDrift.TextUtilities;
+using TelraTia.BBDrift.Timeline;
 using TelraTia.Extensions;
 using TMPro;
 using UnityEngine;
@@ -177,6 +180,18 @@ namespace BBDrift.Scenes
             SetField(popup, "m_CharacterPanels", panels);
             Fill(popup, typeof(TelraTia.BBDrift.ContinueFTUXHandler), typeof(TelraTia.BBDrift.CircleTransitionManager), typeof(ScaleToAspectRatio));
             StandIn.RegisterResource("Prefabs/Views/GAME_OVER_CONTINUE", popup.gameObject);
+        }
+
+        /// <summary>
+        /// Megatron's dialogue panel in the resources bundle (the first loop's boss banner): its texts, fading overlay,
+        /// skip button and a one-second sequence.
+        /// </summary>
+        public static void RegisterMegatronPanel()
+        {
+            MegatronDialoguePanel panel = Prefab<MegatronDialoguePanel>("MegatronDialoguePanel");
+            SetField(panel, "m_Sequence", PlayerScene.Timeline(1f));
+            Fill(panel, typeof(TextOutline), typeof(TimelineFadeClamped));
+            StandIn.RegisterBundleAsset("bumblebee_resources.unity3d", "MegatronDialoguePanel", panel.gameObject);
         }
 
         /// <summary>The portraits of the characters in the resources bundle.</summary>
