@@ -225,7 +225,8 @@ namespace BBDrift.Scenes
         /// <summary>
         /// The character select's prefab, with the nav bar and portraits it shows: the scroller with a panel per
         /// character, the stat display (its blaster and armour bars of five notches, the locked and evolve popups),
-        /// the player's character card and the onboarding's handler.
+        /// the player's character card and the onboarding's handler (which highlights the bars and the buy button);
+        /// and the onboarding's free crystals popup over it, with its collect button.
         /// </summary>
         public static void RegisterCharacterSelect()
         {
@@ -255,8 +256,10 @@ namespace BBDrift.Scenes
             SetField(stats, "m_CharacterSelectView", view);
             SetField(stats, "m_ScrollItemController", scroller);
             SetField(stats, "m_HintGuide", hints);
-            SetField(stats, "m_BlasterStatBar", StatBar(stats.gameObject, CarUtilities.eStat.BLASTER));
-            SetField(stats, "m_ArmourStatBar", StatBar(stats.gameObject, CarUtilities.eStat.HEALTH));
+            StatBarHandler blaster = StatBar(stats.gameObject, CarUtilities.eStat.BLASTER);
+            StatBarHandler armour = StatBar(stats.gameObject, CarUtilities.eStat.HEALTH);
+            SetField(stats, "m_BlasterStatBar", blaster);
+            SetField(stats, "m_ArmourStatBar", armour);
             LockedPopup locked = Fill(Child<LockedPopup>(stats.gameObject, "LockedPopup"), typeof(CharacterPreview), typeof(EvolvePopupAnimator));
             SetField(stats, "m_LockedPopup", locked);
             StatCarSelector selector = Child<StatCarSelector>(stats.gameObject, "CarSelector");
@@ -277,10 +280,15 @@ namespace BBDrift.Scenes
             CharacterSelectFTUXHandler ftux = Child<CharacterSelectFTUXHandler>(view.gameObject, "FTUX");
             SetField(ftux, "m_HintGuide", hints);
             SetField(ftux, "m_Scroller", scroller);
+            SetField(ftux, "m_BlasterHighlightAnchor", blaster.transform);
+            SetField(ftux, "m_ArmourHighlightAnchor", armour.transform);
+            SetField(ftux, "m_BuyButtonVisuals", stats.transform.Find("m_BuyButton").gameObject);
             SetField(view, "m_FTUXHandler", Fill(ftux, typeof(EventButton)));
             SetField(view, "m_StatDisplay", stats);
             SetField(view, "m_CharacterUI", card);
+            SetField(view, "m_ScrollItemController", scroller);
             StandIn.RegisterResource("Prefabs/Views/CHARACTER_SELECT", view.gameObject);
+            StandIn.RegisterResource("Prefabs/Views/FREE_HARD_CURRENCY_POPUP", Fill(Prefab<FreeHardCurrencyPopupView>("FreeHardCurrency")).gameObject);
         }
 
         /// <summary>A stat's bar: its notch row of the stat and its upgrade button.</summary>

@@ -160,14 +160,16 @@ namespace BBDrift.Tests
             Assert.True(StandIn.StepUntil(() => flow.CurrentView is NarrativePopupView && !flow.IsBusy, 120));
             Assert.Equal(new[] { "PLAY_MOVIE", "GO_TO_CHARACTER_SELECT", "GO_TO_NARRATIVE_POPUP" }, m_Recorder.m_Actions);
 
-            // It plays to its end and closes, saved as seen.
-            Assert.True(StandIn.StepUntil(() => flow.CurrentView is CharacterSelectView && !flow.IsBusy, 120));
+            // It plays to its end and closes, saved as seen; the forced purchase of a second character follows.
+            Assert.True(StandIn.StepUntil(() => flow.CurrentView is FreeHardCurrencyPopupView && !flow.IsBusy, 120));
             Assert.True(SaveManager.Instance.FTUXHasSeenNarrative);
 
             // Past the onboarding, the character select opens it no more (the player has a second character: with one,
             // the onboarding's forced purchase of a second would follow).
             ftux.SkipFTUX();
             PlayerCarsDataManager.Instance.UnlockCar(CarUtilities.eCars.CAMARO, false);
+            flow.TriggerAction("CLOSE");
+            Settle(flow);
             flow.TriggerAction("GO_TO_MISSIONS");
             Settle(flow);
             flow.TriggerAction("GO_TO_CHARACTER_SELECT");

@@ -379,8 +379,8 @@ namespace BBDrift.Tests
             Settle(flow);
 
             Transform shown = flow.CurrentView.transform;
-            Assert.True(shown.Find("CAMARO").gameObject.activeSelf);
-            Assert.False(shown.Find("ARCEE").gameObject.activeSelf);
+            Assert.True(shown.Find("ARCEE").gameObject.activeSelf);
+            Assert.False(shown.Find("CAMARO").gameObject.activeSelf);
             Assert.False(shown.Find("m_CloseButtons0").gameObject.activeSelf);
 
             // The back key says yes, and the popup closes back to the character select.
