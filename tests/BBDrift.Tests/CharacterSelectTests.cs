@@ -3,6 +3,7 @@ using System.Linq;
 using TelraTia.BBDrift;
 using TelraTia.BBDrift.BossProgression;
 using TelraTia.BBDrift.Character;
+using TelraTia.BBDrift.Common;
 using TelraTia.BBDrift.Configs;
 using TelraTia.BBDrift.Currencies;
 using TelraTia.BBDrift.FTUX;
@@ -15,7 +16,9 @@ namespace BBDrift.Tests
 {
     /// <summary>
     /// Jobs 22 (character select: choose, preview, upgrade) and 32 (onboarding: the narrative over the character
-    /// select), then the rules they rest on: the saved choice, and the unlock that waits for the screen's focus.
+    /// select, the forced upgrades and the forced purchase of a second character with free crystals), then the rules
+    /// they rest on: the forced character offered once affordable, the saved choice, and the unlock that waits for the
+    /// screen's focus.
     /// </summary>
     public class CharacterSelectTests : GameTest
     {
@@ -76,6 +79,21 @@ namespace BBDrift.Tests
         private static void Upgrade(StatBarHandler bar)
         {
             bar.transform.Find("m_UpgradeButton").GetComponent<UIButton>().OnButtonFire();
+        }
+
+        /// <summary>A new player who has played the onboarding's first three loops and beaten the first boss.</summary>
+        private static void ReachTheFourthLoop()
+        {
+            FTUXManager.Instance.CompletedPhase(eFTUXStateId.FIRST_LOOP_STATE);
+            FTUXManager.Instance.CompletedPhase(eFTUXStateId.SECOND_LOOP_STATE);
+            FTUXManager.Instance.CompletedPhase(eFTUXStateId.THIRD_LOOP_STATE);
+            BossDataManager.Instance.GetBossAtDifficulty(1).UpdateState(BossData.eBossState.DEFEATED);
+        }
+
+        /// <summary>Whether the onboarding's highlighter holds the part in front of its touch blocker.</summary>
+        private static bool IsHighlighted(Component part)
+        {
+            return part.transform.position.z == ServiceLocator.Highlighter.transform.Find("m_TouchBlocker").position.z - 3f;
         }
 
         /// <summary>Scrolls the character select's scroller to the character, as a swipe ends, and lets it snap.</summary>
@@ -148,12 +166,8 @@ namespace BBDrift.Tests
         public void InTheOnboardingsFourthLoopTheCharacterSelectOpensTheNarrativeOnceAfterTheFirstBoss()
         {
             StandIn.RegisterResource("Prefabs/Views/NARRATIVE_POPUP", Prefabs.Fill(Prefabs.Prefab<NarrativePopupView>("Narrative")).gameObject);
-            // A new player who has played the onboarding's first three loops and beaten the first boss.
+            ReachTheFourthLoop();
             FTUXManager ftux = FTUXManager.Instance;
-            ftux.CompletedPhase(eFTUXStateId.FIRST_LOOP_STATE);
-            ftux.CompletedPhase(eFTUXStateId.SECOND_LOOP_STATE);
-            ftux.CompletedPhase(eFTUXStateId.THIRD_LOOP_STATE);
-            BossDataManager.Instance.GetBossAtDifficulty(1).UpdateState(BossData.eBossState.DEFEATED);
             FlowManager flow = StartFlow();
 
             // Once the nav bar is in, the onboarding's step for the screen opens the narrative over it.
@@ -179,6 +193,62 @@ namespace BBDrift.Tests
             Assert.Single(m_Recorder.m_Actions, "GO_TO_NARRATIVE_POPUP");
         }
 
+        [Fact]
+        public void TheOnboardingForcesTheUpgradesThenTheSecondCharactersPurchaseWithFreeCrystals()
+        {
+            StandIn.RegisterResource("Prefabs/Views/UPSELL_CHARACTER_POPUP", Prefabs.Fill(Prefabs.Prefab<UpSellCharacterView>("UpsellCharacter")).gameObject);
+            // The onboarding's third loop: its missions are the upgrades of the blaster and of the armour.
+            FTUXManager ftux = FTUXManager.Instance;
+            ftux.CompletedPhase(eFTUXStateId.FIRST_LOOP_STATE);
+            ftux.CompletedPhase(eFTUXStateId.SECOND_LOOP_STATE);
+            PlayerCarsDataManager.Instance.UnlockCar(CarUtilities.eCars.BUMBLEBEE, false);
+            PlayerFunds.GiveCurrency<SoftCurrency>("Test", 250);
+            FlowManager flow = StartFlow();
+            Assert.True(StandIn.StepUntil(() => MissionDataManager.Instance.Missions[1] != null, 10));
+            View view = flow.CurrentView;
+            StatBarHandler blaster = StatBar(view, CarUtilities.eStat.BLASTER);
+            StatBarHandler armour = StatBar(view, CarUtilities.eStat.HEALTH);
+
+            // The blaster's upgrade completes its mission: the armour's bar is highlighted next, then its upgrade ends
+            // the step.
+            Upgrade(blaster);
+            Assert.True(MissionDataManager.Instance.Missions[0].IsCompleted);
+            Assert.True(IsHighlighted(armour));
+            Upgrade(armour);
+            Assert.True(ftux.UpgradeMissionsCompleted);
+            Assert.False(IsHighlighted(armour));
+
+            // The fourth loop, after the first boss: the screen opens the free crystals popup, whose button gives the
+            // forced character's price once; the character's upsell follows.
+            ReachTheFourthLoop();
+            SaveManager.Instance.FTUXHasSeenNarrative = true;
+            int crystals = PlayerFunds.GetAmount<HardCurrency>();
+            flow.TriggerAction("GO_TO_CHARACTER_SELECT");
+            Assert.True(StandIn.StepUntil(() => flow.CurrentView is FreeHardCurrencyPopupView && !flow.IsBusy, 120));
+            flow.CurrentView.GetComponentInChildren<UIButton>().OnButtonFire();
+            Settle(flow);
+            Assert.Equal(crystals + 250, PlayerFunds.GetAmount<HardCurrency>());
+            Assert.True(SaveManager.Instance.FTUXhasReceivedSecondCharCurrency);
+            Assert.IsType<UpSellCharacterView>(flow.CurrentView);
+
+            // Yes: the scroller goes to Arcee and the buy button is highlighted; the purchase spends the crystals and its
+            // unlock ends the step.
+            flow.TriggerAction("YES");
+            Settle(flow);
+            view = flow.CurrentView;
+            ScrollItemController scroller = view.GetComponentInChildren<ScrollItemController>();
+            Assert.True(StandIn.StepUntil(() => !scroller.IsScrolling, 60));
+            Assert.Equal("ARCEE", scroller.GetSelectedComponent().ItemId);
+            Transform buy = view.GetComponentInChildren<StatDisplay>().transform.Find("m_BuyButton");
+            Assert.True(IsHighlighted(buy));
+            buy.GetComponent<UIButton>().OnButtonFire();
+            Assert.True(PlayerCarsDataManager.Instance.HasUnlockedCharacter(PlayerCarsDataManager.Instance.GetCarData(CarUtilities.eCars.ARCEE)));
+            Assert.Equal(crystals, PlayerFunds.GetAmount<HardCurrency>());
+            StandIn.Step(60);
+            Assert.False(IsHighlighted(buy));
+            Assert.Single(m_Recorder.m_Actions, "GO_TO_FREE_HARD_CURRENCY_POPUP");
+        }
+
         #endregion
 
         #region Rules
@@ -192,6 +262,26 @@ namespace BBDrift.Tests
             Assert.True(FTUXManager.Instance.IsFirstLoop);
             Assert.IsType<CharacterSelectView>(flow.CurrentView);
             Assert.Equal(new[] { "PLAY_MOVIE", "GO_TO_CHARACTER_SELECT" }, m_Recorder.m_Actions);
+        }
+
+        [Fact]
+        public void OnceTheFreeCrystalsAreGivenTheForcedCharacterIsOfferedWhenThePlayerCanAffordIt()
+        {
+            StandIn.RegisterResource("Prefabs/Views/UPSELL_CHARACTER_POPUP", Prefabs.Fill(Prefabs.Prefab<UpSellCharacterView>("UpsellCharacter")).gameObject);
+            ReachTheFourthLoop();
+            SaveManager.Instance.FTUXHasSeenNarrative = true;
+            SaveManager.Instance.FTUXhasReceivedSecondCharCurrency = true;
+
+            // Given already, but short of the price: neither the popup nor the upsell opens.
+            FlowManager flow = StartFlow();
+            StandIn.Step(120);
+            Assert.Equal(new[] { "PLAY_MOVIE", "GO_TO_CHARACTER_SELECT" }, m_Recorder.m_Actions);
+
+            // With Arcee's 250 crystals, the screen offers Arcee at once.
+            PlayerFunds.GiveCurrency<HardCurrency>("Test", 250);
+            flow.TriggerAction("GO_TO_CHARACTER_SELECT");
+            Assert.True(StandIn.StepUntil(() => flow.CurrentView is UpSellCharacterView && !flow.IsBusy, 120));
+            Assert.DoesNotContain("GO_TO_FREE_HARD_CURRENCY_POPUP", m_Recorder.m_Actions);
         }
 
         [Fact]
