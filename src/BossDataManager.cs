@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using TelraTia.BBDrift.BossProgression;
+using TelraTia.BBDrift.FTUX;
 using UnityEngine;
 
 /// <summary>
@@ -100,10 +101,10 @@ public class BossDataManager : Singleton<BossDataManager>
     /// <summary>
     /// The active boss: the first boss not yet defeated, once it has been made active. With
     /// <paramref name="forceSkipActiveCheck"/> the first undefeated boss is returned whatever its state; with
-    /// <paramref name="activateUpcomingBoss"/> an upcoming boss is made active first (a run starts its fight).
-    /// Null once every boss is defeated.
+    /// <paramref name="isRunBoss"/> the boss a run fights: the upcoming boss is made active first, and in the
+    /// onboarding's first loop the run fights the final boss (Megatron) instead. Null once every boss is defeated.
     /// </summary>
-    public BossData GetActiveBoss(bool forceSkipActiveCheck = false, bool activateUpcomingBoss = false)
+    public BossData GetActiveBoss(bool forceSkipActiveCheck = false, bool isRunBoss = false)
     {
         BossData upcoming = GetFirstUndefeatedBoss();
         if (upcoming == null)
@@ -111,9 +112,14 @@ public class BossDataManager : Singleton<BossDataManager>
             return null;
         }
 
-        if (activateUpcomingBoss && upcoming.State != BossData.eBossState.ACTIVE)
+        if (isRunBoss && upcoming.State != BossData.eBossState.ACTIVE)
         {
             upcoming.UpdateState(BossData.eBossState.ACTIVE);
+        }
+
+        if (isRunBoss && SingletonComponent<FTUXManager>.Instance.IsFirstLoop)
+        {
+            return m_Bosses[m_Bosses.Length - 1];
         }
 
         if (forceSkipActiveCheck || upcoming.State == BossData.eBossState.ACTIVE)

@@ -23,6 +23,8 @@ namespace BBDrift.Scenes
     public class RunScene
     {
         public const string CHOPPER = "Prefabs/GameEntities/Enemies/Bosses/Boss_Chopper";
+        public const string MEGATRON_HELI = "Prefabs/GameEntities/Enemies/Bosses/Boss_AttackHeli_Megatron";
+        public const string MEGATRON_TANK = "Prefabs/GameEntities/Enemies/Bosses/Boss_Tank_Megatron";
 
         public readonly PlayerScene Scene;
         public GameModeController Controller;
@@ -79,6 +81,9 @@ namespace BBDrift.Scenes
             IEnumerable<string> prefabs = null)
         {
             EntityPrefab<GameEntityTriggerable>(CHOPPER);
+            // The onboarding's first loop fights Megatron instead: his helicopter and tank are loaded.
+            EntityPrefab<GameEntityTriggerable>(MEGATRON_HELI);
+            EntityPrefab<GameEntityTriggerable>(MEGATRON_TANK);
 
             LoadingList list = ScriptableObject.CreateInstance<LoadingList>();
             JsonUtility.FromJsonOverwrite(Resources.Load<TextAsset>("ScriptableObjects/LoadingList").text, list);

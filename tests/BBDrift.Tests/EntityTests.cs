@@ -255,11 +255,15 @@ namespace BBDrift.Tests
             BossDataManager bosses = BossDataManager.Instance;
             BossData first = bosses.GetBossAtDifficulty(1);
 
-            // A new player has no active boss until a run starts its fight.
+            // A new player has no active boss until a run starts its fight; the onboarding's first run fights the final
+            // boss, Megatron, with the first boss made active (its score is the run's target).
             Assert.Null(bosses.GetActiveBoss());
             Assert.Same(first, bosses.GetActiveBoss(forceSkipActiveCheck: true));
-            Assert.Same(first, bosses.GetActiveBoss(false, true));
+            Assert.Same(bosses.GetBossAtDifficulty(bosses.FinalBossDifficulty), bosses.GetActiveBoss(false, true));
+            Assert.Same(first, bosses.GetActiveBoss());
             Assert.True(bosses.HasBoss);
+            SingletonComponent<TelraTia.BBDrift.FTUX.FTUXManager>.Instance.SkipFTUX();
+            Assert.Same(first, bosses.GetActiveBoss(false, true));
             Assert.Equal(1, bosses.UpdateDifficultyLevel());
             Assert.Equal("CHOPPER", first.LocalizedBossName);
 

@@ -123,9 +123,13 @@ namespace BBDrift.Tests
             return prefab;
         }
 
-        /// <summary>The scene's loading manager with the shipped loading list and the test's segments in it.</summary>
+        /// <summary>
+        /// The scene's loading manager with the shipped loading list and the test's segments in it, for a player past the
+        /// onboarding (whose first loop loads Megatron instead of the first boss).
+        /// </summary>
         private static LoadingManager BuildLoadingManager(Action<LoadingList> addSegments)
         {
+            SingletonComponent<TelraTia.BBDrift.FTUX.FTUXManager>.Instance.SkipFTUX();
             LoadingList list = ScriptableObject.CreateInstance<LoadingList>();
             JsonUtility.FromJsonOverwrite(Resources.Load<TextAsset>("ScriptableObjects/LoadingList").text, list);
             addSegments(list);
