@@ -269,7 +269,7 @@ namespace BBDrift.Tests
 
         #region Job 16: flying bosses
 
-        private static readonly string[] HELI_CLIPS =
+        internal static readonly string[] HELI_CLIPS =
         {
             "Idle01", "StrafeLeft01", "StrafeRight01", "Tell", "PowerUpSecondPhase",
         };
@@ -278,7 +278,7 @@ namespace BBDrift.Tests
         /// A flying boss as its prefab holds it: body, collider, health, shields, the movement controller with its
         /// animation handler (the handler watches the animator, as the prefab wires it) and the guns.
         /// </summary>
-        private static T FlyingBoss<T>(RunScene run, string id, bool isHelicopter, string[] clips, List<FlyingBossEntity.sPattern> patterns) where T : FlyingBossEntity
+        internal static T FlyingBoss<T>(RunScene run, string id, bool isHelicopter, string[] clips, List<FlyingBossEntity.sPattern> patterns) where T : FlyingBossEntity
         {
             var bossObject = new GameObject(System.IO.Path.GetFileName(id));
             bossObject.SetActive(false);
@@ -319,7 +319,7 @@ namespace BBDrift.Tests
         }
 
         /// <summary>A boss's health bar of the pools.</summary>
-        private static GameObject HealthBarPrefab(GameObject prefabs)
+        internal static GameObject HealthBarPrefab(GameObject prefabs)
         {
             var bar = new GameObject("DestructableHealthBar");
             bar.transform.SetParent(prefabs.transform);

@@ -6,6 +6,8 @@ using TelraTia.BBDrift.ExecutionOrder;
 using TelraTia.BBDrift.FTUX;
 using TelraTia.BBDrift.GameEvents;
 using TelraTia.BBDrift.GameModes;
+using TelraTia.BBDrift.GameModes.Bosses;
+using TelraTia.BBDrift.GameScene;
 using TelraTia.BBDrift.Score;
 using BBDrift.Scenes;
 using UnityEngine;
@@ -109,6 +111,72 @@ namespace BBDrift.Tests
             Assert.Equal("FTUX_RobotNavigate", laid.SkipWhile(name => name == "Start").First());
             Assert.Equal("MORTAR=True;ROBOT_NAVIGATE=True;", SaveManager.Instance.OnboardingStateStatus);
             Assert.True(FTUXManager.Instance.HasFinishedSpecialSegments);
+        }
+
+        [Fact]
+        public void TheFirstLoopsBossIsMegatronsHelicopterWhoseFightEndsAtItsHealthRatioWithMegatronsPanel()
+        {
+            // Megatron's panel and his helicopter's onboarding patterns in the resources bundle.
+            Prefabs.RegisterMegatronPanel();
+            HelicopterScriptedPattern ftuxPatterns = ScriptableObject.CreateInstance<HelicopterScriptedPattern>();
+            var hover = new FlyingBossEntity.sHeliSequence { ID = "Hover", Duration = 1f, MovementType = HeliMovementController.eMovementType.GoToLane, Lane = 2, Height = 1, Shot = new FlyingBossEntity.sShot() };
+            ftuxPatterns.m_Patterns.Add(new FlyingBossEntity.sPattern { ID = "FTUXMegatron", Sequences = new List<FlyingBossEntity.sHeliSequence> { hover } });
+            StandIn.RegisterBundleAsset(PlayerScene.BUNDLE, "FTUXMegatron", ftuxPatterns);
+
+            // A new player's run, its game over with the onboarding's handler: the score reached, its start leads to the boss.
+            RunScene.Segment("Start", eGameModeStateId.STARTING_STATE, eBiomeId.CITY, 2);
+            var run = new RunScene(context =>
+            {
+                PlayerScene.SetField(RunScene.State<GameModeStartingState>(context, eGameModeStateId.STARTING_STATE), "m_LengthInUnits", 2);
+                RunScene.State<GameModeMultiTypeBossState>(context, eGameModeStateId.MULTI_TYPE_BOSS_STATE);
+            }, new[] { "Segments/Start" }, extra: scene =>
+            {
+                GameOverFTUXHandler handler = PlayerScene.Add<GameOverFTUXHandler>(scene.Root, "GameOverFTUX");
+                GameOverController gameOver = PlayerScene.Add<GameOverController>(scene.Root, "GameOver");
+                PlayerScene.SetField(gameOver, "m_FTUXHandler", handler);
+                PlayerScene.SetField(handler, "m_GameOverController", gameOver);
+                scene.AddService(handler, false);
+            });
+            run.Start(1);
+            run.Scene.Pool.CreateHealthBarPool("Prefabs/HealthBars/DestructableHealthBar", EnemyTests.HealthBarPrefab(run.Scene.PrefabRoot), 1);
+            Assert.Equal("Megatron", run.Controller.CurrentBoss.BossName);
+            Assert.Equal(BossDataManager.Instance.GetBossAtDifficulty(1).Points, run.Controller.BossScoreTarget);
+            GameEventDispatcher.DispatchEvent(new ScoreEvent(ScoreController.eScoreType.ENTITY_DESTROY, run.Controller.BossScoreTarget));
+            for (int frame = 0; frame < 200 && Mode(run) != "MULTI_TYPE_BOSS_STATE"; ++frame)
+            {
+                run.Drive(1);
+            }
+            var fight = Assert.IsType<GameModeMultiTypeBossState>(run.Modes.CurrentGameModeState);
+            Assert.Equal(BossDataManager.eBossSubType.MEGATRON_HELI, run.Controller.CurrentBossVisual);
+
+            // Megatron's helicopter comes in (as its trigger brings it): the onboarding's overrides set its health.
+            HeliEntity heli = EnemyTests.FlyingBoss<HeliEntity>(run, RunScene.MEGATRON_HELI, true, EnemyTests.HELI_CLIPS, new List<FlyingBossEntity.sPattern>());
+            heli.gameObject.AddComponent<BossFTUXOverride>();
+            heli.gameObject.SetActive(true);
+            heli.SeedRandom(new TelraTia.SeededRandom.Random(2));
+            heli.Initialize(null);
+            fight.RegisterBoss(heli);
+            heli.OnIntroDone();
+            Assert.True(FTUXManager.Instance.HasReachedFTUXMegatronInRun);
+            Assert.Equal(FTUXManager.Instance.FTUXBossOverrideHealth, heli.HealthComponent.MaxHealth);
+
+            // Hit above the ratio, it fights on; hit down to it, it turns invulnerable and the player's run ends in Megatron's panel.
+            run.Drive(20);
+            heli.HealthComponent.Hit(heli.HealthComponent.MaxHealth * 0.25f);
+            Assert.False(heli.HealthComponent.LockInvulnerable);
+            heli.HealthComponent.Hit(heli.HealthComponent.CurrentHealth - heli.HealthComponent.MaxHealth * FTUXManager.Instance.FirstBossMinHealthRatioBeforeForceEnd);
+            Assert.True(heli.HealthComponent.LockInvulnerable);
+            Assert.True(SaveManager.Instance.FTUXReachedMegatron);
+            run.Drive(40);
+            MegatronDialoguePanel panel = PersistentObjectManager.Instance.MegatronDialoguePanel;
+            Assert.True(panel.gameObject.activeSelf);
+            Assert.Equal(LocalizationManager.Instance.GetLocalizedString("FTUX_MEGATRON_PHRASE_NO_TIME"), panel.transform.Find("m_DialogueText").GetComponent<TMPro.TextMeshPro>().text);
+
+            // At the panel's end Megatron flies away.
+            float height = heli.transform.position.y - run.Scene.Car.transform.position.y;
+            run.Drive(60);
+            Assert.False(panel.gameObject.activeSelf);
+            Assert.True(heli.transform.position.y - run.Scene.Car.transform.position.y > height + 3f);
         }
     }
 }
