@@ -22,26 +22,6 @@ namespace BBDrift.Tests
     /// </summary>
     public class CharacterSelectTests : GameTest
     {
-        /// <summary>Records the actions the flow follows.</summary>
-        private class ActionRecorder : IObserver
-        {
-            public readonly List<string> m_Actions = new List<string>();
-
-            public void OnNotify(ISubject aSubject, object aArgs)
-            {
-                m_Actions.Add((string)((Dictionary<string, object>)aArgs)["ACTION"]);
-            }
-        }
-
-        /// <summary>A screen that keeps the parameters it was loaded with.</summary>
-        private class ParametersView : View
-        {
-            public Dictionary<string, object> Parameters
-            {
-                get { return m_Parameters; }
-            }
-        }
-
         private readonly ActionRecorder m_Recorder = new ActionRecorder();
 
         #region Helpers
@@ -172,7 +152,7 @@ namespace BBDrift.Tests
 
             // Once the nav bar is in, the onboarding's step for the screen opens the narrative over it.
             Assert.True(StandIn.StepUntil(() => flow.CurrentView is NarrativePopupView && !flow.IsBusy, 120));
-            Assert.Equal(new[] { "PLAY_MOVIE", "GO_TO_CHARACTER_SELECT", "GO_TO_NARRATIVE_POPUP" }, m_Recorder.m_Actions);
+            Assert.Equal(new[] { "PLAY_MOVIE", "GO_TO_CHARACTER_SELECT", "GO_TO_NARRATIVE_POPUP" }, m_Recorder.Actions);
 
             // It plays to its end and closes, saved as seen; the forced purchase of a second character follows.
             Assert.True(StandIn.StepUntil(() => flow.CurrentView is FreeHardCurrencyPopupView && !flow.IsBusy, 120));
@@ -190,7 +170,7 @@ namespace BBDrift.Tests
             Settle(flow);
             StandIn.Step(120);
             Assert.IsType<CharacterSelectView>(flow.CurrentView);
-            Assert.Single(m_Recorder.m_Actions, "GO_TO_NARRATIVE_POPUP");
+            Assert.Single(m_Recorder.Actions, "GO_TO_NARRATIVE_POPUP");
         }
 
         [Fact]
@@ -246,7 +226,7 @@ namespace BBDrift.Tests
             Assert.Equal(crystals, PlayerFunds.GetAmount<HardCurrency>());
             StandIn.Step(60);
             Assert.False(IsHighlighted(buy));
-            Assert.Single(m_Recorder.m_Actions, "GO_TO_FREE_HARD_CURRENCY_POPUP");
+            Assert.Single(m_Recorder.Actions, "GO_TO_FREE_HARD_CURRENCY_POPUP");
         }
 
         #endregion
@@ -261,7 +241,7 @@ namespace BBDrift.Tests
 
             Assert.True(FTUXManager.Instance.IsFirstLoop);
             Assert.IsType<CharacterSelectView>(flow.CurrentView);
-            Assert.Equal(new[] { "PLAY_MOVIE", "GO_TO_CHARACTER_SELECT" }, m_Recorder.m_Actions);
+            Assert.Equal(new[] { "PLAY_MOVIE", "GO_TO_CHARACTER_SELECT" }, m_Recorder.Actions);
         }
 
         [Fact]
@@ -275,13 +255,13 @@ namespace BBDrift.Tests
             // Given already, but short of the price: neither the popup nor the upsell opens.
             FlowManager flow = StartFlow();
             StandIn.Step(120);
-            Assert.Equal(new[] { "PLAY_MOVIE", "GO_TO_CHARACTER_SELECT" }, m_Recorder.m_Actions);
+            Assert.Equal(new[] { "PLAY_MOVIE", "GO_TO_CHARACTER_SELECT" }, m_Recorder.Actions);
 
             // With Arcee's 250 crystals, the screen offers Arcee at once.
             PlayerFunds.GiveCurrency<HardCurrency>("Test", 250);
             flow.TriggerAction("GO_TO_CHARACTER_SELECT");
             Assert.True(StandIn.StepUntil(() => flow.CurrentView is UpSellCharacterView && !flow.IsBusy, 120));
-            Assert.DoesNotContain("GO_TO_FREE_HARD_CURRENCY_POPUP", m_Recorder.m_Actions);
+            Assert.DoesNotContain("GO_TO_FREE_HARD_CURRENCY_POPUP", m_Recorder.Actions);
         }
 
         [Fact]

@@ -27,7 +27,7 @@ namespace BBDrift.Tests
         #region Scene
 
         /// <summary>A sprite atlas whose sprites are 16-unit squares.</summary>
-        private static AlriLixAtlasData Atlas(GameObject parent, string name, params string[] sprites)
+        internal static AlriLixAtlasData Atlas(GameObject parent, string name, params string[] sprites)
         {
             var atlas = PlayerScene.Add<AlriLixAtlasData>(parent, name);
             var resolution = new AtlasDataResolution(1f);

@@ -43,25 +43,6 @@ namespace BBDrift.Tests
             FTUXManager.Instance.SkipFTUX();
         }
 
-        /// <summary>A sprite atlas, an asset of its own.</summary>
-        private static AlriLixAtlasData Atlas(params string[] sprites)
-        {
-            var atlas = new GameObject("Atlas").AddComponent<AlriLixAtlasData>();
-            var resolution = new AtlasDataResolution(1f);
-            foreach (string sprite in sprites)
-            {
-                atlas.Sprites.Add(sprite);
-                resolution.SpriteDataList.Add(sprite, new SpriteData
-                {
-                    name = sprite,
-                    vertices = new[] { new Vector3(-8f, -8f, 0f), new Vector3(8f, 8f, 0f), new Vector3(8f, -8f, 0f), new Vector3(-8f, 8f, 0f) },
-                    uvs = new Vector2[4],
-                });
-            }
-            atlas.Resolutions.Add(resolution);
-            return atlas;
-        }
-
         /// <summary>
         /// The game scene's toast panel: its title, the mission icon and the event icon drawn from the scene's icon
         /// capture (the event's icon, the missions' icons and the boss's portrait).
@@ -71,7 +52,7 @@ namespace BBDrift.Tests
             InGameRenderTexture capture = PlayerScene.Add<InGameRenderTexture>(scene, "IconCapture");
             Camera camera = PlayerScene.Add<Camera>(capture.gameObject, "CaptureCamera");
             camera.targetTexture = new RenderTexture(256, 256, 0);
-            AlriLixAtlasData icons = Atlas("EventIcon_Background", "EventIcon_Snowflake", "MissionIcon_Background", "MissionIcon_RoadTrip", "Chopper_Portrait");
+            AlriLixAtlasData icons = EnemyTests.Atlas(new GameObject("Atlases"), "Atlas", "EventIcon_Background", "EventIcon_Snowflake", "MissionIcon_Background", "MissionIcon_RoadTrip", "Chopper_Portrait");
             AlriLix portrait = PlayerScene.Add<AlriLix>(capture.gameObject, "Portrait");
             portrait.gameObject.AddComponent<MeshFilter>();
             portrait.MeshRenderer.sharedMaterial = new Material(Shader.Find("AlriLix/Default"));
@@ -163,7 +144,7 @@ namespace BBDrift.Tests
             PlayerScene.SetField(view, "m_CurrentTierVisual", Tier(view.gameObject, "m_CurrentTierVisual"));
 
             EventIcon icon = PlayerScene.Add<EventIcon>(view.gameObject, "EventIcon");
-            AlriLixAtlasData icons = Atlas("EventIcon_Background", "EventIcon_Snowflake");
+            AlriLixAtlasData icons = EnemyTests.Atlas(new GameObject("Atlases"), "Atlas", "EventIcon_Background", "EventIcon_Snowflake");
             PlayerScene.SetField(icon, "m_Background", Sprite(icon.gameObject, "Background", icons));
             PlayerScene.SetField(icon, "m_Foreground", Sprite(icon.gameObject, "Foreground", icons));
             PlayerScene.SetField(view, "m_EventVisual", Prefabs.Fill(icon));

@@ -11,29 +11,29 @@ using Xunit;
 
 namespace BBDrift.Tests
 {
+    /// <summary>Records what the flow tells its observers.</summary>
+    internal class ActionRecorder : IObserver
+    {
+        public readonly List<string> Actions = new List<string>();
+
+        public void OnNotify(ISubject aSubject, object aArgs)
+        {
+            Actions.Add((string)((Dictionary<string, object>)aArgs)["ACTION"]);
+        }
+    }
+
+    /// <summary>A screen that shows the parameters it was loaded with.</summary>
+    internal class ParametersView : View
+    {
+        public Dictionary<string, object> Parameters
+        {
+            get { return m_Parameters; }
+        }
+    }
+
     /// <summary>Jobs 21 (menu shell: screen flow and message boxes) and 23 (boost tab), then the flow's rules.</summary>
     public class FlowTests : GameTest
     {
-        /// <summary>Records what the flow tells its observers.</summary>
-        private class ActionRecorder : IObserver
-        {
-            public readonly List<string> Actions = new List<string>();
-
-            public void OnNotify(ISubject aSubject, object aArgs)
-            {
-                Actions.Add((string)((Dictionary<string, object>)aArgs)["ACTION"]);
-            }
-        }
-
-        /// <summary>A screen that shows the parameters it was loaded with.</summary>
-        private class ParametersView : View
-        {
-            public Dictionary<string, object> Parameters
-            {
-                get { return m_Parameters; }
-            }
-        }
-
         private readonly ActionRecorder m_Recorder = new ActionRecorder();
 
         /// <summary>The boot scene's flow manager, run until its first screen is open.</summary>
