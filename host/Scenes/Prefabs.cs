@@ -57,6 +57,14 @@ namespace BBDrift.Scenes
         /// </summary>
         public static T Fill<T>(T component, params Type[] filledParts) where T : Component
         {
+            return Fill(component, 0, filledParts);
+        }
+
+        /// <summary>
+        /// The same, with <paramref name="partsInArrays"/> parts in each array of parts (a prefab that lists them).
+        /// </summary>
+        public static T Fill<T>(T component, int partsInArrays, params Type[] filledParts) where T : Component
+        {
             for (Type type = component.GetType(); type != typeof(MonoBehaviour); type = type.BaseType)
             {
                 foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly))
@@ -65,18 +73,25 @@ namespace BBDrift.Scenes
                     bool isPart = part == typeof(GameObject) || part == typeof(Material) || typeof(Component).IsAssignableFrom(part) || typeof(IList).IsAssignableFrom(field.FieldType);
                     if (isPart && (field.IsPublic || field.IsDefined(typeof(SerializeField))) && field.GetValue(component) is null or Array { Length: 0 })
                     {
-                        field.SetValue(component, Part(field.FieldType, component.gameObject, field.Name, filledParts));
+                        field.SetValue(component, Part(field.FieldType, component.gameObject, field.Name, partsInArrays, filledParts));
                     }
                 }
             }
             return component;
         }
 
-        private static object Part(Type type, GameObject parent, string name, Type[] filledParts)
+        private static object Part(Type type, GameObject parent, string name, int partsInArrays, Type[] filledParts)
         {
             if (type.IsArray)
             {
-                return Array.CreateInstance(type.GetElementType(), 0);
+                Type element = type.GetElementType();
+                bool holdsParts = element == typeof(GameObject) || element == typeof(Material) || typeof(Component).IsAssignableFrom(element);
+                Array parts = Array.CreateInstance(element, holdsParts ? partsInArrays : 0);
+                for (int i = 0; i < parts.Length; i++)
+                {
+                    parts.SetValue(Part(element, parent, name + i, partsInArrays, filledParts), i);
+                }
+                return parts;
             }
             if (typeof(IList).IsAssignableFrom(type))
             {
@@ -139,7 +154,7 @@ namespace BBDrift.Scenes
             }
             if (Array.IndexOf(filledParts, type) >= 0)
             {
-                Fill(component, filledParts);
+                Fill(component, partsInArrays, filledParts);
             }
             return component;
         }

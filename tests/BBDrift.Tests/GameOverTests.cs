@@ -15,6 +15,7 @@ using UnityEngine.Playables;
 using UnityEngine.Timeline;
 using BBDrift.Scenes;
 using Xunit;
+using static BBDrift.Scenes.Prefabs;
 
 namespace BBDrift.Tests
 {
@@ -33,103 +34,12 @@ namespace BBDrift.Tests
         #region Scene
 
         /// <summary>
-        /// Gives each unset serialized field of the component what its prefab would hold: a child object with the
-        /// component (a text for an abstract text; the parts of the given types filled in turn), a blank material, a
-        /// half-second timeline for a director, two of each in arrays and none in lists. The test sets the fields
-        /// that matter by hand.
+        /// Gives each unset serialized part of the component what its prefab would hold (<see cref="Prefabs.Fill{T}(T, int, Type[])"/>),
+        /// two of each in arrays.
         /// </summary>
         private static T Fill<T>(T component, params Type[] filledParts) where T : Component
         {
-            for (Type type = component.GetType(); type != typeof(MonoBehaviour); type = type.BaseType)
-            {
-                foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly))
-                {
-                    Type part = field.FieldType.IsArray ? field.FieldType.GetElementType() : field.FieldType;
-                    bool isPart = part == typeof(GameObject) || part == typeof(Material) || typeof(Component).IsAssignableFrom(part);
-                    if (!isPart && typeof(IList).IsAssignableFrom(field.FieldType) && field.GetValue(component) == null)
-                    {
-                        field.SetValue(component, field.FieldType.IsArray ? Array.CreateInstance(part, 0) : Activator.CreateInstance(field.FieldType));
-                    }
-                    if (isPart && (field.IsPublic || field.IsDefined(typeof(SerializeField))) && field.GetValue(component) is null or Array { Length: 0 })
-                    {
-                        field.SetValue(component, Part(field.FieldType, component.gameObject, field.Name, filledParts));
-                    }
-                }
-            }
-            return component;
-        }
-
-        private static object Part(Type type, GameObject parent, string name, Type[] filledParts)
-        {
-            if (type.IsArray)
-            {
-                Array parts = Array.CreateInstance(type.GetElementType(), 2);
-                for (int i = 0; i < 2; i++)
-                {
-                    parts.SetValue(Part(type.GetElementType(), parent, name + i, filledParts), i);
-                }
-                return parts;
-            }
-            if (type == typeof(Material))
-            {
-                return new Material(Shader.Find(name));
-            }
-            var child = new GameObject(name);
-            child.transform.SetParent(parent.transform);
-            if (type == typeof(GameObject))
-            {
-                return child;
-            }
-            if (type == typeof(Transform))
-            {
-                return child.transform;
-            }
-            if (type == typeof(TMP_Text))
-            {
-                type = typeof(TextMeshPro);
-            }
-            if (type == typeof(Renderer))
-            {
-                type = typeof(MeshRenderer);
-            }
-            if (type == typeof(BoundedText))
-            {
-                TextMeshPro text = child.AddComponent<TextMeshPro>();
-                TextMeshProBoundedText bounded = child.AddComponent<TextMeshProBoundedText>();
-                SetField(bounded, "m_TextMeshPro", text);
-                return bounded;
-            }
-            if (type == typeof(AlriLix) || typeof(MultiColorRamp).IsAssignableFrom(type) || type == typeof(MultiColorRampInitilizer))
-            {
-                child.AddComponent<MeshFilter>();
-                child.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find(name));
-            }
-            Component part = child.AddComponent(type);
-            if (part is AlriLix sprite)
-            {
-                SetField(sprite, "m_AtlasData", Prefabs.Atlas(name, "Sprite", "FlatLV1_Grayscale", "FlatLV2_Grayscale", "LevelHighlight_Easy", "LevelHighlight_Medium", "LevelHighlight_Hard"));
-            }
-            else if (part is MultiColorRamp || part is MultiColorRampInitilizer)
-            {
-                SetField(part, "m_RampData", ScriptableObject.CreateInstance<MultiColorRampData>());
-            }
-            else if (part is Renderer renderer)
-            {
-                renderer.sharedMaterial = new Material(Shader.Find(name));
-            }
-            else if (part is PlayableDirector director)
-            {
-                var timeline = ScriptableObject.CreateInstance<TimelineAsset>();
-                timeline.durationMode = TimelineAsset.DurationMode.FixedLength;
-                timeline.fixedDuration = 0.5f;
-                director.playableAsset = timeline;
-                director.playOnAwake = false;
-            }
-            else if (Array.IndexOf(filledParts, type) >= 0)
-            {
-                Fill(part, filledParts);
-            }
-            return part;
+            return Prefabs.Fill(component, 2, filledParts);
         }
 
         /// <summary>
@@ -283,23 +193,6 @@ namespace BBDrift.Tests
         }
 
         /// <summary>
-        /// A prefab as an asset holds it: active, under an inactive holder, so that its copies wake.
-        /// </summary>
-        private static T Prefab<T>(string name) where T : Component
-        {
-            var holder = new GameObject("Prefabs");
-            holder.SetActive(false);
-            return Child<T>(holder, name);
-        }
-
-        private static T Child<T>(GameObject parent, string name) where T : Component
-        {
-            var child = new GameObject(name);
-            child.transform.SetParent(parent.transform);
-            return child.AddComponent<T>();
-        }
-
-        /// <summary>
         /// The store popup, a screen of its own: here a bare view that shows where the flow went.
         /// </summary>
         private static void RegisterStorePopup()
@@ -322,7 +215,6 @@ namespace BBDrift.Tests
             Fill(navBar, typeof(FuelCounter), typeof(SoftCurrencyCounter), typeof(HardCurrencyCounter));
             StandIn.RegisterBundleAsset("bumblebee_resources.unity3d", "PersistentNavBar", navBar.gameObject);
         }
-
 
         #endregion
 

@@ -19,6 +19,7 @@ using UnityEngine.Purchasing;
 using UnityEngine.Timeline;
 using BBDrift.Scenes;
 using Xunit;
+using static BBDrift.Scenes.Prefabs;
 
 namespace BBDrift.Tests
 {
@@ -30,81 +31,12 @@ namespace BBDrift.Tests
         #region Scene
 
         /// <summary>
-        /// Gives each unset serialized part of the component what its prefab would hold: a child with the part (a
-        /// text for a text, a blank material, a half-second timeline for a director, the parts of the given types filled in turn),
-        /// empty lists and two of each in arrays.
+        /// Gives each unset serialized part of the component what its prefab would hold (<see cref="Prefabs.Fill{T}(T, int, Type[])"/>),
+        /// two of each in arrays.
         /// </summary>
-        private static T Fill<T>(T component, params Type[] filled) where T : Component
+        private static T Fill<T>(T component, params Type[] filledParts) where T : Component
         {
-            for (Type type = component.GetType(); type != typeof(MonoBehaviour); type = type.BaseType)
-            {
-                foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly))
-                {
-                    Type part = field.FieldType.IsArray ? field.FieldType.GetElementType() : field.FieldType;
-                    bool isPart = typeof(IList).IsAssignableFrom(field.FieldType) || part == typeof(GameObject) || part == typeof(Material) || typeof(Component).IsAssignableFrom(part);
-                    if (isPart && (field.IsPublic || field.IsDefined(typeof(SerializeField))) && field.GetValue(component) is null or Array { Length: 0 })
-                    {
-                        field.SetValue(component, Part(field.FieldType, component.gameObject, field.Name, filled));
-                    }
-                }
-            }
-            return component;
-        }
-
-        private static object Part(Type type, GameObject parent, string name, Type[] filled)
-        {
-            if (type.IsArray)
-            {
-                Array parts = Array.CreateInstance(type.GetElementType(), 2);
-                for (int i = 0; i < 2; i++) parts.SetValue(Part(type.GetElementType(), parent, name + i, filled), i);
-                return parts;
-            }
-            if (typeof(IList).IsAssignableFrom(type)) return Activator.CreateInstance(type);
-            if (type == typeof(Material)) return new Material(Shader.Find(name));
-            var child = new GameObject(name);
-            child.transform.SetParent(parent.transform);
-            if (type == typeof(GameObject)) return child;
-            if (type == typeof(Transform)) return child.transform;
-            if (type == typeof(BoundedText))
-            {
-                SetField(child.AddComponent<TextMeshProBoundedText>(), "m_TextMeshPro", child.AddComponent<TextMeshPro>());
-                return child.GetComponent<TextMeshProBoundedText>();
-            }
-            Component part = child.AddComponent(type == typeof(TMP_Text) ? typeof(TextMeshPro) : type == typeof(Renderer) ? typeof(MeshRenderer) : type);
-            if (part is Renderer renderer)
-            {
-                renderer.sharedMaterial = new Material(Shader.Find(name));
-            }
-            else if (part is PlayableDirector director)
-            {
-                var timeline = ScriptableObject.CreateInstance<TimelineAsset>();
-                timeline.durationMode = TimelineAsset.DurationMode.FixedLength;
-                timeline.fixedDuration = 0.5f;
-                director.playableAsset = timeline;
-                director.playOnAwake = false;
-            }
-            else if (Array.IndexOf(filled, part.GetType()) >= 0)
-            {
-                Fill(part);
-            }
-            return part;
-        }
-
-        private static T Child<T>(GameObject parent, string name) where T : Component
-        {
-            var child = new GameObject(name);
-            child.transform.SetParent(parent.transform);
-            return child.AddComponent<T>();
-        }
-
-        /// <summary>
-        /// A prefab as an asset holds it: active, under an inactive holder, so that its copies wake.
-        /// </summary>
-        private static T Prefab<T>(string name) where T : Component
-        {
-            var holder = new GameObject("Prefabs");
-            holder.SetActive(false);
-            return Child<T>(holder, name);
+            return Prefabs.Fill(component, 2, filledParts);
         }
 
         private static void RegisterNavBar()
