@@ -61,16 +61,7 @@ namespace BBDrift.Tests
         /// </summary>
         protected static void SetField(object target, string name, object value)
         {
-            for (Type type = target.GetType(); type != null; type = type.BaseType)
-            {
-                FieldInfo field = type.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (field != null)
-                {
-                    field.SetValue(target, value);
-                    return;
-                }
-            }
-            throw new MissingFieldException(target.GetType().Name, name);
+            BBDrift.Scenes.PlayerScene.SetField(target, name, value);
         }
 
         public virtual void Dispose()
