@@ -161,6 +161,46 @@ namespace TelraTia.BBDrift
             ePickup.HOMING_PICKUP
         };
 
+        /// <summary>
+        /// Highest gap between the boss difficulty and the character's level still EASY, then MEDIUM.
+        /// </summary>
+        private const int MAX_EASY_DIFFICULTY_GAP = 1;
+        private const int MAX_MEDIUM_DIFFICULTY_GAP = 2;
+
+        private static readonly Dictionary<eCharacterDifficulty, sCharacterDifficultyStyle> DIFFICULTY_STYLES = new Dictionary<eCharacterDifficulty, sCharacterDifficultyStyle>
+        {
+            {
+                eCharacterDifficulty.EASY, new sCharacterDifficultyStyle
+                {
+                    Difficulty = eCharacterDifficulty.EASY,
+                    HighlightSpriteID = "LevelHighlight_Easy",
+                    StatBackgroundTextColor = new Color(0.2f, 0.8f, 0.2f, 1f),
+                    StatIconColor = new Color(0.2f, 0.8f, 0.2f, 1f),
+                    LevelIconRampProfile = "Difficulty_Easy"
+                }
+            },
+            {
+                eCharacterDifficulty.MEDIUM, new sCharacterDifficultyStyle
+                {
+                    Difficulty = eCharacterDifficulty.MEDIUM,
+                    HighlightSpriteID = "LevelHighlight_Medium",
+                    StatBackgroundTextColor = new Color(1f, 0.8f, 0.1f, 1f),
+                    StatIconColor = new Color(1f, 0.8f, 0.1f, 1f),
+                    LevelIconRampProfile = "Difficulty_Medium"
+                }
+            },
+            {
+                eCharacterDifficulty.HARD, new sCharacterDifficultyStyle
+                {
+                    Difficulty = eCharacterDifficulty.HARD,
+                    HighlightSpriteID = "LevelHighlight_Hard",
+                    StatBackgroundTextColor = new Color(0.9f, 0.2f, 0.2f, 1f),
+                    StatIconColor = new Color(0.9f, 0.2f, 0.2f, 1f),
+                    LevelIconRampProfile = "Difficulty_Hard"
+                }
+            }
+        };
+
         #endregion
 
         #region Public Methods
@@ -249,54 +289,6 @@ namespace TelraTia.BBDrift
 
             return targetPosition + targetVelocity * time;
         }
-
-        #endregion
-
-        #region Constants
-
-        /// <summary>
-        /// Highest gap between the boss difficulty and the character's level still EASY, then MEDIUM.
-        /// </summary>
-        private const int MAX_EASY_DIFFICULTY_GAP = 1;
-        private const int MAX_MEDIUM_DIFFICULTY_GAP = 2;
-
-        private static readonly Dictionary<eCharacterDifficulty, sCharacterDifficultyStyle> DIFFICULTY_STYLES = new Dictionary<eCharacterDifficulty, sCharacterDifficultyStyle>
-        {
-            {
-                eCharacterDifficulty.EASY, new sCharacterDifficultyStyle
-                {
-                    Difficulty = eCharacterDifficulty.EASY,
-                    HighlightSpriteID = "LevelHighlight_Easy",
-                    StatBackgroundTextColor = new Color(0.2f, 0.8f, 0.2f, 1f),
-                    StatIconColor = new Color(0.2f, 0.8f, 0.2f, 1f),
-                    LevelIconRampProfile = "Difficulty_Easy"
-                }
-            },
-            {
-                eCharacterDifficulty.MEDIUM, new sCharacterDifficultyStyle
-                {
-                    Difficulty = eCharacterDifficulty.MEDIUM,
-                    HighlightSpriteID = "LevelHighlight_Medium",
-                    StatBackgroundTextColor = new Color(1f, 0.8f, 0.1f, 1f),
-                    StatIconColor = new Color(1f, 0.8f, 0.1f, 1f),
-                    LevelIconRampProfile = "Difficulty_Medium"
-                }
-            },
-            {
-                eCharacterDifficulty.HARD, new sCharacterDifficultyStyle
-                {
-                    Difficulty = eCharacterDifficulty.HARD,
-                    HighlightSpriteID = "LevelHighlight_Hard",
-                    StatBackgroundTextColor = new Color(0.9f, 0.2f, 0.2f, 1f),
-                    StatIconColor = new Color(0.9f, 0.2f, 0.2f, 1f),
-                    LevelIconRampProfile = "Difficulty_Hard"
-                }
-            }
-        };
-
-        #endregion
-
-        #region Public Methods
 
         /// <summary>
         /// How hard the current boss is for a character: the boss difficulty level less the character's
