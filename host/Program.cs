@@ -1,8 +1,9 @@
 // The start. Unity would load the game's first scene and call the MonoBehaviours in it; the scenes are not in
 // this repository, so this program plays the engine's part and no more: it runs the game's
 // [RuntimeInitializeOnLoadMethod] methods, creates the boot scene's objects (FlowManager first), steps frames while
-// the flow walks the screens, loads the game scene's objects when the flow loads it (GameSceneLoader), prints the
-// game's log, the screens and a run's end, and exits 0, or 1 if the game threw or never reached its first screen.
+// the flow walks the screens, loads the game scene's objects when the flow loads it (GameSceneLoader), touches the
+// buttons a player taps (--tap), prints the game's log, the screens with what they show and a run's end, and exits 0,
+// 1 if the game threw or never reached its first screen, or 2 if a tapped button was not there.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -19,15 +20,27 @@ using UnityEngine;
 public static class Program
 {
     private const string HELP = @"Usage: dotnet run --project host -- [options]
-  --frames N       frames to play after the boot (default 120; 1/60 s each, 1/20 s in a run)
-  --seconds S      or the seconds of game time to play
+  --frames N       frames to play after the boot, and at most to wait for each tap's button (default 120;
+                   1/60 s each, 1/20 s in a run)
+  --seconds S      or the seconds to play (of real time: a paused run's too)
   --action KEY     a flow action to trigger once the first screen is reached, e.g. GO_TO_GAME_SCENE
   --steer X        in a run, the finger held at X of the screen's width, 0 (left) to 1 (right); default 0.5
+  --tap NAME       once the screen has settled, touch its active button NAME (in a run, once the button
+                   shows), then let the flow settle; may be given several times, played in order
   --save DIR       the device's save folder (PlayerPrefs); a second start with it continues the first;
                    without it, the start is a first launch and leaves no save
   --help           this text";
 
     private const float RUN_FRAME_LENGTH = 0.05f;
+    /// <summary>Frames a screen is left to settle: its buttons appear, its taps' flow actions begin.</summary>
+    private const int SETTLE_FRAMES = 30;
+    private const int TAP_FINGER = 1;
+
+    private static FlowManager s_Flow;
+    private static GameSceneLoader s_GameScene;
+    private static float s_Steer;
+    private static (float Seconds, int Frames) s_Budget;
+    private static bool s_RunPrinted;
 
     private class ScreenLog : IObserver
     {
@@ -40,6 +53,7 @@ public static class Program
     public static int Main(string[] args)
     {
         var options = new Dictionary<string, string>();
+        var taps = new List<string>();
         for (int i = 0; i < args.Length; i++)
         {
             if (args[i] == "--help")
@@ -51,6 +65,11 @@ public static class Program
             {
                 Console.Error.WriteLine("Unknown option " + args[i] + ".\n" + HELP);
                 return 2;
+            }
+            if (args[i] == "--tap")
+            {
+                taps.Add(args[++i]);
+                continue;
             }
             options[args[i].Substring(2)] = args[++i];
         }
@@ -70,31 +89,39 @@ public static class Program
             Console.Error.WriteLine("Host: the flow never reached its first screen.");
             return 1;
         }
+        bool timed = options.TryGetValue("seconds", out string secondsText);
+        s_Budget = (timed ? float.Parse(secondsText, CultureInfo.InvariantCulture) : 0f, options.TryGetValue("frames", out string framesText) ? int.Parse(framesText) : 120);
+        s_Flow = flow;
+        s_GameScene = gameScene;
+        s_Steer = steer;
+        s_RunPrinted = false;
+        PrintScreen();
         if (options.TryGetValue("action", out string action))
         {
             flow.TriggerAction(action);
+            Play(() => !flow.IsBusy);
+            if (flow.CurrentView != null)
+            {
+                PrintScreen();
+            }
         }
-
-        bool timed = options.TryGetValue("seconds", out string secondsText);
-        float seconds = timed ? float.Parse(secondsText, CultureInfo.InvariantCulture) : 0f;
-        int frames = options.TryGetValue("frames", out string framesText) ? int.Parse(framesText) : 120;
-        float start = Time.time;
-        for (int frame = 0; timed ? Time.time - start < seconds : frame < frames; frame++)
+        foreach (string tap in taps)
         {
-            if (TelraTia.BBDrift.ExecutionOrder.ExecutionOrderParent.IsGameSceneRunning && flow.CurrentView == null)
+            UIButton button = null;
+            int idleFrames = 0;
+            // In a run the button may come later (after a death); on a menu it is there once the screen has settled.
+            if (!Play(() => IsIdle() && ((button = FindButton(tap)) != null || (!IsInRun() && ++idleFrames > SETTLE_FRAMES))) || button == null)
             {
-                gameScene.Drive(steer, RUN_FRAME_LENGTH);
+                Console.Error.WriteLine("Host: no button " + tap + " on " + (flow.CurrentViewNode != null ? flow.CurrentViewNode.Key : "(none)"));
+                return 2;
             }
-            else
-            {
-                StandIn.Step();
-            }
-            if (flow.CurrentView is GameOverContinuePopupView && !flow.IsBusy)
-            {
-                PrintRun(flow.CurrentView);
-                break;
-            }
+            Touch(button);
+            int settledFrames = 0;
+            Play(() => (settledFrames = IsIdle() ? settledFrames + 1 : 0) > SETTLE_FRAMES);
+            PrintScreen();
         }
+        // The rest of the play, until the run's end, if any.
+        Play(() => s_RunPrinted && flow.CurrentView is GameOverContinuePopupView);
 
         Debug.Log(string.Format(CultureInfo.InvariantCulture, "Host: {0} frames, {1:F2} s of game time; coins {2}, crystals {3}",
             Time.frameCount, Time.time, PlayerFunds.GetAmount<SoftCurrency>(), PlayerFunds.GetAmount<HardCurrency>()));
@@ -129,15 +156,117 @@ public static class Program
         UnityEngine.Object.DontDestroyOnLoad(cameras);
         cameras.SetActive(false);
         Camera main = Prefabs.Child<Camera>(cameras, "MainCamera");
+        main.tag = "MainCamera";
         PlayerScene.SetField(main.gameObject.AddComponent<PostProcessEffect>(), "m_Camera", main);
         Prefabs.Fill(main.GetComponent<PostProcessEffect>());
         Camera gui = new GameObject("GUICamera").AddComponent<Camera>();
         gui.transform.SetParent(cameras.transform);
+        gui.gameObject.layer = LayerMask.NameToLayer("GUI");
+        gui.orthographic = true;
+        gui.orthographicSize = 960f;
+        gui.transform.position = new Vector3(0f, 0f, -10f);
         CameraManager manager = cameras.AddComponent<CameraManager>();
         PlayerScene.SetField(manager, "m_MainCamera", main);
         PlayerScene.SetField(manager, "m_GUICamera", gui);
         cameras.SetActive(true);
         return flow;
+    }
+
+    /// <summary>
+    /// Plays frames until <paramref name="until"/> holds (true) or the budget of <c>--seconds</c> (of real time, a
+    /// paused run included) or <c>--frames</c> is spent (false).
+    /// </summary>
+    private static bool Play(Func<bool> until)
+    {
+        float start = Time.unscaledTime;
+        for (int frame = 0; s_Budget.Seconds > 0f ? Time.unscaledTime - start < s_Budget.Seconds : frame < s_Budget.Frames; frame++)
+        {
+            if (until())
+            {
+                return true;
+            }
+            Frame(null);
+        }
+        return until();
+    }
+
+    /// <summary>
+    /// A frame: in a run the player's finger steers and the run's physics plays; on a menu the frame just passes. A
+    /// tap's finger is on the screen too, if given. The run's end is printed once its popup has opened.
+    /// </summary>
+    private static void Frame(Touch? tap)
+    {
+        if (IsInRun() && s_Flow.CurrentView == null)
+        {
+            s_GameScene.Drive(s_Steer, RUN_FRAME_LENGTH, tap);
+        }
+        else
+        {
+            StandIn.SetTouches(tap != null ? new[] { tap.Value } : new Touch[0]);
+            StandIn.Step();
+        }
+        if (!s_RunPrinted && s_Flow.CurrentView is GameOverContinuePopupView && !s_Flow.IsBusy)
+        {
+            s_RunPrinted = true;
+            PrintRun(s_Flow.CurrentView);
+            PrintScreen();
+        }
+    }
+
+    private static bool IsInRun()
+    {
+        return TelraTia.BBDrift.ExecutionOrder.ExecutionOrderParent.IsGameSceneRunning;
+    }
+
+    /// <summary>The flow is on a screen, or in a run, and goes nowhere.</summary>
+    private static bool IsIdle()
+    {
+        return !s_Flow.IsBusy && (s_Flow.CurrentView != null || IsInRun());
+    }
+
+    /// <summary>The active button of that name that takes touches: on the screen on top first, else anywhere it shows.</summary>
+    private static UIButton FindButton(string name)
+    {
+        UIButton found = null;
+        foreach (UIButton button in UnityEngine.Object.FindObjectsOfType<UIButton>())
+        {
+            Collider collider = button.GetComponent<Collider>();
+            if (button.name == name && button.isActiveAndEnabled && collider != null && collider.enabled
+                && (found == null || (s_Flow.CurrentView != null && button.transform.IsChildOf(s_Flow.CurrentView.transform))))
+            {
+                found = button;
+            }
+        }
+        return found;
+    }
+
+    /// <summary>
+    /// A finger put down on the button's spot of the screen (as the GUI camera shows it) and lifted on the next frame:
+    /// the game's touch manager gives it to what lies there.
+    /// </summary>
+    private static void Touch(UIButton button)
+    {
+        Debug.Log("Host: tap " + button.name);
+        Vector2 position = CameraManager.Instance.GUICamera.WorldToScreenPoint(button.GetComponent<Collider>().bounds.center);
+        Frame(new Touch { fingerId = TAP_FINGER, position = position, phase = TouchPhase.Began, tapCount = 1 });
+        Frame(new Touch { fingerId = TAP_FINGER, position = position, phase = TouchPhase.Ended, tapCount = 1 });
+    }
+
+    /// <summary>What a player reads: the texts that the screen on top shows (in a run, the run's), and the player's funds.</summary>
+    private static void PrintScreen()
+    {
+        Transform screen = s_Flow.CurrentView != null ? s_Flow.CurrentView.transform : null;
+        Console.WriteLine("Host: " + (screen != null ? "screen " + s_Flow.CurrentViewNode.Key : "the run") + " shows:");
+        foreach (Component text in UnityEngine.Object.FindObjectsOfType<Component>())
+        {
+            string shown = text is TMPro.TMP_Text tmp && tmp.enabled ? tmp.text : text is TextMesh mesh ? mesh.text : null;
+            if (!string.IsNullOrEmpty(shown) && (screen == null || text.transform.IsChildOf(screen)))
+            {
+                Console.WriteLine("Host:   " + text.name + ": " + shown.Replace("\n", " "));
+            }
+        }
+        Console.WriteLine(string.Format("Host: coins {0}, crystals {1}, fuel {2}",
+            PlayerFunds.GetAmount<SoftCurrency>(), PlayerFunds.GetAmount<HardCurrency>(), PlayerFunds.GetAmount<Fuel>()));
     }
 
     private static void ViewNodeLog(FlowManager.ViewNode node)

@@ -99,12 +99,12 @@ namespace BBDrift.Scenes
         }
 
         /// <summary>
-        /// A frame of the run with the finger held at <paramref name="steerX"/> of the screen's width: the bodies move,
-        /// and the contacts that began in it are reported to both sides.
+        /// A frame of the run with the finger held at <paramref name="steerX"/> of the screen's width (and a tap's finger,
+        /// if given): the bodies move, and the contacts that began in it are reported to both sides.
         /// </summary>
-        public void Drive(float steerX, float deltaTime)
+        public void Drive(float steerX, float deltaTime, Touch? tap = null)
         {
-            Run.Drive(1, deltaTime, steerX);
+            Run.Drive(1, deltaTime, steerX, tap);
 
             var contacts = new HashSet<(Collider2D, Collider2D)>();
             foreach (Rigidbody2D body in Object.FindObjectsOfType<Rigidbody2D>())

@@ -508,10 +508,14 @@ namespace BBDrift.Scenes
             }
         }
 
-        /// <summary>A finger held on the screen at a viewport position (read by the steering zone from the next frame).</summary>
-        public void Hold(Vector2 viewport, TouchPhase phase)
+        /// <summary>
+        /// A finger held on the screen at a viewport position (read by the steering zone from the next frame), and another
+        /// finger's touch, if given.
+        /// </summary>
+        public void Hold(Vector2 viewport, TouchPhase phase, Touch? other = null)
         {
-            StandIn.SetTouches(new Touch { fingerId = 0, position = new Vector2(viewport.x * 1080f, viewport.y * 1920f), phase = phase });
+            var finger = new Touch { fingerId = 0, position = new Vector2(viewport.x * 1080f, viewport.y * 1920f), phase = phase };
+            StandIn.SetTouches(other != null ? new[] { finger, other.Value } : new[] { finger });
         }
     }
 }

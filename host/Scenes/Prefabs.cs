@@ -27,7 +27,26 @@ namespace BBDrift.Scenes
 
         public static T Child<T>(GameObject parent, string name) where T : Component
         {
-            return PlayerScene.Add<T>(parent, name);
+            return LayOut(PlayerScene.Add<T>(parent, name));
+        }
+
+        private static int s_ButtonSpots;
+
+        /// <summary>
+        /// A button as its prefab lays it out: a collider, which the touches reach, on a spot of the screen of its own,
+        /// in front of the parts behind it.
+        /// </summary>
+        private static T LayOut<T>(T component) where T : Component
+        {
+            if (component is UIButton)
+            {
+                if (component.GetComponent<Collider>() == null)
+                {
+                    component.gameObject.AddComponent<BoxCollider>();
+                }
+                component.transform.localPosition = new Vector3(2f * ++s_ButtonSpots, 0f, -1f);
+            }
+            return component;
         }
 
         /// <summary>
@@ -134,7 +153,7 @@ namespace BBDrift.Scenes
                 child.AddComponent<MeshFilter>();
                 child.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find(name));
             }
-            Component component = child.AddComponent(type);
+            Component component = LayOut(child.AddComponent(type));
             if (component is AlriLix sprite)
             {
                 SetField(sprite, "m_AtlasData", Atlas(name, "Sprite", "FlatLV1_Grayscale", "FlatLV2_Grayscale", "LevelHighlight_Easy", "LevelHighlight_Medium", "LevelHighlight_Hard"));

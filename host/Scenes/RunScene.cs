@@ -250,15 +250,16 @@ namespace BBDrift.Scenes
         }
 
         /// <summary>
-        /// Steps the frames with the player's finger held at mid-height, by default in the middle of the screen. Each frame does what the
+        /// Steps the frames with the player's finger held at mid-height, by default in the middle of the screen (and a
+        /// tap's finger, if given). Each frame does what the
         /// engine would: the physics moves the bodies by their velocities, and the camera brain keeps the camera
         /// mover at its framing height on screen.
         /// </summary>
-        public void Drive(int frames, float deltaTime = 0.05f, float fingerX = 0.5f)
+        public void Drive(int frames, float deltaTime = 0.05f, float fingerX = 0.5f, Touch? tap = null)
         {
             for (int i = 0; i < frames; ++i)
             {
-                Scene.Hold(new Vector2(fingerX, 0.5f), m_IsFingerDown ? TouchPhase.Moved : TouchPhase.Began);
+                Scene.Hold(new Vector2(fingerX, 0.5f), m_IsFingerDown ? TouchPhase.Moved : TouchPhase.Began, tap);
                 m_IsFingerDown = true;
                 foreach (Rigidbody2D body in UnityEngine.Object.FindObjectsOfType<Rigidbody2D>())
                 {
