@@ -41,12 +41,15 @@ public static class Program
     private static float s_Steer;
     private static (float Seconds, int Frames) s_Budget;
     private static bool s_RunPrinted;
+    private static bool s_ScreenChanged;
+    private static int s_ScreensPrinted;
 
     private class ScreenLog : IObserver
     {
         public void OnNotify(ISubject subject, object args)
         {
             ViewNodeLog(((FlowManager)subject).CurrentViewNode);
+            s_ScreenChanged = true;
         }
     }
 
@@ -79,7 +82,7 @@ public static class Program
 
         Assembly game = typeof(UpdateRunner).Assembly;
         StandIn.RunInitializeOnLoadMethods(game, RuntimeInitializeLoadType.BeforeSceneLoad);
-        FlowManager flow = BuildBootScene();
+        FlowManager flow = BootScene.Build();
         StandIn.RunInitializeOnLoadMethods(game, RuntimeInitializeLoadType.AfterSceneLoad);
         var gameScene = new GameSceneLoader();
         flow.RegisterObserver(new ScreenLog());
@@ -95,15 +98,11 @@ public static class Program
         s_GameScene = gameScene;
         s_Steer = steer;
         s_RunPrinted = false;
-        PrintScreen();
+        PrintChanges();
         if (options.TryGetValue("action", out string action))
         {
             flow.TriggerAction(action);
             Play(() => !flow.IsBusy);
-            if (flow.CurrentView != null)
-            {
-                PrintScreen();
-            }
         }
         foreach (string tap in taps)
         {
@@ -115,13 +114,20 @@ public static class Program
                 Console.Error.WriteLine("Host: no button " + tap + " on " + (flow.CurrentViewNode != null ? flow.CurrentViewNode.Key : "(none)"));
                 return 2;
             }
-            Touch(button);
+            Touch(tap, button);
             int settledFrames = 0;
+            int screensPrinted = s_ScreensPrinted;
             Play(() => (settledFrames = IsIdle() ? settledFrames + 1 : 0) > SETTLE_FRAMES);
-            PrintScreen();
+            if (s_ScreensPrinted == screensPrinted)
+            {
+                PrintScreen();
+            }
         }
-        // The rest of the play, until the run's end, if any.
-        Play(() => s_RunPrinted && flow.CurrentView is GameOverContinuePopupView);
+        // Without taps, the play goes on until the run's end, if any.
+        if (taps.Count == 0)
+        {
+            Play(() => s_RunPrinted && flow.CurrentView is GameOverContinuePopupView);
+        }
 
         Debug.Log(string.Format(CultureInfo.InvariantCulture, "Host: {0} frames, {1:F2} s of game time; coins {2}, crystals {3}",
             Time.frameCount, Time.time, PlayerFunds.GetAmount<SoftCurrency>(), PlayerFunds.GetAmount<HardCurrency>()));
@@ -136,40 +142,6 @@ public static class Program
             return 1;
         }
         return 0;
-    }
-
-    /// <summary>
-    /// The boot scene's objects: the flow first, then the services the menus find in the scene, and the two cameras
-    /// (the main one with the effect that freezes the frame); and the character select's prefab, which the flow loads.
-    /// </summary>
-    private static FlowManager BuildBootScene()
-    {
-        Prefabs.RegisterCharacterSelect();
-        FlowManager flow = new GameObject("FlowManager").AddComponent<FlowManager>();
-        UnityEngine.Object.DontDestroyOnLoad(flow.gameObject);
-        foreach (Type service in new[] { typeof(AudioManager), typeof(TouchManager), typeof(Store), typeof(MissionDataManager), typeof(TelraTia.BBDrift.Common.ReferenceCounter),
-            typeof(BudgeInternetReachability), typeof(TelraTia.MoreApps.MoreAppsManager), typeof(StoreConfigDataManager), typeof(SwrveComponent) })
-        {
-            UnityEngine.Object.DontDestroyOnLoad(new GameObject(service.Name).AddComponent(service).gameObject);
-        }
-        var cameras = new GameObject("CameraManager");
-        UnityEngine.Object.DontDestroyOnLoad(cameras);
-        cameras.SetActive(false);
-        Camera main = Prefabs.Child<Camera>(cameras, "MainCamera");
-        main.tag = "MainCamera";
-        PlayerScene.SetField(main.gameObject.AddComponent<PostProcessEffect>(), "m_Camera", main);
-        Prefabs.Fill(main.GetComponent<PostProcessEffect>());
-        Camera gui = new GameObject("GUICamera").AddComponent<Camera>();
-        gui.transform.SetParent(cameras.transform);
-        gui.gameObject.layer = LayerMask.NameToLayer("GUI");
-        gui.orthographic = true;
-        gui.orthographicSize = 960f;
-        gui.transform.position = new Vector3(0f, 0f, -10f);
-        CameraManager manager = cameras.AddComponent<CameraManager>();
-        PlayerScene.SetField(manager, "m_MainCamera", main);
-        PlayerScene.SetField(manager, "m_GUICamera", gui);
-        cameras.SetActive(true);
-        return flow;
     }
 
     /// <summary>
@@ -192,7 +164,7 @@ public static class Program
 
     /// <summary>
     /// A frame: in a run the player's finger steers and the run's physics plays; on a menu the frame just passes. A
-    /// tap's finger is on the screen too, if given. The run's end is printed once its popup has opened.
+    /// tap's finger is on the screen too, if given. A screen reached is printed once open.
     /// </summary>
     private static void Frame(Touch? tap)
     {
@@ -205,10 +177,20 @@ public static class Program
             StandIn.SetTouches(tap != null ? new[] { tap.Value } : new Touch[0]);
             StandIn.Step();
         }
-        if (!s_RunPrinted && s_Flow.CurrentView is GameOverContinuePopupView && !s_Flow.IsBusy)
+        PrintChanges();
+    }
+
+    /// <summary>A screen reached, once the flow has opened it: what it shows, after the run's end on the popup of a run's end.</summary>
+    private static void PrintChanges()
+    {
+        if (s_ScreenChanged && !s_Flow.IsBusy && s_Flow.CurrentView != null)
         {
-            s_RunPrinted = true;
-            PrintRun(s_Flow.CurrentView);
+            s_ScreenChanged = false;
+            if (!s_RunPrinted && s_Flow.CurrentView is GameOverContinuePopupView)
+            {
+                s_RunPrinted = true;
+                PrintRun(s_Flow.CurrentView);
+            }
             PrintScreen();
         }
     }
@@ -224,14 +206,22 @@ public static class Program
         return !s_Flow.IsBusy && (s_Flow.CurrentView != null || IsInRun());
     }
 
-    /// <summary>The active button of that name that takes touches: on the screen on top first, else anywhere it shows.</summary>
+    /// <summary>
+    /// The active button that takes touches, named <paramref name="name"/>, or ending that path of names (such as
+    /// COIN_PACK_1/m_BuyButton): on the screen on top first, else anywhere it shows.
+    /// </summary>
     private static UIButton FindButton(string name)
     {
         UIButton found = null;
         foreach (UIButton button in UnityEngine.Object.FindObjectsOfType<UIButton>())
         {
+            string path = button.name;
+            for (Transform parent = button.transform.parent; parent != null; parent = parent.parent)
+            {
+                path = parent.name + "/" + path;
+            }
             Collider collider = button.GetComponent<Collider>();
-            if (button.name == name && button.isActiveAndEnabled && collider != null && collider.enabled
+            if (("/" + path).EndsWith("/" + name) && button.isActiveAndEnabled && collider != null && collider.enabled
                 && (found == null || (s_Flow.CurrentView != null && button.transform.IsChildOf(s_Flow.CurrentView.transform))))
             {
                 found = button;
@@ -244,9 +234,9 @@ public static class Program
     /// A finger put down on the button's spot of the screen (as the GUI camera shows it) and lifted on the next frame:
     /// the game's touch manager gives it to what lies there.
     /// </summary>
-    private static void Touch(UIButton button)
+    private static void Touch(string tap, UIButton button)
     {
-        Debug.Log("Host: tap " + button.name);
+        Debug.Log("Host: tap " + tap);
         Vector2 position = CameraManager.Instance.GUICamera.WorldToScreenPoint(button.GetComponent<Collider>().bounds.center);
         Frame(new Touch { fingerId = TAP_FINGER, position = position, phase = TouchPhase.Began, tapCount = 1 });
         Frame(new Touch { fingerId = TAP_FINGER, position = position, phase = TouchPhase.Ended, tapCount = 1 });
@@ -255,6 +245,7 @@ public static class Program
     /// <summary>What a player reads: the texts that the screen on top shows (in a run, the run's), and the player's funds.</summary>
     private static void PrintScreen()
     {
+        s_ScreensPrinted++;
         Transform screen = s_Flow.CurrentView != null ? s_Flow.CurrentView.transform : null;
         Console.WriteLine("Host: " + (screen != null ? "screen " + s_Flow.CurrentViewNode.Key : "the run") + " shows:");
         foreach (Component text in UnityEngine.Object.FindObjectsOfType<Component>())
@@ -277,8 +268,7 @@ public static class Program
     /// <summary>The run's end, as the game-over popup was handed it.</summary>
     private static void PrintRun(View popup)
     {
-        var parameters = (Dictionary<string, object>)typeof(View).GetField("m_Parameters", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(popup);
-        var data = (GameOverPopupView.GameOverData)parameters["IN_GAME_RUN_DATA_KEY"];
+        var data = (GameOverPopupView.GameOverData)popup.Parameters["IN_GAME_RUN_DATA_KEY"];
         Console.WriteLine(string.Format("Host: run over: distance {0}, score {1}, coins collected {2}", data.DistanceTravelled, data.TotalScore, data.SoftCurrencyCollected));
     }
 }

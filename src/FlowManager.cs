@@ -16,7 +16,9 @@ using UnityEngine.SceneManagement;
 ///   given mode; the flow's previous scene is unloaded.
 /// The view is made from the prefab at Prefabs/Views/&lt;key&gt; when there is one (a prefab is kept inactive as an
 /// asset: its copy is activated), else as a new GameObject with the View class of the node, looked up by name when
-/// it is reached. The view gets the action's parameters through <see cref="View.OnViewLoaded"/>. A node with a
+/// it is reached. The view gets the action's parameters through <see cref="View.OnViewLoaded"/> (a popup's action
+/// without parameters that leads to another view hands on the popup's own: the game over gets the run's results from
+/// the continue popup). A node with a
 /// next action follows it by itself once reached (the boot, and the intro movie, which the device's movie player
 /// would play: that player cannot be had here, so the movie ends at once).
 /// The flow is busy from an action until the view it opened has opened; actions triggered meanwhile wait their
@@ -247,7 +249,14 @@ public class FlowManager : SingletonComponent<FlowManager>, ISubject
                     continue;
                 }
 
-                yield return ChangeTo(target, prefab, viewType, action.Parameters, action.Mode);
+                // A popup's action that leads on without parameters hands on the popup's own (the run's results).
+                Dictionary<string, object> parameters = action.Parameters;
+                if ((parameters == null || parameters.Count == 0) && current.Popup && CurrentView != null && CurrentView.Parameters != null)
+                {
+                    parameters = new Dictionary<string, object>(CurrentView.Parameters);
+                }
+
+                yield return ChangeTo(target, prefab, viewType, parameters, action.Mode);
             }
 
             Debug.Log(string.Format("FlowManager: {0} -> {1}", action.Key, CurrentViewNode.Key));

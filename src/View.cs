@@ -34,6 +34,14 @@ public class View : MonoBehaviour, IObserver
     }
 
     /// <summary>
+    /// The parameters the view was loaded with.
+    /// </summary>
+    public Dictionary<string, object> Parameters
+    {
+        get { return m_Parameters; }
+    }
+
+    /// <summary>
     /// The open view on top of the others, the one that has the focus.
     /// </summary>
     private static View TopView

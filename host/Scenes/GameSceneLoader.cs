@@ -58,7 +58,6 @@ namespace BBDrift.Scenes
                 PlayerScene.SetField(coin, "m_PickupType", CarUtilities.ePickup.SOFT_CURRENCY_PICKUP);
             });
 
-            Prefabs.RegisterContinuePopup();
             // A player past the onboarding: a first loop's death before Megatron replays the run, not the game-over popup.
             SingletonComponent<TelraTia.BBDrift.FTUX.FTUXManager>.Instance.SkipFTUX();
             Run = RunScene.Boot(run =>

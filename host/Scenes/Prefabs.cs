@@ -2,6 +2,7 @@
 // serialized part the screen's code reads gets a blank object of its own. The start and the tests build them.
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Reflection;
 using TelraTia.BBDrift;
 using TelraTia.BBDrift.Character;
@@ -18,7 +19,7 @@ using UnityEngine.Playables;
 namespace BBDrift.Scenes
 {
     /// <summary>The parts of prefabs: children with a component, timelines, and blank parts for what is left unset.</summary>
-    public static class Prefabs
+    public static partial class Prefabs
     {
         public static void SetField(object target, string name, object value)
         {
@@ -178,17 +179,25 @@ namespace BBDrift.Scenes
             return component;
         }
 
-        /// <summary>A sprite atlas holding the named sprites, each a blank quad.</summary>
+        /// <summary>
+        /// A sprite atlas holding the named sprites, each a blank quad, with the atlas's blank material; like an asset
+        /// it outlives the scenes.
+        /// </summary>
         public static AlriLixAtlasData Atlas(string name, params string[] sprites)
         {
             var holder = new GameObject("Atlases");
             holder.SetActive(false);
+            UnityEngine.Object.DontDestroyOnLoad(holder);
             AlriLixAtlasData atlas = Child<AlriLixAtlasData>(holder, name);
+            // The material, in the resources and in the resources bundle, as the atlas comes from either.
+            string material = "Atlases/" + name + "_Material";
+            StandIn.RegisterResource(material, new Material(Shader.Find("AlriLix/Default")));
+            StandIn.RegisterBundleAsset(PlayerScene.BUNDLE, name + "_Material", Resources.Load<Material>(material));
             var resolution = new AtlasDataResolution(1f);
             foreach (string sprite in sprites)
             {
                 atlas.Sprites.Add(sprite);
-                resolution.SpriteDataList.Add(sprite, new SpriteData { name = sprite, vertices = new Vector3[4], uvs = new Vector2[4], indices = new[] { 0, 1, 2 } });
+                resolution.SpriteDataList.Add(sprite, new SpriteData { name = sprite, vertices = new Vector3[4], uvs = new Vector2[4], indices = new[] { 0, 1, 2 }, material = material });
             }
             atlas.Resolutions.Add(resolution);
             return atlas;
@@ -198,7 +207,7 @@ namespace BBDrift.Scenes
         /// The continue popup's prefab, with its backup panels, and the portraits of the characters in the resources
         /// bundle.
         /// </summary>
-        public static void RegisterContinuePopup()
+        private static void RegisterContinuePopup()
         {
             RegisterPortraits();
 
@@ -239,12 +248,36 @@ namespace BBDrift.Scenes
         }
 
         /// <summary>
-        /// The persistent nav bar in the resources bundle: its buttons, currency counters, the menus' sounds (one a
+        /// Every screen's prefab, registered where the flow loads it (Prefabs/Views/&lt;key&gt;), with what the screens
+        /// take from the resources bundle (the nav bar, the portraits, Megatron's panel).
+        /// </summary>
+        public static void RegisterScreens()
+        {
+            RegisterCharacterSelect();
+            RegisterContinuePopup();
+            RegisterMegatronPanel();
+            RegisterStoreScreens();
+            RegisterRewardScreens();
+            RegisterMenuScreens();
+        }
+
+        /// <summary>
+        /// The persistent nav bar in the resources bundle: its buttons (each a flow action), currency counters, the menus' sounds (one a
         /// kind) and the onboarding's highlighter, which registers itself when the nav bar is made.
         /// </summary>
         private static void RegisterNavBar()
         {
             NavBarUI navBar = Prefab<NavBarUI>("PersistentNavBar");
+            var buttons = new List<UIButton>();
+            foreach ((string field, string action) in new[] { ("m_CharacterSelect", "GO_TO_CHARACTER_SELECT"), ("m_LeaderBoard", "GO_TO_BOSS_LEADERBOARD"),
+                ("m_Store", "GO_TO_STORE"), ("m_Missions", "GO_TO_MISSIONS"), ("m_Boosts", "GO_TO_BOOSTS") })
+            {
+                ActionUIButton button = Child<ActionUIButton>(navBar.gameObject, field);
+                button.m_ActionKey = action;
+                SetField(navBar, field, button);
+                buttons.Add(button);
+            }
+            SetField(navBar, "m_Buttons", buttons.ToArray());
             UIAudioController audio = Child<UIAudioController>(navBar.gameObject, "Audio");
             foreach (UIAudioController.eAudioClipType clip in Enum.GetValues(typeof(UIAudioController.eAudioClipType)))
             {
@@ -262,7 +295,7 @@ namespace BBDrift.Scenes
         /// the player's character card and the onboarding's handler (which highlights the bars and the buy button);
         /// and the onboarding's free crystals popup over it, with its collect button.
         /// </summary>
-        public static void RegisterCharacterSelect()
+        private static void RegisterCharacterSelect()
         {
             RegisterPortraits();
             RegisterNavBar();

@@ -29,8 +29,7 @@ namespace BBDrift.Tests
         /// <summary>The boot scene's flow, run until the character select is open.</summary>
         private FlowManager StartFlow()
         {
-            Prefabs.RegisterCharacterSelect();
-            FlowManager flow = new GameObject("FlowManager").AddComponent<FlowManager>();
+            FlowManager flow = BootScene.Build();
             flow.RegisterObserver(m_Recorder);
             Assert.True(StandIn.StepUntil(() => flow.CurrentView is CharacterSelectView && !flow.IsBusy, 20));
             return flow;
@@ -92,10 +91,6 @@ namespace BBDrift.Tests
         [Fact]
         public void ScrollingSelectsACarAndShowsItsStatsAndAnUpgradeSpendsCoinsElseGoesToTheStore()
         {
-            var store = new GameObject("Store");
-            store.SetActive(false);
-            store.AddComponent<ParametersView>();
-            StandIn.RegisterResource("Prefabs/Views/STORE", store);
             FTUXManager.Instance.SkipFTUX();
             PlayerCarsDataManager.Instance.UnlockCar(CarUtilities.eCars.BUMBLEBEE, false);
             PlayerCarsDataManager.Instance.UnlockCar(CarUtilities.eCars.CAMARO, false);
@@ -122,13 +117,17 @@ namespace BBDrift.Tests
             Assert.Equal(20, PlayerFunds.GetAmount<SoftCurrency>());
             Assert.Equal(1, PlayerCarsDataManager.Instance.StatLevel(CarUtilities.eCars.CAMARO, CarUtilities.eStat.BLASTER));
             Settle(flow);
-            ParametersView storeView = Assert.IsType<ParametersView>(flow.CurrentView);
-            Assert.Equal(150, storeView.Parameters["UPSELL_REQUIRED_SOFT_CURRENCY_KEY"]);
+            Assert.IsType<CustomStoreView>(flow.CurrentView);
+            Assert.Equal(150, flow.CurrentView.Parameters["UPSELL_REQUIRED_SOFT_CURRENCY_KEY"]);
 
-            // Back without buying: no upgrade. Back with the coins bought: the upgrade waiting for them is made.
+            // Back without buying: no upgrade (the store, closed unpaid, offers the starter pack). Back with the coins
+            // bought: the upgrade waiting for them is made.
             flow.TriggerAction("GO_TO_CHARACTER_SELECT");
             Settle(flow);
             Assert.Equal(1, PlayerCarsDataManager.Instance.StatLevel(CarUtilities.eCars.CAMARO, CarUtilities.eStat.BLASTER));
+            Assert.IsType<StarterPackUpsellPopup>(flow.CurrentView);
+            flow.TriggerAction("CLOSE");
+            Settle(flow);
             Upgrade(StatBar(flow.CurrentView, CarUtilities.eStat.BLASTER));
             Settle(flow);
             PlayerFunds.GiveCurrency<SoftCurrency>("Test", 200);
@@ -145,7 +144,6 @@ namespace BBDrift.Tests
         [Fact]
         public void InTheOnboardingsFourthLoopTheCharacterSelectOpensTheNarrativeOnceAfterTheFirstBoss()
         {
-            StandIn.RegisterResource("Prefabs/Views/NARRATIVE_POPUP", Prefabs.Fill(Prefabs.Prefab<NarrativePopupView>("Narrative")).gameObject);
             ReachTheFourthLoop();
             FTUXManager ftux = FTUXManager.Instance;
             FlowManager flow = StartFlow();
@@ -176,7 +174,6 @@ namespace BBDrift.Tests
         [Fact]
         public void TheOnboardingForcesTheUpgradesThenTheSecondCharactersPurchaseWithFreeCrystals()
         {
-            StandIn.RegisterResource("Prefabs/Views/UPSELL_CHARACTER_POPUP", Prefabs.Fill(Prefabs.Prefab<UpSellCharacterView>("UpsellCharacter")).gameObject);
             // The onboarding's third loop: its missions are the upgrades of the blaster and of the armour.
             FTUXManager ftux = FTUXManager.Instance;
             ftux.CompletedPhase(eFTUXStateId.FIRST_LOOP_STATE);
@@ -247,7 +244,6 @@ namespace BBDrift.Tests
         [Fact]
         public void OnceTheFreeCrystalsAreGivenTheForcedCharacterIsOfferedWhenThePlayerCanAffordIt()
         {
-            StandIn.RegisterResource("Prefabs/Views/UPSELL_CHARACTER_POPUP", Prefabs.Fill(Prefabs.Prefab<UpSellCharacterView>("UpsellCharacter")).gameObject);
             ReachTheFourthLoop();
             SaveManager.Instance.FTUXHasSeenNarrative = true;
             SaveManager.Instance.FTUXhasReceivedSecondCharCurrency = true;
@@ -283,7 +279,6 @@ namespace BBDrift.Tests
         [Fact]
         public void ACharacterBoughtWhileAPopupIsOverTheScreenIsRevealedWhenTheScreenGetsTheFocusBack()
         {
-            StandIn.RegisterResource("Prefabs/Views/MESSAGE_BOX_POPUP", Prefabs.Fill(Prefabs.Prefab<MessageBoxView>("MessageBox")).gameObject);
             FTUXManager.Instance.SkipFTUX();
             PlayerCarsDataManager.Instance.UnlockCar(CarUtilities.eCars.BUMBLEBEE, false);
             FlowManager flow = StartFlow();

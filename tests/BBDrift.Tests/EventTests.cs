@@ -110,53 +110,6 @@ namespace BBDrift.Tests
             return entity;
         }
 
-        private static AlriLix Sprite(GameObject parent, string name, AlriLixAtlasData atlas)
-        {
-            AlriLix sprite = PlayerScene.Add<AlriLix>(parent, name);
-            sprite.gameObject.AddComponent<MeshFilter>();
-            sprite.MeshRenderer.sharedMaterial = new Material(Shader.Find("AlriLix/Default"));
-            PlayerScene.SetField(sprite, "m_AtlasData", atlas);
-            return sprite;
-        }
-
-        private static TierVisual Tier(GameObject parent, string name)
-        {
-            TierVisual tier = PlayerScene.Add<TierVisual>(parent, name);
-            PlayerScene.SetField(tier, "m_ScrollDataItem", tier.gameObject.AddComponent<ScrollDataItem>());
-            return Prefabs.Fill(tier);
-        }
-
-        /// <summary>
-        /// The events screen of EVENTS: the event's texts and countdown, a visual of each kind for each of the three
-        /// tiers under the scroller (drawn into a texture by the scroller's camera), the event's icon, the
-        /// sequences of a finished event and the close button; and the GUI camera it sizes the scroller's texture by.
-        /// </summary>
-        private static void RegisterEventScreen()
-        {
-            EventsView view = Prefabs.Prefab<EventsView>("EVENTS");
-            ScrollItemController scroller = PlayerScene.Add<ScrollItemController>(view.gameObject, "Scroller");
-            PlayerScene.SetField(scroller, "m_ScrollData", PlayerScene.Add<ScrollData>(scroller.gameObject, "ScrollData"));
-            PlayerScene.SetField(view, "m_Scroller", scroller);
-            foreach (string kind in new[] { "m_CompletedTierVisuals", "m_InactiveTierVisuals", "m_CollectedTierVisuals" })
-            {
-                PlayerScene.SetField(view, kind, new List<TierVisual> { Tier(view.gameObject, kind + 0), Tier(view.gameObject, kind + 1), Tier(view.gameObject, kind + 2) });
-            }
-            PlayerScene.SetField(view, "m_CurrentTierVisual", Tier(view.gameObject, "m_CurrentTierVisual"));
-
-            EventIcon icon = PlayerScene.Add<EventIcon>(view.gameObject, "EventIcon");
-            AlriLixAtlasData icons = EnemyTests.Atlas(new GameObject("Atlases"), "Atlas", "EventIcon_Background", "EventIcon_Snowflake");
-            PlayerScene.SetField(icon, "m_Background", Sprite(icon.gameObject, "Background", icons));
-            PlayerScene.SetField(icon, "m_Foreground", Sprite(icon.gameObject, "Foreground", icons));
-            PlayerScene.SetField(view, "m_EventVisual", Prefabs.Fill(icon));
-            // The screen draws the icon with its own camera, not from the run's icon capture.
-            PlayerScene.SetField(icon, "m_IconCapture", null);
-            Prefabs.Fill(view);
-            view.transform.Find("m_CameraMax").position = new Vector3(0f, 500f, 0f);
-            view.transform.Find("m_CameraMin").position = new Vector3(0f, -500f, 0f);
-            StandIn.RegisterResource("Prefabs/Views/EVENTS", view.gameObject);
-            PlayerScene.SetField(CameraManager.Instance, "m_GUICamera", new GameObject("GUICamera").AddComponent<Camera>());
-        }
-
         private static string Text(Component text)
         {
             return text.GetComponentInChildren<TextMeshPro>(true).text;
@@ -245,9 +198,7 @@ namespace BBDrift.Tests
             // The device clock is an hour behind where the last session left it, 10 seconds of uptime ago.
             SaveManager.Instance.Save("LastKnownDeviceTime", DateTime.Now.AddHours(1).ToString());
             SaveManager.Instance.Save("LastKnownDeviceUptime", (Utils.GetDeviceUptime() - 10).ToString());
-            MenuPrefabs.RegisterNavBar();
-            RegisterEventScreen();
-            FlowManager flow = MenuPrefabs.StartFlow();
+            FlowManager flow = MenuFlow.StartFlow();
             int timeCheats = 0;
             Assert.True(EventManager.Instance.HasCurrentEvent);
             UnityEngine.Object.FindObjectOfType<DeviceTimeValidator>().OnDeviceTimeModified += () => timeCheats++;
@@ -260,7 +211,7 @@ namespace BBDrift.Tests
             button.ShowEventNotifications();
             Assert.Equal("1", button.GetComponentInChildren<TextMesh>().text);
             button.GetComponentInChildren<UIButton>().OnButtonFire();
-            MenuPrefabs.Settle(flow);
+            MenuFlow.Settle(flow);
 
             EventsView screen = Assert.IsType<EventsView>(flow.CurrentView);
             Assert.Equal(1, timeCheats);
@@ -280,7 +231,7 @@ namespace BBDrift.Tests
 
             // The close button goes back to where the screen was opened from.
             screen.transform.Find("m_CloseButton").GetComponent<UIButton>().OnButtonFire();
-            MenuPrefabs.Settle(flow);
+            MenuFlow.Settle(flow);
             Assert.IsType<CharacterSelectView>(flow.CurrentView);
         }
 
@@ -302,12 +253,9 @@ namespace BBDrift.Tests
         public void TheEventsCratesOpenOneAfterTheOtherThenCountAsCollected()
         {
             StartedEvent(2, 0);
-            MenuPrefabs.RegisterNavBar();
-            MenuPrefabs.RegisterCrateScreen();
-            MenuPrefabs.RegisterPlainView("EVENTS");
-            FlowManager flow = MenuPrefabs.StartFlow();
+            FlowManager flow = MenuFlow.StartFlow();
             flow.TriggerAction("GO_TO_EVENTS", new Dictionary<string, object> { { "FROM", "CHARACTER_SELECT" } });
-            MenuPrefabs.Settle(flow);
+            MenuFlow.Settle(flow);
             int hardCurrency = PlayerFunds.GetAmount<HardCurrency>();
             int softCurrency = PlayerFunds.GetAmount<SoftCurrency>();
 
@@ -320,8 +268,8 @@ namespace BBDrift.Tests
             {
                 { "RewardInfo", rewards }, { "CrateVisual", visuals }, { "CrateTier", tiers }, { "IS_EVENT_REWARD", true },
             }, null, UnityEngine.SceneManagement.LoadSceneMode.Additive);
-            MenuPrefabs.Settle(flow);
-            CrateRewardContext crate = MenuPrefabs.CrateSequence(flow);
+            MenuFlow.Settle(flow);
+            CrateRewardContext crate = MenuFlow.CrateSequence(flow);
             Assert.Equal("EVENT CRATE", Text(crate.transform.Find("m_RewardText")));
             Assert.Equal("WINTER EVENT", Text(crate.transform.Find("m_Subtitle")));
 
@@ -331,7 +279,7 @@ namespace BBDrift.Tests
                 if (crate != null && crate.CurrentState != null && crate.CurrentState.StateId == eCrateRewardStateId.IDLE_STATE)
                 {
                     opened++;
-                    MenuPrefabs.Tap(flow);
+                    MenuFlow.Tap(flow);
                 }
                 StandIn.Step();
             }
@@ -341,7 +289,7 @@ namespace BBDrift.Tests
             Assert.Equal(softCurrency + 500 + 1000, PlayerFunds.GetAmount<SoftCurrency>());
             Assert.Equal(0, EventManager.Instance.NumPendingRewards);
             Assert.Equal(2, SaveManager.Instance.Load("EVENTS_LastCollectedTier", 0));
-            MenuPrefabs.Settle(flow);
+            MenuFlow.Settle(flow);
             Assert.Equal("EVENTS", flow.CurrentViewNode.Key);
         }
 

@@ -170,8 +170,7 @@ namespace BBDrift.Tests
 
         private static FlowManager StartFlow()
         {
-            Prefabs.RegisterCharacterSelect();
-            FlowManager flow = FlowManager.Instance;
+            FlowManager flow = BootScene.Build();
             Assert.True(StandIn.StepUntil(() => flow.CurrentView is CharacterSelectView && !flow.IsBusy, 20));
             return flow;
         }
@@ -192,30 +191,6 @@ namespace BBDrift.Tests
             PlayerFunds.SpendCurrency<HardCurrency>("Test", PlayerFunds.GetAmount<HardCurrency>());
         }
 
-        /// <summary>
-        /// The store popup, a screen of its own: here a bare view that shows where the flow went.
-        /// </summary>
-        private static void RegisterStorePopup()
-        {
-            StandIn.RegisterResource("Prefabs/Views/STORE_POPUP", Prefab<View>("Store").gameObject);
-        }
-
-        /// <summary>
-        /// The persistent nav bar in the resources bundle, with its currency counters.
-        /// </summary>
-        private static void RegisterNavBar()
-        {
-            NavBarUI navBar = Prefab<NavBarUI>("PersistentNavBar");
-            var audio = Child<UIAudioController>(navBar.gameObject, "Audio");
-            audio.m_Clips.Add(new UIAudioController.ClipPathData { Type = UIAudioController.eAudioClipType.MAIN_MENU_MUSIC, Path = "Audio/MenuMusic" });
-            var fuelTimer = Child<FuelTimerUI>(navBar.gameObject, "FuelTimer");
-            SetField(fuelTimer, "m_FuelTimerText", fuelTimer.gameObject.AddComponent<TextMeshPro>());
-            SetField(navBar, "m_UIAudioController", audio);
-            SetField(navBar, "m_FuelTimerUI", fuelTimer);
-            Fill(navBar, typeof(FuelCounter), typeof(SoftCurrencyCounter), typeof(HardCurrencyCounter));
-            StandIn.RegisterBundleAsset("bumblebee_resources.unity3d", "PersistentNavBar", navBar.gameObject);
-        }
-
         #endregion
 
         #region Game over
@@ -228,8 +203,6 @@ namespace BBDrift.Tests
         /// </summary>
         private static RunScene StartEndableRun(out GameOverController gameOver, out FlowManager flow)
         {
-            RegisterNavBar();
-            Prefabs.RegisterContinuePopup();
             TelraTia.SeededRandom.Root.Initialize(1);
             PlayerCarsDataManager.Instance.UnlockCar(CarUtilities.eCars.CAMARO, false);
             flow = StartFlow();
@@ -308,8 +281,7 @@ namespace BBDrift.Tests
 
         private static GameOverPopupView.GameOverData RunData(View view)
         {
-            var parameters = (Dictionary<string, object>)typeof(View).GetField("m_Parameters", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(view);
-            return (GameOverPopupView.GameOverData)parameters["IN_GAME_RUN_DATA_KEY"];
+            return (GameOverPopupView.GameOverData)view.Parameters["IN_GAME_RUN_DATA_KEY"];
         }
 
         [Fact]
@@ -340,7 +312,6 @@ namespace BBDrift.Tests
         [Fact]
         public void AnAdBackupWithNoAdWatchedRevivesNoOneAndThenCrystalsAreAsked()
         {
-            RegisterStorePopup();
             RunScene run = StartEndableRun(out GameOverController gameOver, out FlowManager flow);
             Die(run, flow);
             PlayerFunds.SpendCurrency<HardCurrency>("Test", PlayerFunds.GetAmount<HardCurrency>());
@@ -377,7 +348,6 @@ namespace BBDrift.Tests
         [Fact]
         public void ADefeatedBossIsSavedAndTheRunGoesToItsCrate()
         {
-            StandIn.RegisterResource("Prefabs/Views/FREE_CRATE", Prefab<View>("Crate").gameObject);
             RunScene run = StartEndableRun(out GameOverController gameOver, out FlowManager flow);
             var boss = Singleton<BossDataManager>.Instance.GetActiveBoss();
             int loops = Singleton<GameStatistics>.Instance.LoopsCompleted;
@@ -387,7 +357,7 @@ namespace BBDrift.Tests
             Settle(flow);
 
             Assert.Equal("FREE_CRATE", flow.CurrentViewNode.Key);
-            var parameters = (Dictionary<string, object>)typeof(View).GetField("m_Parameters", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(flow.CurrentView);
+            var parameters = flow.CurrentView.Parameters;
             var reward = Assert.Single((List<TelraTia.BBDrift.Crate.CrateConfig.sRewardInfo>)parameters["RewardInfo"]);
             Assert.Equal(run.Scene.Currencies.GetAmount<SoftCurrency>(), reward.SoftCurrencyBonus);
             Assert.Equal(TelraTia.BBDrift.BossProgression.BossData.eBossState.DEFEATED, boss.State);
@@ -505,9 +475,6 @@ namespace BBDrift.Tests
         [Fact]
         public void TheOutOfFuelPopupSellsAFullTankForCrystalsAndSendsToTheStoreWhenShort()
         {
-            RegisterNavBar();
-            StandIn.RegisterResource("Prefabs/Views/OUT_OF_FUEL_UPSELL_POPUP", Fill(Prefab<OutOfFuelUpsellPopupView>("OutOfFuel"), typeof(ManualCurrencyUpdater), typeof(TelraTia.BBDrift.TextUtilities.TextOutline)).gameObject);
-            RegisterStorePopup();
             FlowManager flow = StartFlow();
             SpendFirstLaunchFunds();
             PlayerFunds.GiveCurrency<HardCurrency>("Test", 15);

@@ -30,93 +30,9 @@ namespace BBDrift.Tests
     {
         #region Scene
 
-        /// <summary>
-        /// Gives each unset serialized part of the component what its prefab would hold (<see cref="Prefabs.Fill{T}(T, int, Type[])"/>),
-        /// two of each in arrays.
-        /// </summary>
-        private static T Fill<T>(T component, params Type[] filledParts) where T : Component
-        {
-            return Prefabs.Fill(component, 2, filledParts);
-        }
-
-        private static void RegisterNavBar()
-        {
-            NavBarUI navBar = Prefab<NavBarUI>("PersistentNavBar");
-            var audio = Child<UIAudioController>(navBar.gameObject, "Audio");
-            audio.m_Clips.Add(new UIAudioController.ClipPathData { Type = UIAudioController.eAudioClipType.MAIN_MENU_MUSIC, Path = "Audio/MenuMusic" });
-            SetField(navBar, "m_UIAudioController", audio);
-            var fuelTimer = Child<FuelTimerUI>(navBar.gameObject, "FuelTimer");
-            SetField(fuelTimer, "m_FuelTimerText", fuelTimer.gameObject.AddComponent<TextMeshPro>());
-            SetField(navBar, "m_FuelTimerUI", fuelTimer);
-            Fill(navBar, typeof(FuelCounter), typeof(SoftCurrencyCounter), typeof(HardCurrencyCounter));
-            StandIn.RegisterBundleAsset("bumblebee_resources.unity3d", "PersistentNavBar", navBar.gameObject);
-        }
-
-        /// <summary>
-        /// A pack sold for money, on its scroll item: the item, the button and its pack controller share the
-        /// product's name.
-        /// </summary>
-        private static ScrollDataItem MoneyPack(GameObject store, string productId)
-        {
-            var item = Child<ScrollDataItem>(store, productId);
-            item.ItemId = productId;
-            var button = item.gameObject.AddComponent<StoreCurrencyPackButton>();
-            var controller = item.gameObject.AddComponent<StorePackController>();
-            SetField(controller, "m_PackName", productId);
-            SetField(button, "m_PackController", controller);
-            Fill(button, typeof(StorePriceTag));
-            return item;
-        }
-
-        /// <summary>
-        /// The coin packs sold for crystals, side by side in one stacking item.
-        /// </summary>
-        private static StackingScrollDataItem CoinPacks(GameObject store, CustomStoreView view, params string[] packs)
-        {
-            var stack = Child<StackingScrollDataItem>(store, "COIN_PACKS");
-            for (int i = 0; i < packs.Length; i++)
-            {
-                var item = Child<ScrollDataItem>(stack.gameObject, packs[i]);
-                item.transform.localPosition = new Vector3(i, 0f, 0f);
-                SetField(Fill(item.gameObject.AddComponent<HardCurrencyStoreButton>()), "m_StoreView", view);
-                stack.m_SubItems.Add(item);
-            }
-            return stack;
-        }
-
-        /// <summary>
-        /// The store screen's prefab: its scroller, a header per section and the packs of each section, listed out
-        /// of order as a designer may have left them.
-        /// </summary>
-        private static void RegisterStore()
-        {
-            CustomStoreView view = Prefab<CustomStoreView>("Store");
-            GameObject store = view.gameObject;
-            var scrollData = Child<StoreScrollData>(store, "Packs");
-            ScrollDataItem Header(string section) => Child<ScrollDataItem>(scrollData.gameObject, section);
-            SetField(scrollData, "m_HardCurrencyItems", new List<ScrollDataItem> { Header("SECTION_HARD_CURRENCY"), MoneyPack(scrollData.gameObject, "CRYSTAL_PACK_1"), MoneyPack(scrollData.gameObject, "CRYSTAL_PACK_3"), MoneyPack(scrollData.gameObject, "CRYSTAL_PACK_2") });
-            SetField(scrollData, "m_SoftCurrencyItems", new List<ScrollDataItem> { Header("SECTION_SOFT_CURRENCY"), CoinPacks(scrollData.gameObject, view, "COIN_PACK_2", "COIN_PACK_1") });
-            SetField(scrollData, "m_FuelCurrencyItems", new List<ScrollDataItem> { MoneyPack(scrollData.gameObject, "FUEL_PACK_2"), Header("SECTION_FUEL"), MoneyPack(scrollData.gameObject, "FUEL_PACK_1") });
-            var scroller = Child<ScrollItemController>(store, "Scroller");
-            SetField(scroller, "m_FixedPadding", 10f);
-            SetField(view, "m_ScrollItemController", scroller);
-            SetField(view, "m_ScrollData", scrollData);
-            Child<ActionUIButton>(store, "m_CloseButton").m_ActionKey = "CLOSE";
-            SetField(view, "m_CloseButton", store.transform.Find("m_CloseButton").gameObject);
-            StandIn.RegisterResource("Prefabs/Views/STORE", store);
-        }
-
-        private static void RegisterPendingPurchases()
-        {
-            var view = Prefab<CustomPendingPurchasesView>("PendingPurchases");
-            SetField(view, "m_PurchasesText", Child<TextMeshPro>(view.gameObject, "Purchases"));
-            StandIn.RegisterResource("Prefabs/Views/PENDING_PURCHASES", view.gameObject);
-        }
-
         private static FlowManager StartFlow()
         {
-            Prefabs.RegisterCharacterSelect();
-            FlowManager flow = new GameObject("FlowManager").AddComponent<FlowManager>();
+            FlowManager flow = BootScene.Build();
             Assert.True(StandIn.StepUntil(() => flow.CurrentView is CharacterSelectView && !flow.IsBusy, 20));
             return flow;
         }
@@ -135,8 +51,6 @@ namespace BBDrift.Tests
 
         private static CustomStoreView OpenStore(FlowManager flow)
         {
-            RegisterNavBar();
-            RegisterStore();
             Go(flow, "GO_TO_STORE");
             Assert.Contains(flow.CurrentViewNode.Key, new[] { "STORE", "PENDING_PURCHASES" });
             return UnityEngine.Object.FindObjectOfType<CustomStoreView>();
@@ -168,8 +82,9 @@ namespace BBDrift.Tests
 
             var list = new List<string>();
             store.GetComponentInChildren<StoreScrollData>().ComponentList.ForEach(item => list.Add(item.name));
-            // Crystals by price, highest first; coins, then fuel, by price, lowest first (config StoreOrdering).
-            Assert.Equal(new[] { "SECTION_HARD_CURRENCY", "CRYSTAL_PACK_3", "CRYSTAL_PACK_2", "CRYSTAL_PACK_1", "SECTION_SOFT_CURRENCY", "COIN_PACKS", "SECTION_FUEL", "FUEL_PACK_1", "FUEL_PACK_2" }, list);
+            // The character pack; crystals by price, highest first; coins, then fuel, by price, lowest first, the packs for
+            // money before the coins for crystals (config StoreOrdering).
+            Assert.Equal(new[] { "SECTION_STARTER_PACK", "CHARACTER_PACK_ARCEE", "SECTION_HARD_CURRENCY", "CRYSTAL_PACK_3", "CRYSTAL_PACK_2", "CRYSTAL_PACK_1", "SECTION_SOFT_CURRENCY", "DOUBLE_COIN", "COIN_PACKS", "SECTION_FUEL", "FUEL_PACK_1", "FASTER_FUEL", "FUEL_PACK_2" }, list);
             Assert.Equal("$4.99", store.transform.Find("Packs/CRYSTAL_PACK_2/m_PriceTagText/m_Text").GetComponent<TextMeshPro>().text);
 
             int crystals = PlayerFunds.GetAmount<HardCurrency>();
@@ -217,7 +132,6 @@ namespace BBDrift.Tests
             FlowManager flow = StartFlow();
             Assert.NotNull(TelraTia.BBDrift.FTUX.FTUXManager.Instance);   // the first launch gives its funds
             int crystals = PlayerFunds.GetAmount<HardCurrency>();
-            RegisterPendingPurchases();
             OpenStore(flow);
 
             var pending = Assert.IsType<CustomPendingPurchasesView>(flow.CurrentView);
@@ -237,22 +151,16 @@ namespace BBDrift.Tests
             {
                 PurchaseUtilities.UnlockCharacter(car);
             }
-            RegisterNavBar();
-            var slot = new GameObject("Slot");
-            slot.SetActive(false);
-            slot.AddComponent<ScrollDataItem>();
-            SetField(Fill(slot.AddComponent<StoreStarterPackButton>(), typeof(StorePriceTag), typeof(TextOutline)), "m_PackController", slot.AddComponent<StorePackController>());
-            slot.SetActive(true);
-            StandIn.Step();
+            CustomStoreView store = OpenStore(StartFlow());
             int coins = PlayerFunds.GetAmount<SoftCurrency>();
 
-            Assert.Equal("STARTER_PACK", slot.name);
-            Press(slot.transform, "m_Button");
+            Transform slot = store.transform.Find("Packs/STARTER_PACK");
+            Press(slot, "m_Button");
             StandInStore.CompletePurchase("STARTER_PACK");
 
             Assert.Equal(coins + 5000, PlayerFunds.GetAmount<SoftCurrency>());
             Assert.True(UpsellController.Instance.HasPurchasedStarterPack);
-            Assert.True(slot.transform.Find("m_Checkmark").gameObject.activeSelf);   // sold once
+            Assert.True(slot.Find("m_Checkmark").gameObject.activeSelf);   // sold once
         }
 
         [Fact]
@@ -298,13 +206,6 @@ namespace BBDrift.Tests
         [Fact]
         public void TheForcedCharacterUpsellShowsTheOnboardingCharacterWithoutAWayToDecline()
         {
-            UpSellCharacterView popup = Fill(Prefab<UpSellCharacterView>("UpsellCharacter"));
-            foreach (CarUtilities.eCars car in new[] { CarUtilities.eCars.CAMARO, CarUtilities.eCars.ARCEE })
-            {
-                popup.m_CharacterObjects.Add(new UpSellCharacterView.UpsellObject { CarObject = Child<Transform>(popup.gameObject, car.ToString()).gameObject, CarType = car, LocalizeName = "UPSELL_CHARACTER" });
-            }
-            StandIn.RegisterResource("Prefabs/Views/UPSELL_CHARACTER_POPUP", popup.gameObject);
-            RegisterNavBar();
             FlowManager flow = StartFlow();
 
             UpsellController.Instance.ShowFTUXCharacterUpsell();
@@ -313,7 +214,7 @@ namespace BBDrift.Tests
             Transform shown = flow.CurrentView.transform;
             Assert.True(shown.Find("ARCEE").gameObject.activeSelf);
             Assert.False(shown.Find("CAMARO").gameObject.activeSelf);
-            Assert.False(shown.Find("m_CloseButtons0").gameObject.activeSelf);
+            Assert.False(shown.Find("m_CloseButton").gameObject.activeSelf);
 
             // The back key says yes, and the popup closes back to the character select.
             StandIn.PressKey(KeyCode.Escape);
@@ -366,9 +267,6 @@ namespace BBDrift.Tests
             Assert.False(AdvertisementUtilities.CanShowAds());
             Assert.False(AdvertisementUtilities.ShouldShowInterstitials());
 
-            RegisterNavBar();
-            StandIn.RegisterResource("Prefabs/Views/OUT_OF_FUEL_UPSELL_POPUP", Fill(Prefab<OutOfFuelUpsellPopupView>("OutOfFuel"), typeof(ManualCurrencyUpdater), typeof(TextOutline)).gameObject);
-            StandIn.RegisterResource("Prefabs/Views/MESSAGE_BOX_POPUP", Fill(Prefab<MessageBoxView>("MessageBox")).gameObject);
             FlowManager flow = StartFlow();
             PlayerFunds.SpendCurrency<Fuel>("Test", PlayerFunds.GetAmount<Fuel>());
             ((CharacterSelectView)flow.CurrentView).OnPlayButtonClicked();
