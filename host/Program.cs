@@ -13,7 +13,9 @@ using BBDrift.Scenes;
 using TelraTia.BBDrift;
 using TelraTia.BBDrift.Currencies;
 using TelraTia.BBDrift.GameOver;
+using TelraTia.BBDrift.Common;
 using TelraTia.BBDrift.Configs;
+using TelraTia.BBDrift.GameScene;
 using TelraTia.UnityIAP;
 using UnityEngine;
 
@@ -24,7 +26,9 @@ public static class Program
                    1/60 s each, 1/20 s in a run)
   --seconds S      or the seconds to play (of real time: a paused run's too)
   --action KEY     a flow action to trigger once the first screen is reached, e.g. GO_TO_GAME_SCENE
-  --steer X        in a run, the finger held at X of the screen's width, 0 (left) to 1 (right); default 0.5
+  --steer X,X@T    in a run, the finger held at X of the screen's width, 0 (left) to 1 (right), or lifted
+                   (-), each from its second T of the run on (real time: a paused run's too); default 0.5.
+                   Lifting the finger pauses the run, holding it again resumes it
   --tap NAME       once the screen has settled, touch its active button NAME (in a run, once the button
                    shows), then let the flow settle; may be given several times, played in order
   --save DIR       the device's save folder (PlayerPrefs); a second start with it continues the first;
@@ -38,7 +42,8 @@ public static class Program
 
     private static FlowManager s_Flow;
     private static GameSceneLoader s_GameScene;
-    private static float s_Steer;
+    private static List<(float At, float? X)> s_Steer;
+    private static bool s_WasPaused;
     private static (float Seconds, int Frames) s_Budget;
     private static bool s_RunPrinted;
     private static bool s_ScreenChanged;
@@ -76,7 +81,12 @@ public static class Program
             }
             options[args[i].Substring(2)] = args[++i];
         }
-        float steer = options.TryGetValue("steer", out string steerText) ? float.Parse(steerText, CultureInfo.InvariantCulture) : 0.5f;
+        var steer = new List<(float At, float? X)>();
+        foreach (string position in (options.TryGetValue("steer", out string steerText) ? steerText : "0.5").Split(','))
+        {
+            string[] parts = position.Split('@');
+            steer.Add((parts.Length > 1 ? float.Parse(parts[1], CultureInfo.InvariantCulture) : 0f, parts[0] == "-" ? null : float.Parse(parts[0], CultureInfo.InvariantCulture)));
+        }
         string save = options.TryGetValue("save", out string saveText) ? Path.GetFullPath(saveText) : Path.Combine(Path.GetTempPath(), "bbdrift-" + Guid.NewGuid().ToString("N"));
         StandIn.Reset(save);
 
@@ -98,6 +108,7 @@ public static class Program
         s_GameScene = gameScene;
         s_Steer = steer;
         s_RunPrinted = false;
+        s_WasPaused = false;
         PrintChanges();
         if (options.TryGetValue("action", out string action))
         {
@@ -170,7 +181,19 @@ public static class Program
     {
         if (IsInRun() && s_Flow.CurrentView == null)
         {
-            s_GameScene.Drive(s_Steer, RUN_FRAME_LENGTH, tap);
+            float runTime = Time.unscaledTime - s_GameScene.LoadedAt;
+            s_GameScene.Drive(s_Steer.FindLast(position => position.At <= runTime).X, RUN_FRAME_LENGTH, tap);
+            PauseController pause = InGameServiceLocator.IsInstanceNull ? null : InGameServiceLocator.Instance.GetService<PauseController>();
+            if (pause != null && pause.IsPaused != s_WasPaused)
+            {
+                s_WasPaused = pause.IsPaused;
+                Console.WriteLine("Host: the run " + (pause.IsPaused ? "is paused" : "goes on"));
+                PauseMenu menu = UnityEngine.Object.FindObjectOfType<PauseMenu>();
+                if (menu != null)
+                {
+                    PrintScreen("the pause menu", menu.transform);
+                }
+            }
         }
         else
         {
@@ -245,13 +268,19 @@ public static class Program
     /// <summary>What a player reads: the texts that the screen on top shows (in a run, the run's), and the player's funds.</summary>
     private static void PrintScreen()
     {
+        bool onScreen = s_Flow.CurrentView != null;
+        PrintScreen(onScreen ? "screen " + s_Flow.CurrentViewNode.Key : "the run", onScreen ? s_Flow.CurrentView.transform : null);
+    }
+
+    /// <summary>The texts shown under <paramref name="root"/> (everywhere, if null), and the player's funds.</summary>
+    private static void PrintScreen(string what, Transform root)
+    {
         s_ScreensPrinted++;
-        Transform screen = s_Flow.CurrentView != null ? s_Flow.CurrentView.transform : null;
-        Console.WriteLine("Host: " + (screen != null ? "screen " + s_Flow.CurrentViewNode.Key : "the run") + " shows:");
+        Console.WriteLine("Host: " + what + " shows:");
         foreach (Component text in UnityEngine.Object.FindObjectsOfType<Component>())
         {
             string shown = text is TMPro.TMP_Text tmp && tmp.enabled ? tmp.text : text is TextMesh mesh ? mesh.text : null;
-            if (!string.IsNullOrEmpty(shown) && (screen == null || text.transform.IsChildOf(screen)))
+            if (!string.IsNullOrEmpty(shown) && (root == null || text.transform.IsChildOf(root)))
             {
                 Console.WriteLine("Host:   " + text.name + ": " + shown.Replace("\n", " "));
             }

@@ -25,6 +25,9 @@ namespace BBDrift.Scenes
         /// <summary>The run of the loaded game scene; null until the flow loads it.</summary>
         public RunScene Run { get; private set; }
 
+        /// <summary>When the game scene was last loaded, in real time.</summary>
+        public float LoadedAt { get; private set; }
+
         public GameSceneLoader()
         {
             SceneManager.sceneLoaded += OnSceneLoaded;
@@ -36,6 +39,7 @@ namespace BBDrift.Scenes
             {
                 return;
             }
+            LoadedAt = Time.unscaledTime;
 
             var segments = new List<string>();
             foreach (eBiomeId biome in new[] { eBiomeId.CITY, eBiomeId.DIRT })
@@ -98,10 +102,10 @@ namespace BBDrift.Scenes
         }
 
         /// <summary>
-        /// A frame of the run with the finger held at <paramref name="steerX"/> of the screen's width (and a tap's finger,
-        /// if given): the bodies move, and the contacts that began in it are reported to both sides.
+        /// A frame of the run with the finger held at <paramref name="steerX"/> of the screen's width, or lifted (null),
+        /// and a tap's finger, if given: the bodies move, and the contacts that began in it are reported to both sides.
         /// </summary>
-        public void Drive(float steerX, float deltaTime, Touch? tap = null)
+        public void Drive(float? steerX, float deltaTime, Touch? tap = null)
         {
             Run.Drive(1, deltaTime, steerX, tap);
 

@@ -1,12 +1,14 @@
 // The menus' other screens and popups, built in code as their prefabs hold them (the assets are not in this
-// repository): missions, boosts, the message boxes, the narrative and the game over.
+// repository): missions, boosts, the message boxes, the narrative, the game over and the run's pause menu.
 using System.Collections.Generic;
 using System.Linq;
 using TelraTia.BBDrift;
 using TelraTia.BBDrift.GameOver;
+using TelraTia.BBDrift.GameScene;
 using TelraTia.BBDrift.MainMenu;
 using TelraTia.BBDrift.TextUtilities;
 using TelraTia.BBDrift.Utilities.Animations;
+using TelraTia.BBDrift.WorldWideEvents;
 using UnityEngine;
 
 namespace BBDrift.Scenes
@@ -27,7 +29,7 @@ namespace BBDrift.Scenes
                 MessageBoxView box = Prefab<MessageBoxView>(key);
                 foreach (string action in actions)
                 {
-                    Close(box, action, action);
+                    ActionButton(box, action, action);
                 }
                 StandIn.RegisterResource("Prefabs/Views/" + key, Fill(box).gameObject);
             }
@@ -35,8 +37,21 @@ namespace BBDrift.Scenes
             StandIn.RegisterResource("Prefabs/Views/NARRATIVE_POPUP", Fill(Prefab<NarrativePopupView>("Narrative"), typeof(TextOutline)).gameObject);
 
             GameOverPopupView gameOver = Prefab<GameOverPopupView>("GameOver");
-            Close(gameOver, "m_HomeButton", "GO_TO_CHARACTER_SELECT");
+            ActionButton(gameOver, "m_HomeButton", "GO_TO_CHARACTER_SELECT");
             StandIn.RegisterResource("Prefabs/Views/GAME_OVER", Fill(gameOver).gameObject);
+        }
+
+        /// <summary>
+        /// The game scene's pause menu, asleep until a pause: its sequences, texts and panels (two of each listed), the
+        /// event's icon, and the home button, the flow's way back to the character select.
+        /// </summary>
+        public static PauseMenu PauseMenu(GameObject parent)
+        {
+            PauseMenu menu = Child<PauseMenu>(parent, "PauseMenu");
+            menu.gameObject.SetActive(false);
+            SetField(menu, "m_EventIcon", Fill(Child<EventIcon>(menu.gameObject, "EventIcon")));
+            SetField(menu, "m_HomeButton", ActionButton(menu, "m_HomeButton", "GO_TO_CHARACTER_SELECT").gameObject);
+            return Fill(menu, 2, typeof(MenuFrame));
         }
 
         /// <summary>

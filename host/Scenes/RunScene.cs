@@ -33,6 +33,7 @@ namespace BBDrift.Scenes
         public PauseController Pause;
         public LoadingManager Loading;
         private bool m_IsFingerDown;
+        private float m_FingerX;
 
         /// <summary>A segment asset as the segment editor saves it, registered where the loading list finds it.</summary>
         public static Segment Segment(string name, eGameModeStateId mode, eBiomeId biome, int units, params GameEntityData[] entities)
@@ -202,10 +203,7 @@ namespace BBDrift.Scenes
             }, segments ?? new string[0], extra: scene =>
             {
                 PauseController pause = scene.Root.GetComponentInChildren<PauseController>(true);
-                PauseMenu pauseMenu = PlayerScene.Add<PauseMenu>(pause.gameObject, "PauseMenu");
-                pauseMenu.gameObject.SetActive(false);
-                PlayerScene.SetField(pauseMenu, "m_IntroFromLoadingDirector", Director(pause.gameObject, "IntroFromLoading"));
-                PlayerScene.SetField(pause, "m_PauseMenu", pauseMenu);
+                PlayerScene.SetField(pause, "m_PauseMenu", Prefabs.PauseMenu(pause.gameObject));
                 var gameOver = PlayerScene.Add<GameOverController>(scene.Root, "GameOver");
                 PlayerScene.SetField(gameOver, "m_CurrencyUpdater", scene.Currencies);
                 PlayerScene.SetField(gameOver, "m_DistanceTracker", PlayerScene.Add<DistanceTracker>(scene.Root, "Distance"));
@@ -250,17 +248,25 @@ namespace BBDrift.Scenes
         }
 
         /// <summary>
-        /// Steps the frames with the player's finger held at mid-height, by default in the middle of the screen (and a
-        /// tap's finger, if given). Each frame does what the
+        /// Steps the frames with the player's finger held at mid-height, by default in the middle of the screen, or
+        /// lifted (null), and a tap's finger, if given. Each frame does what the
         /// engine would: the physics moves the bodies by their velocities, and the camera brain keeps the camera
         /// mover at its framing height on screen.
         /// </summary>
-        public void Drive(int frames, float deltaTime = 0.05f, float fingerX = 0.5f, Touch? tap = null)
+        public void Drive(int frames, float deltaTime = 0.05f, float? fingerX = 0.5f, Touch? tap = null)
         {
             for (int i = 0; i < frames; ++i)
             {
-                Scene.Hold(new Vector2(fingerX, 0.5f), m_IsFingerDown ? TouchPhase.Moved : TouchPhase.Began, tap);
-                m_IsFingerDown = true;
+                if (fingerX != null || m_IsFingerDown)
+                {
+                    m_FingerX = fingerX ?? m_FingerX;
+                    Scene.Hold(new Vector2(m_FingerX, 0.5f), fingerX == null ? TouchPhase.Ended : m_IsFingerDown ? TouchPhase.Moved : TouchPhase.Began, tap);
+                }
+                else
+                {
+                    StandIn.SetTouches(tap != null ? new[] { tap.Value } : new Touch[0]);
+                }
+                m_IsFingerDown = fingerX != null;
                 foreach (Rigidbody2D body in UnityEngine.Object.FindObjectsOfType<Rigidbody2D>())
                 {
                     body.transform.position += (Vector3)(body.velocity * deltaTime * Time.timeScale);

@@ -21,7 +21,7 @@ namespace BBDrift.Scenes
             RegisterStore("STORE_POPUP");
             var pending = Prefab<CustomPendingPurchasesView>("PendingPurchases");
             SetField(pending, "m_PurchasesText", Child<TextMeshPro>(pending.gameObject, "Purchases"));
-            Close(pending, "m_CloseButton", "CLOSE");
+            ActionButton(pending, "m_CloseButton", "CLOSE");
             StandIn.RegisterResource("Prefabs/Views/PENDING_PURCHASES", pending.gameObject);
 
             UpSellCharacterView character = Prefab<UpSellCharacterView>("UpsellCharacter");
@@ -29,8 +29,8 @@ namespace BBDrift.Scenes
             {
                 character.m_CharacterObjects.Add(new UpSellCharacterView.UpsellObject { CarObject = Child<Transform>(character.gameObject, car.ToString()).gameObject, CarType = car, LocalizeName = "UPSELL_CHARACTER" });
             }
-            SetField(character, "m_CloseButtons", new UIButton[] { Close(character, "m_CloseButton", "CLOSE") });
-            Close(character, "m_YesButton", "YES");
+            SetField(character, "m_CloseButtons", new UIButton[] { ActionButton(character, "m_CloseButton", "CLOSE") });
+            ActionButton(character, "m_YesButton", "YES");
             StandIn.RegisterResource("Prefabs/Views/UPSELL_CHARACTER_POPUP", Fill(character).gameObject);
 
             // The starter pack's popup sells the store's pack of the moment: the starter pack, or the character pack.
@@ -38,18 +38,18 @@ namespace BBDrift.Scenes
             StoreStarterPackButton pack = Pack<StoreStarterPackButton>(starterPack.gameObject, "STARTER_PACK", typeof(TextOutline));
             SetField(starterPack, "m_StarterPack", pack.gameObject);
             SetField(starterPack, "m_BuyButtons", new[] { pack.transform.Find("m_Button").GetComponent<UIButton>() });
-            Close(starterPack, "m_CloseButton", "CLOSE");
+            ActionButton(starterPack, "m_CloseButton", "CLOSE");
             StandIn.RegisterResource("Prefabs/Views/STARTER_PACK_UPSELL_POPUP", Fill(starterPack).gameObject);
 
             OutOfFuelUpsellPopupView outOfFuel = Prefab<OutOfFuelUpsellPopupView>("OutOfFuel");
-            Close(outOfFuel, "m_CloseButton", "CLOSE");
+            ActionButton(outOfFuel, "m_CloseButton", "CLOSE");
             StandIn.RegisterResource("Prefabs/Views/OUT_OF_FUEL_UPSELL_POPUP", Fill(outOfFuel, typeof(ManualCurrencyUpdater), typeof(TextOutline)).gameObject);
         }
 
-        /// <summary>A button of a popup that stands for one of its flow actions.</summary>
-        private static ActionUIButton Close(View view, string name, string action)
+        /// <summary>A button of a screen that stands for one of its flow actions.</summary>
+        private static ActionUIButton ActionButton(Component owner, string name, string action)
         {
-            ActionUIButton button = Child<ActionUIButton>(view.gameObject, name);
+            ActionUIButton button = Child<ActionUIButton>(owner.gameObject, name);
             button.m_ActionKey = action;
             return button;
         }
@@ -125,7 +125,7 @@ namespace BBDrift.Scenes
             SetField(view, "m_ScrollItemController", scroller);
             SetField(view, "m_ScrollData", scrollData);
             SetField(view, "m_CharacterPackButton", characterPack);
-            SetField(view, "m_CloseButton", Close(view, "m_CloseButton", "CLOSE").gameObject);
+            SetField(view, "m_CloseButton", ActionButton(view, "m_CloseButton", "CLOSE").gameObject);
             StandIn.RegisterResource("Prefabs/Views/" + key, store);
         }
     }

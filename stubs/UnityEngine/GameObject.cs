@@ -19,6 +19,8 @@ namespace UnityEngine
         internal readonly List<Component> m_Components = new List<Component>();
         internal bool m_ActiveSelf = true;
         internal bool m_DontDestroyOnLoad;
+        /// <summary>The scene the object was made in: the active one then (none before a scene is loaded).</summary>
+        internal readonly string m_SceneName = SceneManagement.SceneManager.GetActiveScene().name;
         private Transform m_Transform;
 
         public GameObject() : this("New Game Object") { }

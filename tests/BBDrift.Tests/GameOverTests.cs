@@ -61,10 +61,7 @@ namespace BBDrift.Tests
             SetField(effect, "m_Camera", mainCamera);
             Fill(effect);
 
-            PauseMenu menu = Child<PauseMenu>(root, "PauseMenu");
-            menu.gameObject.SetActive(false);
-            SetField(menu, "m_EventIcon", Fill(Child<TelraTia.BBDrift.WorldWideEvents.EventIcon>(menu.gameObject, "EventIcon")));
-            Fill(menu, typeof(MenuFrame));
+            PauseMenu menu = Prefabs.PauseMenu(root);
             PauseController controller = Child<PauseController>(root, "PauseController");
             SetField(controller, "m_PauseMenu", menu);
             SetField(root.AddComponent<TelraTia.BBDrift.Common.InGameServiceLocator>(), "m_Services", new MonoBehaviour[] { controller });

@@ -33,7 +33,7 @@ namespace BBDrift.Tests
             PlayerScene scene = run.Scene;
             GameScene gameScene = scene.Root.GetComponentInChildren<GameScene>(true);
             int introsPlayed = 0;
-            System.Array.Find(scene.Root.GetComponentsInChildren<UnityEngine.Playables.PlayableDirector>(true), d => d.name == "IntroFromLoading").played += director => introsPlayed++;
+            System.Array.Find(scene.Root.GetComponentsInChildren<UnityEngine.Playables.PlayableDirector>(true), d => d.name == "m_IntroFromLoadingDirector").played += director => introsPlayed++;
             scene.Hold(new Vector2(0.8f, 0.5f), TouchPhase.Began);
 
             // On waking, the scene's random is seeded from the root; nothing runs before the loading is done.

@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.SceneManagement (Unity engine): the names of the loaded scenes and the load events.
 // The game's scenes are not in this repository: loading one records it, replaces the objects of the old scene
-// (LoadSceneMode.Single, objects kept with DontDestroyOnLoad stay) and raises sceneLoaded; it adds no objects.
+// (LoadSceneMode.Single, objects kept with DontDestroyOnLoad stay) and raises sceneLoaded; it adds no objects. The
+// objects made while a scene is active belong to it, and unloading the scene destroys them.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -24,7 +25,10 @@ namespace UnityEngine.SceneManagement
         public bool IsValid() => name != null;
 
         public GameObject[] GetRootGameObjects()
-            => GameObject.s_All.Where(g => !Object.IsNull(g) && g.transform.parent == null && !g.m_DontDestroyOnLoad).ToArray();
+        {
+            string n = name;
+            return GameObject.s_All.Where(g => !Object.IsNull(g) && g.transform.parent == null && !g.m_DontDestroyOnLoad && g.m_SceneName == n).ToArray();
+        }
 
         public static bool operator ==(Scene a, Scene b) => a.name == b.name;
         public static bool operator !=(Scene a, Scene b) => a.name != b.name;
@@ -67,7 +71,7 @@ namespace UnityEngine.SceneManagement
             if (mode == LoadSceneMode.Single)
             {
                 foreach (Scene old in s_Loaded.ToArray()) sceneUnloaded?.Invoke(old);
-                foreach (GameObject root in s_Active.GetRootGameObjects()) Object.Destroy(root);
+                foreach (GameObject root in GameObject.s_All.Where(g => !Object.IsNull(g) && g.transform.parent == null && !g.m_DontDestroyOnLoad).ToArray()) Object.Destroy(root);
                 s_Loaded.Clear();
             }
             var scene = new Scene(sceneName, s_Loaded.Count);
@@ -89,7 +93,9 @@ namespace UnityEngine.SceneManagement
             Scene scene = GetSceneByName(sceneName);
             if (scene.IsValid())
             {
+                foreach (GameObject root in scene.GetRootGameObjects()) Object.Destroy(root);
                 s_Loaded.Remove(scene);
+                if (s_Active == scene) s_Active = s_Loaded.FirstOrDefault();
                 sceneUnloaded?.Invoke(scene);
             }
             return new AsyncOperation();

@@ -1,10 +1,14 @@
+using TelraTia.BBDrift.Common;
+using TelraTia.BBDrift.ExecutionOrder;
 using UnityEngine;
 
 namespace TelraTia.BBDrift.GameScene
 {
     /// <summary>
     /// Takes the steering finger that touches its collider and gives its position in the main camera's
-    /// viewport (0 to 1 on each axis) while it is down; null when no finger steers.
+    /// viewport (0 to 1 on each axis) while it is down; null when no finger steers. The run is played by holding it:
+    /// lifting it pauses the run, where pausing is allowed, and putting it down again resumes the run (the pause
+    /// menu's "hold to play").
     /// </summary>
     public class ViewportTouchHandler : MonoBehaviour, ITouchHandler
     {
@@ -32,6 +36,12 @@ namespace TelraTia.BBDrift.GameScene
 
             m_FingerId = evt.fingerId;
             m_CurrentViewportPosition = ToViewport(evt.position);
+
+            PauseController pause = RunPause;
+            if (pause != null && pause.IsPaused)
+            {
+                pause.Resume();
+            }
             return true;
         }
 
@@ -49,6 +59,12 @@ namespace TelraTia.BBDrift.GameScene
             {
                 m_FingerId = null;
                 m_CurrentViewportPosition = null;
+
+                PauseController pause = RunPause;
+                if (pause != null && !pause.IsPaused && pause.CanPause)
+                {
+                    pause.Pause(PauseController.ePauseType.GAME_SCENE);
+                }
             }
         }
 
@@ -58,6 +74,14 @@ namespace TelraTia.BBDrift.GameScene
         }
 
         #endregion
+
+        /// <summary>
+        /// The pause of the run under way; null out of a run.
+        /// </summary>
+        private static PauseController RunPause
+        {
+            get { return ExecutionOrderParent.IsGameSceneRunning && !InGameServiceLocator.IsInstanceNull ? InGameServiceLocator.Instance.GetService<PauseController>() : null; }
+        }
 
         private static Vector2 ToViewport(Vector2 screenPosition)
         {
