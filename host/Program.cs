@@ -134,8 +134,8 @@ public static class Program
                 PrintScreen();
             }
         }
-        // Without taps, the play goes on until the run's end, if any.
-        if (taps.Count == 0)
+        // The play goes on until the run's end, if any, when it is not the taps' walk through the menus.
+        if (taps.Count == 0 || IsInRun())
         {
             Play(() => s_RunPrinted && flow.CurrentView is GameOverContinuePopupView);
         }
@@ -223,10 +223,10 @@ public static class Program
         return TelraTia.BBDrift.ExecutionOrder.ExecutionOrderParent.IsGameSceneRunning;
     }
 
-    /// <summary>The flow is on a screen, or in a run, and goes nowhere.</summary>
+    /// <summary>The flow is on a screen, or in a run, goes nowhere, and the screen takes touches (no sequence holds them).</summary>
     private static bool IsIdle()
     {
-        return !s_Flow.IsBusy && (s_Flow.CurrentView != null || IsInRun());
+        return !s_Flow.IsBusy && (s_Flow.CurrentView != null || IsInRun()) && TouchManager.Instance.IsHandlingTouches;
     }
 
     /// <summary>

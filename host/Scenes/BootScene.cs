@@ -41,7 +41,8 @@ namespace BBDrift.Scenes
             gui.gameObject.layer = LayerMask.NameToLayer("GUI");
             gui.orthographic = true;
             gui.orthographicSize = 960f;
-            gui.transform.position = new Vector3(0f, 0f, -10f);
+            // Far enough back to frame what the menus bring closer to it (the nav bar comes 50 units closer).
+            gui.transform.position = new Vector3(0f, 0f, -1000f);
             CameraManager manager = cameras.AddComponent<CameraManager>();
             PlayerScene.SetField(manager, "m_MainCamera", main);
             PlayerScene.SetField(manager, "m_GUICamera", gui);

@@ -11,6 +11,7 @@ using TelraTia.BBDrift.GameModes.Bosses;
 using TelraTia.BBDrift.GameOver;
 using TelraTia.BBDrift.TextUtilities;
 using TelraTia.BBDrift.Timeline;
+using TelraTia.BudgeAnimations;
 using TelraTia.Extensions;
 using TMPro;
 using UnityEngine;
@@ -286,6 +287,9 @@ namespace BBDrift.Scenes
             SetField(navBar, "m_UIAudioController", audio);
             Fill(Child<Highlighter>(navBar.gameObject, "Highlighter"), typeof(CircleTransitionManager));
             Fill(navBar, typeof(FuelCounter), typeof(SoftCurrencyCounter), typeof(HardCurrencyCounter), typeof(FuelTimerUI));
+            // The fuel timer's clock turns at the normal pace, or faster with a faster refuel.
+            BudgeAnimator clock = navBar.GetComponentInChildren<FuelTimerUI>(true).transform.Find("m_TimerClock").GetComponent<BudgeAnimator>();
+            SetField(clock, "m_DefaultAnimations", new[] { PlayerScene.Clip("Normal", 1f), PlayerScene.Clip("Boosted", 1f) });
             StandIn.RegisterBundleAsset("bumblebee_resources.unity3d", "PersistentNavBar", navBar.gameObject);
         }
 
