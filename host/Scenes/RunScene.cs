@@ -190,17 +190,15 @@ namespace BBDrift.Scenes
         }
 
         /// <summary>
-        /// A run left to the game scene's boot (GameScene), inactive until the root wakes: its mode is its start (set up by
-        /// <paramref name="start"/>, its road of <paramref name="segments"/>), the
-        /// pause shows the intro from loading, the pools are filled once loaded, and the game over takes the run's random.
+        /// A run left to the game scene's boot (GameScene), inactive until the root wakes: its modes are those of
+        /// <paramref name="states"/> (by default its start alone), its road of <paramref name="segments"/> (and the
+        /// bosses' <paramref name="heliSegments"/>), the pause shows the intro from loading, the pools are filled once
+        /// loaded, and the game over takes the run's random.
         /// </summary>
-        public static RunScene Boot(Action<PlayerScene> extra = null, string[] prefabs = null, Action<GameModeStartingState> start = null, IEnumerable<string> segments = null)
+        public static RunScene Boot(Action<PlayerScene> extra = null, string[] prefabs = null, Action<GameObject> states = null, IEnumerable<string> segments = null,
+            IEnumerable<string> heliSegments = null)
         {
-            return new RunScene(context =>
-            {
-                GameModeStartingState state = State<GameModeStartingState>(context, eGameModeStateId.STARTING_STATE);
-                start?.Invoke(state);
-            }, segments ?? new string[0], extra: scene =>
+            return new RunScene(states ?? (context => State<GameModeStartingState>(context, eGameModeStateId.STARTING_STATE)), segments ?? new string[0], heliSegments, extra: scene =>
             {
                 PauseController pause = scene.Root.GetComponentInChildren<PauseController>(true);
                 PlayerScene.SetField(pause, "m_PauseMenu", Prefabs.PauseMenu(pause.gameObject));

@@ -1,0 +1,40 @@
+// The game scene as it holds a run (the scene and its assets are not in this repository): the player's scene and the
+// run's services (RunScene), the character's projectiles and effects in the resources bundle, and the scene's content,
+// each part in a file of its own: the road (GameContent.Road.cs), the game modes with their segments and entities
+// (GameContent.Modes.cs), the enemies and the bosses (GameContent.Enemies.cs). The start loads it, and the tests take
+// it from here.
+using System.Collections.Generic;
+using System.Linq;
+using TelraTia.BBDrift;
+using TelraTia.BBDrift.GameScene;
+using UnityEngine;
+
+namespace BBDrift.Scenes
+{
+    public static partial class GameContent
+    {
+        /// <summary>The game scene's run, inactive until its root wakes (GameScene's boot then loads and starts it).</summary>
+        public static RunScene Build()
+        {
+            var prefabs = new List<string> { PlayerScene.BULLET, PlayerScene.MISSILE, PlayerScene.EXPLOSION };
+            prefabs.AddRange(EnemyPrefabs());
+            return RunScene.Boot(run =>
+            {
+                StandIn.RegisterBundleAsset(PlayerScene.BUNDLE, "Bullet", PlayerScene.ProjectilePrefab<ProjectileComponent>(run.PrefabRoot, PlayerScene.BULLET));
+                StandIn.RegisterBundleAsset(PlayerScene.BUNDLE, "Missile", PlayerScene.ProjectilePrefab<MissileComponent>(run.PrefabRoot, PlayerScene.MISSILE));
+                GameObject explosion = RunScene.ParticlePrefab(run.PrefabRoot, "Explosion");
+                ParticleSystem.MainModule burst = explosion.GetComponent<ParticleSystem>().main;
+                burst.loop = false;
+                burst.duration = 0.5f;
+                StandIn.RegisterBundleAsset(PlayerScene.BUNDLE, "Explosion", explosion);
+                var effect = run.MainCamera.gameObject.AddComponent<PostProcessEffect>();
+                PlayerScene.SetField(effect, "m_Camera", run.MainCamera);
+                Prefabs.Fill(effect);
+                // The character's data: the car blows up once when it dies.
+                run.Car.GetComponentInChildren<PlayerResourcesManager>(true).CharacterResource[0].m_ExplosionPositionsTimes = new[] { new Vector4(0f, 0f, 0f, 0.1f) };
+                Road(run);
+                Enemies(run);
+            }, prefabs.ToArray(), Modes, Segments(), BossSegments());
+        }
+    }
+}
