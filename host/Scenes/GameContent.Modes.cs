@@ -14,14 +14,14 @@ namespace BBDrift.Scenes
         public const string COIN = "Prefabs/GameEntities/Pickups/SoftCurrencyPickup";
         private const int START_LENGTH_IN_UNITS = 1000;
 
-        /// <summary>The game modes under the game-mode context.</summary>
+        /// <summary>The game modes under the game-mode context, but the bosses'.</summary>
         private static void Modes(GameObject context)
         {
             PlayerScene.SetField(RunScene.State<GameModeStartingState>(context, eGameModeStateId.STARTING_STATE), "m_LengthInUnits", START_LENGTH_IN_UNITS);
         }
 
         /// <summary>
-        /// The segments of the loading list, registered with the entity prefabs they hold: a starting stretch of
+        /// The segments of the loading list (but the enemies' and the bosses'), registered with the entity prefabs they hold: a starting stretch of
         /// three-lane rows, a wall and two coins in each row, the wall in another lane at each row.
         /// </summary>
         private static IEnumerable<string> Segments()
@@ -46,12 +46,6 @@ namespace BBDrift.Scenes
                 PlayerScene.SetField(coin, "m_PickupType", CarUtilities.ePickup.SOFT_CURRENCY_PICKUP);
             });
             return segments;
-        }
-
-        /// <summary>The bosses' segments of the loading list.</summary>
-        private static IEnumerable<string> BossSegments()
-        {
-            return new string[0];
         }
 
         private static GameEntityData Entity(string id, string attributeId, Vector3 position)

@@ -1,8 +1,8 @@
 // The game scene as it holds a run (the scene and its assets are not in this repository): the player's scene and the
 // run's services (RunScene), the character's projectiles and effects in the resources bundle, and the scene's content,
 // each part in a file of its own: the road (GameContent.Road.cs), the game modes with their segments and entities
-// (GameContent.Modes.cs), the enemies and the bosses (GameContent.Enemies.cs). The start loads it, and the tests take
-// it from here.
+// (GameContent.Modes.cs), the enemies and the bosses with their modes and segments (GameContent.Enemies.cs). The start
+// loads it, and the tests take it from here.
 using System.Collections.Generic;
 using System.Linq;
 using TelraTia.BBDrift;
@@ -34,7 +34,11 @@ namespace BBDrift.Scenes
                 run.Car.GetComponentInChildren<PlayerResourcesManager>(true).CharacterResource[0].m_ExplosionPositionsTimes = new[] { new Vector4(0f, 0f, 0f, 0.1f) };
                 Road(run);
                 Enemies(run);
-            }, prefabs.ToArray(), Modes, Segments(), BossSegments());
+            }, prefabs.ToArray(), context =>
+            {
+                Modes(context);
+                BossModes(context);
+            }, Segments().Concat(EnemySegments()), BossSegments());
         }
     }
 }
