@@ -12,6 +12,7 @@ using System.Reflection;
 using BBDrift.Scenes;
 using TelraTia.BBDrift;
 using TelraTia.BBDrift.Currencies;
+using TelraTia.BBDrift.GameModes;
 using TelraTia.BBDrift.GameOver;
 using TelraTia.BBDrift.Common;
 using TelraTia.BBDrift.Configs;
@@ -44,6 +45,7 @@ public static class Program
     private static GameSceneLoader s_GameScene;
     private static List<(float At, float? X)> s_Steer;
     private static bool s_WasPaused;
+    private static string s_Mode;
     private static (float Seconds, int Frames) s_Budget;
     private static bool s_RunPrinted;
     private static bool s_ScreenChanged;
@@ -109,6 +111,7 @@ public static class Program
         s_Steer = steer;
         s_RunPrinted = false;
         s_WasPaused = false;
+        s_Mode = null;
         PrintChanges();
         if (options.TryGetValue("action", out string action))
         {
@@ -183,6 +186,13 @@ public static class Program
         {
             float runTime = Time.unscaledTime - s_GameScene.LoadedAt;
             s_GameScene.Drive(s_Steer.FindLast(position => position.At <= runTime).X, RUN_FRAME_LENGTH, tap);
+            GameModeState state = s_GameScene.Run.Modes != null ? s_GameScene.Run.Modes.CurrentGameModeState : null;
+            string mode = state != null ? state.m_GameModeStateId + " " + state.CurrentBiome : null;
+            if (mode != null && mode != s_Mode)
+            {
+                s_Mode = mode;
+                Console.WriteLine("Host: mode " + mode);
+            }
             PauseController pause = InGameServiceLocator.IsInstanceNull ? null : InGameServiceLocator.Instance.GetService<PauseController>();
             if (pause != null && pause.IsPaused != s_WasPaused)
             {
