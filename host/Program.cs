@@ -15,9 +15,7 @@ using TelraTia.BBDrift.Currencies;
 using TelraTia.BBDrift.GameModes;
 using TelraTia.BBDrift.GameOver;
 using TelraTia.BBDrift.Common;
-using TelraTia.BBDrift.Configs;
 using TelraTia.BBDrift.GameScene;
-using TelraTia.UnityIAP;
 using UnityEngine;
 
 public static class Program
