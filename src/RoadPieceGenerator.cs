@@ -442,7 +442,7 @@ public class RoadPieceGenerator : MonoBehaviour, ISeed
 
         RoadPiece pieceInstance = new GameObject(name).AddComponent<RoadPiece>();
         pieceInstance.transform.parent = this.transform;
-        pieceInstance.transform.position = m_LastPoint;
+        pieceInstance.transform.localPosition = m_LastPoint;
 
         RoadPiece lastRoadPiece = m_RoadPieces.Count > 0 ? m_RoadPieces[m_RoadPieces.Count - 1] : null;
         pieceInstance.Initialize(config, lastRoadPiece);

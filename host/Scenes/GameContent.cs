@@ -38,7 +38,7 @@ namespace BBDrift.Scenes
             {
                 Modes(context);
                 BossModes(context);
-            }, Segments().Concat(EnemySegments()), BossSegments());
+            }, WithEdges(Segments().Concat(EnemySegments())), WithEdges(BossSegments()));
         }
     }
 }

@@ -234,19 +234,44 @@ namespace BBDrift.Scenes
 
         private void BuildPool()
         {
-            var poolObject = new GameObject("RoadObjectPool");
-            poolObject.transform.SetParent(Root.transform);
-            Pool = poolObject.AddComponent<RoadObjectPool>();
-            var meshPrefab = new GameObject("RegularMesh");
-            meshPrefab.transform.SetParent(poolObject.transform);
-            meshPrefab.AddComponent<MeshFilter>();
-            var regular = poolObject.AddComponent<GameObjectPool>();
-            regular.Prefab = meshPrefab;
-            var skinned = poolObject.AddComponent<GameObjectPool>();
-            skinned.Prefab = meshPrefab;
-            SetField(Pool, "m_RegularMeshPool", regular);
-            SetField(Pool, "m_SkinnedMeshPool", skinned);
+            Pool = RoadObjectPool(Root);
             m_Services.Add(Pool);
+        }
+
+        /// <summary>
+        /// The scene's object pool, asleep until the execution order wakes it, with its mesh pools: a mesh and its
+        /// renderer, and for the road's texture a skinned mesh whose bones follow the road's path (a bone a point).
+        /// </summary>
+        public static RoadObjectPool RoadObjectPool(GameObject parent)
+        {
+            RoadObjectPool pool = Add<RoadObjectPool>(parent, "RoadObjectPool");
+            SetField(pool, "m_RegularMeshPool", MeshPool(pool.gameObject, false));
+            SetField(pool, "m_SkinnedMeshPool", MeshPool(pool.gameObject, true));
+            return pool;
+        }
+
+        private static GameObjectPool MeshPool(GameObject poolObject, bool skinned)
+        {
+            var meshPrefab = new GameObject(skinned ? "SkinnedMesh" : "RegularMesh");
+            meshPrefab.transform.SetParent(poolObject.transform);
+            meshPrefab.SetActive(false);
+            if (skinned)
+            {
+                var bones = new Transform[31];
+                for (int i = 0; i < bones.Length; i++)
+                {
+                    bones[i] = Add<Transform>(meshPrefab, "Bone" + i);
+                }
+                meshPrefab.AddComponent<SkinnedMeshRenderer>().bones = bones;
+            }
+            else
+            {
+                meshPrefab.AddComponent<MeshFilter>();
+                meshPrefab.AddComponent<MeshRenderer>();
+            }
+            var pool = poolObject.AddComponent<GameObjectPool>();
+            pool.Prefab = meshPrefab;
+            return pool;
         }
 
         private void BuildScoreHud(GameObject prefabs)

@@ -113,6 +113,7 @@ namespace BBDrift.Scenes
                 var contextObject = new GameObject("GameModes");
                 contextObject.transform.SetParent(scene.Root.transform);
                 Modes = contextObject.AddComponent<GameModeContext>();
+                PlayerScene.SetField(Modes, "m_Colorizer", contextObject.AddComponent<ColorizeController>());
                 states(contextObject);
 
                 Spawner = PlayerScene.Add<SegmentSpawner>(scene.Root, "SegmentSpawner");

@@ -1,12 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using BBDrift.Scenes;
 using TelraTia.BBDrift;
 using TelraTia.BBDrift.Common;
 using TelraTia.BBDrift.GameEvents;
 using TelraTia.BBDrift.GameModes;
 using TelraTia.BBDrift.GameScene;
-using TelraTia.Patterns.Pooling;
 using UnityEngine;
 using Xunit;
 using Random = TelraTia.SeededRandom.Random;
@@ -35,63 +35,21 @@ namespace BBDrift.Tests
 
         #region Scene and prefabs
 
-        /// <summary>The scene's object pool, with its mesh pools' prefabs, woken as the game scene's execution order does.</summary>
+        /// <summary>The scene's object pool (host/Scenes), woken as the game scene's execution order does.</summary>
         private static RoadObjectPool BuildRoadObjectPool()
         {
-            var meshPrefab = new GameObject("RegularMesh");
-            meshPrefab.SetActive(false);
-            meshPrefab.AddComponent<MeshFilter>();
-            meshPrefab.AddComponent<MeshRenderer>();
-
-            var skinnedPrefab = new GameObject("SkinnedMesh");
-            skinnedPrefab.SetActive(false);
-            var bones = new Transform[31];
-            for (int i = 0; i < bones.Length; i++)
-            {
-                bones[i] = new GameObject("Bone" + i).transform;
-                bones[i].SetParent(skinnedPrefab.transform);
-            }
-            skinnedPrefab.AddComponent<SkinnedMeshRenderer>().bones = bones;
-
-            var poolObject = new GameObject("RoadObjectPool");
-            poolObject.SetActive(false);
-            RoadObjectPool pool = poolObject.AddComponent<RoadObjectPool>();
-            var regular = poolObject.AddComponent<GameObjectPool>();
-            regular.Prefab = meshPrefab;
-            var skinned = poolObject.AddComponent<GameObjectPool>();
-            skinned.Prefab = skinnedPrefab;
-            SetField(pool, "m_RegularMeshPool", regular);
-            SetField(pool, "m_SkinnedMeshPool", skinned);
-            poolObject.SetActive(true);
+            RoadObjectPool pool = PlayerScene.RoadObjectPool(new GameObject("GameScene"));
             pool.OnAwake();
             return pool;
         }
 
+        /// <summary>A main camera as the road sees it (host/Scenes), framing 30 units each way.</summary>
         private static Camera BuildCamera()
         {
-            var cameraObject = new GameObject("MainCamera");
-            cameraObject.layer = LayerMask.NameToLayer("Camera");
-            Camera camera = cameraObject.AddComponent<Camera>();
+            Camera camera = GameContent.RoadCamera(new GameObject("MainCamera").AddComponent<Camera>());
             camera.orthographic = true;
             camera.orthographicSize = 30f;
-            cameraObject.AddComponent<BoxCollider2D>();
             return camera;
-        }
-
-        private static RoadPieceGenerator BuildRoadPieceGenerator(RoadObjectPool pool, bool withEdges)
-        {
-            var generatorObject = new GameObject("RoadPieceGenerator");
-            generatorObject.SetActive(false);
-            RoadPieceGenerator generator = generatorObject.AddComponent<RoadPieceGenerator>();
-            SetField(generator, "m_RoadObjectPool", pool);
-            SetField(generator, "m_EdgeMaterial", withEdges ? new Material(Shader.Find("Edge")) : null);
-            SetField(generator, "m_EdgeTextureSize", new Vector2(2f, 8f));
-            SetField(generator, "m_DottedLineMaterial", new Material(Shader.Find("Dotted")));
-            SetField(generator, "m_DottedLineTextureSize", new Vector2(0.25f, 4f));
-            SetField(generator, "m_SolidLineMaterial", new Material(Shader.Find("Solid")));
-            SetField(generator, "m_SolidLineTextureSize", new Vector2(0.25f, 4f));
-            generatorObject.SetActive(true);
-            return generator;
         }
 
         /// <summary>A segment asset as the segment editor saves it: its mode, biome, difficulty window and entities.</summary>
@@ -149,39 +107,24 @@ namespace BBDrift.Tests
         #endregion
 
         [Fact]
-        public void RoadIsBuiltAheadOfTheCameraAndRemovedBehindIt()
+        public void ARunsRoadIsBuiltAheadOfThePlayerAndTakenApartBehindWithItsEdges()
         {
-            Camera camera = BuildCamera();
-            RoadPieceGenerator generator = BuildRoadPieceGenerator(BuildRoadObjectPool(), true);
-            var spawnerObject = new GameObject("RoadSpawner");
-            spawnerObject.SetActive(false);
-            RoadSpawner spawner = spawnerObject.AddComponent<RoadSpawner>();
-            SetField(spawner, "m_RoadPieceGenerator", generator);
-            spawnerObject.SetActive(true);
+            // A run from the start, the finger held right of the start's walls.
+            Assert.Equal(0, Program.Main(new[] { "--action", "GO_TO_GAME_SCENE", "--steer", "0.95", "--seconds", "32", "--save", m_DataPath }));
 
-            RoadConfig config = ScriptableObject.CreateInstance<RoadConfig>();
-            config.Load();
-            spawner.Initialize(new Random(11), config, camera);
-            spawner.SetRoadSections(5000f);
-
-            const float end = 1500f;
-            for (float distance = 0f; distance <= end; distance += 5f)
-            {
-                spawner.UpdateRoadSpawner(distance);
-                // The camera follows the player along the road.
-                RoadPiece under = generator.GetComponentsInChildren<RoadPiece>().First(p => p.StartDistance + p.Path.Length > distance);
-                Vector3 onRoad = under.Path.WorldPoints[Mathf.Clamp((int)((distance - under.StartDistance) / under.Path.Length * 30f), 0, 30)];
-                camera.transform.position = new Vector3(onRoad.x, onRoad.y, -10f);
-                StandIn.Step();
-            }
-
+            RoadPieceGenerator generator = UnityEngine.Object.FindObjectOfType<RoadPieceGenerator>();
+            float distance = generator.transform.InverseTransformPoint(InGameServiceLocator.Instance.GetService<PlayerCar>().transform.position).y;
+            float seen = generator.transform.InverseTransformPoint(CameraManager.Instance.MainCamera.transform.position).y;
             RoadPiece[] pieces = generator.GetComponentsInChildren<RoadPiece>().OrderBy(p => p.StartDistance).ToArray();
-            Assert.True(generator.TotalRoadLength >= end + 200f);
-            Assert.All(pieces, p => Assert.True(p.StartDistance + p.Path.Length >= end - 300f));
-            Assert.True(pieces[0].StartDistance > 0f);
+            Assert.True(distance > 300f);
 
-            // The piece under the camera is drawn (road texture, lines, edges) with its walls; one far ahead is not.
-            RoadPiece current = pieces.First(p => p.StartDistance + p.Path.Length > end);
+            // Built as far as the segments laid ahead of the player, taken apart 300 units behind it.
+            Assert.True(generator.TotalRoadLength >= distance + 100f);
+            Assert.True(pieces[0].StartDistance > 0f);
+            Assert.All(pieces, p => Assert.True(p.StartDistance + p.Path.Length >= distance - 300f));
+
+            // The piece the camera sees is drawn (road texture, lines, edges) with its walls; the last, far ahead, is not.
+            RoadPiece current = pieces.First(p => p.StartDistance + p.Path.Length > seen);
             Assert.NotNull(current.GetComponentInChildren<SkinnedMeshRenderer>());
             Assert.Equal(2, current.GetComponentsInChildren<EdgeCollider2D>().Count(c => c.name == "Wall"));
             Assert.Null(pieces.Last().GetComponentInChildren<SkinnedMeshRenderer>());
@@ -191,6 +134,15 @@ namespace BBDrift.Tests
             Vector2[] currentUVs = current.transform.Find("RightEdge").GetComponent<MeshFilter>().mesh.uv;
             Assert.Equal(previousUVs[previousUVs.Length - 1].y, currentUVs[0].y, 4);
             Assert.True(currentUVs[currentUVs.Length - 1].y > currentUVs[0].y);
+
+            // So does the tiling of the segments' road edges, each segment's on from the one before.
+            GameEntityTilingUV[] edges = UnityEngine.Object.FindObjectsOfType<GameEntityTilingUV>()
+                .Where(e => e.IsInitialized && e.transform.localPosition.x > 0f).OrderBy(e => e.transform.position.y).ToArray();
+            Assert.True(edges.Length > 2);
+            for (int i = 1; i < edges.Length; i++)
+            {
+                Assert.Equal(edges[i - 1].GetEndUVs(0) + edges[i].PathLength, edges[i].GetEndUVs(0), 3);
+            }
         }
 
         [Fact]
@@ -198,7 +150,9 @@ namespace BBDrift.Tests
         {
             RoadConfig config = ScriptableObject.CreateInstance<RoadConfig>();
             config.Load();
-            RoadPieceGenerator generator = BuildRoadPieceGenerator(BuildRoadObjectPool(), false);
+            RoadPieceGenerator generator = GameContent.RoadPieceGenerator(BuildRoadObjectPool(), new GameObject("World"));
+            // Without its edges, a piece's bounds are the road's own.
+            SetField(generator, "m_EdgeMaterial", null);
             generator.Initialize(new Random(3), config, BuildCamera());
 
             var lanes = new RoadPiece.sLaneDirections(2, 2);

@@ -34,6 +34,7 @@ namespace TelraTia.BBDrift.Common
     {
       if (m_IsInitialized)
       {
+        m_RoadSpawner.UpdateRoadSpawner(RoadDistance(InGameServiceLocator.Instance.GetService<PlayerCar>().transform));
       }
     }
 
@@ -41,6 +42,21 @@ namespace TelraTia.BBDrift.Common
     {
       m_Random = Root.GetRandomInstance(this);
       m_IsInitialized = true;
+
+      RoadConfig roadConfig = ScriptableObject.CreateInstance<RoadConfig>();
+      roadConfig.Load();
+      m_RoadSpawner.Initialize(m_Random, roadConfig, CameraManager.Instance.MainCamera);
+      InGameServiceLocator.Instance.GetService<SegmentSpawner>().SegmentSpawned += OnSegmentSpawned;
+    }
+
+    private void OnSegmentSpawned(int segmentUnitLength, Segment segment, GameObject createdSegment)
+    {
+      m_RoadSpawner.SetRoadSections(RoadDistance(createdSegment.transform) + segment.Length);
+    }
+
+    private float RoadDistance(Transform target)
+    {
+      return m_RoadSpawner.transform.InverseTransformPoint(target.position).y;
     }
 
     public void SeedRandom(Random random)

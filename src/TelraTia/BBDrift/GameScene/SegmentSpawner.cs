@@ -11,8 +11,9 @@ namespace TelraTia.BBDrift.GameScene
 {
     /// <summary>
     /// Lays the run's segments end to end ahead of the player: each comes from the current game mode's segments
-    /// (picked with the seeded random), is built from the pools as its data describes, and is announced; the
-    /// segments the player has left behind are taken apart again.
+    /// (picked with the seeded random), is built from the pools as its data describes (its tiling, such as the road's
+    /// edges, going on from the segment before), and is announced; the segments the player has left behind are taken
+    /// apart again.
     /// </summary>
     public class SegmentSpawner : MonoBehaviour, ISeed
     {
@@ -61,6 +62,11 @@ namespace TelraTia.BBDrift.GameScene
         private readonly List<SpawnedSegment> m_SpawnedSegments = new List<SpawnedSegment>();
         private float m_NextSegmentPosition;
         private bool m_IsInitialized;
+
+        /// <summary>
+        /// Where the tiling of each tiling key laid last ends: the same tiling of the next segment goes on from there.
+        /// </summary>
+        private readonly Dictionary<string, float> m_TilingEnds = new Dictionary<string, float>();
 
         #endregion
 
@@ -263,9 +269,30 @@ namespace TelraTia.BBDrift.GameScene
             for (int i = 0; i < entities.Count; ++i)
             {
                 entities[i].OnDependenciesSpawned(entities);
+                ContinueTiling(entities[i] as GameEntityTilingUV);
             }
 
             return entities;
+        }
+
+        /// <summary>
+        /// Starts each tiling of the entity where the same tiling of the segments before ends, so that it runs on.
+        /// </summary>
+        private void ContinueTiling(GameEntityTilingUV tiling)
+        {
+            if (tiling == null)
+            {
+                return;
+            }
+
+            for (int i = 0; i < tiling.m_UV_Key.Count; ++i)
+            {
+                string key = tiling.GetUVKey(i);
+                float start;
+                m_TilingEnds.TryGetValue(key, out start);
+                tiling.SetUVs(start, i);
+                m_TilingEnds[key] = tiling.GetEndUVs(i);
+            }
         }
 
         private void RemoveSegmentsBehind(float playerPosition)
