@@ -124,6 +124,25 @@ namespace BBDrift.Tests
         }
 
         [Fact]
+        public void AMissionProgressesInARunFromTheStart()
+        {
+            // A player past the onboarding whose first mission is a high score multiplier plays a run from the start, clear of
+            // the start's walls.
+            Launch();
+            FTUXManager.Instance.SkipFTUX();
+            SaveCurrentMission(0, "MissionHighMultiplier");
+            PlayerPrefs.Save();
+            RestartSingletons();
+            Assert.Equal(0, Program.Main(new[] { "--action", "GO_TO_GAME_SCENE", "--steer", "0.95", "--seconds", "30", "--save", m_DataPath }));
+
+            // The multiplier that the run's distance reached is the mission's progress, kept in the save.
+            BaseMission mission = MissionDataManager.Instance.Missions[0];
+            Assert.Equal("MissionHighMultiplier", mission.ConfigData.Key);
+            Assert.True(mission.CurrentProgress > 1);
+            Assert.Equal(mission.CurrentProgress, SaveManager.Instance.Load("MissionHighMultiplier_PROGRESS", 0));
+        }
+
+        [Fact]
         public void TheFtuxPhasesUnlockMissionsThenEventsInTheirOrder()
         {
             MissionDataManager missions = Launch();
