@@ -1,7 +1,8 @@
 // The scene "GameScene" as the start loads it. Unity instantiates a scene's objects when the flow loads it; the
 // scene is not in this repository, so its objects are built in code (GameContent: the run's scene and its content, as
 // the scene and its assets hold them). Each frame the start then plays the physics the engine would: the bodies move,
-// and each new contact is reported.
+// and each contact is reported as it begins, goes on and ends; and each renderer's object hears when the main camera
+// comes to see it and when it no longer does.
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -13,6 +14,7 @@ namespace BBDrift.Scenes
         public const string SCENE = "GameScene";
 
         private HashSet<(Collider2D, Collider2D)> m_Contacts = new HashSet<(Collider2D, Collider2D)>();
+        private HashSet<Renderer> m_Seen = new HashSet<Renderer>();
         private readonly Collider2D[] m_Found = new Collider2D[32];
 
         /// <summary>The run of the loaded game scene; null until the flow loads it.</summary>
@@ -42,7 +44,8 @@ namespace BBDrift.Scenes
 
         /// <summary>
         /// A frame of the run with the finger held at <paramref name="steerX"/> of the screen's width, or lifted (null),
-        /// and a tap's finger, if given: the bodies move, and the contacts that began in it are reported to both sides.
+        /// and a tap's finger, if given: the bodies move, the contacts that began, went on or ended in it are reported to
+        /// both sides, and the renderers the camera came to see or lost sight of are told.
         /// </summary>
         public void Drive(float? steerX, float deltaTime, Touch? tap = null)
         {
@@ -69,10 +72,60 @@ namespace BBDrift.Scenes
                                 Run.Collide(collider, other);
                             }
                         }
+                        else if (m_Contacts.Contains(pair))
+                        {
+                            Report(collider, other, "Stay");
+                        }
                     }
                 }
             }
+            foreach ((Collider2D a, Collider2D b) in m_Contacts)
+            {
+                if (!contacts.Contains((a, b)) && a != null && b != null)
+                {
+                    Report(a, b, "Exit");
+                }
+            }
             m_Contacts = contacts;
+            See(Run.Scene.MainCamera);
+        }
+
+        /// <summary>A contact that goes on or ends, reported to both sides, as the physics step does.</summary>
+        private void Report(Collider2D a, Collider2D b, string phase)
+        {
+            bool isTrigger = a.isTrigger || b.isTrigger;
+            RunScene.Report(a, (isTrigger ? "OnTrigger" : "OnCollision") + phase + "2D", isTrigger ? (object)b : new Collision2D(b, a));
+            RunScene.Report(b, (isTrigger ? "OnTrigger" : "OnCollision") + phase + "2D", isTrigger ? (object)a : new Collision2D(a, b));
+            Run.Scene.Mediator.OnLatePhysicsUpdate();
+        }
+
+        /// <summary>Tells each renderer's object that the camera came to see it, or no longer sees it.</summary>
+        private void See(Camera camera)
+        {
+            float height = camera.orthographicSize;
+            float width = height * camera.aspect;
+            Vector3 centre = camera.transform.position;
+            var seen = new HashSet<Renderer>();
+            foreach (Renderer renderer in Object.FindObjectsOfType<Renderer>())
+            {
+                Bounds bounds = renderer.bounds;
+                if (renderer.enabled && Mathf.Abs(bounds.center.x - centre.x) <= width + bounds.extents.x && Mathf.Abs(bounds.center.y - centre.y) <= height + bounds.extents.y)
+                {
+                    seen.Add(renderer);
+                    if (!m_Seen.Contains(renderer))
+                    {
+                        renderer.gameObject.SendMessage("OnBecameVisible", SendMessageOptions.DontRequireReceiver);
+                    }
+                }
+            }
+            foreach (Renderer renderer in m_Seen)
+            {
+                if (renderer != null && !seen.Contains(renderer))
+                {
+                    renderer.gameObject.SendMessage("OnBecameInvisible", SendMessageOptions.DontRequireReceiver);
+                }
+            }
+            m_Seen = seen;
         }
     }
 }
