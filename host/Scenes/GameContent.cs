@@ -17,6 +17,7 @@ namespace BBDrift.Scenes
         public static RunScene Build()
         {
             var prefabs = new List<string> { PlayerScene.BULLET, PlayerScene.MISSILE, PlayerScene.EXPLOSION };
+            prefabs.AddRange(ModePrefabs());
             prefabs.AddRange(EnemyPrefabs());
             return RunScene.Boot(run =>
             {
@@ -33,6 +34,7 @@ namespace BBDrift.Scenes
                 // The character's data: the car blows up once when it dies.
                 run.Car.GetComponentInChildren<PlayerResourcesManager>(true).CharacterResource[0].m_ExplosionPositionsTimes = new[] { new Vector4(0f, 0f, 0f, 0.1f) };
                 Road(run);
+                Pickups(run);
                 Enemies(run);
             }, prefabs.ToArray(), context =>
             {
