@@ -36,6 +36,7 @@ namespace BBDrift.Scenes
         public const string LIGHTNING = "Prefabs/GameEntities/RobotMode/TeslaCoilLightning";
         public const string HEX = "Prefabs/GameEntities/RobotMode/DecepticonHex";
         public const string TURRET = "Prefabs/GameEntities/Turrets/StraightTurret";
+        public const string DOUBLE_TURRET = "Prefabs/GameEntities/Turrets/DoubleTurret";
         public const string ROTATING_TURRET = "Prefabs/GameEntities/Turrets/RotatingTurret";
         public const string SPRINKLER = "Prefabs/GameEntities/Turrets/SprinklerTurret";
         public const string AIMING_TURRET = "Prefabs/GameEntities/Turrets/AimingTurret";
@@ -77,7 +78,7 @@ namespace BBDrift.Scenes
         /// What the segments' entities use in the scene: the hard currency's spawn pacing (a scene service), the HUD's
         /// bullet blocker, and the player's boost visuals.
         /// </summary>
-        private static void Pickups(PlayerScene scene)
+        public static void Pickups(PlayerScene scene)
         {
             scene.AddService(PlayerScene.Add<HardCurrencySpawnController>(scene.Root, "HardCurrencySpawner"), false);
 
@@ -128,7 +129,7 @@ namespace BBDrift.Scenes
         }
 
         /// <summary>The prefabs of the loading list that the modes' entities use.</summary>
-        private static IEnumerable<string> ModePrefabs()
+        public static IEnumerable<string> ModePrefabs()
         {
             return TURRET_VISUALS.Concat(new[] { WALL_PARTICLES, HEALTH_BAR });
         }
@@ -137,7 +138,31 @@ namespace BBDrift.Scenes
 
         #region Entity prefabs
 
-        private static void EntityPrefabs()
+        /// <summary>
+        /// An entity of the segments' prefabs, taken from the scene's pool and laid at <paramref name="position"/> in the
+        /// world with its segment's data, as the segment spawner lays it.
+        /// </summary>
+        public static T Spawn<T>(PlayerScene scene, string path, Vector2 position, string attributeId = null, params (string Key, object Value)[] data) where T : GameEntity
+        {
+            scene.Pool.CreateEntityPool(path, Prefab(path), 1);
+            T entity = (T)scene.Pool.GetEntity(path);
+            entity.transform.SetParent(scene.Shifter.ShiftedTransform);
+            entity.Data = Entity(path, position.x, position.y, attributeId, data);
+            entity.Data.transform.SetTransform(entity.transform);
+            entity.LoadEntityData();
+            entity.SeedRandom(new TelraTia.SeededRandom.Random(1));
+            entity.Initialize(null);
+            return entity;
+        }
+
+        /// <summary>A prefab of the resources bundle.</summary>
+        public static GameObject Prefab(string path)
+        {
+            return AssetBundleHelper.Instance.GetAssetFromBundle<GameObject>(AssetBundleHelper.BUMBLEBEE_RESOURCES_BUNDLE, path, false);
+        }
+
+        /// <summary>The entity prefabs of the resources bundle that the modes' segments lay, with what they load.</summary>
+        public static void EntityPrefabs()
         {
             StandIn.RegisterResource("DynamicConfigs/ProgressionColorRampProflie", ScriptableObject.CreateInstance<ProgressionColorRampProfiles>());
             var holder = new GameObject("ModePrefabs");
@@ -289,14 +314,13 @@ namespace BBDrift.Scenes
                 PlayerScene.SetField(hex, "m_VisibilityUpdater", Renderer(hex.gameObject, "Visual", 2f, 2f).gameObject.AddComponent<VisibilityUpdater>()));
         }
 
-        /// <summary>The turrets: straight (with two arms), rotating, sprinkler, player-aiming, and the laser windmill.</summary>
+        /// <summary>The turrets: straight (one with two arms), rotating, sprinkler, player-aiming, and the laser windmill.</summary>
         private static void Turrets()
         {
-            Turret<StraightShootingTurret>(TURRET, TurretVisualLoader.eVisualType.DOUBLE_BLASTER, 2, 180f, turret =>
+            Turret<StraightShootingTurret>(TURRET, TurretVisualLoader.eVisualType.BLASTER, 1, 180f, Bursts);
+            Turret<StraightShootingTurret>(DOUBLE_TURRET, TurretVisualLoader.eVisualType.DOUBLE_BLASTER, 2, 180f, turret =>
             {
-                PlayerScene.SetField(turret, "m_ProjectilesPerShot", 2);
-                PlayerScene.SetField(turret, "m_DelayBetweenProjectiles", 0.1f);
-                PlayerScene.SetField(turret, "m_DelayBetweenShots", 1f);
+                Bursts(turret);
                 MultiArmTurretData arms = turret.gameObject.AddComponent<MultiArmTurretData>();
                 PlayerScene.SetField(arms, "m_Entity", turret.GetComponent<GameEntity>());
                 PlayerScene.SetField(arms, "m_Turret", turret);
@@ -342,6 +366,14 @@ namespace BBDrift.Scenes
                 PlayerScene.SetField(turret, "m_Lasers", arms.Select(arm => arm.gameObject).ToList());
                 PlayerScene.SetField(entity, "m_SubEntities", arms.ToArray());
             });
+        }
+
+        /// <summary>Bursts of two shots a tenth of a second apart, a second between the bursts.</summary>
+        private static void Bursts(StraightShootingTurret turret)
+        {
+            PlayerScene.SetField(turret, "m_ProjectilesPerShot", 2);
+            PlayerScene.SetField(turret, "m_DelayBetweenProjectiles", 0.1f);
+            PlayerScene.SetField(turret, "m_DelayBetweenShots", 1f);
         }
 
         /// <summary>
@@ -465,6 +497,11 @@ namespace BBDrift.Scenes
             {
                 entity.gameObject.layer = LayerMask.NameToLayer("Destructible");
                 Collider<BoxCollider2D>(entity).size = new Vector2(width, height);
+                if (entity is GameEntityDestructible)
+                {
+                    // The health that the shots find on the collider's object.
+                    PlayerScene.SetField(entity, "m_HealthComponent", entity.GetComponent<TelraTia.BBDrift.GameScene.Health.HealthComponent>());
+                }
                 if (build != null)
                 {
                     build(entity);

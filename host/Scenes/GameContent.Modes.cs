@@ -25,7 +25,7 @@ namespace BBDrift.Scenes
         #endregion
 
         /// <summary>The game modes under the game-mode context, but the bosses'.</summary>
-        private static void Modes(GameObject context)
+        public static void Modes(GameObject context)
         {
             RunScene.State<GameModeStartingState>(context, eGameModeStateId.STARTING_STATE);
             RunScene.State<GameModeDodgingState>(context, eGameModeStateId.DODGING_STATE);
@@ -38,7 +38,7 @@ namespace BBDrift.Scenes
         /// The segments of the loading list (but the enemies' and the bosses'), registered with the entity prefabs they
         /// hold: each mode's in each of its biomes, and the biome transitions, where the car and the robot change.
         /// </summary>
-        private static IEnumerable<string> Segments()
+        public static IEnumerable<string> Segments()
         {
             EntityPrefabs();
             var segments = new List<Segment>();
@@ -47,7 +47,7 @@ namespace BBDrift.Scenes
                 int shift = biome == eBiomeId.CITY ? 0 : 1;
                 segments.Add(RunScene.Segment("Start_" + biome + "_Walls", eGameModeStateId.STARTING_STATE, biome, 2, WallRows(shift)));
                 segments.Add(RunScene.Segment("Start_" + biome + "_Turrets", eGameModeStateId.STARTING_STATE, biome, 2, Safe(
-                    Entity(AIMING_TURRET, LANES[0], 25f, "Turret"), Entity(ROTATING_TURRET, LANES[1], 45f, "Turret"))));
+                    Entity(AIMING_TURRET, LANES[0], 25f, "Turret"), Entity(TURRET, LANES[1], 35f, "Turret"), Entity(ROTATING_TURRET, LANES[1], 45f, "Turret"))));
                 segments.Add(RunScene.Segment("Dodge_" + biome + "_Walls", eGameModeStateId.DODGING_STATE, biome, 2, WallRows(shift + 2)));
                 segments.Add(RunScene.Segment("Dodge_" + biome + "_Barrels", eGameModeStateId.DODGING_STATE, biome, 2, Safe(
                     Entity(BARREL, LANES[1], 10f, "Barrel"), Entity(STEEL_WALL, LANES[0], 12f, "BreakableWall"), Entity(STEEL_WALL, LANES[2], 12f, "BreakableWall"),
@@ -62,7 +62,7 @@ namespace BBDrift.Scenes
                     Entity(SLOW_ZONE, 0f, 48f, null, ("SPEED_MULTIPLIER_DATA_KEY", 1f), ("SPEED_LERP_TIME_DATA_KEY", 0.5f)))));
             }
             segments.Add(RunScene.Segment("Dodge_CITY_Turrets", eGameModeStateId.DODGING_STATE, eBiomeId.CITY, 2, Safe(
-                Entity(TURRET, LANES[0], 30f, "Turret", ("Enable_FiringComponent_At_Index_0", true), ("Enable_FiringComponent_At_Index_1", true)),
+                Entity(DOUBLE_TURRET, LANES[0], 30f, "Turret", ("Enable_FiringComponent_At_Index_0", true), ("Enable_FiringComponent_At_Index_1", true)),
                 Entity(SPRINKLER, LANES[0], 45f, "Turret"), Entity(DYNAMIC_CRYSTAL, LANES[3], 46f))
                 .Concat(Linked(8, EVENT_ZONE, 0f, 4f, BILLBOARD, -6f, 14f)).Concat(Boosts(CarUtilities.ePickup.MAGNET_PICKUP, CarUtilities.ePickup.SHIELD_PICKUP, CarUtilities.ePickup.SCORE_PICKUP)).ToArray()));
             segments.Add(RunScene.Segment("Dodge_DIRT_Windmill", eGameModeStateId.DODGING_STATE, eBiomeId.DIRT, 2, Safe(

@@ -23,29 +23,6 @@ namespace BBDrift.Tests
             base.Dispose();
         }
 
-        /// <summary>A road obstacle of a segment, with the attributes of its id, on the destructibles' layer.</summary>
-        private static T Obstacle<T>(RunScene run, string attributeId, Vector2 position) where T : GameEntityCollidable
-        {
-            var obstacleObject = new GameObject(attributeId);
-            obstacleObject.SetActive(false);
-            obstacleObject.transform.SetParent(run.Scene.Shifter.ShiftedTransform);
-            obstacleObject.transform.position = position;
-            obstacleObject.layer = LayerMask.NameToLayer("Destructible");
-            var collider = obstacleObject.AddComponent<BoxCollider2D>();
-            collider.isTrigger = true;
-            T obstacle = obstacleObject.AddComponent<T>();
-            SetField(obstacle, "m_Collider", collider);
-            SetField(obstacle, "m_SubEntities", new GameEntityCollidable[0]);
-            if (obstacle is GameEntityDestructible)
-            {
-                SetField(obstacle, "m_HealthComponent", obstacleObject.GetComponent<HealthComponent>() ?? obstacleObject.AddComponent<HealthComponent>());
-            }
-            obstacle.Data.m_AttributeID = attributeId;
-            obstacleObject.SetActive(true);
-            obstacle.Initialize(null);
-            return obstacle;
-        }
-
         #region Job 8: collide, take damage, heal and die
 
         [Fact]
@@ -53,7 +30,7 @@ namespace BBDrift.Tests
         {
             RunScene run = RunSceneTesting.Begin();
             run.Drive(30);
-            var wall = Obstacle<GameEntityCollidable>(run, "BreakableWall", run.Scene.Car.transform.position);
+            var wall = GameContent.Spawn<GameEntityCollidable>(run.Scene, GameContent.WALL, run.Scene.Car.transform.position, "BreakableWall");
             int entered = 0;
             wall.OnTriggerEnter += (entity, other) => entered++;
             Collider2D car = run.Scene.Context.CarCollider;
@@ -110,9 +87,9 @@ namespace BBDrift.Tests
             run.Drive(30);
             // The barrel lies where the car will be when it goes off.
             Vector2 car = run.Scene.Car.transform.position;
-            var barrel = Obstacle<GameEntityExplodable>(run, "Barrel", car + new Vector2(0f, 4f));
-            var wall = Obstacle<GameEntityDestructible>(run, "BreakableWall", car + new Vector2(2.5f, 4f));
-            var farWall = Obstacle<GameEntityDestructible>(run, "BreakableWall", car + new Vector2(0f, 8f));
+            var barrel = GameContent.Spawn<GameEntityExplodable>(run.Scene, GameContent.BARREL, car + new Vector2(0f, 4f), "Barrel");
+            var wall = GameContent.Spawn<GameEntityDestructible>(run.Scene, GameContent.STEEL_WALL, car + new Vector2(2.5f, 4f), "BreakableWall");
+            var farWall = GameContent.Spawn<GameEntityDestructible>(run.Scene, GameContent.STEEL_WALL, car + new Vector2(0f, 8f), "BreakableWall");
             float health = run.Scene.Health.CurrentHealth;
             int score = run.Scene.Score.Score;
 
@@ -137,32 +114,12 @@ namespace BBDrift.Tests
         {
             RunScene run = RunSceneTesting.Begin();
             run.Drive(30);
-            var turretObject = new GameObject("Turret");
-            turretObject.SetActive(false);
-            turretObject.transform.SetParent(run.Scene.Shifter.ShiftedTransform);
-            turretObject.transform.position = run.Scene.Car.transform.position + new Vector3(0f, 30f, 0f);
-            var collider = turretObject.AddComponent<BoxCollider2D>();
-            var entity = turretObject.AddComponent<GameEntityDestructible>();
-            SetField(entity, "m_Collider", collider);
-            SetField(entity, "m_SubEntities", new GameEntityCollidable[0]);
-            SetField(entity, "m_HealthComponent", turretObject.GetComponent<HealthComponent>());
-            entity.Data.m_AttributeID = "Turret";
-            var gun = PlayerScene.Add<TelraTia.BBDrift.GameScene.FiringComponent>(turretObject, "Gun");
-            SetField(gun, "m_FiringLocation", gun.transform);
-            var bullets = new TelraTia.BBDrift.GameScene.BaseFiringComponent.FiringData(PlayerScene.BULLET);
-            bullets.MaxLifetime = 10f;
-            SetField(gun, "m_StartFiringData", bullets);
-            SetField(gun, "m_CollidersToIgnoreCollisionsWith", new List<Collider2D>());
-            var visibility = PlayerScene.Add<VisibilityUpdater>(turretObject, "Visual");
-            var turret = turretObject.AddComponent<TelraTia.BBDrift.GameScene.StraightShootingTurret>();
-            SetField(turret, "m_FiringComponents", new[] { gun });
-            SetField(turret, "m_GameEntity", entity);
-            SetField(turret, "m_VisibilityUpdater", visibility);
-            SetField(turret, "m_ProjectilesPerShot", 2);
-            SetField(turret, "m_DelayBetweenProjectiles", 0.1f);
-            SetField(turret, "m_DelayBetweenShots", 1f);
-            turretObject.SetActive(true);
-            entity.Initialize(null);
+            var entity = GameContent.Spawn<GameEntityDestructible>(run.Scene, GameContent.TURRET, run.Scene.Car.transform.position + new Vector3(0f, 30f, 0f), "Turret");
+            var turret = entity.GetComponent<TelraTia.BBDrift.GameScene.StraightShootingTurret>();
+            TelraTia.BBDrift.GameScene.FiringComponent gun = turret.FiringComponents[0];
+            // Its shots last long enough to be counted.
+            gun.MaxLifetime = 10f;
+            VisibilityUpdater visibility = turret.GetComponentInChildren<VisibilityUpdater>();
 
             // Off screen it holds its fire.
             run.Drive(10);
@@ -188,28 +145,12 @@ namespace BBDrift.Tests
 
         #region Job 11: trigger zones and triggerables
 
-        /// <summary>A segment's transform zone across the road, linked (by its data) to a triggerable of the segment.</summary>
+        /// <summary>A segment's zone that turns the car into the robot, across the road, linked (by its data) to a billboard of the segment.</summary>
         private static GameEntityTrigger TransformZone(RunScene run, float y, out GameEntityTriggerable linked)
         {
-            var zoneObject = new GameObject("TransformZone");
-            zoneObject.SetActive(false);
-            zoneObject.transform.SetParent(run.Scene.Shifter.ShiftedTransform);
-            zoneObject.transform.position = new Vector3(0f, y, 0f);
-            var collider = zoneObject.AddComponent<BoxCollider2D>();
-            collider.size = new Vector2(20f, 1f);
-            collider.isTrigger = true;
-            var zone = zoneObject.AddComponent<GameEntityTrigger>();
-            SetField(zone, "m_Collider", collider);
-            SetField(zone, "m_SubEntities", new GameEntityCollidable[0]);
-            SetField(zone, "m_StateToTriggerTo", TelraTia.BBDrift.GameScene.CarContext.eCarStates.CAR_TO_ROBOT);
-            var linkedObject = new GameObject("Linked");
-            linkedObject.transform.SetParent(run.Scene.Shifter.ShiftedTransform);
-            linked = linkedObject.AddComponent<GameEntityTriggerable>();
-            linked.SaveEntityData();
-            zone.Data[string.Format(GameEntityTrigger.LINKED_TRIGGERABLE_KEY, 0)] = linked.Data.m_HashCode;
-            zoneObject.SetActive(true);
-            zone.Initialize(null);
-            linked.Initialize(null);
+            linked = GameContent.Spawn<GameEntityTriggerable>(run.Scene, GameContent.BILLBOARD, new Vector2(6f, y));
+            linked.Data.m_HashCode = 7;
+            var zone = GameContent.Spawn<GameEntityTrigger>(run.Scene, GameContent.TO_ROBOT, new Vector2(0f, y), null, (GameEntityTrigger.LINKED_TRIGGERABLE_KEYS[0], 7));
             zone.OnDependenciesSpawned(new List<GameEntity> { zone, linked });
             return zone;
         }
@@ -217,11 +158,7 @@ namespace BBDrift.Tests
         [Fact]
         public void TransformZoneTurnsTheCarIntoTheRobotOnlyInRobotModeAndFiresItsLinkedTriggerables()
         {
-            RunScene run = RunSceneTesting.Begin(states: context =>
-            {
-                RunScene.State<GameModeDodgingState>(context, eGameModeStateId.DODGING_STATE);
-                RunScene.State<GameModeRobotState>(context, eGameModeStateId.ROBOT_STATE);
-            });
+            RunScene run = RunSceneTesting.Begin();
             run.Drive(30);
             Collider2D car = run.Scene.Context.CarCollider;
 

@@ -23,31 +23,53 @@ namespace BBDrift.Tests
     internal static class RunSceneTesting
     {
         /// <summary>
-        /// A started run of a player past the onboarding, whose only mode is its start (plus <paramref name="states"/>),
-        /// its boss the first one, with the explosion and smoke effects in its pools.
+        /// A started run of a player past the onboarding, with the game scene's modes (plus <paramref name="states"/>)
+        /// but none of its segments, the segments' entity prefabs in the bundle for the test to lay, its boss the first
+        /// one, with the explosion and smoke effects in its pools.
         /// </summary>
         public static RunScene Begin(Action<PlayerScene> extra = null, Action<GameObject> states = null, string[] prefabs = null)
         {
             SingletonComponent<TelraTia.BBDrift.FTUX.FTUXManager>.Instance.SkipFTUX();
+            // The game scene's boot seeds the root random before anything wakes.
+            TelraTia.SeededRandom.Root.Initialize(1);
+            GameContent.EntityPrefabs();
             var run = new RunScene(context =>
             {
-                RunScene.State<GameModeStartingState>(context, eGameModeStateId.STARTING_STATE);
+                GameContent.Modes(context);
                 if (states != null)
                 {
                     states(context);
                 }
-            }, new string[0], extra: extra, prefabs: prefabs);
+            }, new string[0], extra: scene =>
+            {
+                GameContent.Pickups(scene);
+                if (extra != null)
+                {
+                    extra(scene);
+                }
+            }, prefabs: GameContent.ModePrefabs().Concat(prefabs ?? new string[0]).ToArray());
             run.Start(1);
+            run.FillPoolsOnceLoaded();
             run.Scene.Pool.CreateParticleSystemPool(PlayerScene.EXPLOSION, RunScene.ParticlePrefab(run.Scene.PrefabRoot, "Explosion"), 2);
             run.Scene.Pool.CreateParticleSystemPool("Particles/SmokeTrail", RunScene.ParticlePrefab(run.Scene.PrefabRoot, "SmokeTrail"), 2);
             return run;
+        }
+
+        /// <summary>The scene's pool filler, which fills the pools with what the loading loaded (at once, if it is done).</summary>
+        public static void FillPoolsOnceLoaded(this RunScene run)
+        {
+            var filler = new GameObject("ObjectPoolFiller");
+            filler.SetActive(false);
+            filler.transform.SetParent(run.Scene.Root.transform);
+            PlayerScene.SetField(filler.AddComponent<ObjectPoolFiller>(), "m_Pools", run.Scene.Pool);
+            filler.SetActive(true);
         }
 
         /// <summary>Loads the run's assets, wakes the scene and starts the run as the game scene's boot does.</summary>
         public static void Start(this RunScene run, int seed)
         {
             run.Loading.Load();
-            Assert.True(StandIn.StepUntil(() => run.Loading.FinishedLoading, 10));
+            Assert.True(StandIn.StepUntil(() => run.Loading.FinishedLoading, 100));
             run.Scene.Start();
             run.Scene.Context.GoToCar();
             run.Controller.SeedRandom(new Random(seed));
@@ -66,49 +88,32 @@ namespace BBDrift.Tests
         }
 
         /// <summary>
-        /// Plays a run of the first boss's level: a short start, then the modes by the config's shares until the
-        /// score reaches the boss; returns the modes and biomes in the order the run went through them.
+        /// Plays a run of the game scene as the start loads it, the finger in the right lane, with a short chase and short
+        /// modes: the modes by the config's shares until the score reaches the boss; returns the modes and biomes in the
+        /// order the run went through them, the boss's mode last once the controller asks for it.
         /// </summary>
-        private List<string> PlayRun(int seed)
+        private List<string> PlayRun()
         {
             StandIn.Reset(m_DataPath);
             RestartSingletons();
-            TelraTia.SeededRandom.Root.Initialize(seed);
             SingletonComponent<TelraTia.BBDrift.FTUX.FTUXManager>.Instance.SkipFTUX();
-            StandIn.RegisterResource("Configs/GameModeConfig", new TextAsset(
-                "{ \"GameModeConfig\": { \"ChaseTargetPercent\": 0.3, \"RobotTargetPercent\": 0.25, \"DodgeCityTargetPercent\": 0.2, \"DodgeDirtTargetPercent\": 0.2 } }"));
             StandIn.RegisterResource("Configs/EnemyConfig", new TextAsset("{ \"ChaseStateMaxSecondsPerBossLevel\": { \"1\": 2 } }"));
-
-            var segments = new List<string>();
-            foreach (eBiomeId biome in new[] { eBiomeId.CITY, eBiomeId.DIRT })
+            RunScene run = GameContent.Build();
+            foreach (GameModeDistanceState distance in run.Scene.Root.GetComponentsInChildren<GameModeDistanceState>(true))
             {
-                RunScene.Segment("Start" + biome, eGameModeStateId.STARTING_STATE, biome, 2);
-                RunScene.Segment("Dodge" + biome, eGameModeStateId.DODGING_STATE, biome, 2);
-                segments.Add("Segments/Start" + biome);
-                segments.Add("Segments/Dodge" + biome);
+                SetField(distance, "m_LengthInUnits", 2);
             }
-            RunScene.Segment("Chase", eGameModeStateId.CHASE_STATE, eBiomeId.DIRT, 2);
-            RunScene.Segment("Robot", eGameModeStateId.ROBOT_STATE, eBiomeId.BASE, 2);
-            RunScene.Segment("Chopper", eGameModeStateId.HELICOPTER_STATE, eBiomeId.DIRT, 2);
-            segments.Add("Segments/Chase");
-            segments.Add("Segments/Robot");
-
-            var run = new RunScene(context =>
-            {
-                PlayerScene.SetField(RunScene.State<GameModeStartingState>(context, eGameModeStateId.STARTING_STATE), "m_LengthInUnits", 2);
-                PlayerScene.SetField(RunScene.State<GameModeDodgingState>(context, eGameModeStateId.DODGING_STATE), "m_LengthInUnits", 4);
-                RunScene.State<GameModeChaseState>(context, eGameModeStateId.CHASE_STATE);
-                PlayerScene.SetField(RunScene.State<GameModeRobotState>(context, eGameModeStateId.ROBOT_STATE), "m_LengthInUnits", 4);
-                RunScene.State<GameModeHelicopterState>(context, eGameModeStateId.HELICOPTER_STATE);
-            }, segments, new[] { "Segments/Chopper" });
-            run.Start(seed);
+            run.Scene.Root.SetActive(true);
+            Assert.True(StandIn.StepUntil(() => ExecutionOrderParent.IsGameSceneRunning, 100));
 
             var modes = new List<string>();
-            for (int frame = 0; frame < 2000 && modes.LastOrDefault() != "HELICOPTER_STATE DIRT"; ++frame)
+            GameModeState state = null;
+            for (int frame = 0; frame < 3000 && !(run.Controller.BossScoreReached && (state == null || eGameModeStateId.IsBoss(state.m_GameModeStateId))); ++frame)
             {
-                GameModeState state = run.Modes.CurrentGameModeState;
-                string mode = state.m_GameModeStateId + " " + state.CurrentBiome;
-                if (modes.LastOrDefault() != mode)
+                run.Drive(1, 0.05f, 0.8f);
+                state = run.Modes.CurrentGameModeState;
+                string mode = state == null ? null : state.m_GameModeStateId + " " + state.CurrentBiome;
+                if (mode != null && modes.LastOrDefault() != mode)
                 {
                     modes.Add(mode);
                     // The sixth mode's actions reach the boss's score.
@@ -117,9 +122,11 @@ namespace BBDrift.Tests
                         GameEventDispatcher.DispatchEvent(new ScoreEvent(ScoreController.eScoreType.ENTITY_DESTROY, 10000f));
                     }
                 }
-                run.Drive(1);
             }
 
+            // Once the score is reached, the next mode is the boss's (his helicopter's, in the dirt), when the scene holds it.
+            Assert.Same(run.Modes.GetState(eGameModeStateId.HELICOPTER_STATE), state);
+            Assert.Equal(eBiomeId.DIRT, run.Modes.CurrentBiome);
             Assert.Equal(15000, run.Controller.BossScoreTarget);
             Assert.Equal(modes[0].Split(' ')[1], SaveManager.Instance.PreviousStartBiome);
             return modes;
@@ -135,7 +142,8 @@ namespace BBDrift.Tests
             var contextObject = new GameObject("GameModes");
             contextObject.transform.SetParent(sceneObject.transform);
             var modes = contextObject.AddComponent<GameModeContext>();
-            var dodging = RunScene.State<GameModeDodgingState>(contextObject, eGameModeStateId.DODGING_STATE);
+            GameContent.Modes(contextObject);
+            var dodging = contextObject.GetComponentInChildren<GameModeDodgingState>(true);
             SetField(dodging, "m_LengthInUnits", 4);
             SetField(sceneObject.AddComponent<InGameServiceLocator>(), "m_Services", new MonoBehaviour[] { modes, player.AddComponent<PlayerCar>() });
             sceneObject.SetActive(true);
@@ -163,17 +171,16 @@ namespace BBDrift.Tests
         [Fact]
         public void RunGoesFromTheStartThroughTheModesByTheirSharesToTheBossOnceTheScoreIsReached()
         {
-            List<string> modes = PlayRun(3);
+            List<string> modes = PlayRun();
 
-            // The start and both dodging biomes, then each time the mode furthest below its share of the run (chase
-            // 30 %, robot 25 %, dirt before city) until the score reaches the boss, which comes next. The chase ends
-            // after its time for the boss level, the others after their length.
+            // The start and both dodging biomes, then each time the mode furthest below its share of the run (a quarter
+            // each: chase, robot, dodging in the dirt, in the city) until the score reaches the boss, which comes next.
+            // The chase ends after its time for the boss level, the others after their length.
             Assert.Equal(new[]
             {
-                "STARTING_STATE DIRT", "DODGING_STATE DIRT", "DODGING_STATE CITY", "CHASE_STATE DIRT", "ROBOT_STATE BASE",
-                "DODGING_STATE DIRT", "HELICOPTER_STATE DIRT",
-            }, modes);
-            Assert.Equal(modes, PlayRun(3));
+                "STARTING_STATE DIRT", "DODGING_STATE DIRT", "DODGING_STATE CITY", "CHASE_STATE DIRT", "ROBOT_STATE BASE", "DODGING_STATE DIRT",
+            }, modes.Where(mode => !eGameModeStateId.IsBoss(mode.Split(' ')[0])));
+            Assert.Equal(modes, PlayRun());
         }
     }
 }

@@ -26,50 +26,12 @@ namespace BBDrift.Tests
         /// <summary>Wakes the scene and runs its first frame; the loop runs from then on.</summary>
         public static void Start(this PlayerScene scene, bool running = true)
         {
+            GameContent.EntityPrefabs();
             scene.Root.SetActive(true);
             scene.Pool.CreateProjectilePool(PlayerScene.BULLET, PlayerScene.ProjectilePrefab<ProjectileComponent>(scene.PrefabRoot, PlayerScene.BULLET), 4);
             scene.Pool.CreateProjectilePool(PlayerScene.MISSILE, PlayerScene.ProjectilePrefab<MissileComponent>(scene.PrefabRoot, PlayerScene.MISSILE), 2);
             ExecutionOrderParent.IsGameSceneRunning = running;
             StandIn.Step(1, 0.02f);
-        }
-
-        /// <summary>An obstacle of the road with health, as a segment spawns it.</summary>
-        public static GameEntityCollidable Obstacle(this PlayerScene scene, Vector2 position, float health)
-        {
-            var obstacleObject = new GameObject("Obstacle");
-            obstacleObject.SetActive(false);
-            obstacleObject.transform.SetParent(scene.Shifter.ShiftedTransform);
-            obstacleObject.transform.position = position;
-            obstacleObject.layer = LayerMask.NameToLayer("Destructible");
-            var collider = obstacleObject.AddComponent<BoxCollider2D>();
-            collider.size = Vector2.one;
-            collider.isTrigger = true;
-            GameEntityCollidable obstacle = obstacleObject.AddComponent<GameEntityCollidable>();
-            PlayerScene.SetField(obstacle, "m_Collider", collider);
-            PlayerScene.SetField(obstacle, "m_SubEntities", new GameEntityCollidable[0]);
-            obstacleObject.AddComponent<HealthComponent>().Initialize(health);
-            obstacleObject.SetActive(true);
-            obstacle.Initialize(null);
-            return obstacle;
-        }
-
-        /// <summary>A pickup of the road, as a segment spawns it.</summary>
-        public static T PickupAt<T>(this PlayerScene scene, CarUtilities.ePickup type, Vector2 position) where T : Pickup
-        {
-            var pickupObject = new GameObject(typeof(T).Name);
-            pickupObject.SetActive(false);
-            pickupObject.transform.SetParent(scene.Shifter.ShiftedTransform);
-            pickupObject.transform.position = position;
-            var collider = pickupObject.AddComponent<CircleCollider2D>();
-            collider.radius = 0.5f;
-            collider.isTrigger = true;
-            T pickup = pickupObject.AddComponent<T>();
-            PlayerScene.SetField(pickup, "m_Collider", collider);
-            PlayerScene.SetField(pickup, "m_SubEntities", new GameEntityCollidable[0]);
-            PlayerScene.SetField(pickup, "m_PickupType", type);
-            pickupObject.SetActive(true);
-            pickup.Initialize(null);
-            return pickup;
         }
 
         /// <summary>The projectiles in flight (the controller's children that are active).</summary>
@@ -258,7 +220,7 @@ namespace BBDrift.Tests
             Assert.True(bullets[1].transform.position.y > bullets[3].transform.position.y);
 
             scene.Gun.CanFire = false;
-            GameEntityCollidable obstacle = scene.Obstacle(bullets[0].transform.position, 100f);
+            var obstacle = GameContent.Spawn<GameEntityDestructible>(scene, GameContent.STEEL_WALL, bullets[0].transform.position, "BreakableWall");
             scene.Contact(bullets[0].Collider(), obstacle.Collider());
             StandIn.Step(2, 0.02f);
             Assert.Equal(100f - blasterDps / 4f, obstacle.GetComponent<HealthComponent>().CurrentHealth, 3);
@@ -267,7 +229,7 @@ namespace BBDrift.Tests
 
             // A missile turns toward the destructible it finds around it.
             obstacle.gameObject.SetActive(false);
-            GameEntityCollidable target = scene.Obstacle(new Vector2(4f, 4f), 100f);
+            var target = GameContent.Spawn<GameEntityDestructible>(scene, GameContent.STEEL_WALL, new Vector2(4f, 4f), "BreakableWall");
             scene.MissileLauncher.ForceFire();
             MissileComponent missile = scene.Projectiles.GetComponentInChildren<MissileComponent>();
             Vector2 start = missile.transform.position;
@@ -288,9 +250,9 @@ namespace BBDrift.Tests
             Collider2D collector = scene.Collector.GetComponent<Collider2D>();
 
             // Level 1 from the boost config: shield 6 s, score x2 for 8 s, magnet of radius 4 for 8 s.
-            scene.Contact(collector, scene.PickupAt<Shield>(CarUtilities.ePickup.SHIELD_PICKUP, Vector2.zero).Collider());
-            scene.Contact(collector, scene.PickupAt<TelraTia.BBDrift.GameScene.Score>(CarUtilities.ePickup.SCORE_PICKUP, Vector2.zero).Collider());
-            scene.Contact(collector, scene.PickupAt<Magnet>(CarUtilities.ePickup.MAGNET_PICKUP, Vector2.zero).Collider());
+            scene.Contact(collector, GameContent.Spawn<Shield>(scene, CarUtilities.GetPickupPath(CarUtilities.ePickup.SHIELD_PICKUP), Vector2.zero).Collider());
+            scene.Contact(collector, GameContent.Spawn<TelraTia.BBDrift.GameScene.Score>(scene, CarUtilities.GetPickupPath(CarUtilities.ePickup.SCORE_PICKUP), Vector2.zero).Collider());
+            scene.Contact(collector, GameContent.Spawn<Magnet>(scene, CarUtilities.GetPickupPath(CarUtilities.ePickup.MAGNET_PICKUP), Vector2.zero).Collider());
             Assert.True(scene.Boosts.IsActive(Boost.eType.SHIELD));
             Assert.True(scene.Boosts.IsActive(Boost.eType.SCORE));
             Assert.True(scene.Boosts.IsActive(Boost.eType.MAGNET));
@@ -299,7 +261,7 @@ namespace BBDrift.Tests
             scene.Health.Hit(20f);
             Assert.Equal(scene.Health.MaxHealth, scene.Health.CurrentHealth);
             int coins = PlayerFunds.GetAmount<SoftCurrency>();
-            SoftCurrencyPickup coin = scene.PickupAt<SoftCurrencyPickup>(CarUtilities.ePickup.SOFT_CURRENCY_PICKUP, new Vector2(3f, 0f));
+            SoftCurrencyPickup coin = GameContent.Spawn<SoftCurrencyPickup>(scene, CarUtilities.GetPickupPath(CarUtilities.ePickup.SOFT_CURRENCY_PICKUP), new Vector2(3f, 0f));
             StandIn.Step(1, 0.02f);
             Assert.True(coin.IsPickedUp);
             Assert.Equal(coins + 5, PlayerFunds.GetAmount<SoftCurrency>());
@@ -326,8 +288,8 @@ namespace BBDrift.Tests
             // From the pickups config: 5 coins (times the character's level multiplier, 1) and 1 crystal a pickup.
             int coins = PlayerFunds.GetAmount<SoftCurrency>();
             int crystals = PlayerFunds.GetAmount<HardCurrency>();
-            scene.Contact(collector, scene.PickupAt<SoftCurrencyPickup>(CarUtilities.ePickup.SOFT_CURRENCY_PICKUP, Vector2.zero).Collider());
-            scene.Contact(collector, scene.PickupAt<HardCurrencyPickup>(CarUtilities.ePickup.HARD_CURRENCY_PICKUP, Vector2.zero).Collider());
+            scene.Contact(collector, GameContent.Spawn<SoftCurrencyPickup>(scene, CarUtilities.GetPickupPath(CarUtilities.ePickup.SOFT_CURRENCY_PICKUP), Vector2.zero).Collider());
+            scene.Contact(collector, GameContent.Spawn<HardCurrencyPickup>(scene, CarUtilities.GetPickupPath(CarUtilities.ePickup.HARD_CURRENCY_PICKUP), Vector2.zero).Collider());
             Assert.Equal(coins + 5, PlayerFunds.GetAmount<SoftCurrency>());
             Assert.Equal(crystals + 1, PlayerFunds.GetAmount<HardCurrency>());
             Assert.Equal(5, scene.Currencies.GetAmount<SoftCurrency>());
@@ -336,29 +298,15 @@ namespace BBDrift.Tests
             // A repair heals a quarter of the health at level 1.
             BoostDataManager.Instance.UpgradePickup(CarUtilities.ePickup.REPAIR_PICKUP, false);
             scene.Health.Hit(50f);
-            scene.Contact(collector, scene.PickupAt<Repair>(CarUtilities.ePickup.REPAIR_PICKUP, Vector2.zero).Collider());
+            scene.Contact(collector, GameContent.Spawn<Repair>(scene, CarUtilities.GetPickupPath(CarUtilities.ePickup.REPAIR_PICKUP), Vector2.zero).Collider());
             Assert.Equal(scene.Health.MaxHealth * 0.75f, scene.Health.CurrentHealth, 3);
 
             // A destroyed crate drops one of the pickups its attributes weigh (the boosts only once unlocked).
             foreach (CarUtilities.ePickup type in new[] { CarUtilities.ePickup.SOFT_CURRENCY_PICKUP, CarUtilities.ePickup.HARD_CURRENCY_PICKUP, CarUtilities.ePickup.REPAIR_PICKUP })
             {
-                GameObject prefab = type == CarUtilities.ePickup.REPAIR_PICKUP ? scene.PickupAt<Repair>(type, Vector2.zero).gameObject
-                    : type == CarUtilities.ePickup.HARD_CURRENCY_PICKUP ? scene.PickupAt<HardCurrencyPickup>(type, Vector2.zero).gameObject
-                    : scene.PickupAt<SoftCurrencyPickup>(type, Vector2.zero).gameObject;
-                prefab.SetActive(false);
-                scene.Pool.CreatePickupPool(CarUtilities.GetPickupPath(type), prefab, 1);
+                scene.Pool.CreatePickupPool(CarUtilities.GetPickupPath(type), GameContent.Prefab(CarUtilities.GetPickupPath(type)), 1);
             }
-            var crateObject = new GameObject("Crate");
-            crateObject.SetActive(false);
-            crateObject.transform.position = new Vector3(2f, 6f, 0f);
-            var crateCollider = crateObject.AddComponent<BoxCollider2D>();
-            Crate crate = crateObject.AddComponent<Crate>();
-            PlayerScene.SetField(crate, "m_Collider", crateCollider);
-            PlayerScene.SetField(crate, "m_SubEntities", new GameEntityCollidable[0]);
-            PlayerScene.SetField(crate, "m_HealthComponent", crateObject.AddComponent<HealthComponent>());
-            crate.Data.m_AttributeID = "Crate";
-            crateObject.SetActive(true);
-            crate.Initialize(null);
+            Crate crate = GameContent.Spawn<Crate>(scene, GameContent.CRATE, new Vector2(2f, 6f), "Crate");
             scene.Pickups.NotInSegmentPickups.Clear();
             crate.OnDestroyEntity(Vector2.up, crate.transform.position);
 

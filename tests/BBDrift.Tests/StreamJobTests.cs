@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using BBDrift.Scenes;
 using TelraTia.BBDrift;
 using TelraTia.BBDrift.Common;
 using TelraTia.BBDrift.GameEvents;
@@ -94,56 +95,22 @@ namespace BBDrift.Tests
             return generator;
         }
 
-        /// <summary>A segment asset as the segment editor saves it: its mode, biome, difficulty window and entities.</summary>
-        private static Segment BuildSegment(string name, MinMaxInt difficulty, params string[] entityIds)
-        {
-            Segment segment = ScriptableObject.CreateInstance<Segment>();
-            segment.name = name;
-            segment.m_Type = eGameModeStateId.DODGING_STATE.Value;
-            segment.m_Biome = eBiomeId.CITY;
-            segment.m_TransitionType = GameModeState.eTransitionState.MAIN;
-            segment.m_Difficulty = difficulty;
-            segment.m_UnitLengthCount = 2;
-            segment.m_RequiredUnlockedBoost = new List<CarUtilities.ePickup>();
-            segment.m_GameEntities = entityIds.Select((id, i) => new GameEntityData
-            {
-                m_ID = id,
-                transform = new TransformData { localPosition = new Vector3(0f, i * 5f, 0f), localScale = Vector3.one },
-            }).ToList();
-            return segment;
-        }
-
-        /// <summary>An entity prefab in the resources bundle, as the loading manager finds it.</summary>
-        private static GameObject RegisterEntityPrefab<T>(string path) where T : GameEntity
-        {
-            var prefab = new GameObject(System.IO.Path.GetFileName(path));
-            prefab.SetActive(false);
-            SetField(prefab.AddComponent<T>(), "m_ID", path);
-            StandIn.RegisterBundleAsset(BUNDLE, System.IO.Path.GetFileName(path), prefab);
-            return prefab;
-        }
-
         /// <summary>
-        /// The scene's loading manager with the shipped loading list and the test's segments in it, for a player past the
-        /// onboarding (whose first loop loads Megatron instead of the first boss).
+        /// The game scene's run with its modes and segments (host/Scenes), of a player past the onboarding, its root random
+        /// seeded, not yet loaded.
         /// </summary>
-        private static LoadingManager BuildLoadingManager(Action<LoadingList> addSegments)
+        private static RunScene ContentRun(int seed)
         {
-            SingletonComponent<TelraTia.BBDrift.FTUX.FTUXManager>.Instance.SkipFTUX();
-            LoadingList list = ScriptableObject.CreateInstance<LoadingList>();
-            JsonUtility.FromJsonOverwrite(Resources.Load<TextAsset>("ScriptableObjects/LoadingList").text, list);
-            addSegments(list);
+            List<string> segments;
+            return ContentRun(seed, out segments);
+        }
 
-            var managerObject = new GameObject("LoadingManager");
-            managerObject.SetActive(false);
-            LoadingManager manager = managerObject.AddComponent<LoadingManager>();
-            SetField(manager, "m_LoadingList", list);
-            manager.PriorityList = new List<LoadingManager.eAssetType>
-            {
-                LoadingManager.eAssetType.Segment, LoadingManager.eAssetType.Material, LoadingManager.eAssetType.GameObject
-            };
-            managerObject.SetActive(true);
-            return manager;
+        private static RunScene ContentRun(int seed, out List<string> segments)
+        {
+            TelraTia.SeededRandom.Root.Initialize(seed);
+            SingletonComponent<TelraTia.BBDrift.FTUX.FTUXManager>.Instance.SkipFTUX();
+            segments = GameContent.Segments().ToList();
+            return new RunScene(GameContent.Modes, segments, extra: GameContent.Pickups);
         }
 
         #endregion
@@ -212,65 +179,50 @@ namespace BBDrift.Tests
         [Fact]
         public void LoadingWorksThroughTheListOverFramesThenFillsAndReusesThePools()
         {
-            GameObject cone = RegisterEntityPrefab<GameEntityTriggerable>(CONE);
-            RegisterEntityPrefab<GameEntityTriggerable>(CHOPPER);
-            // Two segments of cones, one listed twice, and a boss segment listed twice (a two-phase boss of one type).
-            StandIn.RegisterResource("Segments/Cones", BuildSegment("Cones", new MinMaxInt(1, 10), Enumerable.Repeat(CONE, 12).ToArray()));
-            StandIn.RegisterResource("Segments/MoreCones", BuildSegment("MoreCones", new MinMaxInt(1, 10), Enumerable.Repeat(CONE, 3).ToArray()));
-            StandIn.RegisterResource("Segments/Heli", BuildSegment("Heli", new MinMaxInt(1, 10), CONE));
-
-            RoadObjectPool pool = BuildRoadObjectPool();
-            LoadingManager manager = BuildLoadingManager(list =>
-            {
-                list.segments.AddRange(new[] { "Assets/Resources/Segments/Cones.asset", "Segments/MoreCones", "Segments/Cones" });
-                list.heliSegments.AddRange(new[] { "Segments/Heli", "Segments/Heli" });
-            });
-            var fillerObject = new GameObject("ObjectPoolFiller");
-            fillerObject.SetActive(false);
-            SetField(fillerObject.AddComponent<ObjectPoolFiller>(), "m_Pools", pool);
-            fillerObject.SetActive(true);
+            List<string> segments;
+            RunScene run = ContentRun(1, out segments);
+            run.Scene.Root.SetActive(true);
+            RoadObjectPool pool = run.Scene.Pool;
+            run.FillPoolsOnceLoaded();
 
             int done = 0;
+            LoadingManager manager = run.Loading;
             manager.OnLoadingDone += () => done++;
             manager.Load();
             Assert.False(manager.FinishedLoading);
 
-            // 12 + 3 + 1 entity requests and the boss: more than one frame's share.
+            // The segments' entity requests, the prefabs and the boss: more than one frame's share.
             StandIn.Step();
             Assert.False(manager.FinishedLoading);
-            Assert.True(StandIn.StepUntil(() => manager.FinishedLoading, 5));
+            Assert.True(StandIn.StepUntil(() => manager.FinishedLoading, 100));
             StandIn.Step(3);
             Assert.Equal(1, done);
 
-            Assert.Equal(new[] { "Cones", "Heli", "MoreCones" }, manager.GetSegmentLibrary().Select(s => s.name).OrderBy(n => n));
-            Assert.Same(cone, manager.GetAsset(CONE));
+            Assert.Equal(segments.Select(path => path.Substring("Segments/".Length)).OrderBy(n => n), manager.GetSegmentLibrary().Select(s => s.name).OrderBy(n => n));
+            Assert.Same(GameContent.Prefab(GameContent.CONE), manager.GetAsset(GameContent.CONE));
 
             // The cone pool holds as many cones as the busiest segment needs, and gives them back out.
-            var cones = Enumerable.Range(0, 12).Select(i => pool.GetEntity(CONE)).ToList();
-            Assert.Equal(12, cones.Distinct().Count());
-            Assert.All(cones, c => Assert.NotSame(cone, c.gameObject));
-            pool.ReleaseEntity(CONE, cones[4]);
-            Assert.Same(cones[4], pool.GetEntity(CONE));
-            Assert.NotNull(pool.GetGameObject(CHOPPER));
+            var cones = Enumerable.Range(0, 5).Select(i => pool.GetEntity(GameContent.CONE)).ToList();
+            Assert.Equal(5, cones.Distinct().Count());
+            Assert.All(cones, c => Assert.NotSame(GameContent.Prefab(GameContent.CONE), c.gameObject));
+            pool.ReleaseEntity(GameContent.CONE, cones[4]);
+            Assert.Same(cones[4], pool.GetEntity(GameContent.CONE));
+            Assert.NotNull(pool.GetGameObject(RunScene.CHOPPER));
         }
 
-        /// <summary>Loads a run with three dodging segments for the current difficulty and one for the next, then draws from the dodging bag.</summary>
+        /// <summary>
+        /// Loads the game scene's run, one of whose dodging segments in the city is of the next difficulty for this case,
+        /// then draws from the city's dodging bag.
+        /// </summary>
         private List<string> DrawDodgingSegments(int seed, int count)
         {
             StandIn.Reset(m_DataPath);
             RestartSingletons();
-            TelraTia.SeededRandom.Root.Initialize(seed);
-            RegisterEntityPrefab<GameEntityTriggerable>(CONE);
-            RegisterEntityPrefab<GameEntityTriggerable>(CHOPPER);
-            foreach (string name in new[] { "A", "B", "C" })
-            {
-                StandIn.RegisterResource("Segments/" + name, BuildSegment(name, new MinMaxInt(1, 3), CONE));
-            }
-            StandIn.RegisterResource("Segments/Harder", BuildSegment("Harder", new MinMaxInt(2, 3), CONE));
-            LoadingManager manager = BuildLoadingManager(list => list.segments.AddRange(new[] { "Segments/A", "Segments/B", "Segments/C", "Segments/Harder" }));
+            RunScene run = ContentRun(seed);
+            Resources.Load<Segment>("Segments/Dodge_CITY_Turrets").m_Difficulty = new MinMaxInt(2, 3);
 
-            manager.Load();
-            Assert.True(StandIn.StepUntil(() => manager.FinishedLoading, 5));
+            run.Loading.Load();
+            Assert.True(StandIn.StepUntil(() => run.Loading.FinishedLoading, 100));
 
             return Enumerable.Range(0, count)
                 .Select(i => SegmentDataManager.Instance.GetSegment(eGameModeStateId.DODGING_STATE, eBiomeId.CITY, GameModeState.eTransitionState.MAIN).name)
@@ -283,8 +235,8 @@ namespace BBDrift.Tests
             List<string> drawn = DrawDodgingSegments(5, 12);
 
             // Each segment of difficulty 1 once before any comes back; the next difficulty's segment is loaded but not drawn.
-            Assert.Equal(new[] { "A", "B", "C" }, drawn.Take(3).OrderBy(n => n));
-            Assert.DoesNotContain("Harder", drawn);
+            Assert.Equal(new[] { "Dodge_CITY_Barrels", "Dodge_CITY_Expandable", "Dodge_CITY_Slow", "Dodge_CITY_Walls" }, drawn.Take(4).OrderBy(n => n));
+            Assert.DoesNotContain("Dodge_CITY_Turrets", drawn);
             // The emptied bag is refilled, reshuffled, without the segment just shown.
             for (int i = 1; i < drawn.Count; i++)
             {
@@ -294,109 +246,60 @@ namespace BBDrift.Tests
             Assert.Equal(drawn, DrawDodgingSegments(5, 12));
         }
 
-        /// <summary>A game mode that offers the dodging bag's next segment, as the dodging mode does in its main phase.</summary>
-        private class DodgingBagState : GameModeState
-        {
-            public readonly List<GameEntity> Spawned = new List<GameEntity>();
-
-            public override float RemainingDistanceInUnits { get { return 100f; } }
-
-            protected override bool IsMainConditionComplete() { return false; }
-
-            public override List<Segment> GetActiveSegments()
-            {
-                return new List<Segment> { SegmentDataManager.Instance.GetSegment(eGameModeStateId.DODGING_STATE, eBiomeId.CITY, eTransitionState.MAIN) };
-            }
-
-            public override void OnGameEntitiesSpawned(List<GameEntity> spawnedEntities) { Spawned.AddRange(spawnedEntities); }
-        }
-
         [Fact]
         public void SegmentsArePlacedAheadOfThePlayerAndTakenApartBehind()
         {
-            RegisterEntityPrefab<GameEntityTriggerable>(CONE);
-            RegisterEntityPrefab<GameEntityTriggerable>(CHOPPER);
-            RegisterEntityPrefab<GameEntityCollidable>(BARRIER);
-            foreach (string name in new[] { "A", "B" })
-            {
-                StandIn.RegisterResource("Segments/" + name, BuildSegment(name, new MinMaxInt(1, 3), CONE, BARRIER));
-            }
-            RoadObjectPool pool = BuildRoadObjectPool();
-            LoadingManager manager = BuildLoadingManager(list => list.segments.AddRange(new[] { "Segments/A", "Segments/B" }));
-            var fillerObject = new GameObject("ObjectPoolFiller");
-            fillerObject.SetActive(false);
-            SetField(fillerObject.AddComponent<ObjectPoolFiller>(), "m_Pools", pool);
-            fillerObject.SetActive(true);
-            manager.Load();
-            Assert.True(StandIn.StepUntil(() => manager.FinishedLoading, 5));
-
-            // The game scene: the shifted world with the player in it, the game modes, the spawner and the services.
-            var world = new GameObject("World");
-            // The player is only followed here: its own behaviour stays asleep.
-            var player = new GameObject("Player");
-            player.SetActive(false);
-            PlayerCar playerCar = player.AddComponent<PlayerCar>();
-            player.transform.SetParent(world.transform);
-            var sceneObject = new GameObject("GameScene");
-            sceneObject.SetActive(false);
-            var shifter = sceneObject.AddComponent<WorldShifter>();
-            SetField(shifter, "m_ShiftedTransform", world.transform);
-            SetField(shifter, "m_Target", player.transform);
-            var contextObject = new GameObject("GameModeContext");
-            contextObject.SetActive(false);
-            var context = contextObject.AddComponent<GameModeContext>();
-            var stateObject = new GameObject("Dodging");
-            stateObject.transform.SetParent(contextObject.transform);
-            var state = stateObject.AddComponent<DodgingBagState>();
-            state.m_GameModeStateId = eGameModeStateId.DODGING_STATE.Value;
-            var spawner = new GameObject("SegmentSpawner").AddComponent<SegmentSpawner>();
-            var physics = new GameObject("Physics").AddComponent<TelraTia.BBDrift.ExecutionOrder.PhysicsUpdateController>();
-            SetField(sceneObject.AddComponent<InGameServiceLocator>(), "m_Services", new MonoBehaviour[] { pool, shifter, context, playerCar, spawner, physics });
-            sceneObject.SetActive(true);
-            contextObject.SetActive(true);
-            context.SetCurrentState(eGameModeStateId.DODGING_STATE, eBiomeId.CITY, eBiomeId.CITY);
-
-            var spawned = new List<GameObject>();
-            spawner.SegmentSpawned += (length, segment, segmentObject) => spawned.Add(segmentObject);
+            RunScene run = ContentRun(9);
+            var spawned = new List<(GameObject Root, Segment Segment, float Y)>();
+            run.Spawner.SegmentSpawned += (length, segment, segmentObject) => spawned.Add((segmentObject, segment, segmentObject.transform.position.y));
             var events = new List<SegmentSpawnEvent>();
             GameEventDispatcher.AddEventHandler<SegmentSpawnEvent>(events.Add);
-            spawner.SeedRandom(new Random(9));
-            spawner.Initalize();
+            run.Start(9);
+            run.FillPoolsOnceLoaded();
+            Transform player = run.Scene.Car.transform;
+            player.position = Vector3.zero;
             StandIn.Step();
 
-            // 150 units ahead of the player: three 50-unit segments end to end, their entities placed by their data.
-            Assert.Equal(new[] { 0f, 50f, 100f }, spawned.Select(s => s.transform.position.y));
-            Assert.All(spawned, s => Assert.Same(world.transform, s.transform.parent));
+            // 150 units ahead of the player: the start's three 50-unit segments end to end, their entities placed by their data.
+            Assert.Equal(new[] { 0f, 50f, 100f }, spawned.Select(s => s.Y));
+            Assert.All(spawned, s => Assert.Same(run.Scene.Shifter.ShiftedTransform, s.Root.transform.parent));
             Assert.Equal(new[] { 2, 2, 2 }, events.Select(e => e.Length));
-            Assert.Equal(6, state.Spawned.Count);
-            Assert.Equal(new Vector3(0f, 5f, 0f), state.Spawned[1].transform.position);
-            Assert.All(state.Spawned, e => Assert.True(e.IsInitialized));
-            Assert.Equal(spawned[0].name, spawner.GetPlayersActiveSegment().Name);
+            GameEntity[] entities = spawned[1].Root.GetComponentsInChildren<GameEntity>(true);
+            Assert.Equal(spawned[1].Segment.m_GameEntities.Count, entities.Length);
+            Assert.All(entities, e => Assert.True(e.IsInitialized));
+            Assert.All(entities, e => Assert.Equal(new Vector2(0f, 50f) + (Vector2)e.Data.transform.localPosition, (Vector2)e.transform.position));
+            Assert.Equal(spawned[0].Segment.name, run.Spawner.GetPlayersActiveSegment().Name);
 
             // 120 units on: the road is filled to 270 and the first segment, 70 behind, is back in the pools.
-            player.transform.position = new Vector3(0f, 120f, 0f);
+            GameEntity first = spawned[0].Root.GetComponentsInChildren<GameEntity>(true).First();
+            player.position = new Vector3(0f, 120f, 0f);
             StandIn.Step();
-            Assert.Equal(6, spawned.Count);
-            Assert.False(state.Spawned[0].IsInitialized);
-            Assert.False(state.Spawned[0].gameObject.activeInHierarchy);
-            Assert.Equal(spawned[2].name, spawner.GetPlayersActiveSegment().Name);
-
-            // After a world shift the next segments still join the last one.
-            player.transform.position = new Vector3(0f, 510f, 0f);
-            StandIn.Step(2);
-            Assert.True(player.transform.position.y < 10f);
-            Assert.Equal(50f, spawned[spawned.Count - 1].transform.position.y - spawned[spawned.Count - 2].transform.position.y, 3);
+            Assert.True(spawned.Last().Y + spawned.Last().Segment.Length >= 270f);
+            Assert.False(first.IsInitialized);
+            Assert.False(first.gameObject.activeInHierarchy);
+            Assert.Equal(spawned[2].Segment.name, run.Spawner.GetPlayersActiveSegment().Name);
 
             // On a revive the obstacles the camera sees are taken away; the rest stays.
-            Camera camera = BuildCamera();
-            camera.tag = "MainCamera";
-            camera.transform.position = new Vector3(0f, player.transform.position.y, -10f);
-            List<GameEntity> live = state.Spawned.Where(e => e.gameObject.activeInHierarchy).ToList();
-            List<GameEntity> seen = live.Where(e => e is GameEntityCollidable && Mathf.Abs(e.transform.position.y - camera.transform.position.y) <= 30f).ToList();
-            spawner.ClearOnScreenObstacles();
+            Camera camera = run.Scene.MainCamera;
+            camera.orthographicSize = 30f;
+            camera.transform.position = new Vector3(0f, player.position.y, -10f);
+            List<GameEntity> live = run.Scene.Shifter.ShiftedTransform.GetComponentsInChildren<GameEntity>().ToList();
+            List<GameEntity> seen = live.Where(e => e is GameEntityCollidable collidable && collidable.ColliderType() == CollisionMediator.eColliderType.OBSTACLE
+                && Mathf.Abs(e.transform.position.y - camera.transform.position.y) <= camera.orthographicSize).ToList();
+            run.Spawner.ClearOnScreenObstacles();
             Assert.NotEmpty(seen);
             Assert.All(seen, e => Assert.False(e.gameObject.activeInHierarchy));
-            Assert.All(live.Except(seen), e => Assert.True(e.gameObject.activeInHierarchy));
+            Assert.All(live.Except(seen).Where(e => e.transform.parent != null && e.transform.parent.parent == run.Scene.Shifter.ShiftedTransform),
+                e => Assert.True(e.gameObject.activeInHierarchy));
+
+            // After a world shift the next segments still join the last one.
+            int before = spawned.Count;
+            player.position = new Vector3(0f, 510f, 0f);
+            StandIn.Step(2);
+            Assert.True(player.position.y < 10f);
+            (GameObject Root, Segment Segment, float Y) previous = spawned[before - 1];
+            Assert.True(spawned.Count > before);
+            Assert.Equal(previous.Y - 510f + previous.Segment.Length, spawned[before].Y, 3);
         }
     }
 }
