@@ -82,8 +82,11 @@ namespace BBDrift.Scenes
         {
             scene.AddService(PlayerScene.Add<HardCurrencySpawnController>(scene.Root, "HardCurrencySpawner"), false);
 
-            // The score HUD stops the enemies' bullets under it: its collider follows it in the road's camera.
+            // The score HUD, at the top of the screen, stops the enemies' bullets under it: its collider follows it in the
+            // road's camera.
             UIBulletBlocker blocker = PlayerScene.Add<UIBulletBlocker>(scene.Score.gameObject, "BulletBlocker");
+            Camera guiCamera = scene.Root.transform.Find("GUICamera").GetComponent<Camera>();
+            blocker.transform.position = guiCamera.transform.position + new Vector3(0f, guiCamera.orthographicSize * 0.9f, 10f);
             UIBulletBlockerCollider blockerCollider = PlayerScene.Add<UIBulletBlockerCollider>(scene.Root, "BulletBlockerCollider");
             BoxCollider2D blockerBox = blockerCollider.gameObject.AddComponent<BoxCollider2D>();
             blockerBox.size = new Vector2(12f, 2f);
@@ -266,7 +269,7 @@ namespace BBDrift.Scenes
             {
                 PlayerScene.SetField(barrier, "m_LineRenderer", PlayerScene.Add<LineRenderer>(barrier.gameObject, "Line"));
                 PlayerScene.SetField(barrier, "m_FadeTrigger", Prefabs.Fill(PlayerScene.Add<FadeOnTrigger>(barrier.gameObject, "Fade")));
-                PlayerScene.SetField(barrier, "m_Triggerables", new List<Triggerable> { Prefabs.Fill(PlayerScene.Add<Triggerable>(barrier.gameObject, "Lights"), 1) });
+                PlayerScene.SetField(barrier, "m_Triggerables", new List<Triggerable> { Switch(barrier.gameObject, "Lights") });
             });
             Obstacle<PressurePlate>(PLATE, 2.4f, 12f, plate =>
             {
@@ -439,9 +442,20 @@ namespace BBDrift.Scenes
                 PlayerScene.SetField(timeline, "m_Timeline", RunScene.Director(timeline.gameObject, "Director"));
                 PlayerScene.SetField(timeline, "m_Sequence", PlayerScene.Timeline(1f));
                 TimelineEffects(timeline.gameObject);
-                var sparks = Prefabs.Fill(PlayerScene.Add<Triggerable>(billboard.gameObject, "Sparks"), 1);
+                Triggerable sparks = Switch(billboard.gameObject, "Sparks");
                 PlayerScene.SetField(billboard, "m_TriggerList", new List<Triggerable> { Prefabs.Fill(animate), fade, timeline, sparks });
             });
+        }
+
+        /// <summary>A triggerable that turns a part on and another off.</summary>
+        private static Triggerable Switch(GameObject parent, string name)
+        {
+            Triggerable triggerable = PlayerScene.Add<Triggerable>(parent, name);
+            GameObject on = PlayerScene.Add<Transform>(triggerable.gameObject, "On").gameObject;
+            on.SetActive(false);
+            PlayerScene.SetField(triggerable, "m_ToTurnOnOnTrigger", new List<GameObject> { on });
+            PlayerScene.SetField(triggerable, "m_ToTurnOffOnTrigger", new List<GameObject> { PlayerScene.Add<Transform>(triggerable.gameObject, "Off").gameObject });
+            return triggerable;
         }
 
         /// <summary>What a billboard's timeline drives: colour and shader values, particles, a shake.</summary>

@@ -64,7 +64,7 @@ namespace BBDrift.Scenes
             segments.Add(RunScene.Segment("Dodge_CITY_Turrets", eGameModeStateId.DODGING_STATE, eBiomeId.CITY, 2, Safe(
                 Entity(DOUBLE_TURRET, LANES[0], 30f, "Turret", ("Enable_FiringComponent_At_Index_0", true), ("Enable_FiringComponent_At_Index_1", true)),
                 Entity(SPRINKLER, LANES[0], 45f, "Turret"), Entity(DYNAMIC_CRYSTAL, LANES[3], 46f))
-                .Concat(Linked(8, EVENT_ZONE, 0f, 4f, BILLBOARD, -6f, 14f)).Concat(Boosts(CarUtilities.ePickup.MAGNET_PICKUP, CarUtilities.ePickup.SHIELD_PICKUP, CarUtilities.ePickup.SCORE_PICKUP)).ToArray()));
+                .Concat(Linked(8, EVENT_ZONE, 0f, 4f, BILLBOARD, -6f, 14f)).Concat(Boosts(CarUtilities.ePickup.MAGNET_PICKUP, CarUtilities.ePickup.SHIELD_PICKUP, CarUtilities.ePickup.SCORE_PICKUP, CarUtilities.ePickup.MAGNET_PICKUP)).ToArray()));
             segments.Add(RunScene.Segment("Dodge_DIRT_Windmill", eGameModeStateId.DODGING_STATE, eBiomeId.DIRT, 2, Safe(
                 Entity(WINDMILL, LANES[0], 25f, "Turret", (LaserWindmillTurret.WINDMILL_ROTATION_SPEED, 60f), (LaserWindmillTurret.WINDMILL_CLOCKWISE, true),
                     (LaserWindmillTurret.LASER_LENGTH, 1.5f), (LaserWindmillTurret.LASER_ACTIVE_COUNT, 4)),
@@ -97,12 +97,12 @@ namespace BBDrift.Scenes
             return Safe(ROWS.SelectMany((y, row) => new[] { Entity(WALL, LANES[(row + shift) % 3], y, "BreakableWall"), Entity(COIN, LANES[(row + shift + 1) % 3], y) }).ToArray());
         }
 
-        /// <summary>The segment's entities, with the right lane's cones, coins and crate between its rows.</summary>
+        /// <summary>The segment's entities, with the right lane's cones, lines of coins and crate between its rows.</summary>
         private static GameEntityData[] Safe(params GameEntityData[] entities)
         {
-            return entities.Concat(new[] { Entity(CONE, LANES[3], 4f, "Cone"), Entity(COIN, LANES[3], 8f), Entity(CONE, LANES[3], 16f, "Cone"),
-                Entity(COIN, LANES[3], 20f), Entity(CONE, LANES[3], 26f, "Cone"), Entity(CRATE, LANES[3], 32f, "Crate"), Entity(CONE, LANES[3], 36f, "Cone"),
-                Entity(COIN, LANES[3], 42f), Entity(CONE, LANES[3], 48f, "Cone") }).ToArray();
+            return entities.Concat(new[] { Entity(CONE, LANES[3], 4f, "Cone"), Entity(CONE, LANES[3], 16f, "Cone"), Entity(CONE, LANES[3], 26f, "Cone"),
+                Entity(CRATE, LANES[3], 32f, "Crate"), Entity(CONE, LANES[3], 36f, "Cone"), Entity(CONE, LANES[3], 48f, "Cone") })
+                .Concat(new[] { 8f, 10f, 12f, 20f, 22f, 40f, 42f, 44f }.Select(y => Entity(COIN, LANES[3], y))).ToArray();
         }
 
         /// <summary>The boosts' pickups in the right lane, where the player drives over them.</summary>

@@ -105,6 +105,77 @@ namespace BBDrift.Tests
             Assert.Equal(100f, farWall.GetComponent<HealthComponent>().CurrentHealth);
         }
 
+        /// <summary>A contact that goes on for the frames, as the physics reports it each step, and its end.</summary>
+        private static void Hold(RunScene run, Collider2D a, Collider2D b, int frames)
+        {
+            for (int i = 0; i < frames; i++)
+            {
+                RunScene.Report(a, "OnTriggerStay2D", b);
+                RunScene.Report(b, "OnTriggerStay2D", a);
+                run.Scene.Mediator.OnLatePhysicsUpdate();
+                run.Drive(1);
+            }
+            RunScene.Report(a, "OnTriggerExit2D", b);
+            RunScene.Report(b, "OnTriggerExit2D", a);
+            run.Scene.Mediator.OnLatePhysicsUpdate();
+        }
+
+        [Fact]
+        public void PressurePlateHeldForItsTimeOpensTheBarrierItIsLinkedToAndItsLights()
+        {
+            RunScene run = RunSceneTesting.Begin();
+            run.Drive(30);
+            Vector2 car = run.Scene.Car.transform.position;
+            var barrier = GameContent.Spawn<BarrierWall>(run.Scene, GameContent.BARRIER, car + new Vector2(-4.75f, 30f), "RobotWall", ("EXPANDABLE_WIDTH_KEY", 3));
+            barrier.Data.m_HashCode = 2;
+            var plate = GameContent.Spawn<PressurePlate>(run.Scene, GameContent.PLATE, car, null, ("LINKED_ACTIVATE0", 2), ("TIMER_HOLD_SECONDS", 1.5f),
+                ("PROGRESS_DECAY_ACTIVE", true), ("PROGRESS_DECAY_RATE", 1f));
+            plate.OnDependenciesSpawned(new List<GameEntity> { plate, barrier });
+            GameObject lights = barrier.transform.Find("Lights/On").gameObject;
+            Collider2D player = run.Scene.Context.CarCollider;
+
+            // Held a second of its one and a half, then left for half a second: the barrier stays, its lights off.
+            run.Touch(player, plate.Collider());
+            Hold(run, player, plate.Collider(), 20);
+            run.Drive(10);
+            Assert.True(barrier.Collider().enabled);
+            Assert.False(lights.activeSelf);
+
+            // Back on it, the progress has decayed by what was left: a second more opens the barrier and lights it.
+            run.Touch(player, plate.Collider());
+            Hold(run, player, plate.Collider(), 16);
+            Assert.True(barrier.Collider().enabled);
+            Hold(run, player, plate.Collider(), 6);
+            Assert.False(barrier.Collider().enabled);
+            Assert.True(lights.activeSelf);
+        }
+
+        [Fact]
+        public void TeslaCoilsLinkedByTheirDataAreJoinedByLightningThatHurtsUntilOneFalls()
+        {
+            RunScene run = RunSceneTesting.Begin();
+            run.Scene.Pool.CreateEntityPool(GameContent.LIGHTNING, GameContent.Prefab(GameContent.LIGHTNING), 1);
+            run.Drive(30);
+            Vector2 car = run.Scene.Car.transform.position;
+            var left = GameContent.Spawn<TeslaCoilDestructible>(run.Scene, GameContent.COIL, car + new Vector2(-2.5f, 10f), "TeslaCoil", (TeslaCoilDestructible.LINKED_COIL_KEYS[0], 4));
+            var right = GameContent.Spawn<TeslaCoilDestructible>(run.Scene, GameContent.COIL, car + new Vector2(2.5f, 10f), "TeslaCoil");
+            right.Data.m_HashCode = 4;
+            left.OnDependenciesSpawned(new List<GameEntity> { left, right });
+            right.OnDependenciesSpawned(new List<GameEntity> { left, right });
+
+            // One bolt between the two, across the lane between them, hurting as a coil does (25).
+            TeslaCoilLightning lightning = Assert.Single(UnityEngine.Object.FindObjectsOfType<TeslaCoilLightning>());
+            Assert.Equal(car + new Vector2(0f, 10f), (Vector2)lightning.transform.position);
+            Assert.Equal(5f, lightning.transform.localScale.x, 3);
+            float health = run.Scene.Health.CurrentHealth;
+            run.Touch(run.Scene.Context.CarCollider, lightning.Collider());
+            Assert.Equal(health - 25f, run.Scene.Health.CurrentHealth);
+
+            // A coil shot down takes its lightning with it.
+            right.GetComponent<HealthComponent>().Hit(50f);
+            Assert.False(lightning.gameObject.activeSelf);
+        }
+
         #endregion
 
         #region Job 10: turrets and moving hazards
@@ -180,6 +251,32 @@ namespace BBDrift.Tests
             run.Touch(car, zone.Collider());
             run.Drive(30);
             Assert.True(run.Scene.Context.IsRobot);
+        }
+
+        [Fact]
+        public void SpeedZonesSlowTheRunAndSpeedItBackAndAColourDodgeZoneFadesTheOverlayIn()
+        {
+            RunScene run = RunSceneTesting.Begin();
+            run.Drive(30);
+            Collider2D car = run.Scene.Context.CarCollider;
+            float y = run.Scene.Car.transform.position.y;
+
+            // The slow-down zone's data: 0.5 times the speed, reached in half a second; the next zone back to 1.
+            run.Touch(car, GameContent.Spawn<SpeedChangeTrigger>(run.Scene, GameContent.SLOW_ZONE, new Vector2(0f, y), null,
+                ("SPEED_MULTIPLIER_DATA_KEY", 0.5f), ("SPEED_LERP_TIME_DATA_KEY", 0.5f)).Collider());
+            run.Drive(20);
+            Assert.Equal(0.5f, Time.timeScale, 2);
+            run.Touch(car, GameContent.Spawn<SpeedChangeTrigger>(run.Scene, GameContent.SLOW_ZONE, new Vector2(0f, run.Scene.Car.transform.position.y), null,
+                ("SPEED_MULTIPLIER_DATA_KEY", 1f), ("SPEED_LERP_TIME_DATA_KEY", 0.5f)).Collider());
+            run.Drive(20);
+            Assert.Equal(1f, Time.timeScale, 2);
+
+            // Past the city's zone, the colour dodge overlay fades in over its second.
+            Renderer overlay = run.Scene.Root.transform.Find("ColorDodge").GetComponent<Renderer>();
+            run.Touch(car, GameContent.Spawn<GameEntityColorDodgeTrigger>(run.Scene, GameContent.DODGE_ON, new Vector2(0f, run.Scene.Car.transform.position.y)).Collider());
+            run.Drive(10);
+            Assert.True(overlay.enabled);
+            Assert.Equal(0.5f, overlay.material.GetFloat("_Blend"), 1);
         }
 
         #endregion

@@ -316,6 +316,27 @@ namespace BBDrift.Tests
         }
 
         [Fact]
+        public void CoinClusterBreaksIntoABundleOfCoinsThatFountainOutAroundIt()
+        {
+            var scene = new PlayerScene();
+            scene.Start();
+            scene.Pool.CreatePickupPool(GameContent.COIN, GameContent.Prefab(GameContent.COIN), 10);
+            scene.Pickups.NotInSegmentPickups.Clear();
+            var centre = new Vector2(0f, 40f);
+
+            ObjectClusterPickup cluster = GameContent.Spawn<ObjectClusterPickup>(scene, GameContent.COIN_CLUSTER, centre);
+
+            // From the pickups config, a bundle of 5 to 10 coins takes the cluster's place, each fountaining out.
+            List<Pickup> coins = scene.Pickups.NotInSegmentPickups;
+            Assert.InRange(coins.Count, 5, 10);
+            Assert.False(cluster.gameObject.activeSelf);
+            Assert.All(coins, coin => Assert.Equal(centre, (Vector2)coin.transform.position));
+            StandIn.Step(40, 0.02f);
+            Assert.All(coins, coin => Assert.InRange(Vector2.Distance(centre, coin.transform.position), 1f, 2f));
+            Assert.All(coins, coin => Assert.Equal(Vector3.one, coin.transform.localScale));
+        }
+
+        [Fact]
         public void ActionsScoreTimesTheMultiplierWhoseBarFillsAndFallsAndTheHighScoreIsSaved()
         {
             var scene = new PlayerScene();
