@@ -75,10 +75,11 @@ namespace BBDrift.Scenes
         #region Scene
 
         /// <summary>
-        /// What the segments' entities use in the scene: the hard currency's spawn pacing (a scene service), the HUD's
-        /// bullet blocker, and the player's boost visuals.
+        /// What the modes and their entities use in the run's scene: the hard currency's spawn pacing (a scene service),
+        /// the HUD's bullet blocker, the player's boost visuals, and the icon capture and texts of the robot mode's base
+        /// banner.
         /// </summary>
-        public static void Pickups(PlayerScene scene)
+        public static void ModeObjects(PlayerScene scene)
         {
             scene.AddService(PlayerScene.Add<HardCurrencySpawnController>(scene.Root, "HardCurrencySpawner"), false);
 

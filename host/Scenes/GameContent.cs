@@ -34,7 +34,7 @@ namespace BBDrift.Scenes
                 // The character's data: the car blows up once when it dies.
                 run.Car.GetComponentInChildren<PlayerResourcesManager>(true).CharacterResource[0].m_ExplosionPositionsTimes = new[] { new Vector4(0f, 0f, 0f, 0.1f) };
                 Road(run);
-                Pickups(run);
+                ModeObjects(run);
                 Enemies(run);
             }, prefabs.ToArray(), context =>
             {

@@ -42,7 +42,7 @@ namespace BBDrift.Tests
                 }
             }, new string[0], extra: scene =>
             {
-                GameContent.Pickups(scene);
+                GameContent.ModeObjects(scene);
                 if (extra != null)
                 {
                     extra(scene);

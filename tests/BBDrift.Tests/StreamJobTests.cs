@@ -110,7 +110,7 @@ namespace BBDrift.Tests
             TelraTia.SeededRandom.Root.Initialize(seed);
             SingletonComponent<TelraTia.BBDrift.FTUX.FTUXManager>.Instance.SkipFTUX();
             segments = GameContent.Segments().ToList();
-            return new RunScene(GameContent.Modes, segments, extra: GameContent.Pickups);
+            return new RunScene(GameContent.Modes, segments, extra: GameContent.ModeObjects);
         }
 
         #endregion
