@@ -1,37 +1,302 @@
 // The game scene's enemies and bosses, with the bosses' modes and the segments that bring them (see GameContent.cs).
 using System.Collections.Generic;
+using System.Linq;
+using TelraTia.BBDrift;
+using TelraTia.BBDrift.Common;
+using TelraTia.BBDrift.Enemy;
+using TelraTia.BBDrift.GameModes;
+using TelraTia.BBDrift.GameModes.Bosses;
+using TelraTia.BBDrift.GameScene;
 using UnityEngine;
+using Drone = TelraTia.BBDrift.Enemy.Drone.Drone;
 
 namespace BBDrift.Scenes
 {
     public static partial class GameContent
     {
-        /// <summary>The enemies and the bosses, in the scene and in the resources bundle.</summary>
+        public const string COORDINATOR = "Prefabs/GameEntities/Enemies/RammerCoordinator";
+        public const string MISSILE_DRONE = "Prefabs/GameEntities/Enemies/DroneMissiles";
+        public const string LASER_DRONE = "Prefabs/GameEntities/Enemies/DroneLaser";
+        public const string RAMMER_TRIGGER = "Prefabs/GameEntities/Triggers/RammerTrigger";
+        public const string BOSS_TRIGGER = "Prefabs/GameEntities/Triggers/BossTrigger";
+        public const string HELI_TRIGGER = "Prefabs/GameEntities/Triggers/HeliTrigger";
+        public const string PLANE_TRIGGER = "Prefabs/GameEntities/Triggers/PlaneTrigger";
+        public const string MORTAR = "Prefabs/GameEntities/Enemies/MortarCoordinator";
+        public const string SKY_BOMB_BLAST = "Prefabs/GameEntities/Enemies/SkyBombBlast";
+        public const string PLANE = "Prefabs/GameEntities/Enemies/Bosses/Boss_PlaneSeeker_1";
+        public const string ONSLAUGHT = "Prefabs/GameEntities/Enemies/Bosses/Onslaught";
+        private const string DRONE_MISSILE = "Prefabs/Projectiles/DroneMissile";
+        private const string DRONE_LASER = "Prefabs/Projectiles/DroneLaser";
+        private const string MORTAR_SHOT = "Prefabs/Enemies/MortarShot";
+        private const string MORTAR_CRATER = "Prefabs/Enemies/MortarCrater";
+        private const int HELI_TRIGGER_HASH = 2;
+
+        private static Segment s_HeliEntry;
+        private static Segment s_BossRoad;
+        private static Segment s_PlaneEntry;
+        private static Segment s_MortarFight;
+
+        /// <summary>The enemies, in the scene and in the resources bundle.</summary>
         private static void Enemies(PlayerScene scene)
         {
+            GameObject prefabs = scene.PrefabRoot;
+            PlayerScene.SetField(scene.Root.GetComponentInChildren<GameModeController>(true), "m_GameOverController", scene.Root.GetComponentInChildren<GameOverController>(true));
+            PlayerScene.SetField(scene.InfoPanel, "m_PortraitCapture", EnemyBuilders.IconCapture(scene.Root));
+
+            Bundle(prefabs, EnemyBuilders.RammerPrefab(scene, "RammerOffroad", RammerCoordinator.eRammerType.OFFROAD));
+            Bundle(prefabs, EnemyBuilders.RammerPrefab(scene, "RammerBreakdown", RammerCoordinator.eRammerType.BREAKDOWN));
+            RunScene.EntityPrefab<RammerCoordinator>(COORDINATOR, c => EnemyBuilders.Coordinator(c));
+            RunScene.EntityPrefab<Drone>(MISSILE_DRONE, d => EnemyBuilders.Drone(d, prefabs, DRONE_MISSILE));
+            RunScene.EntityPrefab<Drone>(LASER_DRONE, d => EnemyBuilders.Drone(d, prefabs, DRONE_LASER));
+            Bundle(prefabs, PlayerScene.ProjectilePrefab<DroneMissile>(prefabs, DRONE_MISSILE));
+            Bundle(prefabs, EnemyBuilders.DroneLaserPrefab(prefabs, DRONE_LASER));
+            RunScene.EntityPrefab<GameEntityRammerTrigger>(RAMMER_TRIGGER, t => Zone(t, new Vector2(12f, 1f)));
+            Bundle(prefabs, RunScene.ParticlePrefab(prefabs, "LoopingSparks"));
+
+            RunScene.EntityPrefab<GameEntityTrigger>(BOSS_TRIGGER, trigger =>
+            {
+                Zone(trigger, new Vector2(12f, 1f));
+                PlayerScene.SetField(trigger, "m_HasStateChange", false);
+                PlayerScene.SetField(PlayerScene.Add<BossTriggerZone>(trigger.gameObject, "BossZone"), "m_ParentCollidableEntity", trigger);
+            });
+            RunScene.EntityPrefab<GameEntityTriggerable>(HELI_TRIGGER, heli =>
+            {
+                HeliTriggerable intro = Intro<HeliTriggerable>(heli);
+                PlayerScene.SetField(intro, "m_HelicopterShadowSprite", EnemyBuilders.Sprite(intro.gameObject, "Shadow", EnemyBuilders.Atlas(prefabs, "ShadowAtlas",
+                    "Chopper_CopterShadow", "Vortex_CopterShadow", "BlastOffShadow", "SlipstreamShadow", "SoundwaveShadow")));
+                PlayerScene.SetField(intro, "m_RotorSprite", new GameObject("Rotor"));
+            });
+            RunScene.EntityPrefab<GameEntityTriggerable>(PLANE_TRIGGER, plane =>
+            {
+                PlayerScene.SetField(Intro<PlaneTriggerable>(plane), "m_Renderer", PlayerScene.Add<Transform>(plane.gameObject, "Shadow"));
+                PlayerScene.SetField(plane, "m_ExtraResourcesToLoad", new List<LoadingManager.LoadingElement>
+                {
+                    new LoadingManager.LoadingElement(SKY_BOMB_BLAST, LoadingManager.eAssetType.GameEntity),
+                });
+            });
+            RunScene.EntityPrefab<MortarCoordinator>(MORTAR, coordinator => Mortar(scene, coordinator));
+        }
+
+        /// <summary>
+        /// The bosses' prefabs of the resources bundle, which the loading list loads for the run's boss: the Chopper's
+        /// and Megatron's helicopters, the Seeker plane, and the tanks of Onslaught and Megatron that the mortar wears;
+        /// with their health bar, death sequence, the plane's warning line and sky bombs, the mortar's shots and craters.
+        /// </summary>
+        public static void Bosses(PlayerScene scene)
+        {
+            GameObject prefabs = scene.PrefabRoot;
+            Bundle(prefabs, EnemyBuilders.HealthBarPrefab(prefabs));
+            Bundle(prefabs, EnemyBuilders.DeathSequence(prefabs, 2).gameObject);
+            Bundle(prefabs, RunScene.ParticlePrefab(prefabs, "SmokeTrail"));
+            Bundle(prefabs, EnemyBuilders.PlaneWarningPrefab(prefabs));
+            Bundle(prefabs, SkyBomb(prefabs));
+            RunScene.EntityPrefab<GameEntityExplodable>(SKY_BOMB_BLAST, blast =>
+            {
+                Collider<CircleCollider2D>(blast).radius = 1.5f;
+                PlayerScene.SetField(blast, "m_HealthComponent", blast.gameObject.AddComponent<TelraTia.BBDrift.GameScene.Health.HealthComponent>());
+            });
+            Bundle(prefabs, EnemyBuilders.MortarShotPrefab(prefabs).gameObject);
+            Bundle(prefabs, EnemyBuilders.CraterPrefab(prefabs).gameObject);
+            Bundle(scene.PrefabRoot, EnemyBuilders.FlyingBoss<HeliEntity>(scene, scene.PrefabRoot.transform, RunScene.CHOPPER, true, EnemyBuilders.HELI_CLIPS, HeliPatterns()).gameObject);
+            // Megatron's helicopter, with the onboarding's overrides and scripted patterns for the first loop's fight.
+            HeliEntity megatron = EnemyBuilders.FlyingBoss<HeliEntity>(scene, scene.PrefabRoot.transform, RunScene.MEGATRON_HELI, true, EnemyBuilders.HELI_CLIPS, HeliPatterns());
+            megatron.gameObject.AddComponent<BossFTUXOverride>();
+            Bundle(scene.PrefabRoot, megatron.gameObject);
+            HelicopterScriptedPattern ftuxPatterns = ScriptableObject.CreateInstance<HelicopterScriptedPattern>();
+            ftuxPatterns.m_Patterns.Add(new FlyingBossEntity.sPattern { ID = "FTUXMegatron", Sequences = new List<FlyingBossEntity.sHeliSequence> { Hover(2) } });
+            StandIn.RegisterBundleAsset(PlayerScene.BUNDLE, "FTUXMegatron", ftuxPatterns);
+            PlaneEntity plane = EnemyBuilders.FlyingBoss<PlaneEntity>(scene, scene.PrefabRoot.transform, PLANE, false, EnemyBuilders.PLANE_CLIPS, new List<FlyingBossEntity.sPattern>
+            {
+                new FlyingBossEntity.sPattern { ID = "Robot", Sequences = new List<FlyingBossEntity.sHeliSequence> { Hover(3) } },
+            });
+            var dive = new PlaneEntity.sCharge { m_Type = PlaneEntity.eChargeType.NORMAL, m_From = new Vector2(0.2f, 1f), m_To = new Vector2(0.8f, 0f), m_WarningDuration = 0.5f, m_ChargeDuration = 1f };
+            BombPattern bombs = ScriptableObject.CreateInstance<BombPattern>();
+            bombs.m_Positions = new List<Vector2> { new Vector2(0.2f, 0.5f), new Vector2(0.5f, 0.5f), new Vector2(0.8f, 0.5f) };
+            var bombingRun = new PlaneEntity.sCharge { m_Type = PlaneEntity.eChargeType.NORMAL, m_From = new Vector2(0f, 0.5f), m_To = new Vector2(1f, 0.5f), m_ChargeDuration = 1f };
+            EnemyBuilders.Plane(plane, new List<PlaneEntity.sChargePattern>
+            {
+                new PlaneEntity.sChargePattern { ID = "Dive", m_Charges = new List<PlaneEntity.sCharge> { dive } },
+            }, new List<PlaneEntity.sBombimgPattern>
+            {
+                new PlaneEntity.sBombimgPattern { ID = "Carpet", m_Charges = new List<PlaneEntity.sChargeBombCombo> { new PlaneEntity.sChargeBombCombo { Movement = bombingRun, BombPattern = bombs } } },
+            });
+            Bundle(scene.PrefabRoot, plane.gameObject);
+            Bundle(scene.PrefabRoot, EnemyBuilders.MortarVisual(scene, scene.PrefabRoot, System.IO.Path.GetFileName(ONSLAUGHT)).gameObject);
+            Bundle(scene.PrefabRoot, EnemyBuilders.MortarVisual(scene, scene.PrefabRoot, System.IO.Path.GetFileName(RunScene.MEGATRON_TANK)).gameObject);
         }
 
         /// <summary>The enemies' and the bosses' prefabs that the loading list loads into the pools.</summary>
         private static IEnumerable<string> EnemyPrefabs()
         {
-            return new string[0];
+            return new[] { EnemyBuilders.HEALTH_BAR, GameModeEnemyState.DEATH_SEQUENCE_PATH, EnemyBuilders.PLANE_WARNING, EnemyBuilders.SKY_BOMB, EnemyBuilders.SPARKS, EnemyBuilders.SMOKE, DRONE_MISSILE, DRONE_LASER };
         }
 
-        /// <summary>The bosses' game modes under the game-mode context.</summary>
+        /// <summary>
+        /// The bosses' game modes under the game-mode context, each with the boss banner and the rain: the Chopper's
+        /// helicopter, Onslaught's mortar (its fight on an empty road), the Seeker's plane, and Megatron's phases.
+        /// </summary>
         private static void BossModes(GameObject context)
         {
+            InGameInfoPanel banner = context.transform.root.GetComponentInChildren<InGameInfoPanel>(true);
+            TelraTia.BBDrift.VFX.RainController rain = Prefabs.Fill(PlayerScene.Add<TelraTia.BBDrift.VFX.RainController>(context, "Rain"));
+            var modes = new GameModeBossState[]
+            {
+                RunScene.State<GameModeHelicopterState>(context, eGameModeStateId.HELICOPTER_STATE),
+                RunScene.State<GameModeMortarState>(context, eGameModeStateId.MORTAR_STATE),
+                RunScene.State<GameModePlaneState>(context, eGameModeStateId.PLANE_STATE),
+                RunScene.State<GameModeMultiTypeBossState>(context, eGameModeStateId.MULTI_TYPE_BOSS_STATE),
+            };
+            foreach (GameModeBossState mode in modes)
+            {
+                PlayerScene.SetField(mode, "m_InfoPanel", banner);
+                PlayerScene.SetField(mode, "m_BossIntroLocalizedKey", LocalizationUtilities.BOSS_INCOMING);
+                PlayerScene.SetField(mode, "m_RainController", rain);
+            }
+            PlayerScene.SetField(modes[1], "m_EmptySegments", new List<Segment> { s_BossRoad });
+            PlayerScene.SetField(modes[3], "m_HeliSpawnSegment", s_HeliEntry);
+            PlayerScene.SetField(modes[3], "m_MortarSpawnSegment", s_MortarFight);
+            PlayerScene.SetField(modes[3], "m_PlaneSpawnSegment", s_PlaneEntry);
+            PlayerScene.SetField(modes[3], "m_MainSegment", s_BossRoad);
         }
 
-        /// <summary>The segments of the loading list that bring the enemies (the chase's rammers and drones).</summary>
+        /// <summary>
+        /// The chase's segments: a squad of rammers with a drone firing missiles down its lane; another squad with a
+        /// drone's laser and a zone that makes a rammer stop.
+        /// </summary>
         private static IEnumerable<string> EnemySegments()
         {
-            return new string[0];
+            var squad = RunScene.Segment("Chase_Squad", eGameModeStateId.CHASE_STATE, eBiomeId.DIRT, 4,
+                Entity(COORDINATOR, null, new Vector3(0f, 20f, 0f)), Entity(MISSILE_DRONE, null, new Vector3(2.5f, 40f, 0f)));
+            var lasers = RunScene.Segment("Chase_Lasers", eGameModeStateId.CHASE_STATE, eBiomeId.DIRT, 4,
+                Entity(COORDINATOR, null, new Vector3(0f, 20f, 0f)), Entity(LASER_DRONE, null, new Vector3(-2.5f, 40f, 0f)), Entity(RAMMER_TRIGGER, null, new Vector3(0f, 55f, 0f)));
+            lasers.m_GameEntities[2].m_BoolData.Add("PAUSE", true);
+            return new[] { "Segments/" + squad.name, "Segments/" + lasers.name };
         }
 
-        /// <summary>The bosses' segments of the loading list.</summary>
+        /// <summary>
+        /// The bosses' segments of the loading list: for each boss, the segment whose zone brings it in (the banner, and
+        /// the boss's own intro), and the road of the fight.
+        /// </summary>
         private static IEnumerable<string> BossSegments()
         {
-            return new string[0];
+            s_HeliEntry = BossSegment("Heli_Entry", eGameModeStateId.HELICOPTER_STATE, eBiomeId.DIRT, GameModeState.eTransitionState.ENTRY, HELI_TRIGGER);
+            s_PlaneEntry = BossSegment("Plane_Entry", eGameModeStateId.PLANE_STATE, eBiomeId.CITY, GameModeState.eTransitionState.ENTRY, PLANE_TRIGGER);
+            s_MortarFight = BossSegment("Mortar_Fight", eGameModeStateId.MORTAR_STATE, eBiomeId.DIRT, GameModeState.eTransitionState.MAIN, MORTAR);
+            s_BossRoad = RunScene.Segment("Boss_Road", eGameModeStateId.HELICOPTER_STATE, eBiomeId.DIRT, 2);
+            var planeRoad = RunScene.Segment("Plane_Road", eGameModeStateId.PLANE_STATE, eBiomeId.CITY, 2);
+            return new[] { s_HeliEntry, s_PlaneEntry, s_MortarFight, s_BossRoad, planeRoad }.Select(s => "Segments/" + s.name).ToList();
+        }
+
+        private static Segment BossSegment(string name, eGameModeStateId mode, eBiomeId biome, GameModeState.eTransitionState part, string boss)
+        {
+            GameEntityData trigger = Entity(BOSS_TRIGGER, null, new Vector3(0f, 10f, 0f));
+            GameEntityData bossData = Entity(boss, null, new Vector3(0f, 30f, 0f));
+            bossData.m_HashCode = HELI_TRIGGER_HASH;
+            trigger.m_IntData.Add(string.Format(GameEntityTrigger.LINKED_TRIGGERABLE_KEY, 0), HELI_TRIGGER_HASH);
+            Segment segment = RunScene.Segment(name, mode, biome, 2, trigger, bossData);
+            segment.m_TransitionType = part;
+            return segment;
+        }
+
+        /// <summary>A road-wide trigger zone of a segment.</summary>
+        private static void Zone(GameEntityCollidable zone, Vector2 size)
+        {
+            Collider<BoxCollider2D>(zone).size = size;
+        }
+
+        /// <summary>A boss's intro: the triggerable of the entity, which plays its sequence and brings the boss in.</summary>
+        private static T Intro<T>(GameEntityTriggerable entity) where T : TimelineTriggerable
+        {
+            T intro = PlayerScene.Add<T>(entity.gameObject, typeof(T).Name);
+            var timeline = intro.gameObject.AddComponent<UnityEngine.Playables.PlayableDirector>();
+            timeline.playOnAwake = false;
+            PlayerScene.SetField(intro, "m_Timeline", timeline);
+            PlayerScene.SetField(intro, "m_Sequence", PlayerScene.Timeline(1f));
+            PlayerScene.SetField(entity, "m_TriggerList", new List<Triggerable> { intro });
+            return intro;
+        }
+
+        /// <summary>The plane's sky bomb: its warning, its fall and its blast (an explodable of the pools).</summary>
+        private static GameObject SkyBomb(GameObject prefabs)
+        {
+            GameObject bomb = PlayerScene.ProjectilePrefab<SkyProjectileComponent>(prefabs, EnemyBuilders.SKY_BOMB);
+            SkyProjectileComponent projectile = bomb.GetComponent<SkyProjectileComponent>();
+            PlayerScene.SetField(projectile, "m_ExplodableEntityPath", SKY_BOMB_BLAST);
+            foreach (string part in new[] { "m_WarningVisuals", "m_FallingVisuals", "m_ImpactVisuals" })
+            {
+                PlayerScene.SetField(projectile, part, PlayerScene.Add<Transform>(bomb, part).gameObject);
+            }
+            PlayerScene.SetField(projectile, "m_BombExplosionSFX", new[] { AudioClip.Create("BombExplosion", 4410, 1, 44100, false) });
+            PlayerScene.SetField(projectile, "m_WarningSprite", EnemyBuilders.Sprite(bomb, "Warning", EnemyBuilders.Atlas(prefabs, "BombAtlas", "Warning")));
+            return bomb;
+        }
+
+        /// <summary>
+        /// Onslaught's mortar, as its segment holds it: the tank that follows the player and its shots, its onboarding,
+        /// its start behind the road and its intro sequence; its shots and craters are loaded with it.
+        /// </summary>
+        private static void Mortar(PlayerScene scene, MortarCoordinator coordinator)
+        {
+            GameObject root = coordinator.gameObject;
+            var mortarObject = new GameObject("Mortar");
+            mortarObject.transform.SetParent(root.transform);
+            var body = mortarObject.AddComponent<Rigidbody2D>();
+            var collider = mortarObject.AddComponent<BoxCollider2D>();
+            collider.size = new Vector2(3f, 4f);
+            collider.isTrigger = true;
+            var health = mortarObject.AddComponent<TelraTia.BBDrift.GameScene.Health.HealthComponent>();
+            var flash = mortarObject.AddComponent<EnemyFlashOnDamaged>();
+            PlayerScene.SetField(flash, "m_HealthComponent", health);
+            EnemyMortar mortar = mortarObject.AddComponent<EnemyMortar>();
+            MortarShotController shots = EnemyBuilders.MortarShots(mortarObject, scene.Shifter.ShiftedTransform);
+            PlayerScene.SetField(mortar, "m_RigidBody", body);
+            PlayerScene.SetField(mortar, "m_Collider", collider);
+            PlayerScene.SetField(mortar, "m_HealthComponent", health);
+            PlayerScene.SetField(mortar, "m_DamageFlash", flash);
+            PlayerScene.SetField(mortar, "m_ShotController", shots);
+            PlayerScene.SetField(mortar, "m_FollowDistance", 8f);
+
+            PlayerScene.SetField(coordinator, "m_OnboardingController", EnemyBuilders.MortarOnboarding(root));
+            Transform start = PlayerScene.Add<Transform>(root, "Start");
+            start.localPosition = new Vector3(0f, -40f, 0f);
+            PlayerScene.SetField(coordinator, "m_StartAnchor", start);
+            PlayerScene.SetField(coordinator, "m_Mortar", mortar);
+            PlayerScene.SetField(coordinator, "m_ShotController", shots);
+            PlayerScene.SetField(coordinator, "m_Timeline", RunScene.Director(root, "Intro"));
+            PlayerScene.SetField(coordinator, "m_Sequence", PlayerScene.Timeline(1f));
+            PlayerScene.SetField(coordinator, "m_ExtraResourcesToLoad", new List<LoadingManager.LoadingElement>
+            {
+                new LoadingManager.LoadingElement(MORTAR_SHOT, LoadingManager.eAssetType.GameObject),
+                new LoadingManager.LoadingElement(MORTAR_CRATER, LoadingManager.eAssetType.GameObject),
+            });
+        }
+
+        /// <summary>The Chopper's patterns: after a tell, it flies to a side lane of the top row, firing aimed shots on the way.</summary>
+        private static List<FlyingBossEntity.sPattern> HeliPatterns()
+        {
+            var patterns = new List<FlyingBossEntity.sPattern>();
+            foreach (int lane in new[] { 0, 4 })
+            {
+                var sequence = new FlyingBossEntity.sHeliSequence
+                {
+                    ID = "Lane" + lane, Duration = 1f, ShowTellBefore = true, MovementType = HeliMovementController.eMovementType.GoToLane,
+                    Lane = lane, Height = 0, NumberOfBurst = 2, FiringStartDelay = 0.2f, FiringEndBuffer = 0.2f,
+                    Shot = new FlyingBossEntity.sShot { AttackType = HeliFiringComponent.eAttackType.SingleShot, IsAimed = true, ProjectileSpeedMod = 1f },
+                };
+                patterns.Add(new FlyingBossEntity.sPattern { ID = "Strafe" + lane, Sequences = new List<FlyingBossEntity.sHeliSequence> { sequence } });
+            }
+            return patterns;
+        }
+
+        private static FlyingBossEntity.sHeliSequence Hover(int lane)
+        {
+            return new FlyingBossEntity.sHeliSequence { ID = "Hover", Duration = 1f, MovementType = HeliMovementController.eMovementType.GoToLane, Lane = lane, Height = 1, Shot = new FlyingBossEntity.sShot() };
+        }
+
+        private static void Bundle(GameObject prefabs, GameObject prefab)
+        {
+            prefab.transform.SetParent(prefabs.transform);
+            StandIn.RegisterBundleAsset(PlayerScene.BUNDLE, prefab.name, prefab);
         }
     }
 }

@@ -81,19 +81,21 @@ namespace BBDrift.Scenes
         public RunScene(Action<GameObject> states, IEnumerable<string> segments, IEnumerable<string> heliSegments = null, Action<PlayerScene> extra = null,
             IEnumerable<string> prefabs = null)
         {
-            EntityPrefab<GameEntityTriggerable>(CHOPPER);
-            // The onboarding's first loop fights Megatron instead: his helicopter and tank are loaded.
-            EntityPrefab<GameEntityTriggerable>(MEGATRON_HELI);
-            EntityPrefab<GameEntityTriggerable>(MEGATRON_TANK);
-
             LoadingList list = ScriptableObject.CreateInstance<LoadingList>();
             JsonUtility.FromJsonOverwrite(Resources.Load<TextAsset>("ScriptableObjects/LoadingList").text, list);
             list.segments.AddRange(segments);
-            list.heliSegments.AddRange(heliSegments ?? new string[0]);
+            // The bosses' segments, each in the list of its boss's kind.
+            foreach (string path in heliSegments ?? new string[0])
+            {
+                string mode = Resources.Load<Segment>(path).m_Type;
+                (mode == eGameModeStateId.MORTAR_STATE ? list.mortarSegments : mode == eGameModeStateId.PLANE_STATE ? list.planeSegments : list.heliSegments).Add(path);
+            }
             list.prefabs.AddRange(prefabs ?? new string[0]);
 
             Scene = new PlayerScene(scene =>
             {
+                // The bosses' prefabs, which the loading loads for the run's boss (in the onboarding's first loop, Megatron's).
+                GameContent.Bosses(scene);
                 var loadingObject = new GameObject("LoadingManager");
                 loadingObject.SetActive(false);
                 Loading = loadingObject.AddComponent<LoadingManager>();

@@ -26,106 +26,6 @@ namespace BBDrift.Tests
 
         #region Scene
 
-        /// <summary>A sprite atlas whose sprites are 16-unit squares.</summary>
-        internal static AlriLixAtlasData Atlas(GameObject parent, string name, params string[] sprites)
-        {
-            var atlas = PlayerScene.Add<AlriLixAtlasData>(parent, name);
-            var resolution = new AtlasDataResolution(1f);
-            foreach (string sprite in sprites)
-            {
-                atlas.Sprites.Add(sprite);
-                resolution.SpriteDataList.Add(sprite, new SpriteData
-                {
-                    name = sprite,
-                    vertices = new[] { new Vector3(-8f, -8f, 0f), new Vector3(8f, 8f, 0f), new Vector3(8f, -8f, 0f), new Vector3(-8f, 8f, 0f) },
-                    uvs = new Vector2[4],
-                });
-            }
-            atlas.Resolutions.Add(resolution);
-            return atlas;
-        }
-
-        private static AlriLix Sprite(GameObject parent, string name, AlriLixAtlasData atlas)
-        {
-            AlriLix sprite = PlayerScene.Add<AlriLix>(parent, name);
-            sprite.gameObject.AddComponent<MeshFilter>();
-            sprite.MeshRenderer.sharedMaterial = new Material(Shader.Find("AlriLix/Default"));
-            PlayerScene.SetField(sprite, "m_AtlasData", atlas);
-            return sprite;
-        }
-
-        /// <summary>The capture of the in-game icons: the boss portraits and mission icons drawn into a texture.</summary>
-        private static InGameRenderTexture IconCapture(GameObject parent)
-        {
-            InGameRenderTexture capture = PlayerScene.Add<InGameRenderTexture>(parent, "IconCapture");
-            Camera camera = PlayerScene.Add<Camera>(capture.gameObject, "CaptureCamera");
-            camera.targetTexture = new RenderTexture(256, 256, 0);
-            AlriLixAtlasData icons = Atlas(capture.gameObject, "Icons", "Chopper_Portrait");
-            PlayerScene.SetField(capture, "m_CaptureCamera", camera);
-            PlayerScene.SetField(capture, "m_EventAtlas", icons);
-            PlayerScene.SetField(capture, "m_MissionAtlas", icons);
-            PlayerScene.SetField(capture, "m_BossPortrait", Sprite(capture.gameObject, "Portrait", icons));
-            return capture;
-        }
-
-        /// <summary>A sprite animator with the given clips, as the prefabs hold them.</summary>
-        private static TelraTia.BudgeAnimations.BudgeAnimator Animator(GameObject parent, string name, params string[] clips)
-        {
-            var animatorObject = new GameObject(name);
-            animatorObject.transform.SetParent(parent.transform);
-            animatorObject.AddComponent<Animation>();
-            var animator = animatorObject.AddComponent<TelraTia.BudgeAnimations.BudgeAnimator>();
-            PlayerScene.SetField(animator, "m_DefaultAnimations", clips.Select(c => PlayerScene.Clip(c, 0.25f)).ToArray());
-            PlayerScene.SetField(animator, "m_PlayAutomatically", false);
-            return animator;
-        }
-
-        /// <summary>A rammer car of the resources bundle: body, collider, health, visuals, warning and tire tracks.</summary>
-        private static GameObject RammerPrefab(PlayerScene scene, string name, RammerCoordinator.eRammerType type)
-        {
-            var car = new GameObject(name);
-            car.transform.SetParent(scene.PrefabRoot.transform);
-            var body = car.AddComponent<Rigidbody2D>();
-            var collider = car.AddComponent<BoxCollider2D>();
-            collider.size = new Vector2(1f, 2f);
-            var health = car.AddComponent<TelraTia.BBDrift.GameScene.Health.HealthComponent>();
-            car.AddComponent<UnityEngine.Animator>();
-            var fade = car.AddComponent<TimelineFade>();
-            PlayerScene.SetField(fade, "m_AlriLixs", new List<AlriLix>());
-            PlayerScene.SetField(fade, "m_additionnalRenderers", new List<Renderer>());
-            PlayerScene.SetField(fade, "m_TextMeshes", new List<TextMesh>());
-            PlayerScene.SetField(fade, "m_TextMeshesPro", new List<TextMeshPro>());
-            PlayerScene.SetField(fade, "m_TextGlows", new List<TelraTia.BBDrift.TextUtilities.TextOutline>());
-            var flash = car.AddComponent<EnemyFlashOnDamaged>();
-            PlayerScene.SetField(flash, "m_HealthComponent", health);
-            var warning = PlayerScene.Add<RammerWarning>(car, "Warning");
-            PlayerScene.SetField(warning, "m_Animators", new List<TelraTia.BudgeAnimations.BudgeAnimator>
-            {
-                Animator(warning.gameObject, "Arrow0", "Idle_Off", "Flash_On"), Animator(warning.gameObject, "Arrow1", "Idle_Off", "Flash_On"),
-            });
-            var damage = PlayerScene.Add<TelraTia.BBDrift.VFX.ElectricityDamageEffect>(car, "Damage");
-            var tracks = PlayerScene.Add<TireTracks>(car, "TireTracks");
-            PlayerScene.SetField(tracks, "m_Anchors", new[] { PlayerScene.Add<Transform>(tracks.gameObject, "Left"), PlayerScene.Add<Transform>(tracks.gameObject, "Right") });
-            PlayerScene.SetField(tracks, "m_Particles", new[] { PlayerScene.Add<ParticleSystem>(tracks.gameObject, "LeftSmoke"), PlayerScene.Add<ParticleSystem>(tracks.gameObject, "RightSmoke") });
-            PlayerScene.SetField(tracks, "m_Shifter", scene.Shifter);
-            PlayerScene.SetField(tracks, "m_LineMaterial", new Material(Shader.Find("Tracks")));
-
-            EnemyRammer rammer = car.AddComponent<EnemyRammer>();
-            PlayerScene.SetField(rammer, "m_RammerType", type);
-            PlayerScene.SetField(rammer, "m_RigidBody", body);
-            PlayerScene.SetField(rammer, "m_Collider", collider);
-            PlayerScene.SetField(rammer, "m_HealthComponent", health);
-            PlayerScene.SetField(rammer, "m_DamageFlash", flash);
-            PlayerScene.SetField(rammer, "m_Visual", Sprite(car, "Visual", Atlas(scene.PrefabRoot, "RammerAtlas", "Rammer")));
-            PlayerScene.SetField(rammer, "m_DamageStateSpriteIds", new string[0]);
-            PlayerScene.SetField(rammer, "m_DeathExplosionAnchors", new List<Transform> { PlayerScene.Add<Transform>(car, "Explosion") });
-            PlayerScene.SetField(rammer, "m_Warning", warning);
-            PlayerScene.SetField(rammer, "m_Shadow", PlayerScene.Add<UnityEngine.Animator>(car, "Shadow"));
-            PlayerScene.SetField(rammer, "m_DamageEffect", damage);
-            PlayerScene.SetField(rammer, "m_TireTracks", tracks);
-            return car;
-        }
-
         private static RunScene StartRun(System.Action<PlayerScene> extra = null, System.Action<GameObject> states = null, string[] prefabs = null)
         {
             return RunSceneTesting.Begin(extra, states, prefabs);
@@ -135,35 +35,15 @@ namespace BBDrift.Tests
 
         #region Job 15: chase squads and drones
 
-        private const string OFFROAD = "Prefabs/EnemyCars/RammerOffroad";
-        private const string BREAKDOWN = "Prefabs/EnemyCars/RammerBreakdown";
-
-        /// <summary>A chase segment's rammer coordinator, ahead of the player, with two formation anchors.</summary>
+        /// <summary>A chase segment's rammer coordinator, ahead of the player.</summary>
         private static RammerCoordinator Coordinator(RunScene run, float y)
         {
             var coordinatorObject = new GameObject("RammerCoordinator");
             coordinatorObject.SetActive(false);
             coordinatorObject.transform.SetParent(run.Scene.Shifter.ShiftedTransform);
             coordinatorObject.transform.position = new Vector3(0f, y, 0f);
-            RammerCoordinator coordinator = coordinatorObject.AddComponent<RammerCoordinator>();
-            var director = coordinatorObject.AddComponent<UnityEngine.Playables.PlayableDirector>();
-            var intro = PlayerScene.Timeline(3f);
-            var anchors = new Transform[2];
-            for (int i = 0; i < anchors.Length; ++i)
-            {
-                anchors[i] = PlayerScene.Add<Transform>(coordinatorObject, "Unit" + i);
-                anchors[i].localPosition = new Vector3(i * 6f - 3f, -12f, 0f);
-                intro.CreateTrack<UnityEngine.Timeline.AnimationTrack>(anchors[i].name);
-            }
-            director.playableAsset = intro;
-            PlayerScene.SetField(coordinator, "m_ID", "Prefabs/GameEntities/RammerCoordinator");
-            PlayerScene.SetField(coordinator, "m_Director", director);
-            PlayerScene.SetField(coordinator, "m_UnitAnchors", anchors);
-            PlayerScene.SetField(coordinator, "m_ExtraResourcesToLoad", new List<LoadingManager.LoadingElement>
-            {
-                new LoadingManager.LoadingElement(OFFROAD, LoadingManager.eAssetType.GameObject),
-                new LoadingManager.LoadingElement(BREAKDOWN, LoadingManager.eAssetType.GameObject),
-            });
+            RammerCoordinator coordinator = EnemyBuilders.Coordinator(coordinatorObject.AddComponent<RammerCoordinator>());
+            SetField(coordinator, "m_ID", GameContent.COORDINATOR);
             coordinatorObject.SetActive(true);
             coordinator.SeedRandom(new TelraTia.SeededRandom.Random(5));
             coordinator.Initialize(null);
@@ -177,19 +57,7 @@ namespace BBDrift.Tests
             droneObject.SetActive(false);
             droneObject.transform.SetParent(run.Scene.Shifter.ShiftedTransform);
             droneObject.transform.position = position;
-            var drone = droneObject.AddComponent<TelraTia.BBDrift.Enemy.Drone.Drone>();
-            var laneWarning = PlayerScene.Add<LaneWarning>(droneObject, "LaneWarning");
-            PlayerScene.SetField(laneWarning, "m_Animator", Animator(laneWarning.gameObject, "Arrows", "Opening", "Idle_On", "Closing", "Idle_Off"));
-            var gun = PlayerScene.Add<FiringComponent>(droneObject, "Gun");
-            PlayerScene.SetField(gun, "m_FiringLocation", gun.transform);
-            var firingData = new BaseFiringComponent.FiringData(PlayerScene.BULLET);
-            firingData.RowAngles = new[] { 180f };
-            PlayerScene.SetField(drone, "m_ChargingSprite", Sprite(droneObject, "Charge", Atlas(run.Scene.PrefabRoot, "DroneAtlas", "Charge")));
-            PlayerScene.SetField(drone, "m_LaneWarning", laneWarning);
-            PlayerScene.SetField(drone, "m_FiringComponent", gun);
-            PlayerScene.SetField(drone, "m_FiringData", firingData);
-            PlayerScene.SetField(drone, "m_TriggerDistance", 30f);
-            PlayerScene.SetField(drone, "m_FiringRatio", 0.2f);
+            var drone = EnemyBuilders.Drone(droneObject.AddComponent<TelraTia.BBDrift.Enemy.Drone.Drone>(), run.Scene.PrefabRoot, PlayerScene.BULLET);
             droneObject.SetActive(true);
             drone.Initialize(null);
             return drone;
@@ -199,9 +67,9 @@ namespace BBDrift.Tests
         public void ChaseSquadFormsUpAttacksThePlayerAndIsRammedDownAndADroneWarnsItsLaneThenFires()
         {
             RunScene run = StartRun(states: context => RunScene.State<GameModeChaseState>(context, eGameModeStateId.CHASE_STATE));
-            run.Scene.Pool.CreateEnemyCarPool(OFFROAD, RammerPrefab(run.Scene, "RammerOffroad", RammerCoordinator.eRammerType.OFFROAD), 1);
-            run.Scene.Pool.CreateEnemyCarPool(BREAKDOWN, RammerPrefab(run.Scene, "RammerBreakdown", RammerCoordinator.eRammerType.BREAKDOWN), 1);
-            run.Scene.Pool.CreateParticleSystemPool("Particles/LoopingSparks", RunScene.ParticlePrefab(run.Scene.PrefabRoot, "Sparks"), 1);
+            run.Scene.Pool.CreateEnemyCarPool(EnemyBuilders.OFFROAD, EnemyBuilders.RammerPrefab(run.Scene, "RammerOffroad", RammerCoordinator.eRammerType.OFFROAD), 1);
+            run.Scene.Pool.CreateEnemyCarPool(EnemyBuilders.BREAKDOWN, EnemyBuilders.RammerPrefab(run.Scene, "RammerBreakdown", RammerCoordinator.eRammerType.BREAKDOWN), 1);
+            run.Scene.Pool.CreateParticleSystemPool(EnemyBuilders.SPARKS, RunScene.ParticlePrefab(run.Scene.PrefabRoot, "Sparks"), 1);
             run.Modes.SetCurrentState(eGameModeStateId.CHASE_STATE, TelraTia.BBDrift.GameModes.eBiomeId.DIRT, TelraTia.BBDrift.GameModes.eBiomeId.DIRT);
             var chase = (GameModeChaseState)run.Modes.CurrentGameModeState;
 
@@ -269,73 +137,23 @@ namespace BBDrift.Tests
 
         #region Job 16: flying bosses
 
-        internal static readonly string[] HELI_CLIPS =
+        /// <summary>A flying boss of the resources bundle, as its trigger takes it from the pools, with the patterns the test gives it.</summary>
+        internal static T Boss<T>(RunScene run, string id, List<FlyingBossEntity.sPattern> patterns = null) where T : FlyingBossEntity
         {
-            "Idle01", "StrafeLeft01", "StrafeRight01", "Tell", "PowerUpSecondPhase",
-        };
-
-        /// <summary>
-        /// A flying boss as its prefab holds it: body, collider, health, shields, the movement controller with its
-        /// animation handler (the handler watches the animator, as the prefab wires it) and the guns.
-        /// </summary>
-        internal static T FlyingBoss<T>(RunScene run, string id, bool isHelicopter, string[] clips, List<FlyingBossEntity.sPattern> patterns) where T : FlyingBossEntity
-        {
-            var bossObject = new GameObject(System.IO.Path.GetFileName(id));
-            bossObject.SetActive(false);
-            bossObject.transform.SetParent(run.Scene.Shifter.ShiftedTransform);
-            bossObject.AddComponent<Rigidbody2D>();
-            var collider = bossObject.AddComponent<BoxCollider2D>();
-            collider.size = new Vector2(4f, 4f);
-            var health = bossObject.AddComponent<TelraTia.BBDrift.GameScene.Health.HealthComponent>();
-            var movement = bossObject.AddComponent<HeliMovementController>();
-            PlayerScene.SetField(movement, "m_IsHelicopter", isHelicopter);
-            var animations = PlayerScene.Add<FlyingBossAnimationHandler>(bossObject, "Animations");
-            var animator = Animator(animations.gameObject, "Visual", clips);
-            PlayerScene.SetField(animations, "m_Animator", animator);
-            PlayerScene.SetField(movement, "m_AnimationHandler", animations);
-            var guns = PlayerScene.Add<HeliFiringComponent>(bossObject, "Guns");
-            PlayerScene.SetField(guns, "m_FiringData", new BaseFiringComponent.FiringData(PlayerScene.BULLET));
-            PlayerScene.SetField(guns, "m_FiringLocation", guns.transform);
-            PlayerScene.SetField(guns, "m_CollidersToIgnoreCollisionsWith", new List<Collider2D>());
-
-            T boss = bossObject.AddComponent<T>();
-            PlayerScene.SetField(guns, "m_ParentEntity", boss);
-            PlayerScene.SetField(boss, "m_ID", id);
-            PlayerScene.SetField(boss, "m_Collider", collider);
-            PlayerScene.SetField(boss, "m_SubEntities", new TelraTia.BBDrift.Common.GameEntityCollidable[0]);
-            PlayerScene.SetField(boss, "m_HealthComponent", health);
-            PlayerScene.SetField(boss, "m_MovementController", movement);
-            PlayerScene.SetField(boss, "m_FiringComponent", guns);
-            PlayerScene.SetField(boss, "m_SideShieldPrefab", ShieldPrefab(run.Scene.PrefabRoot));
-            PlayerScene.SetField(boss, "m_FrontBackShieldPrefab", ShieldPrefab(run.Scene.PrefabRoot));
-            PlayerScene.SetField(boss, "m_ShieldCollider", PlayerScene.Add<BoxCollider2D>(bossObject, "ShieldCollider"));
-            foreach (string anchor in new[] { "m_TopShieldAnchor", "m_DownShieldAnchor", "m_LeftShieldAnchor", "m_RightShieldAnchor" })
+            run.Scene.Pool.CreateGameObjectPool(id, Bundled(id), 1);
+            T boss = run.Scene.Pool.GetGameObject(id).GetComponent<T>();
+            boss.transform.SetParent(run.Scene.Shifter.ShiftedTransform);
+            if (patterns != null)
             {
-                PlayerScene.SetField(boss, anchor, PlayerScene.Add<Transform>(bossObject, anchor));
+                SetField(boss, "m_Patterns", patterns);
             }
-            PlayerScene.SetField(boss, "m_Patterns", patterns);
-            animator.RegisterObserver(animations);
             return boss;
         }
 
-        /// <summary>A boss's health bar of the pools.</summary>
-        internal static GameObject HealthBarPrefab(GameObject prefabs)
+        /// <summary>A prefab of the resources bundle.</summary>
+        internal static GameObject Bundled(string path)
         {
-            var bar = new GameObject("DestructableHealthBar");
-            bar.transform.SetParent(prefabs.transform);
-            var healthBar = bar.AddComponent<TelraTia.BBDrift.GameScene.Health.DestructableHealthBar>();
-            PlayerScene.SetField(healthBar, "m_HealthBarSprite", Sprite(bar, "Bar", Atlas(prefabs, "BarAtlas", "Bar")));
-            return bar;
-        }
-
-        private static GameObject ShieldPrefab(GameObject prefabs)
-        {
-            var shield = new GameObject("Shield");
-            shield.transform.SetParent(prefabs.transform);
-            shield.AddComponent<Animation>();
-            var animator = shield.AddComponent<TelraTia.BudgeAnimations.BudgeAnimator>();
-            PlayerScene.SetField(animator, "m_DefaultAnimations", new[] { PlayerScene.Clip("Boss_Shield_Start", 0.25f), PlayerScene.Clip("Boss_Shield_Idle", 0.25f), PlayerScene.Clip("Boss_Shield_End", 0.25f) });
-            return shield;
+            return AssetBundleHelper.Instance.GetAssetFromBundle<GameObject>(AssetBundleHelper.BUMBLEBEE_RESOURCES_BUNDLE, path, false);
         }
 
         /// <summary>A player's shot that lands in the next frame's physics step, where the mediator hands out hits.</summary>
@@ -369,8 +187,7 @@ namespace BBDrift.Tests
             {
                 new FlyingBossEntity.sPattern { ID = "Strafe", Sequences = new List<FlyingBossEntity.sHeliSequence> { sequence } },
             };
-            HeliEntity heli = FlyingBoss<HeliEntity>(run, RunScene.CHOPPER, true, HELI_CLIPS, patterns);
-            heli.gameObject.SetActive(true);
+            HeliEntity heli = Boss<HeliEntity>(run, RunScene.CHOPPER, patterns);
             heli.SeedRandom(new TelraTia.SeededRandom.Random(2));
             heli.Initialize(null);
             var animator = heli.GetComponentInChildren<TelraTia.BudgeAnimations.BudgeAnimator>();
@@ -409,26 +226,14 @@ namespace BBDrift.Tests
         [Fact]
         public void BossModeEndsWhenItsBossDiesAtTheEndOfItsDeathSequence()
         {
-            const string DEATH_SEQUENCE = "Prefabs/GameEntities/Enemies/DeathSequence";
-            var bundle = new GameObject("Bundle");
-            bundle.SetActive(false);
-            var deathPrefab = new GameObject("DeathSequence");
-            deathPrefab.transform.SetParent(bundle.transform);
-            var sequencer = deathPrefab.AddComponent<DeathSequencer>();
-            var anchors = PlayerScene.Add<Transform>(deathPrefab, "Explosions");
-            PlayerScene.Add<Transform>(anchors.gameObject, "Explosion0");
-            PlayerScene.Add<Transform>(anchors.gameObject, "Explosion1");
-            PlayerScene.SetField(sequencer, "m_ExplosionLocations", anchors);
-            StandIn.RegisterBundleAsset(PlayerScene.BUNDLE, "DeathSequence", deathPrefab);
-            RunScene run = StartRun(states: context => RunScene.State<GameModeHelicopterState>(context, eGameModeStateId.HELICOPTER_STATE), prefabs: new[] { DEATH_SEQUENCE });
+            RunScene run = StartRun(states: context => RunScene.State<GameModeHelicopterState>(context, eGameModeStateId.HELICOPTER_STATE), prefabs: new[] { GameModeEnemyState.DEATH_SEQUENCE_PATH });
             run.Modes.SetCurrentState(eGameModeStateId.HELICOPTER_STATE, TelraTia.BBDrift.GameModes.eBiomeId.DIRT, TelraTia.BBDrift.GameModes.eBiomeId.DIRT);
             var fight = (GameModeHelicopterState)run.Modes.CurrentGameModeState;
             var completed = new List<string>();
             run.Modes.StateComplete += (mode, biome) => completed.Add(mode.Value);
 
             // The boss's trigger zone spawns it and registers it with the fight, which waits for it.
-            HeliEntity heli = FlyingBoss<HeliEntity>(run, RunScene.CHOPPER, true, HELI_CLIPS, new List<FlyingBossEntity.sPattern>());
-            heli.gameObject.SetActive(true);
+            HeliEntity heli = Boss<HeliEntity>(run, RunScene.CHOPPER);
             heli.SeedRandom(new TelraTia.SeededRandom.Random(2));
             heli.Initialize(null);
             fight.RegisterBoss(heli);
@@ -444,57 +249,18 @@ namespace BBDrift.Tests
             Assert.Equal(new[] { "HELICOPTER_STATE" }, completed);
         }
 
-        private const string PLANE_WARNING = "Prefabs/GameEntities/Enemies/PlaneWarning";
-        private const string SKY_BOMB = "Prefabs/Projectiles/SkyBomb";
-
-        private static readonly string[] PLANE_CLIPS =
-        {
-            "IdlePlane", "StrafeLeft", "StrafeRight", "Tell", "LeftToTell", "RightToTell", "EnrageMode",
-            "Transform_PlaneToRobot", "Transformation_RobotToPlane", "Plane_SwitchIdleToLeft", "Plane_SwitchIdleToRight",
-            "Plane_StrafeLeft", "Plane_SrafeRight", "SwitchLeftToRight", "SwitchRightToLeft",
-        };
-
         [Fact]
         public void PlaneMakesItsChargeAndBombingRuns()
         {
             // The plane's shares of the fight: half as a robot, the rest in charges and bombing runs.
             StandIn.RegisterResource("Configs/PlaneConfig", new TextAsset(
                 "{ \"Health\": [350], \"BombDropDamage\": [25], \"BulletDamage\": [10], \"BulletSpeeds\": [18], \"TargetRatioRobotMode\": 0.5, \"TargetRatioPlaneMode\": 0.3, \"TargetRatioBomberMode\": 0.2 }"));
-            var warningPrefab = new GameObject("PlaneWarning");
-            warningPrefab.SetActive(false);
-            var warning = warningPrefab.AddComponent<RammerWarning>();
-            PlayerScene.SetField(warning, "m_Animators", new List<TelraTia.BudgeAnimations.BudgeAnimator> { Animator(warningPrefab, "Arrow", "Idle_Off", "Flash_On") });
-            StandIn.RegisterBundleAsset(PlayerScene.BUNDLE, "PlaneWarning", warningPrefab);
-            RunScene run = StartRun(prefabs: new[] { PLANE_WARNING });
-            var bombPrefab = new GameObject("SkyBomb");
-            bombPrefab.transform.SetParent(run.Scene.PrefabRoot.transform);
-            run.Scene.Pool.CreateProjectilePool(SKY_BOMB, bombPrefab, 4);
-            run.Scene.Pool.CreateHealthBarPool("Prefabs/HealthBars/DestructableHealthBar", HealthBarPrefab(run.Scene.PrefabRoot), 1);
-
-            var hover = new FlyingBossEntity.sHeliSequence { ID = "Hover", Duration = 1f, MovementType = HeliMovementController.eMovementType.GoToLane, Lane = 3, Height = 1, Shot = new FlyingBossEntity.sShot() };
-            PlaneEntity plane = FlyingBoss<PlaneEntity>(run, "Prefabs/GameEntities/Enemies/Bosses/Boss_PlaneSeeker_1", false, PLANE_CLIPS, new List<FlyingBossEntity.sPattern>
-            {
-                new FlyingBossEntity.sPattern { ID = "Robot", Sequences = new List<FlyingBossEntity.sHeliSequence> { hover } },
-            });
-            var speedLines = PlayerScene.Add<SpeedLine>(plane.gameObject, "SpeedLines");
-            PlayerScene.SetField(speedLines, "m_LineRenderers", new List<LineRenderer> { PlayerScene.Add<LineRenderer>(speedLines.gameObject, "Line") });
-            PlayerScene.SetField(plane, "m_SpeedLines", speedLines);
-            PlayerScene.SetField(plane, "m_ColliderTransform", plane.transform);
-            PlayerScene.SetField(plane, "m_WarningPrefabID", PLANE_WARNING);
-            PlayerScene.SetField(plane, "m_SkyBombPrefabID", SKY_BOMB);
-            var dive = new PlaneEntity.sCharge { m_Type = PlaneEntity.eChargeType.NORMAL, m_From = new Vector2(0.2f, 1f), m_To = new Vector2(0.8f, 0f), m_WarningDuration = 0.5f, m_ChargeDuration = 1f };
-            PlayerScene.SetField(plane, "m_ChargingPatterns", new List<PlaneEntity.sChargePattern>
-            {
-                new PlaneEntity.sChargePattern { ID = "Dive", m_Charges = new List<PlaneEntity.sCharge> { dive } },
-            });
-            BombPattern bombs = ScriptableObject.CreateInstance<BombPattern>();
-            bombs.m_Positions = new List<Vector2> { new Vector2(0.2f, 0.5f), new Vector2(0.5f, 0.5f), new Vector2(0.8f, 0.5f) };
-            var bombingRun = new PlaneEntity.sCharge { m_Type = PlaneEntity.eChargeType.NORMAL, m_From = new Vector2(0f, 0.5f), m_To = new Vector2(1f, 0.5f), m_ChargeDuration = 1f };
-            PlayerScene.SetField(plane, "m_BombingPatterns", new List<PlaneEntity.sBombimgPattern>
-            {
-                new PlaneEntity.sBombimgPattern { ID = "Carpet", m_Charges = new List<PlaneEntity.sChargeBombCombo> { new PlaneEntity.sChargeBombCombo { Movement = bombingRun, BombPattern = bombs } } },
-            });
-            plane.gameObject.SetActive(true);
+            // The Seeker's prefab, its warning line, sky bombs and their blasts, and its health bar in the pools.
+            RunScene run = StartRun(prefabs: new[] { EnemyBuilders.PLANE_WARNING });
+            run.Scene.Pool.CreateProjectilePool(EnemyBuilders.SKY_BOMB, Bundled(EnemyBuilders.SKY_BOMB), 4);
+            run.Scene.Pool.CreateEntityPool(GameContent.SKY_BOMB_BLAST, Bundled(GameContent.SKY_BOMB_BLAST), 3);
+            run.Scene.Pool.CreateHealthBarPool(EnemyBuilders.HEALTH_BAR, Bundled(EnemyBuilders.HEALTH_BAR), 1);
+            PlaneEntity plane = Boss<PlaneEntity>(run, GameContent.PLANE);
             plane.SeedRandom(new TelraTia.SeededRandom.Random(4));
             plane.Initialize(null);
             plane.OnIntroDone();
@@ -520,7 +286,7 @@ namespace BBDrift.Tests
             for (int i = 0; i < 140 && (bombsDropped == null || bombsDropped.Count < 3); i++)
             {
                 run.Drive(1);
-                bombsDropped = run.Scene.Pool.GetComponentsInChildren<Transform>().Where(t => t.name.StartsWith("SkyBomb")).ToList();
+                bombsDropped = run.Scene.Root.GetComponentsInChildren<SkyProjectileComponent>().Select(b => b.transform).ToList();
             }
             Assert.Equal(3, bombsDropped.Count);
             Assert.Equal(3, bombsDropped.Select(b => Mathf.Round(b.position.x)).Distinct().Count());
@@ -529,42 +295,6 @@ namespace BBDrift.Tests
         #endregion
 
         #region Job 17: the mortar boss
-
-        /// <summary>A mortar shot of the pools: crosshair, shadow and the shot's path.</summary>
-        private static MortarShot MortarShotPrefab(RunScene run)
-        {
-            var shotObject = new GameObject("MortarShot");
-            shotObject.transform.SetParent(run.Scene.PrefabRoot.transform);
-            MortarShot shot = shotObject.AddComponent<MortarShot>();
-            var crosshair = PlayerScene.Add<Transform>(shotObject, "Crosshair");
-            PlayerScene.SetField(shot, "m_CrosshairAnchor", crosshair);
-            PlayerScene.SetField(shot, "m_CrosshairSprite", Sprite(crosshair.gameObject, "CrosshairSprite", Atlas(run.Scene.PrefabRoot, "ShotAtlas", "Crosshair")));
-            var shadow = PlayerScene.Add<MeshRenderer>(shotObject, "Shadow");
-            shadow.sharedMaterial = new Material(Shader.Find("Shadow"));
-            PlayerScene.SetField(shot, "m_ShadowRenderer", shadow);
-            PlayerScene.SetField(shot, "m_ShadowAnchor", shadow.transform);
-            PlayerScene.SetField(shot, "m_ShotOrigin", PlayerScene.Add<Transform>(shotObject, "Origin"));
-            PlayerScene.SetField(shot, "m_ShotDestination", PlayerScene.Add<Transform>(shotObject, "Destination"));
-            return shot;
-        }
-
-        /// <summary>The crater a mortar shot leaves, as a road entity.</summary>
-        private static MortarCrater CraterPrefab(RunScene run)
-        {
-            var craterObject = new GameObject("MortarCrater");
-            craterObject.transform.SetParent(run.Scene.PrefabRoot.transform);
-            var collider = craterObject.AddComponent<CircleCollider2D>();
-            collider.isTrigger = true;
-            craterObject.AddComponent<VisibilityUpdater>();
-            MortarCrater crater = craterObject.AddComponent<MortarCrater>();
-            PlayerScene.SetField(crater, "m_Collider", collider);
-            PlayerScene.SetField(crater, "m_SubEntities", new TelraTia.BBDrift.Common.GameEntityCollidable[0]);
-            PlayerScene.SetField(crater, "m_CraterSprite", Sprite(craterObject, "Crater", Atlas(run.Scene.PrefabRoot, "CraterAtlas", "Crater")));
-            PlayerScene.SetField(crater, "m_ExplosionParticles", PlayerScene.Add<ParticleSystem>(craterObject, "Explosion"));
-            PlayerScene.SetField(crater, "m_MineVisuals", new GameObject("Mine"));
-            PlayerScene.SetField(crater, "m_MineExplosionParticles", PlayerScene.Add<ParticleSystem>(craterObject, "MineExplosion"));
-            return crater;
-        }
 
         [Fact]
         public void MortarsFirstShotIsAPracticeAimedAtTheCarThatTheOnboardingHelpsDodgeAndLeavesACrater()
@@ -575,37 +305,12 @@ namespace BBDrift.Tests
             mortarObject.transform.SetParent(run.Scene.Shifter.ShiftedTransform);
             EnemyMortar mortar = mortarObject.AddComponent<EnemyMortar>();
 
-            var onboardingObject = new GameObject("MortarOnboarding");
-            onboardingObject.SetActive(false);
-            onboardingObject.transform.SetParent(run.Scene.Root.transform);
-            MortarOnboardingController onboarding = onboardingObject.AddComponent<MortarOnboardingController>();
-            var vignette = PlayerScene.Add<TelraTia.BBDrift.GameScene.Cameras.Vignette>(onboardingObject, "Vignette");
-            MeshRenderer vignetteQuad = vignette.gameObject.AddComponent<MeshRenderer>();
-            vignetteQuad.sharedMaterial = new Material(Shader.Find("Vignette"));
-            PlayerScene.SetField(vignette, "m_Renderer", vignetteQuad);
-            PlayerScene.SetField(onboarding, "m_Vignette", vignette);
-            var hint = PlayerScene.Add<TelraTia.BBDrift.Hints.HandHint>(onboardingObject, "Hint");
-            var hand = Animator(hint.gameObject, "Hand", "IdleUp", "IdleDown", "Pointing", "SwipeUp", "SwipeDown");
-            PlayerScene.SetField(hint, "m_HandAnimator", hand.gameObject.AddComponent<TelraTia.BBDrift.Hints.HandHintAnimator>());
-            PlayerScene.SetField(onboarding, "m_Hint", hint);
-            onboardingObject.SetActive(true);
-
-            var controllerObject = new GameObject("MortarShots");
-            controllerObject.SetActive(false);
-            controllerObject.transform.SetParent(run.Scene.Shifter.ShiftedTransform);
-            MortarShotController shots = controllerObject.AddComponent<MortarShotController>();
-            PlayerScene.SetField(shots, "m_ShotAnchor", PlayerScene.Add<Transform>(controllerObject, "ShotAnchor"));
-            PlayerScene.SetField(shots, "m_CraterAnchor", PlayerScene.Add<Transform>(run.Scene.Shifter.ShiftedTransform.gameObject, "Craters"));
-            foreach (string gun in new[] { "m_MissileFiringComponentLeft", "m_MissileFiringComponentRight", "m_LaserFiringComponent" })
-            {
-                FiringComponent firing = PlayerScene.Add<FiringComponent>(controllerObject, gun);
-                PlayerScene.SetField(firing, "m_FiringLocation", firing.transform);
-                PlayerScene.SetField(shots, gun, firing);
-            }
-            shots.ShotPrefab = MortarShotPrefab(run);
-            shots.CraterPrefab = CraterPrefab(run);
-            shots.ShotOrigin = PlayerScene.Add<Transform>(controllerObject, "Canon");
-            controllerObject.SetActive(true);
+            MortarOnboardingController onboarding = EnemyBuilders.MortarOnboarding(run.Scene.Root);
+            GameObject world = run.Scene.Shifter.ShiftedTransform.gameObject;
+            MortarShotController shots = EnemyBuilders.MortarShots(world, PlayerScene.Add<Transform>(world, "Craters"));
+            shots.ShotPrefab = EnemyBuilders.MortarShotPrefab(run.Scene.PrefabRoot);
+            shots.CraterPrefab = EnemyBuilders.CraterPrefab(run.Scene.PrefabRoot);
+            shots.ShotOrigin = PlayerScene.Add<Transform>(shots.gameObject, "Canon");
 
             // A first fight: the onboarding asks for a practice shot, the mortar's first.
             onboarding.Initialize(run.Scene.Car, mortar);
@@ -716,7 +421,7 @@ namespace BBDrift.Tests
             DeathSequencer death = null;
             RunScene run = StartRun(scene =>
             {
-                PlayerScene.SetField(scene.InfoPanel, "m_PortraitCapture", IconCapture(scene.Root));
+                PlayerScene.SetField(scene.InfoPanel, "m_PortraitCapture", EnemyBuilders.IconCapture(scene.Root));
 
                 var panelObject = new GameObject("MegatronDialoguePanel");
                 panelObject.transform.SetParent(scene.Root.transform);

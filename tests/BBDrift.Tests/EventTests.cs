@@ -52,7 +52,7 @@ namespace BBDrift.Tests
             InGameRenderTexture capture = PlayerScene.Add<InGameRenderTexture>(scene, "IconCapture");
             Camera camera = PlayerScene.Add<Camera>(capture.gameObject, "CaptureCamera");
             camera.targetTexture = new RenderTexture(256, 256, 0);
-            AlriLixAtlasData icons = EnemyTests.Atlas(new GameObject("Atlases"), "Atlas", "EventIcon_Background", "EventIcon_Snowflake", "MissionIcon_Background", "MissionIcon_RoadTrip", "Chopper_Portrait");
+            AlriLixAtlasData icons = EnemyBuilders.Atlas(new GameObject("Atlases"), "Atlas", "EventIcon_Background", "EventIcon_Snowflake", "MissionIcon_Background", "MissionIcon_RoadTrip", "Chopper_Portrait");
             AlriLix portrait = PlayerScene.Add<AlriLix>(capture.gameObject, "Portrait");
             portrait.gameObject.AddComponent<MeshFilter>();
             portrait.MeshRenderer.sharedMaterial = new Material(Shader.Find("AlriLix/Default"));

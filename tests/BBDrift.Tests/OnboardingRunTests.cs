@@ -116,12 +116,8 @@ namespace BBDrift.Tests
         [Fact]
         public void TheFirstLoopsBossIsMegatronsHelicopterWhoseFightEndsAtItsHealthRatioWithMegatronsPanel()
         {
-            // Megatron's panel and his helicopter's onboarding patterns in the resources bundle.
+            // Megatron's panel in the resources bundle.
             Prefabs.RegisterMegatronPanel();
-            HelicopterScriptedPattern ftuxPatterns = ScriptableObject.CreateInstance<HelicopterScriptedPattern>();
-            var hover = new FlyingBossEntity.sHeliSequence { ID = "Hover", Duration = 1f, MovementType = HeliMovementController.eMovementType.GoToLane, Lane = 2, Height = 1, Shot = new FlyingBossEntity.sShot() };
-            ftuxPatterns.m_Patterns.Add(new FlyingBossEntity.sPattern { ID = "FTUXMegatron", Sequences = new List<FlyingBossEntity.sHeliSequence> { hover } });
-            StandIn.RegisterBundleAsset(PlayerScene.BUNDLE, "FTUXMegatron", ftuxPatterns);
 
             // A new player's run, its game over with the onboarding's handler: the score reached, its start leads to the boss.
             RunScene.Segment("Start", eGameModeStateId.STARTING_STATE, eBiomeId.CITY, 2);
@@ -138,7 +134,7 @@ namespace BBDrift.Tests
                 scene.AddService(handler, false);
             });
             run.Start(1);
-            run.Scene.Pool.CreateHealthBarPool("Prefabs/HealthBars/DestructableHealthBar", EnemyTests.HealthBarPrefab(run.Scene.PrefabRoot), 1);
+            run.Scene.Pool.CreateHealthBarPool(EnemyBuilders.HEALTH_BAR, EnemyTests.Bundled(EnemyBuilders.HEALTH_BAR), 1);
             Assert.Equal("Megatron", run.Controller.CurrentBoss.BossName);
             Assert.Equal(BossDataManager.Instance.GetBossAtDifficulty(1).Points, run.Controller.BossScoreTarget);
             GameEventDispatcher.DispatchEvent(new ScoreEvent(ScoreController.eScoreType.ENTITY_DESTROY, run.Controller.BossScoreTarget));
@@ -150,9 +146,7 @@ namespace BBDrift.Tests
             Assert.Equal(BossDataManager.eBossSubType.MEGATRON_HELI, run.Controller.CurrentBossVisual);
 
             // Megatron's helicopter comes in (as its trigger brings it): the onboarding's overrides set its health.
-            HeliEntity heli = EnemyTests.FlyingBoss<HeliEntity>(run, RunScene.MEGATRON_HELI, true, EnemyTests.HELI_CLIPS, new List<FlyingBossEntity.sPattern>());
-            heli.gameObject.AddComponent<BossFTUXOverride>();
-            heli.gameObject.SetActive(true);
+            HeliEntity heli = EnemyTests.Boss<HeliEntity>(run, RunScene.MEGATRON_HELI);
             heli.SeedRandom(new TelraTia.SeededRandom.Random(2));
             heli.Initialize(null);
             fight.RegisterBoss(heli);
