@@ -267,6 +267,9 @@ namespace BBDrift.Scenes
                 PlayerScene.SetField(boss, anchor, PlayerScene.Add<Transform>(bossObject, anchor));
             }
             PlayerScene.SetField(boss, "m_Patterns", patterns);
+            var ramp = bossObject.AddComponent<MultiColorRampInitilizer>();
+            PlayerScene.SetField(ramp, "m_RampData", ScriptableObject.CreateInstance<MultiColorRampData>());
+            PlayerScene.SetField(boss, "m_ColorRampInitializer", ramp);
             PlayerScene.SetField(animations, "m_Subjects", new MonoBehaviour[] { animator });
             return boss;
         }

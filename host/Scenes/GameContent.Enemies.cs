@@ -210,6 +210,7 @@ namespace BBDrift.Scenes
             T intro = PlayerScene.Add<T>(entity.gameObject, typeof(T).Name);
             var timeline = intro.gameObject.AddComponent<UnityEngine.Playables.PlayableDirector>();
             timeline.playOnAwake = false;
+            timeline.extrapolationMode = UnityEngine.Playables.DirectorWrapMode.None;
             PlayerScene.SetField(intro, "m_Timeline", timeline);
             PlayerScene.SetField(intro, "m_Sequence", PlayerScene.Timeline(1f));
             PlayerScene.SetField(entity, "m_TriggerList", new List<Triggerable> { intro });
@@ -262,7 +263,9 @@ namespace BBDrift.Scenes
             PlayerScene.SetField(coordinator, "m_StartAnchor", start);
             PlayerScene.SetField(coordinator, "m_Mortar", mortar);
             PlayerScene.SetField(coordinator, "m_ShotController", shots);
-            PlayerScene.SetField(coordinator, "m_Timeline", RunScene.Director(root, "Intro"));
+            UnityEngine.Playables.PlayableDirector intro = RunScene.Director(root, "Intro");
+            intro.extrapolationMode = UnityEngine.Playables.DirectorWrapMode.None;
+            PlayerScene.SetField(coordinator, "m_Timeline", intro);
             PlayerScene.SetField(coordinator, "m_Sequence", PlayerScene.Timeline(1f));
             PlayerScene.SetField(coordinator, "m_ExtraResourcesToLoad", new List<LoadingManager.LoadingElement>
             {

@@ -294,6 +294,81 @@ namespace BBDrift.Tests
 
         #endregion
 
+        /// <summary>
+        /// The start's game scene (GameSceneLoader: the game's content) with its run under way, loaded by the flow as a
+        /// player's play would; the run's start is cut short and its score reaches the boss's target (the test's case).
+        /// </summary>
+        private static GameSceneLoader StartBossRun(out FlowManager flow)
+        {
+            flow = BootScene.Build();
+            FlowManager boot = flow;
+            Assert.True(StandIn.StepUntil(() => boot.CurrentView != null && !boot.IsBusy, 600));
+            var loader = new GameSceneLoader();
+            flow.TriggerAction("GO_TO_GAME_SCENE");
+            Assert.True(StandIn.StepUntil(() => loader.Run != null && ExecutionOrderParent.IsGameSceneRunning && !boot.IsBusy, 600));
+            SetField(loader.Run.Modes.CurrentGameModeState, "m_TargetLengthInUnits", 2);
+            TelraTia.BBDrift.GameEvents.GameEventDispatcher.DispatchEvent(new TelraTia.BBDrift.Score.ScoreEvent(TelraTia.BBDrift.Score.ScoreController.eScoreType.ENTITY_DESTROY, loader.Run.Controller.BossScoreTarget));
+            return loader;
+        }
+
+        private static bool DriveUntil(GameSceneLoader loader, System.Func<bool> condition, int frames)
+        {
+            // (The start's frames: the run's while it plays, the menus' once it is over.)
+            for (int i = 0; i < frames && !condition(); i++)
+            {
+                if (ExecutionOrderParent.IsGameSceneRunning && FlowManager.Instance.CurrentView == null)
+                {
+                    loader.Drive(0.5f, 0.05f);
+                }
+                else
+                {
+                    StandIn.Step();
+                }
+            }
+            return condition();
+        }
+
+        [Fact]
+        public void ARunReachesTheChopperWhoseZoneBringsItInAndItsDefeatGivesTheBossCrateAndTheNextBoss()
+        {
+            FlowManager flow;
+            GameSceneLoader loader = StartBossRun(out flow);
+            var actions = new ActionRecorder();
+            flow.RegisterObserver(actions);
+
+            // The score reached, the start's end leads to the boss's mode; its segment's zone brings the Chopper in
+            // with the boss banner, and it flies in over the road.
+            Assert.True(DriveUntil(loader, () => loader.Run.Modes.CurrentGameModeState.m_GameModeStateId == "HELICOPTER_STATE", 400));
+            HeliEntity heli = null;
+            Assert.True(DriveUntil(loader, () => (heli = Object.FindObjectOfType<HeliEntity>()) != null, 400));
+            Assert.Equal(RunScene.CHOPPER, heli.ID);
+            Assert.True(loader.Run.Scene.InfoPanel.gameObject.activeSelf);
+            Assert.Equal(InGameInfoPanel.eAnimationStates.BOSS_INCOMING, loader.Run.Scene.InfoPanel.CurrentState);
+            Assert.Equal(1, loader.Run.Modes.EnemiesRemaining);
+            loader.Drive(0.5f, 0.05f);
+            Assert.Empty(StandIn.Exceptions);
+
+            // Shot down, it explodes; the fight is won, and the run ends in the boss's crate, the next boss now up.
+            heli.HealthComponent.Hit(heli.HealthComponent.MaxHealth);
+            Assert.True(DriveUntil(loader, () => actions.Actions.Contains("FREE_CRATE"), 400));
+            Assert.Equal(TelraTia.BBDrift.BossProgression.BossData.eBossState.DEFEATED, BossDataManager.Instance.GetBossAtDifficulty(1).State);
+            Assert.Equal("Onslaught", BossDataManager.Instance.GetActiveBoss(true).BossName);
+        }
+
+        [Fact]
+        public void TheChoppersAimedShotsWearTheCarDownAndTheRunEndsInTheContinuePopup()
+        {
+            FlowManager flow;
+            GameSceneLoader loader = StartBossRun(out flow);
+            Assert.True(DriveUntil(loader, () => Object.FindObjectOfType<HeliEntity>() != null, 800));
+            float health = loader.Run.Scene.Health.CurrentHealth;
+
+            // The player holds the middle of the road: the Chopper's shots, aimed at the car, hit it until it dies.
+            Assert.True(DriveUntil(loader, () => loader.Run.Scene.Health.CurrentHealth < health, 400));
+            Assert.True(DriveUntil(loader, () => flow.CurrentView is TelraTia.BBDrift.GameOver.GameOverContinuePopupView, 4000));
+            Assert.Equal(0f, loader.Run.Scene.Health.CurrentHealth);
+        }
+
         #region Job 17: the mortar boss
 
         [Fact]
