@@ -362,6 +362,7 @@ namespace BBDrift.Scenes
             collider.isTrigger = true;
             craterObject.AddComponent<VisibilityUpdater>();
             MortarCrater crater = craterObject.AddComponent<MortarCrater>();
+            collider.enabled = false;
             PlayerScene.SetField(crater, "m_Collider", collider);
             PlayerScene.SetField(crater, "m_SubEntities", new GameEntityCollidable[0]);
             PlayerScene.SetField(crater, "m_CraterSprite", Sprite(craterObject, "Crater", Atlas(prefabs, "CraterAtlas", "Crater")));
@@ -398,6 +399,18 @@ namespace BBDrift.Scenes
                 FiringComponent firing = PlayerScene.Add<FiringComponent>(shots.gameObject, gun);
                 PlayerScene.SetField(firing, "m_FiringLocation", firing.transform);
                 PlayerScene.SetField(shots, gun, firing);
+            }
+            // A pattern of each kind: the three lanes a little ahead of the car (the mortar follows 8 units behind it).
+            var targets = new List<Transform>();
+            for (int lane = -1; lane <= 1; lane++)
+            {
+                Transform target = PlayerScene.Add<Transform>(shots.gameObject, "Target" + lane);
+                target.localPosition = new Vector3(lane * 3f, 14f, 0f);
+                targets.Add(target);
+            }
+            foreach (string patterns in new[] { "m_ShotPatterns", "m_ContinuousShotPatterns", "m_RandomWanderPositions" })
+            {
+                PlayerScene.SetField(shots, patterns, new List<MortarShotController.MortarShotPattern> { new MortarShotController.MortarShotPattern { ID = "Lanes", Targets = targets } });
             }
             return shots;
         }

@@ -95,8 +95,13 @@ namespace BBDrift.Scenes
                 Collider<CircleCollider2D>(blast).radius = 1.5f;
                 PlayerScene.SetField(blast, "m_HealthComponent", blast.gameObject.AddComponent<TelraTia.BBDrift.GameScene.Health.HealthComponent>());
             });
-            Bundle(prefabs, EnemyBuilders.MortarShotPrefab(prefabs).gameObject);
-            Bundle(prefabs, EnemyBuilders.CraterPrefab(prefabs).gameObject);
+            // The mortar's shot and crater, which its coordinator looks for in what it loads (among active objects): awake, far off the road.
+            foreach (Component asset in new Component[] { EnemyBuilders.MortarShotPrefab(prefabs), EnemyBuilders.CraterPrefab(prefabs) })
+            {
+                asset.transform.SetParent(null);
+                asset.transform.position = new Vector3(0f, -100000f, 0f);
+                StandIn.RegisterBundleAsset(PlayerScene.BUNDLE, asset.name, asset.gameObject);
+            }
             Bundle(scene.PrefabRoot, EnemyBuilders.FlyingBoss<HeliEntity>(scene, scene.PrefabRoot.transform, RunScene.CHOPPER, true, EnemyBuilders.HELI_CLIPS, HeliPatterns()).gameObject);
             // Megatron's helicopter, with the onboarding's overrides and scripted patterns for the first loop's fight.
             HeliEntity megatron = EnemyBuilders.FlyingBoss<HeliEntity>(scene, scene.PrefabRoot.transform, RunScene.MEGATRON_HELI, true, EnemyBuilders.HELI_CLIPS, HeliPatterns());
@@ -257,6 +262,8 @@ namespace BBDrift.Scenes
             PlayerScene.SetField(mortar, "m_ShotController", shots);
             PlayerScene.SetField(mortar, "m_FollowDistance", 8f);
 
+            // The fight outlives its segment.
+            PlayerScene.SetField(coordinator, "m_DoNotUnloadWithSegment", true);
             PlayerScene.SetField(coordinator, "m_OnboardingController", EnemyBuilders.MortarOnboarding(root));
             Transform start = PlayerScene.Add<Transform>(root, "Start");
             start.localPosition = new Vector3(0f, -40f, 0f);

@@ -298,8 +298,12 @@ namespace BBDrift.Tests
         /// The start's game scene (GameSceneLoader: the game's content) with its run under way, loaded by the flow as a
         /// player's play would; the run's start is cut short and its score reaches the boss's target (the test's case).
         /// </summary>
-        private static GameSceneLoader StartBossRun(out FlowManager flow)
+        private static GameSceneLoader StartBossRun(out FlowManager flow, int bossesDefeated = 0)
         {
+            for (int i = 1; i <= bossesDefeated; i++)
+            {
+                BossDataManager.Instance.GetBossAtDifficulty(i).UpdateState(TelraTia.BBDrift.BossProgression.BossData.eBossState.DEFEATED);
+            }
             flow = BootScene.Build();
             FlowManager boot = flow;
             Assert.True(StandIn.StepUntil(() => boot.CurrentView != null && !boot.IsBusy, 600));
@@ -307,6 +311,8 @@ namespace BBDrift.Tests
             flow.TriggerAction("GO_TO_GAME_SCENE");
             Assert.True(StandIn.StepUntil(() => loader.Run != null && ExecutionOrderParent.IsGameSceneRunning && !boot.IsBusy, 600));
             SetField(loader.Run.Modes.CurrentGameModeState, "m_TargetLengthInUnits", 2);
+            // (The road to the boss is not the test's case: the car is spared on it.)
+            loader.Run.Scene.Health.LockInvulnerable = true;
             TelraTia.BBDrift.GameEvents.GameEventDispatcher.DispatchEvent(new TelraTia.BBDrift.Score.ScoreEvent(TelraTia.BBDrift.Score.ScoreController.eScoreType.ENTITY_DESTROY, loader.Run.Controller.BossScoreTarget));
             return loader;
         }
@@ -361,12 +367,36 @@ namespace BBDrift.Tests
             FlowManager flow;
             GameSceneLoader loader = StartBossRun(out flow);
             Assert.True(DriveUntil(loader, () => Object.FindObjectOfType<HeliEntity>() != null, 800));
+            loader.Run.Scene.Health.LockInvulnerable = false;
             float health = loader.Run.Scene.Health.CurrentHealth;
 
             // The player holds the middle of the road: the Chopper's shots, aimed at the car, hit it until it dies.
             Assert.True(DriveUntil(loader, () => loader.Run.Scene.Health.CurrentHealth < health, 400));
             Assert.True(DriveUntil(loader, () => flow.CurrentView is TelraTia.BBDrift.GameOver.GameOverContinuePopupView, 4000));
             Assert.Equal(0f, loader.Run.Scene.Health.CurrentHealth);
+        }
+
+        [Fact]
+        public void OnslaughtsMortarChasesTheCarAndTheCraterOfAShotTheCarDodgedDamagesIt()
+        {
+            // The Chopper beaten, the run's boss is Onslaught: its segment's zone starts the mortar behind the player,
+            // which follows the car and fires its first shot, a practice one, slowing time until the car dodges.
+            FlowManager flow;
+            GameSceneLoader loader = StartBossRun(out flow, 1);
+            EnemyMortar mortar = null;
+            Assert.True(DriveUntil(loader, () => (mortar = Object.FindObjectOfType<EnemyMortar>()) != null && Time.timeScale < 1f, 2000));
+            Assert.Equal("MORTAR_STATE", loader.Run.Modes.CurrentGameModeState.m_GameModeStateId);
+            Assert.True(mortar.transform.position.y < loader.Run.Scene.Car.transform.position.y);
+            int health = mortar.Health;
+
+            // The car dodges to the left and comes back: the shot's crater is left where the car was, and the mortar,
+            // following the car, drives over it.
+            for (int i = 0; i < 120; i++)
+            {
+                loader.Drive(i < 30 ? 0.2f : 0.5f, 0.05f);
+            }
+            Assert.Equal(0f, Object.FindObjectsOfType<MortarCrater>().Single(c => c.transform.position.y > 0f).transform.position.x, 1);
+            Assert.True(mortar.Health < health);
         }
 
         #region Job 17: the mortar boss
