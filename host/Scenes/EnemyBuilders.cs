@@ -34,7 +34,8 @@ namespace BBDrift.Scenes
         {
             "IdlePlane", "StrafeLeft", "StrafeRight", "Tell", "LeftToTell", "RightToTell", "EnrageMode",
             "Transform_PlaneToRobot", "Transformation_RobotToPlane", "Plane_SwitchIdleToLeft", "Plane_SwitchIdleToRight",
-            "Plane_StrafeLeft", "Plane_SrafeRight", "SwitchLeftToRight", "SwitchRightToLeft",
+            "Plane_StrafeLeft", "Plane_SrafeRight", "SwitchLeftToRight", "SwitchRightToLeft", "SwitchLeftToEnrage", "SwitchRightToEnrage",
+            "EnrageToTell", "Damaged", "DamageLeft",
         };
 
         #region Art
@@ -278,7 +279,9 @@ namespace BBDrift.Scenes
         public static PlaneEntity Plane(PlaneEntity plane, List<PlaneEntity.sChargePattern> charges, List<PlaneEntity.sBombimgPattern> bombings)
         {
             var speedLines = PlayerScene.Add<SpeedLine>(plane.gameObject, "SpeedLines");
-            PlayerScene.SetField(speedLines, "m_LineRenderers", new List<LineRenderer> { PlayerScene.Add<LineRenderer>(speedLines.gameObject, "Line") });
+            LineRenderer line = PlayerScene.Add<LineRenderer>(speedLines.gameObject, "Line");
+            line.sharedMaterial = new Material(Shader.Find("SpeedLine"));
+            PlayerScene.SetField(speedLines, "m_LineRenderers", new List<LineRenderer> { line });
             PlayerScene.SetField(plane, "m_SpeedLines", speedLines);
             PlayerScene.SetField(plane, "m_ColliderTransform", plane.transform);
             PlayerScene.SetField(plane, "m_WarningPrefabID", PLANE_WARNING);

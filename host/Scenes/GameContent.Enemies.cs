@@ -19,6 +19,7 @@ namespace BBDrift.Scenes
         public const string LASER_DRONE = "Prefabs/GameEntities/Enemies/DroneLaser";
         public const string RAMMER_TRIGGER = "Prefabs/GameEntities/Triggers/RammerTrigger";
         public const string BOSS_TRIGGER = "Prefabs/GameEntities/Triggers/BossTrigger";
+        public const string BOSS_ROBOT_TRIGGER = "Prefabs/GameEntities/Triggers/BossRobotTrigger";
         public const string HELI_TRIGGER = "Prefabs/GameEntities/Triggers/HeliTrigger";
         public const string PLANE_TRIGGER = "Prefabs/GameEntities/Triggers/PlaneTrigger";
         public const string MORTAR = "Prefabs/GameEntities/Enemies/MortarCoordinator";
@@ -53,12 +54,8 @@ namespace BBDrift.Scenes
             RunScene.EntityPrefab<GameEntityRammerTrigger>(RAMMER_TRIGGER, t => Zone(t, new Vector2(12f, 1f)));
             Bundle(prefabs, RunScene.ParticlePrefab(prefabs, "LoopingSparks"));
 
-            RunScene.EntityPrefab<GameEntityTrigger>(BOSS_TRIGGER, trigger =>
-            {
-                Zone(trigger, new Vector2(12f, 1f));
-                PlayerScene.SetField(trigger, "m_HasStateChange", false);
-                PlayerScene.SetField(PlayerScene.Add<BossTriggerZone>(trigger.gameObject, "BossZone"), "m_ParentCollidableEntity", trigger);
-            });
+            RunScene.EntityPrefab<GameEntityTrigger>(BOSS_TRIGGER, trigger => BossZone(trigger, false));
+            RunScene.EntityPrefab<GameEntityTrigger>(BOSS_ROBOT_TRIGGER, trigger => BossZone(trigger, true));
             RunScene.EntityPrefab<GameEntityTriggerable>(HELI_TRIGGER, heli =>
             {
                 HeliTriggerable intro = Intro<HeliTriggerable>(heli);
@@ -194,13 +191,22 @@ namespace BBDrift.Scenes
 
         private static Segment BossSegment(string name, eGameModeStateId mode, eBiomeId biome, GameModeState.eTransitionState part, string boss)
         {
-            GameEntityData trigger = Entity(BOSS_TRIGGER, null, new Vector3(0f, 10f, 0f));
+            GameEntityData trigger = Entity(mode.IsRobot() ? BOSS_ROBOT_TRIGGER : BOSS_TRIGGER, null, new Vector3(0f, 10f, 0f));
             GameEntityData bossData = Entity(boss, null, new Vector3(0f, 30f, 0f));
             bossData.m_HashCode = HELI_TRIGGER_HASH;
             trigger.m_IntData.Add(string.Format(GameEntityTrigger.LINKED_TRIGGERABLE_KEY, 0), HELI_TRIGGER_HASH);
             Segment segment = RunScene.Segment(name, mode, biome, 2, trigger, bossData);
             segment.m_TransitionType = part;
             return segment;
+        }
+
+        /// <summary>The zone that brings a boss in (its banner, its intro), turning the car into the robot where the fight is the robot's.</summary>
+        private static void BossZone(GameEntityTrigger trigger, bool toRobot)
+        {
+            Zone(trigger, new Vector2(12f, 1f));
+            PlayerScene.SetField(trigger, "m_HasStateChange", toRobot);
+            PlayerScene.SetField(trigger, "m_StateToTriggerTo", CarContext.eCarStates.CAR_TO_ROBOT);
+            PlayerScene.SetField(PlayerScene.Add<BossTriggerZone>(trigger.gameObject, "BossZone"), "m_ParentCollidableEntity", trigger);
         }
 
         /// <summary>A road-wide trigger zone of a segment.</summary>

@@ -399,6 +399,43 @@ namespace BBDrift.Tests
             Assert.True(mortar.Health < health);
         }
 
+        [Fact]
+        public void TheSeekersZoneTurnsTheCarIntoTheRobotWhoseShotsBringThePlaneDown()
+        {
+            // Two bosses beaten, the run's boss is the Seeker: its zone turns the car into the robot and brings the
+            // plane in, which the robot's blaster shoots down (the robot dodges nothing here: it is spared).
+            FlowManager flow;
+            GameSceneLoader loader = StartBossRun(out flow, 2);
+            var actions = new ActionRecorder();
+            flow.RegisterObserver(actions);
+            PlaneEntity plane = null;
+            Assert.True(DriveUntil(loader, () => (plane = Object.FindObjectOfType<PlaneEntity>()) != null, 800));
+            Assert.Equal("PLANE_STATE", loader.Run.Modes.CurrentGameModeState.m_GameModeStateId);
+            Assert.True(DriveUntil(loader, () => loader.Run.Scene.Context.IsRobot && plane.HealthComponent.CurrentHealth < plane.HealthComponent.MaxHealth, 200));
+
+            Assert.True(DriveUntil(loader, () => actions.Actions.Contains("FREE_CRATE"), 4000));
+            Assert.Equal("Megatron", BossDataManager.Instance.GetActiveBoss(true).BossName);
+        }
+
+        [Fact]
+        public void MegatronsFightIsHisHelicopterThenHisTankOnTheMortar()
+        {
+            // Three bosses beaten, the run's boss is Megatron: his first phase is his helicopter, shot down here.
+            FlowManager flow;
+            GameSceneLoader loader = StartBossRun(out flow, 3);
+            HeliEntity heli = null;
+            Assert.True(DriveUntil(loader, () => (heli = Object.FindObjectOfType<HeliEntity>()) != null, 800));
+            Assert.Equal(RunScene.MEGATRON_HELI, heli.ID);
+            Assert.True(DriveUntil(loader, () => heli.transform.position.y > loader.Run.Scene.Car.transform.position.y, 100));
+            heli.HealthComponent.Hit(heli.HealthComponent.MaxHealth);
+
+            // His second phase: the next segment brings the mortar in, wearing his tank.
+            EnemyMortar mortar = null;
+            Assert.True(DriveUntil(loader, () => (mortar = Object.FindObjectOfType<EnemyMortar>()) != null, 800));
+            Assert.NotNull(mortar.transform.Find("Boss_Tank_Megatron(Clone)"));
+            Assert.Equal("MULTI_TYPE_BOSS_STATE", loader.Run.Modes.CurrentGameModeState.m_GameModeStateId);
+        }
+
         #region Job 17: the mortar boss
 
         [Fact]
