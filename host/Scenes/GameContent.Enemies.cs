@@ -42,7 +42,9 @@ namespace BBDrift.Scenes
         {
             GameObject prefabs = scene.PrefabRoot;
             PlayerScene.SetField(scene.Root.GetComponentInChildren<GameModeController>(true), "m_GameOverController", scene.Root.GetComponentInChildren<GameOverController>(true));
-            PlayerScene.SetField(scene.InfoPanel, "m_PortraitCapture", EnemyBuilders.IconCapture(scene.Root));
+            InGameRenderTexture portraits = EnemyBuilders.IconCapture(scene.Root);
+            PlayerScene.SetField(scene.InfoPanel, "m_PortraitCapture", portraits);
+            PlayerScene.SetField(scene.Root.GetComponentInChildren<GameModeHelicopterState>(true), "m_InfoPanel", HeliBanner(scene, portraits));
 
             Bundle(prefabs, EnemyBuilders.RammerPrefab(scene, "RammerOffroad", RammerCoordinator.eRammerType.OFFROAD));
             Bundle(prefabs, EnemyBuilders.RammerPrefab(scene, "RammerBreakdown", RammerCoordinator.eRammerType.BREAKDOWN));
@@ -209,6 +211,38 @@ namespace BBDrift.Scenes
             PlayerScene.SetField(PlayerScene.Add<BossTriggerZone>(trigger.gameObject, "BossZone"), "m_ParentCollidableEntity", trigger);
         }
 
+        /// <summary>The helicopters' boss banner: the in-game banner, with a rotor turning over the boss's portrait.</summary>
+        private static BossIntroSequenceHeli HeliBanner(PlayerScene scene, InGameRenderTexture portraits)
+        {
+            BossIntroSequenceHeli banner = PlayerScene.Add<BossIntroSequenceHeli>(scene.InfoPanel.transform.parent.gameObject, "HeliBanner");
+            banner.gameObject.SetActive(false);
+            var timeline = banner.gameObject.AddComponent<UnityEngine.Playables.PlayableDirector>();
+            timeline.playOnAwake = false;
+            PlayerScene.SetField(banner, "m_Timeline", timeline);
+            PlayerScene.SetField(banner, "m_Sequence", PlayerScene.Timeline(1f));
+            PlayerScene.SetField(banner, "m_Text", RunScene.Text(banner.gameObject, "Text"));
+            PlayerScene.SetField(banner, "m_TextOutline", RunScene.Outline(banner.gameObject, "TextGlow"));
+            PlayerScene.SetField(banner, "m_BossOutline", RunScene.Outline(banner.gameObject, "BossGlow"));
+            PlayerScene.SetField(banner, "m_RobotSprite", PlayerScene.Add<MeshFilter>(banner.gameObject, "Portrait"));
+            PlayerScene.SetField(banner, "m_PortraitCapture", portraits);
+            banner.m_Rotor = PlayerScene.Add<Transform>(banner.gameObject, "Rotor");
+            return banner;
+        }
+
+        /// <summary>The effects that a boss's intro sequence plays on its object: a shake, particles, a colour multiplier and a shader value.</summary>
+        private static void IntroEffects(GameObject target)
+        {
+            var renderer = PlayerScene.Add<MeshRenderer>(target, "Flash");
+            renderer.sharedMaterial = new Material(Shader.Find("AlriLix/Default"));
+            target.AddComponent<TelraTia.BBDrift.Timeline.TimelineShake>();
+            PlayerScene.SetField(target.AddComponent<TelraTia.BBDrift.Timeline.TimelineParticles>(), "m_ParticleSystem", PlayerScene.Add<ParticleSystem>(target, "Dust"));
+            PlayerScene.SetField(target.AddComponent<TelraTia.BBDrift.Timeline.TimelineColorMultiplier>(), "m_Renderers", new Renderer[] { renderer });
+            var shaderValue = target.AddComponent<TimelineShaderFloat>();
+            PlayerScene.SetField(shaderValue, "m_MainRenderer", renderer);
+            PlayerScene.SetField(shaderValue, "m_AdditionalRenderers", new Renderer[0]);
+            PlayerScene.SetField(shaderValue, "m_ShaderProperty", "_Alpha");
+        }
+
         /// <summary>A road-wide trigger zone of a segment.</summary>
         private static void Zone(GameEntityCollidable zone, Vector2 size)
         {
@@ -225,6 +259,7 @@ namespace BBDrift.Scenes
             PlayerScene.SetField(intro, "m_Timeline", timeline);
             PlayerScene.SetField(intro, "m_Sequence", PlayerScene.Timeline(1f));
             PlayerScene.SetField(entity, "m_TriggerList", new List<Triggerable> { intro });
+            IntroEffects(intro.gameObject);
             return intro;
         }
 
@@ -279,6 +314,7 @@ namespace BBDrift.Scenes
             UnityEngine.Playables.PlayableDirector intro = RunScene.Director(root, "Intro");
             intro.extrapolationMode = UnityEngine.Playables.DirectorWrapMode.None;
             PlayerScene.SetField(coordinator, "m_Timeline", intro);
+            IntroEffects(intro.gameObject);
             PlayerScene.SetField(coordinator, "m_Sequence", PlayerScene.Timeline(1f));
             PlayerScene.SetField(coordinator, "m_ExtraResourcesToLoad", new List<LoadingManager.LoadingElement>
             {

@@ -348,8 +348,8 @@ namespace BBDrift.Tests
             HeliEntity heli = null;
             Assert.True(DriveUntil(loader, () => (heli = Object.FindObjectOfType<HeliEntity>()) != null, 400));
             Assert.Equal(RunScene.CHOPPER, heli.ID);
-            Assert.True(loader.Run.Scene.InfoPanel.gameObject.activeSelf);
-            Assert.Equal(InGameInfoPanel.eAnimationStates.BOSS_INCOMING, loader.Run.Scene.InfoPanel.CurrentState);
+            BossIntroSequenceHeli banner = loader.Run.Scene.Root.GetComponentInChildren<BossIntroSequenceHeli>(true);
+            Assert.Equal(InGameInfoPanel.eAnimationStates.BOSS_INCOMING, banner.CurrentState);
             Assert.Equal(1, loader.Run.Modes.EnemiesRemaining);
             loader.Drive(0.5f, 0.05f);
             Assert.Empty(StandIn.Exceptions);
