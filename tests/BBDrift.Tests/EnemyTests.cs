@@ -565,34 +565,10 @@ namespace BBDrift.Tests
             {
                 PlayerScene.SetField(scene.InfoPanel, "m_PortraitCapture", EnemyBuilders.IconCapture(scene.Root));
 
-                var panelObject = new GameObject("MegatronDialoguePanel");
-                panelObject.transform.SetParent(scene.Root.transform);
-                megatron = panelObject.AddComponent<MegatronDialoguePanel>();
-                var timeline = panelObject.AddComponent<UnityEngine.Playables.PlayableDirector>();
-                timeline.playOnAwake = false;
-                PlayerScene.SetField(megatron, "m_Timeline", timeline);
-                PlayerScene.SetField(megatron, "m_Sequence", PlayerScene.Timeline(1f));
-                PlayerScene.SetField(megatron, "m_Text", RunScene.Text(panelObject, "Name"));
-                PlayerScene.SetField(megatron, "m_TextOutline", RunScene.Outline(panelObject, "NameGlow"));
-                PlayerScene.SetField(megatron, "m_DialogueText", RunScene.Text(panelObject, "Dialogue"));
-                PlayerScene.SetField(megatron, "m_SkipButton", PlayerScene.Add<ActionUIButton>(panelObject, "Skip"));
-                TimelineFadeClamped overlay = PlayerScene.Add<TimelineFadeClamped>(panelObject, "Overlay");
-                PlayerScene.SetField(overlay, "m_AlriLixs", new List<AlriLix>());
-                PlayerScene.SetField(overlay, "m_additionnalRenderers", new List<Renderer>());
-                PlayerScene.SetField(overlay, "m_TextMeshes", new List<TextMesh>());
-                PlayerScene.SetField(overlay, "m_TextMeshesPro", new List<TextMeshPro>());
-                PlayerScene.SetField(overlay, "m_TextGlows", new List<TelraTia.BBDrift.TextUtilities.TextOutline>());
-                PlayerScene.SetField(megatron, "m_FadingOverlay", overlay);
-
-                var deathObject = new GameObject("DeathSequence");
-                deathObject.transform.SetParent(scene.Root.transform);
-                death = deathObject.AddComponent<DeathSequencer>();
-                var anchors = PlayerScene.Add<Transform>(deathObject, "Explosions");
-                for (int i = 0; i < 3; ++i)
-                {
-                    PlayerScene.Add<Transform>(anchors.gameObject, "Explosion" + i).localPosition = new Vector3(i, 0f, 0f);
-                }
-                PlayerScene.SetField(death, "m_ExplosionLocations", anchors);
+                // Megatron's panel, as the persistent objects take it from the resources bundle.
+                Prefabs.RegisterMegatronPanel();
+                megatron = Object.Instantiate(EnemyTests.Bundled("MegatronDialoguePanel").GetComponent<MegatronDialoguePanel>(), scene.Root.transform);
+                death = EnemyBuilders.DeathSequence(scene.Root, 3);
             });
             TextMeshPro banner = run.Scene.InfoPanel.transform.Find("Text").GetComponent<TextMeshPro>();
 
@@ -605,8 +581,8 @@ namespace BBDrift.Tests
 
             // Megatron's taunt blocks the pause while it shows.
             megatron.PlayMegatronInGameTaunt("BOSS_QUOTE_MEGATRON");
-            Assert.Equal("Bow before your master!", PanelText(megatron, "Dialogue"));
-            Assert.Equal("MEGATRON", PanelText(megatron, "Name"));
+            Assert.Equal("Bow before your master!", PanelText(megatron, "m_DialogueText"));
+            Assert.Equal("MEGATRON", PanelText(megatron, "m_Text"));
             Assert.False(run.Pause.CanPause);
             run.Drive(50);
             Assert.False(megatron.gameObject.activeSelf);
