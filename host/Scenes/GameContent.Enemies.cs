@@ -15,8 +15,8 @@ namespace BBDrift.Scenes
     public static partial class GameContent
     {
         public const string COORDINATOR = "Prefabs/GameEntities/Enemies/RammerCoordinator";
-        public const string MISSILE_DRONE = "Prefabs/GameEntities/Enemies/DroneMissiles";
-        public const string LASER_DRONE = "Prefabs/GameEntities/Enemies/DroneLaser";
+        public const string MISSILE_DRONE = "Prefabs/GameEntities/Enemies/MissileDrone";
+        public const string LASER_DRONE = "Prefabs/GameEntities/Enemies/LaserDrone";
         public const string RAMMER_TRIGGER = "Prefabs/GameEntities/Triggers/RammerTrigger";
         public const string BOSS_TRIGGER = "Prefabs/GameEntities/Triggers/BossTrigger";
         public const string BOSS_ROBOT_TRIGGER = "Prefabs/GameEntities/Triggers/BossRobotTrigger";
@@ -26,7 +26,7 @@ namespace BBDrift.Scenes
         public const string SKY_BOMB_BLAST = "Prefabs/GameEntities/Enemies/SkyBombBlast";
         public const string PLANE = "Prefabs/GameEntities/Enemies/Bosses/Boss_PlaneSeeker_1";
         public const string ONSLAUGHT = "Prefabs/GameEntities/Enemies/Bosses/Onslaught";
-        private const string DRONE_MISSILE = "Prefabs/Projectiles/DroneMissile";
+        public const string DRONE_MISSILE = "Prefabs/Projectiles/DroneMissile";
         private const string DRONE_LASER = "Prefabs/Projectiles/DroneLaser";
         private const string MORTAR_SHOT = "Prefabs/Enemies/MortarShot";
         private const string MORTAR_CRATER = "Prefabs/Enemies/MortarCrater";
@@ -37,15 +37,25 @@ namespace BBDrift.Scenes
         private static Segment s_PlaneEntry;
         private static Segment s_MortarFight;
 
-        /// <summary>The enemies, in the scene and in the resources bundle.</summary>
+        /// <summary>The scene's parts that the enemies and the bosses work with: the game over that a boss's defeat reaches, the banners' portraits and the helicopters' banner.</summary>
         private static void Enemies(PlayerScene scene)
         {
-            GameObject prefabs = scene.PrefabRoot;
             PlayerScene.SetField(scene.Root.GetComponentInChildren<GameModeController>(true), "m_GameOverController", scene.Root.GetComponentInChildren<GameOverController>(true));
             InGameRenderTexture portraits = EnemyBuilders.IconCapture(scene.Root);
             PlayerScene.SetField(scene.InfoPanel, "m_PortraitCapture", portraits);
             PlayerScene.SetField(scene.Root.GetComponentInChildren<GameModeHelicopterState>(true), "m_InfoPanel", HeliBanner(scene, portraits));
 
+        }
+
+        /// <summary>
+        /// The enemies' and the bosses' prefabs of the resources bundle: the chase's rammers, coordinator, drones and
+        /// their shots, and the segments' zones; the bosses, which the loading list loads for the run's boss (the
+        /// Chopper's and Megatron's helicopters, the Seeker plane, and the tanks of Onslaught and Megatron that the mortar
+        /// wears) with their health bar, death sequence, the plane's warning line and sky bombs, the mortar's shots and craters.
+        /// </summary>
+        public static void EnemyBundle(PlayerScene scene)
+        {
+            GameObject prefabs = scene.PrefabRoot;
             Bundle(prefabs, EnemyBuilders.RammerPrefab(scene, "RammerOffroad", RammerCoordinator.eRammerType.OFFROAD));
             Bundle(prefabs, EnemyBuilders.RammerPrefab(scene, "RammerBreakdown", RammerCoordinator.eRammerType.BREAKDOWN));
             RunScene.EntityPrefab<RammerCoordinator>(COORDINATOR, c => EnemyBuilders.Coordinator(c));
@@ -74,16 +84,6 @@ namespace BBDrift.Scenes
                 });
             });
             RunScene.EntityPrefab<MortarCoordinator>(MORTAR, coordinator => Mortar(scene, coordinator));
-        }
-
-        /// <summary>
-        /// The bosses' prefabs of the resources bundle, which the loading list loads for the run's boss: the Chopper's
-        /// and Megatron's helicopters, the Seeker plane, and the tanks of Onslaught and Megatron that the mortar wears;
-        /// with their health bar, death sequence, the plane's warning line and sky bombs, the mortar's shots and craters.
-        /// </summary>
-        public static void Bosses(PlayerScene scene)
-        {
-            GameObject prefabs = scene.PrefabRoot;
             Bundle(prefabs, EnemyBuilders.HealthBarPrefab(prefabs));
             Bundle(prefabs, EnemyBuilders.DeathSequence(prefabs, 2).gameObject);
             Bundle(prefabs, RunScene.ParticlePrefab(prefabs, "SmokeTrail"));

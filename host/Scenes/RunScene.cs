@@ -94,8 +94,8 @@ namespace BBDrift.Scenes
 
             Scene = new PlayerScene(scene =>
             {
-                // The bosses' prefabs, which the loading loads for the run's boss (in the onboarding's first loop, Megatron's).
-                GameContent.Bosses(scene);
+                // The enemies' and the bosses' prefabs (the loading loads the run's boss: in the onboarding's first loop, Megatron's).
+                GameContent.EnemyBundle(scene);
                 var loadingObject = new GameObject("LoadingManager");
                 loadingObject.SetActive(false);
                 Loading = loadingObject.AddComponent<LoadingManager>();

@@ -35,46 +35,31 @@ namespace BBDrift.Tests
 
         #region Job 15: chase squads and drones
 
-        /// <summary>A chase segment's rammer coordinator, ahead of the player.</summary>
-        private static RammerCoordinator Coordinator(RunScene run, float y)
+        /// <summary>A segment's entity of the resources bundle at the given place, as the segment spawner lays it.</summary>
+        private static T Spawn<T>(RunScene run, string id, Vector2 position, int seed) where T : GameEntity
         {
-            var coordinatorObject = new GameObject("RammerCoordinator");
-            coordinatorObject.SetActive(false);
-            coordinatorObject.transform.SetParent(run.Scene.Shifter.ShiftedTransform);
-            coordinatorObject.transform.position = new Vector3(0f, y, 0f);
-            RammerCoordinator coordinator = EnemyBuilders.Coordinator(coordinatorObject.AddComponent<RammerCoordinator>());
-            SetField(coordinator, "m_ID", GameContent.COORDINATOR);
-            coordinatorObject.SetActive(true);
-            coordinator.SeedRandom(new TelraTia.SeededRandom.Random(5));
-            coordinator.Initialize(null);
-            return coordinator;
-        }
-
-        /// <summary>A drone of a segment, at the given place, firing the scene's bullets down its lane.</summary>
-        private static TelraTia.BBDrift.Enemy.Drone.Drone Drone(RunScene run, Vector2 position)
-        {
-            var droneObject = new GameObject("Drone");
-            droneObject.SetActive(false);
-            droneObject.transform.SetParent(run.Scene.Shifter.ShiftedTransform);
-            droneObject.transform.position = position;
-            var drone = EnemyBuilders.Drone(droneObject.AddComponent<TelraTia.BBDrift.Enemy.Drone.Drone>(), run.Scene.PrefabRoot, PlayerScene.BULLET);
-            droneObject.SetActive(true);
-            drone.Initialize(null);
-            return drone;
+            run.Scene.Pool.CreateEntityPool(id, Bundled(id), 1);
+            T entity = (T)run.Scene.Pool.GetEntity(id);
+            entity.transform.SetParent(run.Scene.Shifter.ShiftedTransform);
+            entity.transform.position = position;
+            entity.SeedRandom(new TelraTia.SeededRandom.Random(seed));
+            entity.Initialize(null);
+            return entity;
         }
 
         [Fact]
         public void ChaseSquadFormsUpAttacksThePlayerAndIsRammedDownAndADroneWarnsItsLaneThenFires()
         {
             RunScene run = StartRun(states: context => RunScene.State<GameModeChaseState>(context, eGameModeStateId.CHASE_STATE));
-            run.Scene.Pool.CreateEnemyCarPool(EnemyBuilders.OFFROAD, EnemyBuilders.RammerPrefab(run.Scene, "RammerOffroad", RammerCoordinator.eRammerType.OFFROAD), 1);
-            run.Scene.Pool.CreateEnemyCarPool(EnemyBuilders.BREAKDOWN, EnemyBuilders.RammerPrefab(run.Scene, "RammerBreakdown", RammerCoordinator.eRammerType.BREAKDOWN), 1);
-            run.Scene.Pool.CreateParticleSystemPool(EnemyBuilders.SPARKS, RunScene.ParticlePrefab(run.Scene.PrefabRoot, "Sparks"), 1);
+            run.Scene.Pool.CreateEnemyCarPool(EnemyBuilders.OFFROAD, Bundled(EnemyBuilders.OFFROAD), 1);
+            run.Scene.Pool.CreateEnemyCarPool(EnemyBuilders.BREAKDOWN, Bundled(EnemyBuilders.BREAKDOWN), 1);
+            run.Scene.Pool.CreateParticleSystemPool(EnemyBuilders.SPARKS, Bundled(EnemyBuilders.SPARKS), 1);
+            run.Scene.Pool.CreateProjectilePool(GameContent.DRONE_MISSILE, Bundled(GameContent.DRONE_MISSILE), 2);
             run.Modes.SetCurrentState(eGameModeStateId.CHASE_STATE, TelraTia.BBDrift.GameModes.eBiomeId.DIRT, TelraTia.BBDrift.GameModes.eBiomeId.DIRT);
             var chase = (GameModeChaseState)run.Modes.CurrentGameModeState;
 
             // A chase segment brings a coordinator: its squad, one car of each model, waits at the intro's anchors.
-            RammerCoordinator coordinator = Coordinator(run, run.Scene.Car.transform.position.y + 20f);
+            RammerCoordinator coordinator = Spawn<RammerCoordinator>(run, GameContent.COORDINATOR, new Vector2(0f, run.Scene.Car.transform.position.y + 20f), 5);
             chase.OnGameEntitiesSpawned(new List<GameEntity> { coordinator });
             List<EnemyRammer> squad = coordinator.CurrentPendingUnits.ToList();
             Assert.Equal(new[] { -3f, 3f }, squad.Select(u => u.transform.position.x));
@@ -120,7 +105,7 @@ namespace BBDrift.Tests
             Assert.Equal(1, coordinator.TotalActiveUnits);
 
             // A drone ahead: once the player nears it, it flies in over its lane, warns it, fires down it and leaves.
-            TelraTia.BBDrift.Enemy.Drone.Drone drone = Drone(run, new Vector2(2.5f, run.Scene.Car.transform.position.y + 40f));
+            var drone = Spawn<TelraTia.BBDrift.Enemy.Drone.Drone>(run, GameContent.MISSILE_DRONE, new Vector2(2.5f, run.Scene.Car.transform.position.y + 40f), 1);
             var warning = drone.GetComponentInChildren<TelraTia.BudgeAnimations.BudgeAnimator>();
             run.Drive(34);
             Assert.Equal("Idle_On", warning.CurrentAnimation);
@@ -131,6 +116,17 @@ namespace BBDrift.Tests
             Assert.NotEqual("Idle_On", warning.CurrentAnimation);
             run.Drive(20);
             Assert.False(drone.gameObject.activeSelf);
+
+            // A laser drone: it warns its lane, then its beam comes down it.
+            run.Scene.Pool.CreateProjectilePool("Prefabs/Projectiles/DroneLaser", Bundled("Prefabs/Projectiles/DroneLaser"), 1);
+            var laserDrone = Spawn<TelraTia.BBDrift.Enemy.Drone.Drone>(run, GameContent.LASER_DRONE, new Vector2(-2.5f, run.Scene.Car.transform.position.y + 40f), 1);
+            DroneLaserComponent beam = null;
+            for (int i = 0; i < 100 && beam == null; i++)
+            {
+                run.Drive(1);
+                beam = run.Scene.FlyingProjectiles().OfType<DroneLaserComponent>().FirstOrDefault();
+            }
+            Assert.Equal(-2.5f, beam.transform.position.x, 2);
         }
 
         #endregion
