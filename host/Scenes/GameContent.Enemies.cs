@@ -23,6 +23,7 @@ namespace BBDrift.Scenes
         public const string HELI_TRIGGER = "Prefabs/GameEntities/Triggers/HeliTrigger";
         public const string PLANE_TRIGGER = "Prefabs/GameEntities/Triggers/PlaneTrigger";
         public const string MORTAR = "Prefabs/GameEntities/Enemies/MortarCoordinator";
+        public const string HEX = "Prefabs/GameEntities/Obstacles/DecepticonHex";
         public const string SKY_BOMB_BLAST = "Prefabs/GameEntities/Enemies/SkyBombBlast";
         public const string PLANE = "Prefabs/GameEntities/Enemies/Bosses/Boss_PlaneSeeker_1";
         public const string ONSLAUGHT = "Prefabs/GameEntities/Enemies/Bosses/Onslaught";
@@ -84,6 +85,13 @@ namespace BBDrift.Scenes
                 });
             });
             RunScene.EntityPrefab<MortarCoordinator>(MORTAR, coordinator => Mortar(scene, coordinator));
+            RunScene.EntityPrefab<DecepticonHex>(HEX, hex =>
+            {
+                Collider<BoxCollider2D>(hex).size = new Vector2(2f, 2f);
+                PlayerScene.SetField(hex, "m_VisibilityUpdater", hex.gameObject.AddComponent<VisibilityUpdater>());
+                PlayerScene.SetField(hex, "m_TopHexTransform", PlayerScene.Add<Transform>(hex.gameObject, "TopHex"));
+                PlayerScene.SetField(hex, "m_SpikeTransform", PlayerScene.Add<Transform>(hex.gameObject, "Spike"));
+            });
             Bundle(prefabs, EnemyBuilders.HealthBarPrefab(prefabs));
             Bundle(prefabs, EnemyBuilders.DeathSequence(prefabs, 2).gameObject);
             Bundle(prefabs, RunScene.ParticlePrefab(prefabs, "SmokeTrail"));
@@ -186,7 +194,8 @@ namespace BBDrift.Scenes
             s_HeliEntry = BossSegment("Heli_Entry", eGameModeStateId.HELICOPTER_STATE, eBiomeId.DIRT, GameModeState.eTransitionState.ENTRY, HELI_TRIGGER);
             s_PlaneEntry = BossSegment("Plane_Entry", eGameModeStateId.PLANE_STATE, eBiomeId.CITY, GameModeState.eTransitionState.ENTRY, PLANE_TRIGGER);
             s_MortarFight = BossSegment("Mortar_Fight", eGameModeStateId.MORTAR_STATE, eBiomeId.DIRT, GameModeState.eTransitionState.MAIN, MORTAR);
-            s_BossRoad = RunScene.Segment("Boss_Road", eGameModeStateId.HELICOPTER_STATE, eBiomeId.DIRT, 2);
+            // The bosses' road: a Decepticon hex rises by the side of the road.
+            s_BossRoad = RunScene.Segment("Boss_Road", eGameModeStateId.HELICOPTER_STATE, eBiomeId.DIRT, 2, Entity(HEX, null, new Vector3(-6f, 20f, 0f)));
             var planeRoad = RunScene.Segment("Plane_Road", eGameModeStateId.PLANE_STATE, eBiomeId.CITY, 2);
             return new[] { s_HeliEntry, s_PlaneEntry, s_MortarFight, s_BossRoad, planeRoad }.Select(s => "Segments/" + s.name).ToList();
         }
