@@ -92,7 +92,10 @@ namespace BBDrift.Scenes
             return fade;
         }
 
-        /// <summary>The capture of the in-game icons: the boss portraits and mission icons drawn into a texture.</summary>
+        /// <summary>
+        /// The capture of the in-game icons: the boss portraits, mission icons and the Decepticon logo drawn into a
+        /// texture.
+        /// </summary>
         public static InGameRenderTexture IconCapture(GameObject parent)
         {
             InGameRenderTexture capture = PlayerScene.Add<InGameRenderTexture>(parent, "IconCapture");
@@ -103,6 +106,7 @@ namespace BBDrift.Scenes
             PlayerScene.SetField(capture, "m_EventAtlas", icons);
             PlayerScene.SetField(capture, "m_MissionAtlas", icons);
             PlayerScene.SetField(capture, "m_BossPortrait", Sprite(capture.gameObject, "Portrait", icons));
+            PlayerScene.SetField(capture, "m_DecepticonLogo", Sprite(capture.gameObject, "DecepticonLogo", Atlas(capture.gameObject, "Logo", "DecepticonLogo")));
             return capture;
         }
 
@@ -169,7 +173,7 @@ namespace BBDrift.Scenes
             for (int i = 0; i < anchors.Length; ++i)
             {
                 anchors[i] = PlayerScene.Add<Transform>(coordinatorObject, "Unit" + i);
-                anchors[i].localPosition = new Vector3(i * 6f - 3f, -12f, 0f);
+                anchors[i].localPosition = new Vector3(i * 6f - 3f, -20f, 0f);
                 intro.CreateTrack<UnityEngine.Timeline.AnimationTrack>(anchors[i].name);
             }
             director.playableAsset = intro;

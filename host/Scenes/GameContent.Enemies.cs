@@ -23,7 +23,6 @@ namespace BBDrift.Scenes
         public const string HELI_TRIGGER = "Prefabs/GameEntities/Triggers/HeliTrigger";
         public const string PLANE_TRIGGER = "Prefabs/GameEntities/Triggers/PlaneTrigger";
         public const string MORTAR = "Prefabs/GameEntities/Enemies/MortarCoordinator";
-        public const string HEX = "Prefabs/GameEntities/Obstacles/DecepticonHex";
         public const string SKY_BOMB_BLAST = "Prefabs/GameEntities/Enemies/SkyBombBlast";
         public const string PLANE = "Prefabs/GameEntities/Enemies/Bosses/Boss_PlaneSeeker_1";
         public const string ONSLAUGHT = "Prefabs/GameEntities/Enemies/Bosses/Onslaught";
@@ -38,12 +37,14 @@ namespace BBDrift.Scenes
         private static Segment s_PlaneEntry;
         private static Segment s_MortarFight;
 
-        /// <summary>The scene's parts that the enemies and the bosses work with: the game over that a boss's defeat reaches, the banners' portraits and the helicopters' banner.</summary>
+        /// <summary>
+        /// The scene's parts that the enemies and the bosses work with: the game over that a boss's defeat reaches, and
+        /// the helicopters' banner with the icons' capture (ModeObjects).
+        /// </summary>
         private static void Enemies(PlayerScene scene)
         {
             PlayerScene.SetField(scene.Root.GetComponentInChildren<GameModeController>(true), "m_GameOverController", scene.Root.GetComponentInChildren<GameOverController>(true));
-            InGameRenderTexture portraits = EnemyBuilders.IconCapture(scene.Root);
-            PlayerScene.SetField(scene.InfoPanel, "m_PortraitCapture", portraits);
+            InGameRenderTexture portraits = scene.IconCapture;
             PlayerScene.SetField(scene.Root.GetComponentInChildren<GameModeHelicopterState>(true), "m_InfoPanel", HeliBanner(scene, portraits));
 
         }
@@ -85,13 +86,6 @@ namespace BBDrift.Scenes
                 });
             });
             RunScene.EntityPrefab<MortarCoordinator>(MORTAR, coordinator => Mortar(scene, coordinator));
-            RunScene.EntityPrefab<DecepticonHex>(HEX, hex =>
-            {
-                Collider<BoxCollider2D>(hex).size = new Vector2(2f, 2f);
-                PlayerScene.SetField(hex, "m_VisibilityUpdater", hex.gameObject.AddComponent<VisibilityUpdater>());
-                PlayerScene.SetField(hex, "m_TopHexTransform", PlayerScene.Add<Transform>(hex.gameObject, "TopHex"));
-                PlayerScene.SetField(hex, "m_SpikeTransform", PlayerScene.Add<Transform>(hex.gameObject, "Spike"));
-            });
             Bundle(prefabs, EnemyBuilders.HealthBarPrefab(prefabs));
             Bundle(prefabs, EnemyBuilders.DeathSequence(prefabs, 2).gameObject);
             Bundle(prefabs, RunScene.ParticlePrefab(prefabs, "SmokeTrail"));
@@ -178,9 +172,9 @@ namespace BBDrift.Scenes
         private static IEnumerable<string> EnemySegments()
         {
             var squad = RunScene.Segment("Chase_Squad", eGameModeStateId.CHASE_STATE, eBiomeId.DIRT, 4,
-                Entity(COORDINATOR, null, new Vector3(0f, 20f, 0f)), Entity(MISSILE_DRONE, null, new Vector3(2.5f, 40f, 0f)));
+                Entity(COORDINATOR, 0f, 20f), Entity(MISSILE_DRONE, 2.5f, 40f));
             var lasers = RunScene.Segment("Chase_Lasers", eGameModeStateId.CHASE_STATE, eBiomeId.DIRT, 4,
-                Entity(COORDINATOR, null, new Vector3(0f, 20f, 0f)), Entity(LASER_DRONE, null, new Vector3(-2.5f, 40f, 0f)), Entity(RAMMER_TRIGGER, null, new Vector3(0f, 55f, 0f)));
+                Entity(COORDINATOR, 0f, 20f), Entity(LASER_DRONE, -2.5f, 40f), Entity(RAMMER_TRIGGER, 0f, 55f));
             lasers.m_GameEntities[2].m_BoolData.Add("PAUSE", true);
             return new[] { "Segments/" + squad.name, "Segments/" + lasers.name };
         }
@@ -195,15 +189,15 @@ namespace BBDrift.Scenes
             s_PlaneEntry = BossSegment("Plane_Entry", eGameModeStateId.PLANE_STATE, eBiomeId.CITY, GameModeState.eTransitionState.ENTRY, PLANE_TRIGGER);
             s_MortarFight = BossSegment("Mortar_Fight", eGameModeStateId.MORTAR_STATE, eBiomeId.DIRT, GameModeState.eTransitionState.MAIN, MORTAR);
             // The bosses' road: a Decepticon hex rises by the side of the road.
-            s_BossRoad = RunScene.Segment("Boss_Road", eGameModeStateId.HELICOPTER_STATE, eBiomeId.DIRT, 2, Entity(HEX, null, new Vector3(-6f, 20f, 0f)));
+            s_BossRoad = RunScene.Segment("Boss_Road", eGameModeStateId.HELICOPTER_STATE, eBiomeId.DIRT, 2, Entity(HEX, -6f, 20f, "DecepticonHex"));
             var planeRoad = RunScene.Segment("Plane_Road", eGameModeStateId.PLANE_STATE, eBiomeId.CITY, 2);
             return new[] { s_HeliEntry, s_PlaneEntry, s_MortarFight, s_BossRoad, planeRoad }.Select(s => "Segments/" + s.name).ToList();
         }
 
         private static Segment BossSegment(string name, eGameModeStateId mode, eBiomeId biome, GameModeState.eTransitionState part, string boss)
         {
-            GameEntityData trigger = Entity(mode.IsRobot() ? BOSS_ROBOT_TRIGGER : BOSS_TRIGGER, null, new Vector3(0f, 10f, 0f));
-            GameEntityData bossData = Entity(boss, null, new Vector3(0f, 30f, 0f));
+            GameEntityData trigger = Entity(mode.IsRobot() ? BOSS_ROBOT_TRIGGER : BOSS_TRIGGER, 0f, 10f);
+            GameEntityData bossData = Entity(boss, 0f, 30f);
             bossData.m_HashCode = HELI_TRIGGER_HASH;
             trigger.m_IntData.Add(string.Format(GameEntityTrigger.LINKED_TRIGGERABLE_KEY, 0), HELI_TRIGGER_HASH);
             Segment segment = RunScene.Segment(name, mode, biome, 2, trigger, bossData);

@@ -104,13 +104,9 @@ namespace BBDrift.Scenes
             };
             PlayerScene.SetField(scene.Boosts, "m_BoostVisuals", visuals);
 
-            // The banner that the robot mode's base shows (the boss part gives it the boss portraits as well).
-            InGameRenderTexture capture = PlayerScene.Add<InGameRenderTexture>(scene.Root, "IconCapture");
-            Camera captureCamera = PlayerScene.Add<Camera>(capture.gameObject, "CaptureCamera");
-            captureCamera.targetTexture = new RenderTexture(256, 256, 0);
-            PlayerScene.SetField(capture, "m_CaptureCamera", captureCamera);
-            PlayerScene.SetField(capture, "m_DecepticonLogo", Sprite(capture.gameObject, "DecepticonLogo", 1f, 1f, "DecepticonLogo"));
-            PlayerScene.SetField(scene.InfoPanel, "m_PortraitCapture", Prefabs.Fill(capture));
+            // The banner that the robot mode's base and the bosses show, with the icons' capture.
+            scene.IconCapture = EnemyBuilders.IconCapture(scene.Root);
+            PlayerScene.SetField(scene.InfoPanel, "m_PortraitCapture", scene.IconCapture);
             PlayerScene.SetField(scene.InfoPanel, "m_BaseIncomingLocalizedKey", "BASE_INCOMING");
             PlayerScene.SetField(scene.InfoPanel, "m_BaseDestroyedLocalizedKey", "BASE_DESTROYED");
         }

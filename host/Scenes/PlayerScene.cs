@@ -46,6 +46,8 @@ namespace BBDrift.Scenes
         public ScoreController Score;
         public MultiplierBar MultiplierBar;
         public InGameInfoPanel InfoPanel;
+        /// <summary>The capture of the in-game icons (boss portraits, mission icons, the Decepticon logo) the banners draw.</summary>
+        public InGameRenderTexture IconCapture;
         public CollisionMediator Mediator;
         public CurrencyUpdater Currencies;
         public PlayerCar Car;

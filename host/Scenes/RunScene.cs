@@ -252,7 +252,8 @@ namespace BBDrift.Scenes
         /// Steps the frames with the player's finger held at mid-height, by default in the middle of the screen, or
         /// lifted (null), and a tap's finger, if given. Each frame does what the
         /// engine would: the physics moves the bodies by their velocities, and the camera brain keeps the camera
-        /// mover at its framing height on screen.
+        /// mover at its framing height on screen (the transposer's screen Y counts from the top: 0.7 frames it at 30 % of the
+        /// screen's height, the camera above it).
         /// </summary>
         public void Drive(int frames, float deltaTime = 0.05f, float? fingerX = 0.5f, Touch? tap = null)
         {
@@ -274,7 +275,7 @@ namespace BBDrift.Scenes
                 }
                 float screenY = Scene.Cameras.CurrentVirtualCamera.GetCinemachineComponent<Cinemachine.CinemachineFramingTransposer>().m_ScreenY;
                 Vector3 mover = Scene.CameraMover.position;
-                Scene.MainCamera.transform.position = new Vector3(mover.x, mover.y - (screenY - 0.5f) * 2f * Scene.MainCamera.orthographicSize, -10f);
+                Scene.MainCamera.transform.position = new Vector3(mover.x, mover.y + (screenY - 0.5f) * 2f * Scene.MainCamera.orthographicSize, -10f);
                 StandIn.Step(1, deltaTime);
             }
         }

@@ -69,7 +69,10 @@ namespace BBDrift.Tests
             // Once the player passes it, the squad drives in (the intro timeline brings it from behind its anchors)
             // and takes its formation behind the player, spread across the road.
             squad.ForEach(u => u.transform.position += new Vector3(0f, -4f, 0f));
-            run.Drive(60);
+            for (int i = 0; i < 60 && !squad.TrueForAll(u => u.State == EnemyRammer.eAttackState.NEXT_TO_ATTACK); i++)
+            {
+                run.Drive(1);
+            }
             Assert.Equal(2, coordinator.TotalActiveUnits);
             Assert.All(squad, u => Assert.Equal(EnemyRammer.eAttackState.NEXT_TO_ATTACK, u.State));
             Assert.Equal(-squad[0].transform.position.x, squad[1].transform.position.x, 2);
