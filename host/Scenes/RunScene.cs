@@ -249,7 +249,7 @@ namespace BBDrift.Scenes
         }
 
         /// <summary>
-        /// Steps the frames with the player's finger held at mid-height, by default in the middle of the screen, or
+        /// Steps the frames with the player's finger held low on the screen, where a thumb holds it (the robot stands above it), by default in the middle of the screen, or
         /// lifted (null), and a tap's finger, if given. Each frame does what the
         /// engine would: the physics moves the bodies by their velocities, and the camera brain keeps the camera
         /// mover at its framing height on screen (the transposer's screen Y counts from the top: 0.7 frames it at 30 % of the
@@ -262,7 +262,7 @@ namespace BBDrift.Scenes
                 if (fingerX != null || m_IsFingerDown)
                 {
                     m_FingerX = fingerX ?? m_FingerX;
-                    Scene.Hold(new Vector2(m_FingerX, 0.5f), fingerX == null ? TouchPhase.Ended : m_IsFingerDown ? TouchPhase.Moved : TouchPhase.Began, tap);
+                    Scene.Hold(new Vector2(m_FingerX, 0.25f), fingerX == null ? TouchPhase.Ended : m_IsFingerDown ? TouchPhase.Moved : TouchPhase.Began, tap);
                 }
                 else
                 {
