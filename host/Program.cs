@@ -44,6 +44,7 @@ public static class Program
     private static List<(float At, float? X)> s_Steer;
     private static bool s_WasPaused;
     private static string s_Mode;
+    private static string s_BossMode;
     private static (float Seconds, int Frames) s_Budget;
     private static bool s_RunPrinted;
     private static bool s_ScreenChanged;
@@ -96,6 +97,15 @@ public static class Program
         StandIn.RunInitializeOnLoadMethods(game, RuntimeInitializeLoadType.AfterSceneLoad);
         var gameScene = new GameSceneLoader();
         flow.RegisterObserver(new ScreenLog());
+        TelraTia.BBDrift.GameEvents.GameEventDispatcher.AddEventHandler<TelraTia.BBDrift.GameModes.Bosses.BossTriggeredEvent>(boss =>
+        {
+            // (The boss's zone tells of it on each entry into it: printed once a mode.)
+            if (s_BossMode != s_Mode)
+            {
+                s_BossMode = s_Mode;
+                Console.WriteLine("Host: boss " + boss.BossName + " comes in");
+            }
+        });
 
         if (!StandIn.StepUntil(() => flow.CurrentView != null && !flow.IsBusy, 600))
         {
