@@ -262,7 +262,7 @@ public static class Program
                 path = parent.name + "/" + path;
             }
             Collider collider = button.GetComponent<Collider>();
-            if (("/" + path).EndsWith("/" + name) && button.isActiveAndEnabled && collider != null && collider.enabled
+            if (("/" + path).EndsWith("/" + name) && button.isActiveAndEnabled && button.m_IsEnabled && collider != null && collider.enabled
                 && (found == null || (s_Flow.CurrentView != null && button.transform.IsChildOf(s_Flow.CurrentView.transform))))
             {
                 found = button;

@@ -32,6 +32,22 @@ namespace BBDrift.Scenes
             RunScene.State<GameModeChaseState>(context, eGameModeStateId.CHASE_STATE);
             PlayerScene.SetField(RunScene.State<GameModeRobotState>(context, eGameModeStateId.ROBOT_STATE), "m_BonusSegments",
                 new List<Segment> { Resources.Load<Segment>(SEGMENTS + "Robot_Bonus") });
+            // The onboarding's steps (FTUX.json's), each with its special segment.
+            PlayerScene.SetField(RunScene.State<GameModeFTUXState>(context, eGameModeStateId.FTUX_STATE), "m_OnboardingSegments", new List<GameModeFTUXState.sOnboardingSegments>
+            {
+                Onboarding(TelraTia.BBDrift.FTUX.eFTUXOnboardingStateId.MORTAR, eBiomeId.DIRT),
+                Onboarding(TelraTia.BBDrift.FTUX.eFTUXOnboardingStateId.ROBOT_NAVIGATE, eBiomeId.BASE),
+            });
+        }
+
+        private static GameModeFTUXState.sOnboardingSegments Onboarding(TelraTia.BBDrift.FTUX.eFTUXOnboardingStateId step, eBiomeId biome)
+        {
+            return new GameModeFTUXState.sOnboardingSegments
+            {
+                State = step.Value,
+                Biome = biome,
+                m_SpecialSegments = new List<Segment> { Resources.Load<Segment>(SEGMENTS + "FTUX_" + step.Value) },
+            };
         }
 
         /// <summary>
@@ -86,6 +102,10 @@ namespace BBDrift.Scenes
             segments.Add(Robot("Robot_Exit", GameModeState.eTransitionState.EXIT, ROWS.Select(y => Entity(COIN, LANES[3], y)).ToArray()));
             segments.Add(Robot("Robot_Bonus", GameModeState.eTransitionState.BONUS, ROWS.SelectMany(y => new[] { Entity(COIN, LANES[2], y), Entity(COIN, LANES[3], y) })
                 .Concat(new[] { Entity(COIN_CLUSTER, LANES[1], 26f) }).ToArray()));
+            // The onboarding's special segments: the mortar's in the dirt, the robot's navigation between the base's walls.
+            segments.Add(RunScene.Segment("FTUX_MORTAR", eGameModeStateId.FTUX_STATE, eBiomeId.DIRT, 2, WallRows(1)));
+            segments.Add(RunScene.Segment("FTUX_ROBOT_NAVIGATE", eGameModeStateId.FTUX_STATE, eBiomeId.BASE, 2, Safe(Entity(ROBOT_WALL, LANES[0], 15f, "RobotWall"),
+                Entity(ROBOT_WALL, LANES[1], 15f, "RobotWall"), Entity(ROBOT_WALL, LANES[2], 15f, "RobotWall"), Entity(REPAIR, LANES[3], 40f))));
             return segments.Select(segment => SEGMENTS + segment.name);
         }
 

@@ -36,12 +36,6 @@ namespace BBDrift.Scenes
             }
             LoadedAt = Time.unscaledTime;
 
-            // A player past the onboarding: a first loop's death before Megatron replays the run, not the game-over popup.
-            // Once past it, the player's missions stay from run to run.
-            if (SingletonComponent<TelraTia.BBDrift.FTUX.FTUXManager>.Instance.IsFirstLoop)
-            {
-                SingletonComponent<TelraTia.BBDrift.FTUX.FTUXManager>.Instance.SkipFTUX();
-            }
             Run = GameContent.Build();
             Run.Scene.Root.SetActive(true);
         }

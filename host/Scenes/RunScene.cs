@@ -208,6 +208,11 @@ namespace BBDrift.Scenes
                 var gameOver = PlayerScene.Add<GameOverController>(scene.Root, "GameOver");
                 PlayerScene.SetField(gameOver, "m_CurrencyUpdater", scene.Currencies);
                 PlayerScene.SetField(gameOver, "m_DistanceTracker", PlayerScene.Add<DistanceTracker>(scene.Root, "Distance"));
+                // The onboarding's end of a first loop's run: Megatron's fight and panel.
+                GameOverFTUXHandler ftux = PlayerScene.Add<GameOverFTUXHandler>(scene.Root, "GameOverFTUX");
+                PlayerScene.SetField(gameOver, "m_FTUXHandler", ftux);
+                PlayerScene.SetField(ftux, "m_GameOverController", gameOver);
+                scene.AddService(ftux, false);
                 PlayerScene.SetField(PlayerScene.Add<ObjectPoolFiller>(scene.Root, "ObjectPoolFiller"), "m_Pools", scene.Pool);
                 GameScene boot = PlayerScene.Add<GameScene>(scene.Root, "GameScene");
                 PlayerScene.SetField(boot, "m_GameOverController", gameOver);

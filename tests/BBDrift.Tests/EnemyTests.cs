@@ -299,6 +299,8 @@ namespace BBDrift.Tests
         /// </summary>
         private static GameSceneLoader StartBossRun(out FlowManager flow, int bossesDefeated = 0)
         {
+            // A player past the onboarding, whose run's boss is the first not beaten.
+            TelraTia.BBDrift.FTUX.FTUXManager.Instance.SkipFTUX();
             for (int i = 1; i <= bossesDefeated; i++)
             {
                 BossDataManager.Instance.GetBossAtDifficulty(i).UpdateState(TelraTia.BBDrift.BossProgression.BossData.eBossState.DEFEATED);

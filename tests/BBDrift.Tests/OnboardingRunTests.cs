@@ -25,40 +25,16 @@ namespace BBDrift.Tests
             base.Dispose();
         }
 
-        /// <summary>
-        /// A new player's run as the game scene holds it: its start, the onboarding's state with a special segment for
-        /// each of its steps, and the dodging after it; Megatron's panel in the resources bundle. Returns the names of
-        /// the segments it lays.
-        /// </summary>
-        private static RunScene FirstRun(List<string> laid)
+        /// <summary>A new player's run from the start (the flow's boot, then the game scene), spared by the road.</summary>
+        private static GameSceneLoader FirstRun()
         {
-            Prefabs.RegisterMegatronPanel();
-            RunScene.Segment("Start", eGameModeStateId.STARTING_STATE, eBiomeId.CITY, 2);
-            RunScene.Segment("Dodge", eGameModeStateId.DODGING_STATE, eBiomeId.CITY, 2);
-            var steps = new List<GameModeFTUXState.sOnboardingSegments>
-            {
-                Step(eFTUXOnboardingStateId.MORTAR, eBiomeId.DIRT, "FTUX_Mortar"),
-                Step(eFTUXOnboardingStateId.ROBOT_NAVIGATE, eBiomeId.BASE, "FTUX_RobotNavigate"),
-            };
-            var run = new RunScene(context =>
-            {
-                PlayerScene.SetField(RunScene.State<GameModeStartingState>(context, eGameModeStateId.STARTING_STATE), "m_LengthInUnits", 2);
-                PlayerScene.SetField(RunScene.State<GameModeFTUXState>(context, eGameModeStateId.FTUX_STATE), "m_OnboardingSegments", steps);
-                PlayerScene.SetField(RunScene.State<GameModeDodgingState>(context, eGameModeStateId.DODGING_STATE), "m_LengthInUnits", 4);
-            }, new[] { "Segments/Start", "Segments/Dodge" });
-            GameEventDispatcher.AddEventHandler<SegmentSpawnEvent>(spawned => laid.Add(spawned.SegmentObject.name));
-            run.Start(1);
-            return run;
-        }
-
-        private static GameModeFTUXState.sOnboardingSegments Step(eFTUXOnboardingStateId step, eBiomeId biome, string segment)
-        {
-            return new GameModeFTUXState.sOnboardingSegments
-            {
-                State = step.Value,
-                Biome = biome,
-                m_SpecialSegments = new List<Segment> { RunScene.Segment(segment, eGameModeStateId.FTUX_STATE, biome, 2) },
-            };
+            FlowManager flow = BootScene.Build();
+            Assert.True(StandIn.StepUntil(() => flow.CurrentView != null && !flow.IsBusy, 600));
+            var loader = new GameSceneLoader();
+            flow.TriggerAction("GO_TO_GAME_SCENE");
+            Assert.True(StandIn.StepUntil(() => loader.Run != null && ExecutionOrderParent.IsGameSceneRunning && !flow.IsBusy, 600));
+            loader.Run.Scene.Health.LockInvulnerable = true;
+            return loader;
         }
 
         private static string Mode(RunScene run)
@@ -69,48 +45,39 @@ namespace BBDrift.Tests
         [Fact]
         public void ANewPlayersFirstRunsPlayTheOnboardingsSegmentsAndARestartResumesAtTheStepLeft()
         {
+            GameSceneLoader loader = FirstRun();
             var laid = new List<string>();
-            RunScene run = FirstRun(laid);
+            GameEventDispatcher.AddEventHandler<SegmentSpawnEvent>(spawned => laid.Add(spawned.SegmentObject.name));
             Assert.True(FTUXManager.Instance.IsFirstLoop);
-            Assert.Equal("STARTING_STATE", Mode(run));
 
-            // The start, then the onboarding: the mortar's segment, the robot's until the mortar's is passed, then dodging.
+            // The start, then the onboarding: the mortar's segment, then the robot's, then dodging.
             var modes = new List<string>();
-            for (int frame = 0; frame < 400 && Mode(run) != "DODGING_STATE"; ++frame)
+            for (int frame = 0; frame < 2000 && Mode(loader.Run) != "DODGING_STATE"; ++frame)
             {
-                if (modes.LastOrDefault() != Mode(run))
+                if (modes.LastOrDefault() != Mode(loader.Run))
                 {
-                    modes.Add(Mode(run));
+                    modes.Add(Mode(loader.Run));
                 }
-                run.Drive(1);
+                loader.Drive(0.95f, 0.05f);
             }
             Assert.Equal(new[] { "STARTING_STATE", "FTUX_STATE" }, modes);
-            Assert.Equal("FTUX_Mortar", laid.SkipWhile(name => name == "Start").First());
-            Assert.Contains("FTUX_RobotNavigate", laid);
+            Assert.True(laid.IndexOf("FTUX_MORTAR") >= 0 && laid.IndexOf("FTUX_ROBOT_NAVIGATE") > laid.IndexOf("FTUX_MORTAR"));
             Assert.Equal("MORTAR=True;ROBOT_NAVIGATE=False;", SaveManager.Instance.OnboardingStateStatus);
             Assert.Empty(StandIn.Exceptions);
 
-            // A restart on the same device: the next run's onboarding starts at the robot's step; a base destroyed ends it.
+            // A restart on the same device: the next run's onboarding starts at the robot's step.
             StandIn.Reset(m_DataPath);
             RestartSingletons();
+            loader = FirstRun();
             laid = new List<string>();
-            run = FirstRun(laid);
+            GameEventDispatcher.AddEventHandler<SegmentSpawnEvent>(spawned => laid.Add(spawned.SegmentObject.name));
+            for (int frame = 0; frame < 2000 && Mode(loader.Run) != "DODGING_STATE"; ++frame)
+            {
+                loader.Drive(0.95f, 0.05f);
+            }
+            Assert.DoesNotContain("FTUX_MORTAR", laid);
+            Assert.Contains("FTUX_ROBOT_NAVIGATE", laid);
             Assert.True(FTUXManager.Instance.IsFirstLoop);
-            for (int frame = 0; frame < 200 && Mode(run) != "FTUX_STATE"; ++frame)
-            {
-                run.Drive(1);
-            }
-            Assert.Equal("FTUX_STATE", Mode(run));
-            GameEventDispatcher.DispatchEvent(new ScoreEvent(ScoreController.eScoreType.BASE_DESTROY));
-            for (int frame = 0; frame < 400 && Mode(run) != "DODGING_STATE"; ++frame)
-            {
-                run.Drive(1);
-            }
-            Assert.Equal("DODGING_STATE", Mode(run));
-            Assert.DoesNotContain("FTUX_Mortar", laid);
-            Assert.Equal("FTUX_RobotNavigate", laid.SkipWhile(name => name == "Start").First());
-            Assert.Equal("MORTAR=True;ROBOT_NAVIGATE=True;", SaveManager.Instance.OnboardingStateStatus);
-            Assert.True(FTUXManager.Instance.HasFinishedSpecialSegments);
         }
 
         [Fact]

@@ -30,6 +30,9 @@ namespace BBDrift.Tests
         [Fact]
         public void ARunPlayedFromTheCharacterSelectEndsInTheGameOverAndTheNextStartKeepsItsCoins()
         {
+            // A device past the onboarding (in its first loop, a death replays the run).
+            TelraTia.BBDrift.FTUX.FTUXManager.Instance.SkipFTUX();
+            RestartSingletons();
             string run = Start(0, "--tap", "m_BuyButton", "--tap", "m_ActionButton", "--steer", "0.3", "--seconds", "60", "--save", m_DataPath,
                 "--tap", "m_SkipTimerButton", "--tap", "m_HomeButton");
 

@@ -67,7 +67,9 @@ namespace BBDrift.Tests
         [Fact]
         public void ARunsRoadIsBuiltAheadOfThePlayerAndTakenApartBehindWithItsEdges()
         {
-            // A run from the start, the finger held right of the start's walls.
+            // A run from the start on a device past the onboarding, the finger held right of the start's walls.
+            TelraTia.BBDrift.FTUX.FTUXManager.Instance.SkipFTUX();
+            RestartSingletons();
             Assert.Equal(0, Program.Main(new[] { "--action", "GO_TO_GAME_SCENE", "--steer", "0.95", "--seconds", "32", "--save", m_DataPath }));
 
             RoadPieceGenerator generator = UnityEngine.Object.FindObjectOfType<RoadPieceGenerator>();
