@@ -305,16 +305,25 @@ namespace BBDrift.Tests
             {
                 BossDataManager.Instance.GetBossAtDifficulty(i).UpdateState(TelraTia.BBDrift.BossProgression.BossData.eBossState.DEFEATED);
             }
+            GameSceneLoader loader = StartGameScene(out flow);
+            SetField(loader.Run.Modes.CurrentGameModeState, "m_TargetLengthInUnits", 2);
+            TelraTia.BBDrift.GameEvents.GameEventDispatcher.DispatchEvent(new TelraTia.BBDrift.Score.ScoreEvent(TelraTia.BBDrift.Score.ScoreController.eScoreType.ENTITY_DESTROY, loader.Run.Controller.BossScoreTarget));
+            return loader;
+        }
+
+        /// <summary>
+        /// A run from the start: the flow's boot to its first screen, then the game scene, its run going. The road is not
+        /// the callers' case: the car is spared on it.
+        /// </summary>
+        internal static GameSceneLoader StartGameScene(out FlowManager flow)
+        {
             flow = BootScene.Build();
             FlowManager boot = flow;
             Assert.True(StandIn.StepUntil(() => boot.CurrentView != null && !boot.IsBusy, 600));
             var loader = new GameSceneLoader();
             flow.TriggerAction("GO_TO_GAME_SCENE");
             Assert.True(StandIn.StepUntil(() => loader.Run != null && ExecutionOrderParent.IsGameSceneRunning && !boot.IsBusy, 600));
-            SetField(loader.Run.Modes.CurrentGameModeState, "m_TargetLengthInUnits", 2);
-            // (The road to the boss is not the test's case: the car is spared on it.)
             loader.Run.Scene.Health.LockInvulnerable = true;
-            TelraTia.BBDrift.GameEvents.GameEventDispatcher.DispatchEvent(new TelraTia.BBDrift.Score.ScoreEvent(TelraTia.BBDrift.Score.ScoreController.eScoreType.ENTITY_DESTROY, loader.Run.Controller.BossScoreTarget));
             return loader;
         }
 

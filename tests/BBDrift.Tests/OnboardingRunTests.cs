@@ -25,18 +25,6 @@ namespace BBDrift.Tests
             base.Dispose();
         }
 
-        /// <summary>A new player's run from the start (the flow's boot, then the game scene), spared by the road.</summary>
-        private static GameSceneLoader FirstRun()
-        {
-            FlowManager flow = BootScene.Build();
-            Assert.True(StandIn.StepUntil(() => flow.CurrentView != null && !flow.IsBusy, 600));
-            var loader = new GameSceneLoader();
-            flow.TriggerAction("GO_TO_GAME_SCENE");
-            Assert.True(StandIn.StepUntil(() => loader.Run != null && ExecutionOrderParent.IsGameSceneRunning && !flow.IsBusy, 600));
-            loader.Run.Scene.Health.LockInvulnerable = true;
-            return loader;
-        }
-
         private static string Mode(RunScene run)
         {
             return run.Modes.CurrentGameModeState.m_GameModeStateId;
@@ -45,7 +33,7 @@ namespace BBDrift.Tests
         [Fact]
         public void ANewPlayersFirstRunsPlayTheOnboardingsSegmentsAndARestartResumesAtTheStepLeft()
         {
-            GameSceneLoader loader = FirstRun();
+            GameSceneLoader loader = EnemyTests.StartGameScene(out FlowManager flow);
             var laid = new List<string>();
             GameEventDispatcher.AddEventHandler<SegmentSpawnEvent>(spawned => laid.Add(spawned.SegmentObject.name));
             Assert.True(FTUXManager.Instance.IsFirstLoop);
@@ -68,7 +56,7 @@ namespace BBDrift.Tests
             // A restart on the same device: the next run's onboarding starts at the robot's step.
             StandIn.Reset(m_DataPath);
             RestartSingletons();
-            loader = FirstRun();
+            loader = EnemyTests.StartGameScene(out flow);
             laid = new List<string>();
             GameEventDispatcher.AddEventHandler<SegmentSpawnEvent>(spawned => laid.Add(spawned.SegmentObject.name));
             for (int frame = 0; frame < 2000 && Mode(loader.Run) != "DODGING_STATE"; ++frame)
