@@ -30,6 +30,8 @@ public static class Program
                    Lifting the finger pauses the run, holding it again resumes it
   --tap NAME       once the screen has settled, touch its active button NAME (in a run, once the button
                    shows), then let the flow settle; may be given several times, played in order
+  --drag X,X       once the screen has settled, a finger slid across the screen's middle from X to X of its
+                   width (0 to 1), then the flow let settle; played in order with the taps
   --save DIR       the device's save folder (PlayerPrefs); a second start with it continues the first;
                    without it, the start is a first launch and leaves no save
   --help           this text";
@@ -38,6 +40,9 @@ public static class Program
     /// <summary>Frames a screen is left to settle: its buttons appear, its taps' flow actions begin.</summary>
     private const int SETTLE_FRAMES = 30;
     private const int TAP_FINGER = 1;
+    private const int DRAG_FRAMES = 20;
+    /// <summary>Marks a drag among the taps.</summary>
+    private const string DRAG = "drag ";
 
     private static FlowManager s_Flow;
     private static GameSceneLoader s_GameScene;
@@ -75,9 +80,9 @@ public static class Program
                 Console.Error.WriteLine("Unknown option " + args[i] + ".\n" + HELP);
                 return 2;
             }
-            if (args[i] == "--tap")
+            if (args[i] == "--tap" || args[i] == "--drag")
             {
-                taps.Add(args[++i]);
+                taps.Add(args[i] == "--drag" ? DRAG + args[++i] : args[++i]);
                 continue;
             }
             options[args[i].Substring(2)] = args[++i];
@@ -128,6 +133,17 @@ public static class Program
         }
         foreach (string tap in taps)
         {
+            if (tap.StartsWith(DRAG))
+            {
+                int frames = 0;
+                Play(() => IsIdle() && ++frames > SETTLE_FRAMES);
+                string[] xs = tap.Substring(DRAG.Length).Split(',');
+                Drag(float.Parse(xs[0], CultureInfo.InvariantCulture), float.Parse(xs[1], CultureInfo.InvariantCulture));
+                frames = 0;
+                Play(() => (frames = IsIdle() ? frames + 1 : 0) > SETTLE_FRAMES);
+                PrintScreen();
+                continue;
+            }
             UIButton button = null;
             int idleFrames = 0;
             // In a run the button may come later (after a death); on a menu it is there once the screen has settled.
@@ -143,6 +159,11 @@ public static class Program
             if (s_ScreensPrinted == screensPrinted)
             {
                 PrintScreen();
+            }
+            // A run that goes on (with a backup) has an end of its own to print.
+            if (IsInRun() && flow.CurrentView == null)
+            {
+                s_RunPrinted = false;
             }
         }
         // The play goes on until the run's end, if any, when it is not the taps' walk through the menus.
@@ -281,6 +302,21 @@ public static class Program
         Vector2 position = CameraManager.Instance.GUICamera.WorldToScreenPoint(button.GetComponent<Collider>().bounds.center);
         Frame(new Touch { fingerId = TAP_FINGER, position = position, phase = TouchPhase.Began, tapCount = 1 });
         Frame(new Touch { fingerId = TAP_FINGER, position = position, phase = TouchPhase.Ended, tapCount = 1 });
+    }
+
+    /// <summary>A finger put down at <paramref name="from"/> of the screen's width, on its middle, slid to <paramref name="to"/> and lifted.</summary>
+    private static void Drag(float from, float to)
+    {
+        Debug.Log(string.Format(CultureInfo.InvariantCulture, "Host: drag {0} to {1}", from, to));
+        var position = new Vector2(from * Screen.width, Screen.height / 2f);
+        var step = new Vector2((to - from) * Screen.width / DRAG_FRAMES, 0f);
+        Frame(new Touch { fingerId = TAP_FINGER, position = position, phase = TouchPhase.Began });
+        for (int i = 0; i < DRAG_FRAMES; i++)
+        {
+            position += step;
+            Frame(new Touch { fingerId = TAP_FINGER, position = position, deltaPosition = step, phase = TouchPhase.Moved });
+        }
+        Frame(new Touch { fingerId = TAP_FINGER, position = position, phase = TouchPhase.Ended });
     }
 
     /// <summary>What a player reads: the texts that the screen on top shows (in a run, the run's), and the player's funds.</summary>

@@ -295,9 +295,9 @@ namespace BBDrift.Scenes
 
         /// <summary>
         /// The character select's prefab, with the nav bar and portraits it shows: the scroller with a panel per
-        /// character, the stat display (its blaster and armour bars of five notches, the locked and evolve popups),
-        /// the player's character card and the onboarding's handler (which highlights the bars and the buy button);
-        /// and the onboarding's free crystals popup over it, with its collect button.
+        /// character and its touch area, the stat display (its blaster and armour bars of five notches, the locked and
+        /// evolve popups), the player's character card and the onboarding's handler (which highlights the bars and the
+        /// buy button); and the onboarding's free crystals popup over it, with its collect button.
         /// </summary>
         private static void RegisterCharacterSelect()
         {
@@ -337,7 +337,12 @@ namespace BBDrift.Scenes
             SetField(selector, "m_LockedPopup", locked);
             SetField(stats, "m_StatCarSelector", Fill(selector));
             EvolvePopup evolve = Child<EvolvePopup>(stats.gameObject, "EvolvePopup");
-            SetField(evolve, "m_ScrollTouchCollider", scroller.gameObject.AddComponent<BoxCollider>());
+            // The scroller's touch area, across the screen's width, behind the buttons: a drag there scrolls the characters.
+            ScrollTouchController touchArea = Child<ScrollTouchController>(scroller.gameObject, "TouchArea");
+            SetField(touchArea, "m_ScrollItemController", scroller);
+            BoxCollider touchCollider = touchArea.gameObject.AddComponent<BoxCollider>();
+            touchCollider.size = new Vector3(Screen.width, 600f, 1f);
+            SetField(evolve, "m_ScrollTouchCollider", touchCollider);
             SetField(stats, "m_EvolvePopup", Fill(evolve, typeof(EvolvePopupAnimator)));
             SetField(stats, "m_StatRevealSequence", PlayerScene.Timeline(0.5f));
             SetField(stats, "m_UnlockSequence", PlayerScene.Timeline(0.5f));

@@ -75,12 +75,31 @@ namespace BBDrift.Tests
             return part.transform.position.z == ServiceLocator.Highlighter.transform.Find("m_TouchBlocker").position.z - 3f;
         }
 
-        /// <summary>Scrolls the character select's scroller to the character, as a swipe ends, and lets it snap.</summary>
+        /// <summary>
+        /// Swipes the character select's touch area from right to left, a slow swipe a character, until the character
+        /// is in focus, as a player does.
+        /// </summary>
         private static void ScrollTo(View view, CarUtilities.eCars car)
         {
             ScrollItemController scroller = view.GetComponentInChildren<ScrollItemController>();
-            scroller.ScrollTo(3000f, scroller.GetItemIndexByItemId(car.ToString()));
-            Assert.True(StandIn.StepUntil(() => !scroller.IsScrolling, 60));
+            for (int swipes = 0; scroller.GetSelectedComponent().ItemId != car.ToString(); swipes++)
+            {
+                Assert.True(swipes < 10);
+                var position = new Vector2(Screen.width * 0.3f, Screen.height / 2f);
+                var step = new Vector2(-10f, 0f);
+                StandIn.SetTouches(new Touch { fingerId = 2, position = position, phase = TouchPhase.Began });
+                StandIn.Step();
+                for (int i = 0; i < 20; i++)
+                {
+                    position += step;
+                    StandIn.SetTouches(new Touch { fingerId = 2, position = position, deltaPosition = step, phase = TouchPhase.Moved });
+                    StandIn.Step();
+                }
+                StandIn.SetTouches(new Touch { fingerId = 2, position = position, phase = TouchPhase.Ended });
+                StandIn.Step();
+                StandIn.SetTouches();
+                Assert.True(StandIn.StepUntil(() => !scroller.IsScrolling, 60));
+            }
             StandIn.Step();
         }
 
