@@ -169,7 +169,7 @@ public static class Program
         // The play goes on until the run's end, if any, when it is not the taps' walk through the menus.
         if (taps.Count == 0 || IsInRun())
         {
-            Play(() => s_RunPrinted && flow.CurrentView is GameOverContinuePopupView);
+            Play(() => s_RunPrinted && IsRunEnd(flow.CurrentView));
         }
 
         Debug.Log(string.Format(CultureInfo.InvariantCulture, "Host: {0} frames, {1:F2} s of game time; coins {2}, crystals {3}",
@@ -242,19 +242,25 @@ public static class Program
         PrintChanges();
     }
 
-    /// <summary>A screen reached, once the flow has opened it: what it shows, after the run's end on the popup of a run's end.</summary>
+    /// <summary>A screen reached, once the flow has opened it: what it shows, after the run's end on the screen a run ends on.</summary>
     private static void PrintChanges()
     {
         if (s_ScreenChanged && !s_Flow.IsBusy && s_Flow.CurrentView != null)
         {
             s_ScreenChanged = false;
-            if (!s_RunPrinted && s_Flow.CurrentView is GameOverContinuePopupView)
+            if (!s_RunPrinted && IsRunEnd(s_Flow.CurrentView))
             {
                 s_RunPrinted = true;
                 PrintRun(s_Flow.CurrentView);
             }
             PrintScreen();
         }
+    }
+
+    /// <summary>The screen a run ends on: the continue popup, or a boss's crate.</summary>
+    private static bool IsRunEnd(View view)
+    {
+        return view is GameOverContinuePopupView || (view is TelraTia.BBDrift.Crate.CrateRewardView && view.Parameters.ContainsKey("IN_GAME_RUN_DATA_KEY"));
     }
 
     private static bool IsInRun()
@@ -348,7 +354,7 @@ public static class Program
         Console.WriteLine("Host: screen " + (node != null ? node.Key : "(none)"));
     }
 
-    /// <summary>The run's end, as the game-over popup was handed it.</summary>
+    /// <summary>The run's end, as the screen it ends on was handed it.</summary>
     private static void PrintRun(View popup)
     {
         var data = (GameOverPopupView.GameOverData)popup.Parameters["IN_GAME_RUN_DATA_KEY"];

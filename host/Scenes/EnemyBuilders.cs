@@ -206,17 +206,14 @@ namespace BBDrift.Scenes
             return drone;
         }
 
-        /// <summary>A drone's laser of the pools: a warning, then a beam with its collider.</summary>
-        public static GameObject DroneLaserPrefab(GameObject prefabs, string path)
+        /// <summary>
+        /// A laser of the pools (a drone's, or the player's laser boost): a warning, then a beam with its collider, which
+        /// the beam's middle stretches along it.
+        /// </summary>
+        public static GameObject LaserPrefab<T>(GameObject prefabs, string path) where T : LaserComponent
         {
-            GameObject prefab = PlayerScene.ProjectilePrefab<DroneLaserComponent>(prefabs, path);
-            var laser = prefab.GetComponent<DroneLaserComponent>();
-            foreach (string part in new[] { "m_BeamCollider", "m_SecondaryBeamCollider" })
-            {
-                var beam = PlayerScene.Add<LaserCollider>(prefab, part);
-                beam.gameObject.AddComponent<BoxCollider2D>().isTrigger = true;
-                PlayerScene.SetField(laser, part, beam);
-            }
+            GameObject prefab = PlayerScene.ProjectilePrefab<T>(prefabs, path);
+            var laser = prefab.GetComponent<T>();
             PlayerScene.SetField(laser, "m_BeamWidth", 1f);
             foreach (string part in new[] { "m_WarningVisual", "m_BeamVisual", "m_SecondaryWarningVisual", "m_SecondaryBeamVisual" })
             {
@@ -224,6 +221,15 @@ namespace BBDrift.Scenes
                 Prefabs.Fill(visual, typeof(TelraTia.BBDrift.Scrolling.ScrollController));
                 PlayerScene.SetField(laser, part, visual);
             }
+            foreach ((string part, string visual) in new[] { ("m_BeamCollider", "m_BeamVisual"), ("m_SecondaryBeamCollider", "m_SecondaryBeamVisual") })
+            {
+                var beam = PlayerScene.Add<LaserCollider>(prefab.transform.Find(visual + "/m_MiddleAnchor").gameObject, part);
+                beam.gameObject.AddComponent<BoxCollider2D>().isTrigger = true;
+                PlayerScene.SetField(laser, part, beam);
+            }
+            // The beam's collider is the laser's own, which its warning keeps off.
+            UnityEngine.Object.DestroyImmediate(prefab.GetComponent<CircleCollider2D>());
+            PlayerScene.SetField(laser, "m_Collider", prefab.transform.Find("m_BeamVisual/m_MiddleAnchor/m_BeamCollider").GetComponent<BoxCollider2D>());
             return prefab;
         }
 

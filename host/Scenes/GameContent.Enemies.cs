@@ -64,7 +64,7 @@ namespace BBDrift.Scenes
             RunScene.EntityPrefab<Drone>(MISSILE_DRONE, d => EnemyBuilders.Drone(d, prefabs, DRONE_MISSILE));
             RunScene.EntityPrefab<Drone>(LASER_DRONE, d => EnemyBuilders.Drone(d, prefabs, DRONE_LASER));
             Bundle(prefabs, PlayerScene.ProjectilePrefab<DroneMissile>(prefabs, DRONE_MISSILE));
-            Bundle(prefabs, EnemyBuilders.DroneLaserPrefab(prefabs, DRONE_LASER));
+            Bundle(prefabs, EnemyBuilders.LaserPrefab<DroneLaserComponent>(prefabs, DRONE_LASER));
             RunScene.EntityPrefab<GameEntityRammerTrigger>(RAMMER_TRIGGER, t => Zone(t, new Vector2(12f, 1f)));
             Bundle(prefabs, RunScene.ParticlePrefab(prefabs, "LoopingSparks"));
 
@@ -326,20 +326,31 @@ namespace BBDrift.Scenes
             });
         }
 
-        /// <summary>The Chopper's patterns: after a tell, it flies to a side lane of the top row, firing aimed shots on the way.</summary>
+        /// <summary>
+        /// The Chopper's patterns, in turn: after a tell, it flies to the left lane of the top row, firing an aimed shot
+        /// on the way; then it flies over the road's right lane, drops a laser boost there (the car's weapon against it)
+        /// and hovers there while the laser lasts.
+        /// </summary>
         private static List<FlyingBossEntity.sPattern> HeliPatterns()
         {
-            var patterns = new List<FlyingBossEntity.sPattern>();
-            foreach (int lane in new[] { 0, 4 })
+            var strafe = new FlyingBossEntity.sHeliSequence
             {
-                var sequence = new FlyingBossEntity.sHeliSequence
-                {
-                    ID = "Lane" + lane, Duration = 1f, ShowTellBefore = true, MovementType = HeliMovementController.eMovementType.GoToLane,
-                    Lane = lane, Height = 0, NumberOfBurst = 2, FiringStartDelay = 0.2f, FiringEndBuffer = 0.2f,
-                    Shot = new FlyingBossEntity.sShot { AttackType = HeliFiringComponent.eAttackType.SingleShot, IsAimed = true, ProjectileSpeedMod = 1f },
-                };
-                patterns.Add(new FlyingBossEntity.sPattern { ID = "Strafe" + lane, Sequences = new List<FlyingBossEntity.sHeliSequence> { sequence } });
-            }
+                ID = "Lane0", Duration = 1f, ShowTellBefore = true, MovementType = HeliMovementController.eMovementType.GoToLane,
+                Lane = 0, Height = 0, NumberOfBurst = 2, FiringStartDelay = 0.2f, FiringEndBuffer = 0.2f,
+                Shot = new FlyingBossEntity.sShot { AttackType = HeliFiringComponent.eAttackType.SingleShot, IsAimed = true, ProjectileSpeedMod = 1f },
+            };
+            var patterns = new List<FlyingBossEntity.sPattern> { new FlyingBossEntity.sPattern { ID = "Strafe", Sequences = new List<FlyingBossEntity.sHeliSequence> { strafe } } };
+            var drop = new FlyingBossEntity.sHeliSequence
+            {
+                ID = "Drop", Duration = 1f, MovementType = HeliMovementController.eMovementType.GoToLane, Lane = 5, Height = 0,
+                NumberOfBurst = 1, FiringStartDelay = 0.9f,
+                Shot = new FlyingBossEntity.sShot { AttackType = HeliFiringComponent.eAttackType.PickUp, Pickup = CarUtilities.ePickup.LASER_PICKUP },
+            };
+            var hold = new FlyingBossEntity.sHeliSequence
+            {
+                ID = "Hold", Duration = 4f, MovementType = HeliMovementController.eMovementType.GoToLane, Lane = 5, Height = 0, Shot = new FlyingBossEntity.sShot(),
+            };
+            patterns.Add(new FlyingBossEntity.sPattern { ID = "Drop", Sequences = new List<FlyingBossEntity.sHeliSequence> { drop, hold } });
             return patterns;
         }
 

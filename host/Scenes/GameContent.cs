@@ -16,13 +16,22 @@ namespace BBDrift.Scenes
         /// <summary>The game scene's run, inactive until its root wakes (GameScene's boot then loads and starts it).</summary>
         public static RunScene Build()
         {
-            var prefabs = new List<string> { PlayerScene.BULLET, PlayerScene.MISSILE, PlayerScene.EXPLOSION };
+            var prefabs = new List<string> { PlayerScene.BULLET, PlayerScene.MISSILE, PlayerScene.LASER, PlayerScene.EXPLOSION };
             prefabs.AddRange(ModePrefabs());
             prefabs.AddRange(EnemyPrefabs());
             return RunScene.Boot(run =>
             {
                 StandIn.RegisterBundleAsset(PlayerScene.BUNDLE, "Bullet", PlayerScene.ProjectilePrefab<ProjectileComponent>(run.PrefabRoot, PlayerScene.BULLET));
                 StandIn.RegisterBundleAsset(PlayerScene.BUNDLE, "Missile", PlayerScene.ProjectilePrefab<MissileComponent>(run.PrefabRoot, PlayerScene.MISSILE));
+                // The laser boost's beam hits four times a second (each hit a quarter of the character's laser damage a
+                // second); it starts ahead of the gun, clear of the car.
+                GameObject laser = EnemyBuilders.LaserPrefab<LaserComponent>(run.PrefabRoot, PlayerScene.LASER);
+                PlayerScene.SetField(laser.GetComponent<LaserComponent>(), "m_HitsPerSecond", 4);
+                foreach (string beam in new[] { "m_BeamVisual", "m_SecondaryBeamVisual" })
+                {
+                    laser.transform.Find(beam + "/m_StartAnchor").localPosition = new Vector3(0f, 1.5f, 0f);
+                }
+                StandIn.RegisterBundleAsset(PlayerScene.BUNDLE, "Laser", laser);
                 GameObject explosion = RunScene.ParticlePrefab(run.PrefabRoot, "Explosion");
                 ParticleSystem.MainModule burst = explosion.GetComponent<ParticleSystem>().main;
                 burst.loop = false;

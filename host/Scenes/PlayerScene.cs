@@ -28,6 +28,7 @@ namespace BBDrift.Scenes
         public const string BUNDLE = "bumblebee_resources.unity3d";
         public const string BULLET = "Prefabs/Projectiles/Bullet";
         public const string MISSILE = "Prefabs/Projectiles/Missile";
+        public const string LASER = "Prefabs/Projectiles/Laser";
         public const string EXPLOSION = "Particles/Explosion";
         public const float TRANSFORM_LENGTH = 0.5f;
 
@@ -361,8 +362,11 @@ namespace BBDrift.Scenes
 
             Gun = Weapon(player, "Gun", BULLET);
             MissileLauncher = Weapon(player, "Missiles", MISSILE);
-            FiringComponent leftLaser = Weapon(player, "LeftLaser", BULLET);
-            FiringComponent rightLaser = Weapon(player, "RightLaser", BULLET);
+            // The laser boost's beams come out of the guns.
+            Transform leftCanon = Add<Transform>(player, "LeftCanon");
+            Transform rightCanon = Add<Transform>(player, "RightCanon");
+            FiringComponent leftLaser = Weapon(leftCanon.gameObject, "LeftLaser", LASER);
+            FiringComponent rightLaser = Weapon(rightCanon.gameObject, "RightLaser", LASER);
 
             State(contextObject, CarContext.eCarStates.CAR_IDLE);
             Transition<CarToRobotState>(contextObject, CarContext.eCarStates.CAR_TO_ROBOT, CarContext.eCarStates.ROBOT_RUN);
@@ -434,8 +438,8 @@ namespace BBDrift.Scenes
             SetField(Car, "m_SpecialFiringComponent", MissileLauncher);
             SetField(Car, "m_LeftLaserFiringComponent", leftLaser);
             SetField(Car, "m_RightLaserFiringComponent", rightLaser);
-            SetField(Car, "m_LeftCanon", Add<Transform>(player, "LeftCanon"));
-            SetField(Car, "m_RightCanon", Add<Transform>(player, "RightCanon"));
+            SetField(Car, "m_LeftCanon", leftCanon);
+            SetField(Car, "m_RightCanon", rightCanon);
             SetField(Car, "m_InGameInfoPanel", InfoPanel);
             SetField(Car, "m_GlitchEffectController", glitchController);
             SetField(Car, "m_PlayerGlitchSpeedCurve", Curve(0f, 0f, 1f, 0f));

@@ -327,14 +327,14 @@ namespace BBDrift.Tests
             return loader;
         }
 
-        private static bool DriveUntil(GameSceneLoader loader, System.Func<bool> condition, int frames)
+        private static bool DriveUntil(GameSceneLoader loader, System.Func<bool> condition, int frames, float steerX = 0.5f)
         {
             // (The start's frames: the run's while it plays, the menus' once it is over.)
             for (int i = 0; i < frames && !condition(); i++)
             {
                 if (ExecutionOrderParent.IsGameSceneRunning && FlowManager.Instance.CurrentView == null)
                 {
-                    loader.Drive(0.5f, 0.05f);
+                    loader.Drive(steerX, 0.05f);
                 }
                 else
                 {
@@ -347,6 +347,8 @@ namespace BBDrift.Tests
         [Fact]
         public void ARunReachesTheChopperWhoseZoneBringsItInAndItsDefeatGivesTheBossCrateAndTheNextBoss()
         {
+            // A player who bought the laser boost.
+            TelraTia.BBDrift.BoostDataManager.Instance.UpgradePickup(TelraTia.BBDrift.CarUtilities.ePickup.LASER_PICKUP, false);
             FlowManager flow;
             GameSceneLoader loader = StartBossRun(out flow);
             var actions = new ActionRecorder();
@@ -364,9 +366,10 @@ namespace BBDrift.Tests
             loader.Drive(0.5f, 0.05f);
             Assert.Empty(StandIn.Exceptions);
 
-            // Shot down, it explodes; the fight is won, and the run ends in the boss's crate, the next boss now up.
-            heli.HealthComponent.Hit(heli.HealthComponent.MaxHealth);
-            Assert.True(DriveUntil(loader, () => actions.Actions.Contains("FREE_CRATE"), 400));
+            // Over the right lane, where the car keeps, it drops a laser boost, which the car picks up; the beam shoots the
+            // Chopper down, it explodes, the fight is won, and the run ends in the boss's crate, the next boss now up.
+            Assert.True(DriveUntil(loader, () => Object.FindObjectsOfType<LaserComponent>().Any(laser => !(laser is DroneLaserComponent)), 400, 0.8f));
+            Assert.True(DriveUntil(loader, () => actions.Actions.Contains("FREE_CRATE"), 2000, 0.8f));
             Assert.Equal(TelraTia.BBDrift.BossProgression.BossData.eBossState.DEFEATED, BossDataManager.Instance.GetBossAtDifficulty(1).State);
             Assert.Equal("Onslaught", BossDataManager.Instance.GetActiveBoss(true).BossName);
         }

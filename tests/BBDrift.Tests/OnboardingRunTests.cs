@@ -30,6 +30,16 @@ namespace BBDrift.Tests
             return run.Modes.CurrentGameModeState.m_GameModeStateId;
         }
 
+        /// <summary>The start's run, its finger held on the right lane, for the frames or until the condition holds.</summary>
+        private static bool Drive(GameSceneLoader loader, int frames, System.Func<bool> until = null)
+        {
+            for (int frame = 0; frame < frames && (until == null || !until()); ++frame)
+            {
+                loader.Drive(0.95f, 0.05f);
+            }
+            return until == null || until();
+        }
+
         [Fact]
         public void ANewPlayersFirstRunsPlayTheOnboardingsSegmentsAndARestartResumesAtTheStepLeft()
         {
@@ -59,10 +69,7 @@ namespace BBDrift.Tests
             loader = EnemyTests.StartGameScene(out flow);
             laid = new List<string>();
             GameEventDispatcher.AddEventHandler<SegmentSpawnEvent>(spawned => laid.Add(spawned.SegmentObject.name));
-            for (int frame = 0; frame < 2000 && Mode(loader.Run) != "DODGING_STATE"; ++frame)
-            {
-                loader.Drive(0.95f, 0.05f);
-            }
+            Drive(loader, 2000, () => Mode(loader.Run) == "DODGING_STATE");
             Assert.DoesNotContain("FTUX_MORTAR", laid);
             Assert.Contains("FTUX_ROBOT_NAVIGATE", laid);
             Assert.True(FTUXManager.Instance.IsFirstLoop);
@@ -71,59 +78,37 @@ namespace BBDrift.Tests
         [Fact]
         public void TheFirstLoopsBossIsMegatronsHelicopterWhoseFightEndsAtItsHealthRatioWithMegatronsPanel()
         {
-            // Megatron's panel in the resources bundle.
-            Prefabs.RegisterMegatronPanel();
-
-            // A new player's run, its game over with the onboarding's handler: the score reached, its start leads to the boss.
-            RunScene.Segment("Start", eGameModeStateId.STARTING_STATE, eBiomeId.CITY, 2);
-            var run = new RunScene(context =>
-            {
-                PlayerScene.SetField(RunScene.State<GameModeStartingState>(context, eGameModeStateId.STARTING_STATE), "m_LengthInUnits", 2);
-                RunScene.State<GameModeMultiTypeBossState>(context, eGameModeStateId.MULTI_TYPE_BOSS_STATE);
-            }, new[] { "Segments/Start" }, extra: scene =>
-            {
-                GameOverFTUXHandler handler = PlayerScene.Add<GameOverFTUXHandler>(scene.Root, "GameOverFTUX");
-                GameOverController gameOver = PlayerScene.Add<GameOverController>(scene.Root, "GameOver");
-                PlayerScene.SetField(gameOver, "m_FTUXHandler", handler);
-                PlayerScene.SetField(handler, "m_GameOverController", gameOver);
-                scene.AddService(handler, false);
-            });
-            run.Start(1);
-            run.Scene.Pool.CreateHealthBarPool(EnemyBuilders.HEALTH_BAR, EnemyTests.Bundled(EnemyBuilders.HEALTH_BAR), 1);
+            // A new player's run from the start: the score reached, the onboarding's steps lead on to the boss's mode,
+            // whose zone brings Megatron's helicopter in.
+            GameSceneLoader loader = EnemyTests.StartGameScene(out FlowManager flow);
+            RunScene run = loader.Run;
             Assert.Equal("Megatron", run.Controller.CurrentBoss.BossName);
             Assert.Equal(BossDataManager.Instance.GetBossAtDifficulty(1).Points, run.Controller.BossScoreTarget);
             GameEventDispatcher.DispatchEvent(new ScoreEvent(ScoreController.eScoreType.ENTITY_DESTROY, run.Controller.BossScoreTarget));
-            for (int frame = 0; frame < 200 && Mode(run) != "MULTI_TYPE_BOSS_STATE"; ++frame)
-            {
-                run.Drive(1);
-            }
-            var fight = Assert.IsType<GameModeMultiTypeBossState>(run.Modes.CurrentGameModeState);
+            HeliEntity heli = null;
+            Assert.True(Drive(loader, 6000, () => (heli = Object.FindObjectOfType<HeliEntity>()) != null));
+            Assert.IsType<GameModeMultiTypeBossState>(run.Modes.CurrentGameModeState);
             Assert.Equal(BossDataManager.eBossSubType.MEGATRON_HELI, run.Controller.CurrentBossVisual);
-
-            // Megatron's helicopter comes in (as its trigger brings it): the onboarding's overrides set its health.
-            HeliEntity heli = EnemyTests.Boss<HeliEntity>(run, RunScene.MEGATRON_HELI);
-            heli.SeedRandom(new TelraTia.SeededRandom.Random(2));
-            heli.Initialize(null);
-            fight.RegisterBoss(heli);
-            heli.OnIntroDone();
-            Assert.True(FTUXManager.Instance.HasReachedFTUXMegatronInRun);
+            Assert.Equal(RunScene.MEGATRON_HELI, heli.ID);
+            Assert.True(Drive(loader, 400, () => FTUXManager.Instance.HasReachedFTUXMegatronInRun));
             Assert.Equal(FTUXManager.Instance.FTUXBossOverrideHealth, heli.HealthComponent.MaxHealth);
 
-            // Hit above the ratio, it fights on; hit down to it, it turns invulnerable and the player's run ends in Megatron's panel.
-            run.Drive(20);
+            // Its intro flown, hit above the ratio, it fights on; hit down to it, it turns invulnerable and the player's
+            // run ends in Megatron's panel.
+            Drive(loader, 120);
             heli.HealthComponent.Hit(heli.HealthComponent.MaxHealth * 0.25f);
             Assert.False(heli.HealthComponent.LockInvulnerable);
             heli.HealthComponent.Hit(heli.HealthComponent.CurrentHealth - heli.HealthComponent.MaxHealth * FTUXManager.Instance.FirstBossMinHealthRatioBeforeForceEnd);
             Assert.True(heli.HealthComponent.LockInvulnerable);
             Assert.True(SaveManager.Instance.FTUXReachedMegatron);
-            run.Drive(40);
+            Drive(loader, 40);
             MegatronDialoguePanel panel = PersistentObjectManager.Instance.MegatronDialoguePanel;
             Assert.True(panel.gameObject.activeSelf);
             Assert.Equal(LocalizationManager.Instance.GetLocalizedString("FTUX_MEGATRON_PHRASE_NO_TIME"), panel.transform.Find("m_DialogueText").GetComponent<TMPro.TextMeshPro>().text);
 
             // At the panel's end Megatron flies away.
             float height = heli.transform.position.y - run.Scene.Car.transform.position.y;
-            run.Drive(60);
+            Drive(loader, 60);
             Assert.False(panel.gameObject.activeSelf);
             Assert.True(heli.transform.position.y - run.Scene.Car.transform.position.y > height + 3f);
         }
