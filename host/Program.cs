@@ -41,8 +41,6 @@ public static class Program
     private const int SETTLE_FRAMES = 30;
     private const int TAP_FINGER = 1;
     private const int DRAG_FRAMES = 20;
-    /// <summary>Marks a drag among the taps.</summary>
-    private const string DRAG = "drag ";
 
     private static FlowManager s_Flow;
     private static GameSceneLoader s_GameScene;
@@ -67,7 +65,8 @@ public static class Program
     public static int Main(string[] args)
     {
         var options = new Dictionary<string, string>();
-        var taps = new List<string>();
+        // The taps and drags, in order: the option's name and its value.
+        var taps = new List<(string Option, string Value)>();
         for (int i = 0; i < args.Length; i++)
         {
             if (args[i] == "--help")
@@ -82,7 +81,7 @@ public static class Program
             }
             if (args[i] == "--tap" || args[i] == "--drag")
             {
-                taps.Add(args[i] == "--drag" ? DRAG + args[++i] : args[++i]);
+                taps.Add((args[i], args[++i]));
                 continue;
             }
             options[args[i].Substring(2)] = args[++i];
@@ -131,28 +130,26 @@ public static class Program
             flow.TriggerAction(action);
             Play(() => !flow.IsBusy);
         }
-        foreach (string tap in taps)
+        foreach ((string option, string tap) in taps)
         {
-            if (tap.StartsWith(DRAG))
-            {
-                int frames = 0;
-                Play(() => IsIdle() && ++frames > SETTLE_FRAMES);
-                string[] xs = tap.Substring(DRAG.Length).Split(',');
-                Drag(float.Parse(xs[0], CultureInfo.InvariantCulture), float.Parse(xs[1], CultureInfo.InvariantCulture));
-                frames = 0;
-                Play(() => (frames = IsIdle() ? frames + 1 : 0) > SETTLE_FRAMES);
-                PrintScreen();
-                continue;
-            }
-            UIButton button = null;
             int idleFrames = 0;
-            // In a run the button may come later (after a death); on a menu it is there once the screen has settled.
-            if (!Play(() => IsIdle() && ((button = FindButton(tap)) != null || (!IsInRun() && ++idleFrames > SETTLE_FRAMES))) || button == null)
+            if (option == "--drag")
             {
-                Console.Error.WriteLine("Host: no button " + tap + " on " + (flow.CurrentViewNode != null ? flow.CurrentViewNode.Key : "(none)"));
-                return 2;
+                Play(() => IsIdle() && ++idleFrames > SETTLE_FRAMES);
+                string[] xs = tap.Split(',');
+                Drag(float.Parse(xs[0], CultureInfo.InvariantCulture), float.Parse(xs[1], CultureInfo.InvariantCulture));
             }
-            Touch(tap, button);
+            else
+            {
+                UIButton button = null;
+                // In a run the button may come later (after a death); on a menu it is there once the screen has settled.
+                if (!Play(() => IsIdle() && ((button = FindButton(tap)) != null || (!IsInRun() && ++idleFrames > SETTLE_FRAMES))) || button == null)
+                {
+                    Console.Error.WriteLine("Host: no button " + tap + " on " + (flow.CurrentViewNode != null ? flow.CurrentViewNode.Key : "(none)"));
+                    return 2;
+                }
+                Touch(tap, button);
+            }
             int settledFrames = 0;
             int screensPrinted = s_ScreensPrinted;
             Play(() => (settledFrames = IsIdle() ? settledFrames + 1 : 0) > SETTLE_FRAMES);

@@ -63,15 +63,20 @@ namespace BBDrift.Tests
             Assert.Equal("MORTAR=True;ROBOT_NAVIGATE=False;", SaveManager.Instance.OnboardingStateStatus);
             Assert.Empty(StandIn.Exceptions);
 
-            // A restart on the same device: the next run's onboarding starts at the robot's step.
+            // A restart on the same device: the next run's onboarding starts at the robot's step; a base destroyed (scored
+            // here: nothing in the game's code scores it yet) ends it.
             StandIn.Reset(m_DataPath);
             RestartSingletons();
             loader = EnemyTests.StartGameScene(out flow);
             laid = new List<string>();
             GameEventDispatcher.AddEventHandler<SegmentSpawnEvent>(spawned => laid.Add(spawned.SegmentObject.name));
-            Drive(loader, 2000, () => Mode(loader.Run) == "DODGING_STATE");
+            Assert.True(Drive(loader, 2000, () => Mode(loader.Run) == "FTUX_STATE"));
+            GameEventDispatcher.DispatchEvent(new ScoreEvent(ScoreController.eScoreType.BASE_DESTROY));
+            Assert.True(Drive(loader, 2000, () => Mode(loader.Run) == "DODGING_STATE"));
             Assert.DoesNotContain("FTUX_MORTAR", laid);
             Assert.Contains("FTUX_ROBOT_NAVIGATE", laid);
+            Assert.Equal("MORTAR=True;ROBOT_NAVIGATE=True;", SaveManager.Instance.OnboardingStateStatus);
+            Assert.True(FTUXManager.Instance.HasFinishedSpecialSegments);
             Assert.True(FTUXManager.Instance.IsFirstLoop);
         }
 
