@@ -20,7 +20,7 @@ namespace BBDrift.Scenes
             Prefabs.RegisterScreens();
             FlowManager flow = new GameObject("FlowManager").AddComponent<FlowManager>();
             UnityEngine.Object.DontDestroyOnLoad(flow.gameObject);
-            foreach (Type service in new[] { typeof(AudioManager), typeof(TouchManager), typeof(Store), typeof(MissionDataManager), typeof(TelraTia.BBDrift.Common.ReferenceCounter),
+            foreach (Type service in new[] { typeof(AudioManager), typeof(TouchManager), typeof(Store), typeof(TelraTia.BBDrift.FTUX.FTUXManager), typeof(MissionDataManager), typeof(TelraTia.BBDrift.Common.ReferenceCounter),
                 typeof(BudgeInternetReachability), typeof(TelraTia.MoreApps.MoreAppsManager), typeof(StoreConfigDataManager), typeof(SwrveComponent) })
             {
                 // A test may have woken one already.

@@ -281,7 +281,16 @@ namespace BBDrift.Scenes
             var ramp = bossObject.AddComponent<MultiColorRampInitilizer>();
             PlayerScene.SetField(ramp, "m_RampData", ScriptableObject.CreateInstance<MultiColorRampData>());
             PlayerScene.SetField(boss, "m_ColorRampInitializer", ramp);
-            PlayerScene.SetField(animations, "m_Subjects", new MonoBehaviour[] { animator });
+            var subjects = new List<MonoBehaviour> { animator };
+            if (isHelicopter)
+            {
+                // The helicopter's tell: an animator of its own, shown while it plays, so the body's clip plays on under it.
+                BudgeAnimator tell = Animator(animations.gameObject, "Tell", "Tell");
+                tell.gameObject.SetActive(false);
+                PlayerScene.SetField(animations, "m_TellHelicopterAnimator", tell);
+                subjects.Add(tell);
+            }
+            PlayerScene.SetField(animations, "m_Subjects", subjects.ToArray());
             return boss;
         }
 

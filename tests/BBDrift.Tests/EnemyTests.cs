@@ -190,11 +190,12 @@ namespace BBDrift.Tests
             heli.SeedRandom(new TelraTia.SeededRandom.Random(2));
             heli.Initialize(null);
             var animator = heli.GetComponentInChildren<TelraTia.BudgeAnimations.BudgeAnimator>();
+            var tell = heli.GetComponentsInChildren<TelraTia.BudgeAnimations.BudgeAnimator>(true).Single(other => other.name == "Tell");
 
             // Its intro brings it over the road, then it tells its move and flies to the lane, shooting on the way.
             heli.OnIntroDone();
             run.Drive(16);
-            Assert.Equal("Tell", animator.CurrentAnimation);
+            Assert.Equal("Tell", tell.CurrentAnimation);
             Assert.Equal(0f, heli.transform.position.x, 3);
             Assert.True(heli.transform.position.y > run.Scene.Car.transform.position.y + 10f);
             run.Drive(28);

@@ -63,21 +63,40 @@ namespace BBDrift.Tests
             Assert.Equal("MORTAR=True;ROBOT_NAVIGATE=False;", SaveManager.Instance.OnboardingStateStatus);
             Assert.Empty(StandIn.Exceptions);
 
-            // A restart on the same device: the next run's onboarding starts at the robot's step; a base destroyed (scored
-            // here: nothing in the game's code scores it yet) ends it.
+            // A restart on the same device: the next run's onboarding starts at the robot's step, which its base's end (the
+            // robot back into the car, the base destroyed) completes; the car slows down while the banner says so.
             StandIn.Reset(m_DataPath);
             RestartSingletons();
             loader = EnemyTests.StartGameScene(out flow);
             laid = new List<string>();
             GameEventDispatcher.AddEventHandler<SegmentSpawnEvent>(spawned => laid.Add(spawned.SegmentObject.name));
             Assert.True(Drive(loader, 2000, () => Mode(loader.Run) == "FTUX_STATE"));
-            GameEventDispatcher.DispatchEvent(new ScoreEvent(ScoreController.eScoreType.BASE_DESTROY));
-            Assert.True(Drive(loader, 2000, () => Mode(loader.Run) == "DODGING_STATE"));
+            Assert.True(Drive(loader, 2000, () => FTUXManager.Instance.HasFinishedSpecialSegments));
+            PlayerCar car = loader.Run.Scene.Car;
+            float speed = car.VerticalSpeed;
+            Assert.Equal(InGameInfoPanel.eAnimationStates.BASE_DESTROYED, loader.Run.Scene.InfoPanel.CurrentState);
+            Assert.True(Drive(loader, 400, () => car.VerticalSpeed > speed));
             Assert.DoesNotContain("FTUX_MORTAR", laid);
             Assert.Contains("FTUX_ROBOT_NAVIGATE", laid);
             Assert.Equal("MORTAR=True;ROBOT_NAVIGATE=True;", SaveManager.Instance.OnboardingStateStatus);
             Assert.True(FTUXManager.Instance.HasFinishedSpecialSegments);
             Assert.True(FTUXManager.Instance.IsFirstLoop);
+        }
+
+        [Fact]
+        public void TheFirstLoopsEndInARunOffersTheOnboardingsMissionsUnderTheKeysTheNextLaunchFindsThemBy()
+        {
+            // A new player's run from the start; its end closes the first loop (as its game over does), which unlocks
+            // the missions: the onboarding's come first.
+            EnemyTests.StartGameScene(out FlowManager flow);
+            FTUXManager.Instance.CompletedPhase(eFTUXStateId.FIRST_LOOP_STATE);
+            StandIn.Step();
+            Assert.Equal("MissionUpgradeBlasterFTUX", MissionDataManager.Instance.Missions[0].ConfigData.Key);
+
+            PlayerPrefs.Save();
+            StandIn.Reset(m_DataPath);
+            RestartSingletons();
+            Assert.Equal("MissionUpgradeBlasterFTUX", MissionDataManager.Instance.Missions[0].ConfigData.Key);
         }
 
         [Fact]

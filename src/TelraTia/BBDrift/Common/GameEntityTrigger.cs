@@ -5,6 +5,7 @@ namespace TelraTia.BBDrift.Common
     using BBDrift.FTUX;
     using BBDrift.GameModes;
     using BBDrift.GameScene;
+    using BBDrift.Score;
     using UnityEngine;
 
     /// <summary>
@@ -184,6 +185,7 @@ namespace TelraTia.BBDrift.Common
                         {
                             if (currentGameMode.IsCar() || (isBossGameMode && !isSpecialBoss) || !FTUXManager.Instance.HasFinishedSpecialSegments || isBiomeTransition)
                             {
+                                DispatchScoreEvent(ScoreController.eScoreType.BASE_DESTROY);
                                 PlayerCar.GoToCar(false);
                             }
                         }
