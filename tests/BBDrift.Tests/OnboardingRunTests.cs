@@ -135,6 +135,14 @@ namespace BBDrift.Tests
             Drive(loader, 60);
             Assert.False(panel.gameObject.activeSelf);
             Assert.True(heli.transform.position.y - run.Scene.Car.transform.position.y > height + 3f);
+
+            // The first loop's defeat: no backup to call, so the continue popup goes on to the game over with the run's
+            // results, whose home button leads to the character select and the next loop.
+            Assert.True(StandIn.StepUntil(() => flow.CurrentViewNode?.Key == "GAME_OVER" && !flow.IsBusy, 1200));
+            Assert.False(FTUXManager.Instance.IsFirstLoop);
+            Assert.Empty(StandIn.Exceptions);
+            flow.CurrentView.transform.Find("m_HomeButton").GetComponent<UIButton>().OnButtonFire();
+            Assert.True(StandIn.StepUntil(() => flow.CurrentView is CharacterSelectView && !flow.IsBusy, 600));
         }
     }
 }

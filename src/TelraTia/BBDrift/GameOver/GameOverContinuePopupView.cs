@@ -89,6 +89,7 @@ namespace TelraTia.BBDrift.GameOver
 		private bool m_ShowUpsellOnSkip;
 		private bool m_WaitingForOutroAnimation;
 		private bool m_UsedFreeContinue;
+		private bool m_FirstLoopDefeat;
 
 		private eCars? m_CurrentCharacter;
 		private AdvertisementCallbacks m_AdvertisementCallbacks;
@@ -173,6 +174,11 @@ namespace TelraTia.BBDrift.GameOver
 			if (parameters.ContainsKey("FREE_CONTINUE_USED_KEY"))
 			{
 				m_UsedFreeContinue = (bool)parameters["FREE_CONTINUE_USED_KEY"];
+			}
+
+			if (parameters.ContainsKey("FIRST_LOOP_DEFEAT"))
+			{
+				m_FirstLoopDefeat = (bool)parameters["FIRST_LOOP_DEFEAT"];
 			}
 
 			m_Scaler.Refresh();
@@ -260,6 +266,11 @@ namespace TelraTia.BBDrift.GameOver
 				{
 					m_TimeoutTimer.Start();
 				}
+			}
+			else if (m_FirstLoopDefeat)
+			{
+				// The first loop's defeat by Megatron: no backup to call yet, on to the game over
+				FlowManager.Instance.TriggerAction("CLOSE");
 			}
 			else
 			{
