@@ -2,8 +2,9 @@
 // this repository, so this program plays the engine's part and no more: it runs the game's
 // [RuntimeInitializeOnLoadMethod] methods, creates the boot scene's objects (FlowManager first), steps frames while
 // the flow walks the screens, loads the game scene's objects when the flow loads it (GameSceneLoader), touches the
-// buttons a player taps (--tap), prints the game's log, the screens with what they show and a run's end, and exits 0,
-// 1 if the game threw or never reached its first screen, or 2 if a tapped button was not there.
+// buttons a player taps (--tap), says whether the device has a network (--online), prints the game's log, the screens
+// with what they show, a run's toasts and its end, and exits 0, 1 if the game threw or never reached its first screen,
+// or 2 if a tapped button was not there.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -34,6 +35,7 @@ public static class Program
                    width (0 to 1), then the flow let settle; played in order with the taps
   --save DIR       the device's save folder (PlayerPrefs); a second start with it continues the first;
                    without it, the start is a first launch and leaves no save
+  --online         the device has a network (without it, it has none)
   --help           this text";
 
     private const float RUN_FRAME_LENGTH = 0.05f;
@@ -46,6 +48,7 @@ public static class Program
     private static GameSceneLoader s_GameScene;
     private static List<(float At, float? X)> s_Steer;
     private static bool s_WasPaused;
+    private static bool s_WasToastShown;
     private static string s_Mode;
     private static string s_BossMode;
     private static (float Seconds, int Frames) s_Budget;
@@ -67,12 +70,18 @@ public static class Program
         var options = new Dictionary<string, string>();
         // The taps and drags, in order: the option's name and its value.
         var taps = new List<(string Option, string Value)>();
+        bool online = false;
         for (int i = 0; i < args.Length; i++)
         {
             if (args[i] == "--help")
             {
                 Console.WriteLine(HELP);
                 return 0;
+            }
+            if (args[i] == "--online")
+            {
+                online = true;
+                continue;
             }
             if (!args[i].StartsWith("--") || i + 1 >= args.Length)
             {
@@ -94,6 +103,7 @@ public static class Program
         }
         string save = options.TryGetValue("save", out string saveText) ? Path.GetFullPath(saveText) : Path.Combine(Path.GetTempPath(), "bbdrift-" + Guid.NewGuid().ToString("N"));
         StandIn.Reset(save);
+        StandIn.SetInternetReachable(online);
 
         Assembly game = typeof(UpdateRunner).Assembly;
         StandIn.RunInitializeOnLoadMethods(game, RuntimeInitializeLoadType.BeforeSceneLoad);
@@ -219,6 +229,13 @@ public static class Program
                 s_Mode = mode;
                 Console.WriteLine("Host: mode " + mode);
             }
+            NotificationPanel toasts = UnityEngine.Object.FindObjectOfType<NotificationPanel>();
+            bool toastShown = toasts != null && (bool)typeof(NotificationPanel).GetField("m_PanelIsShowing", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(toasts);
+            if (toastShown && !s_WasToastShown)
+            {
+                PrintScreen("the toast", toasts.transform);
+            }
+            s_WasToastShown = toastShown;
             PauseController pause = InGameServiceLocator.IsInstanceNull ? null : InGameServiceLocator.Instance.GetService<PauseController>();
             if (pause != null && pause.IsPaused != s_WasPaused)
             {

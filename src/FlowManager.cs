@@ -351,6 +351,13 @@ public class FlowManager : SingletonComponent<FlowManager>, ISubject
 
         if (view != null)
         {
+            // The view takes the touches, which the view before it may have held off (the events screen, closed while
+            // its tiers' crates are given).
+            if (!TouchManager.IsInstanceNull)
+            {
+                TouchManager.Instance.IsHandlingTouches = true;
+            }
+
             view.Key = target.Key;
             view.OnViewLoaded(parameters);
 

@@ -77,6 +77,12 @@ public class View : MonoBehaviour, IObserver
     {
         m_Parameters = parameters;
 
+        // The view hears its scrollers (the events screen gives the tiers' crates once its scroll is over).
+        foreach (BaseItemController scroller in GetComponentsInChildren<BaseItemController>(true))
+        {
+            scroller.RegisterObserver(this);
+        }
+
         View below = TopView;
         m_OpenViews.Add(this);
         if (below != null)

@@ -93,15 +93,19 @@ namespace BBDrift.Scenes
         }
 
         /// <summary>
-        /// The capture of the in-game icons: the boss portraits, mission icons and the Decepticon logo drawn into a
-        /// texture.
+        /// The capture of the in-game icons: the boss portraits, the event's and the missions' icons and the Decepticon
+        /// logo drawn into a texture.
         /// </summary>
         public static InGameRenderTexture IconCapture(GameObject parent)
         {
             InGameRenderTexture capture = PlayerScene.Add<InGameRenderTexture>(parent, "IconCapture");
             Camera camera = PlayerScene.Add<Camera>(capture.gameObject, "CaptureCamera");
             camera.targetTexture = new RenderTexture(256, 256, 0);
-            AlriLixAtlasData icons = Atlas(capture.gameObject, "Icons", "Chopper_Portrait", "Onslaught_Portrait", "Seeker_Portrait", "Megatron_Portrait");
+            AlriLixAtlasData icons = Atlas(capture.gameObject, "Icons", "Chopper_Portrait", "Onslaught_Portrait", "Seeker_Portrait", "Megatron_Portrait",
+                "EventIcon_Background", "EventIcon_Snowflake", "MissionIcon_Background", "MissionIcon_Ad", "MissionIcon_Armour", "MissionIcon_Blaster",
+                "MissionIcon_Continue", "MissionIcon_Damage", "MissionIcon_DoubleCoins", "MissionIcon_DroneLaser", "MissionIcon_Homing", "MissionIcon_Lane",
+                "MissionIcon_Laser", "MissionIcon_Magnet", "MissionIcon_Multiplier", "MissionIcon_Rammer", "MissionIcon_RoadTrip", "MissionIcon_RobotCoins",
+                "MissionIcon_RobotCrystals", "MissionIcon_Shield", "MissionIcon_TriShot");
             PlayerScene.SetField(capture, "m_CaptureCamera", camera);
             PlayerScene.SetField(capture, "m_EventAtlas", icons);
             PlayerScene.SetField(capture, "m_MissionAtlas", icons);

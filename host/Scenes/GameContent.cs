@@ -1,12 +1,13 @@
 // The game scene as it holds a run (the scene and its assets are not in this repository): the player's scene and the
 // run's services (RunScene), the character's projectiles and effects in the resources bundle, and the scene's content,
 // each part in a file of its own: the road (GameContent.Road.cs), the game modes with their segments and entities
-// (GameContent.Modes.cs), the enemies and the bosses with their modes and segments (GameContent.Enemies.cs). The start
-// loads it, and the tests take it from here.
+// (GameContent.Modes.cs), the enemies and the bosses with their modes and segments (GameContent.Enemies.cs), and the
+// toasts' panel. The start loads it, and the tests take it from here.
 using System.Collections.Generic;
 using System.Linq;
 using TelraTia.BBDrift;
 using TelraTia.BBDrift.GameScene;
+using TelraTia.BBDrift.WorldWideEvents;
 using UnityEngine;
 
 namespace BBDrift.Scenes
@@ -45,11 +46,31 @@ namespace BBDrift.Scenes
                 Road(run);
                 ModeObjects(run);
                 Enemies(run);
+                Toasts(run);
             }, prefabs.ToArray(), context =>
             {
                 Modes(context);
                 BossModes(context);
             }, WithEdges(Segments().Concat(EnemySegments())), WithEdges(BossSegments()));
+        }
+
+        /// <summary>
+        /// The toasts of a mission completed and of the event's tier filled, their icons from the scene's icon capture,
+        /// from which the pause menu's event panel draws the event's icon too.
+        /// </summary>
+        private static void Toasts(PlayerScene scene)
+        {
+            NotificationPanel toasts = PlayerScene.Add<NotificationPanel>(scene.Root, "NotificationPanel");
+            EventIcon eventIcon = PlayerScene.Add<EventIcon>(toasts.gameObject, "EventIcon");
+            MeshRenderer quad = PlayerScene.Add<MeshRenderer>(eventIcon.gameObject, "Quad");
+            quad.sharedMaterial = new Material(Shader.Find("EventIcon"));
+            PlayerScene.SetField(eventIcon, "m_Quad", quad);
+            PlayerScene.SetField(eventIcon, "m_IconCapture", scene.IconCapture);
+            PlayerScene.SetField(toasts, "m_EventIcon", eventIcon);
+            PlayerScene.SetField(toasts, "m_IconRender", scene.IconCapture);
+            PlayerScene.SetField(toasts, "m_PanelWidth", 300f);
+            PlayerScene.SetField(scene.Root.GetComponentInChildren<GameScene>(true), "m_NotificationPanel", Prefabs.Fill(toasts));
+            PlayerScene.SetField(scene.Root.GetComponentInChildren<PauseMenu>(true).GetComponentInChildren<EventIcon>(true), "m_IconCapture", scene.IconCapture);
         }
     }
 }

@@ -359,7 +359,7 @@ namespace BBDrift.Scenes
             SetField(ftux, "m_BlasterHighlightAnchor", blaster.transform);
             SetField(ftux, "m_ArmourHighlightAnchor", armour.transform);
             SetField(ftux, "m_BuyButtonVisuals", stats.transform.Find("m_BuyButton").gameObject);
-            SetField(view, "m_FTUXHandler", Fill(ftux, typeof(EventButton)));
+            SetField(view, "m_FTUXHandler", Fill(ftux, typeof(EventButton), typeof(NotificationHint)));
             SetField(view, "m_StatDisplay", stats);
             SetField(view, "m_CharacterUI", card);
             SetField(view, "m_ScrollItemController", scroller);

@@ -163,6 +163,11 @@ namespace BBDrift.Scenes
                 SetField(icon, layer, sprite);
             }
             SetField(view, "m_EventVisual", Fill(icon));
+            // A finished event's sequences, each waited on to its end: the tiers' crates fly off, then are given.
+            foreach (string sequence in new[] { "m_CompletePreviousEventTimeline", "m_FlyingCrateTimeline", "m_HidePreviousEventTimeline", "m_RevealNewEventTimeline" })
+            {
+                SetField(view, sequence, Director(view.gameObject, sequence, 0.5f, DirectorWrapMode.None));
+            }
             // The screen draws the icon with its own camera, not from the run's icon capture.
             SetField(icon, "m_IconCapture", null);
             Fill(view);

@@ -28,86 +28,23 @@ namespace BBDrift.Tests
         #region Helpers
 
         /// <summary>
-        /// The winter event of the config, started in an earlier session (an event starts only while online) with
-        /// the given tier and points: it began yesterday and ends in 2 days 5 hours 30 minutes.
+        /// The event of the config (src/Resources/Configs/EventDates.json: current until the end of 2034), started in an
+        /// earlier session (an event starts only online) with the given tier and points.
         /// </summary>
         private static void StartedEvent(int tier, int score)
         {
-            DateTime now = DateTime.Now;
-            StandIn.RegisterResource("Configs/EventDates", new TextAsset(string.Format(
-                "{{ \"Events\": [ {{ \"DataID\": 1, \"InstanceID\": 1, \"StartDate\": \"{0:s}\", \"EndDate\": \"{1:s}\" }} ] }}",
-                now.AddDays(-1), now.Add(new TimeSpan(2, 5, 30, 0)))));
             SaveManager.Instance.Save("EVENTS_InstanceID", 1);
             SaveManager.Instance.Save("EVENTS_PlayerCurrentTier", tier);
             SaveManager.Instance.Save("EVENTS_PlayerCurrentScore", score);
             FTUXManager.Instance.SkipFTUX();
         }
 
-        /// <summary>
-        /// The game scene's toast panel: its title, the mission icon and the event icon drawn from the scene's icon
-        /// capture (the event's icon, the missions' icons and the boss's portrait).
-        /// </summary>
-        private static NotificationPanel Panel(GameObject scene)
+        /// <summary>The start's game scene, its run going, and the toasts' panel it holds.</summary>
+        private static GameSceneLoader StartRun(out NotificationPanel panel)
         {
-            InGameRenderTexture capture = PlayerScene.Add<InGameRenderTexture>(scene, "IconCapture");
-            Camera camera = PlayerScene.Add<Camera>(capture.gameObject, "CaptureCamera");
-            camera.targetTexture = new RenderTexture(256, 256, 0);
-            AlriLixAtlasData icons = EnemyBuilders.Atlas(new GameObject("Atlases"), "Atlas", "EventIcon_Background", "EventIcon_Snowflake", "MissionIcon_Background", "MissionIcon_RoadTrip", "Chopper_Portrait");
-            AlriLix portrait = PlayerScene.Add<AlriLix>(capture.gameObject, "Portrait");
-            portrait.gameObject.AddComponent<MeshFilter>();
-            portrait.MeshRenderer.sharedMaterial = new Material(Shader.Find("AlriLix/Default"));
-            PlayerScene.SetField(portrait, "m_AtlasData", icons);
-            PlayerScene.SetField(capture, "m_CaptureCamera", camera);
-            PlayerScene.SetField(capture, "m_EventAtlas", icons);
-            PlayerScene.SetField(capture, "m_MissionAtlas", icons);
-            PlayerScene.SetField(capture, "m_BossPortrait", portrait);
-
-            NotificationPanel panel = PlayerScene.Add<NotificationPanel>(scene, "NotificationPanel");
-            EventIcon eventIcon = PlayerScene.Add<EventIcon>(panel.gameObject, "EventIcon");
-            MeshRenderer quad = PlayerScene.Add<MeshRenderer>(eventIcon.gameObject, "Quad");
-            quad.sharedMaterial = new Material(Shader.Find("EventIcon"));
-            PlayerScene.SetField(eventIcon, "m_Quad", quad);
-            PlayerScene.SetField(eventIcon, "m_IconCapture", capture);
-            PlayerScene.SetField(panel, "m_EventIcon", eventIcon);
-            PlayerScene.SetField(panel, "m_IconRender", capture);
-            PlayerScene.SetField(panel, "m_PanelWidth", 300f);
-            return Prefabs.Fill(panel);
-        }
-
-        /// <summary>
-        /// A run started by the game scene's boot (GameScene), with the toast panel the scene holds: the loading of
-        /// the run's assets, the pause that shows the intro, then the loop.
-        /// </summary>
-        private static PlayerScene StartRun(out NotificationPanel panel)
-        {
-            NotificationPanel scenePanel = null;
-            PlayerScene scene = RunScene.Boot(s =>
-            {
-                scenePanel = Panel(s.Root);
-                PlayerScene.SetField(s.Root.GetComponentInChildren<GameScene>(true), "m_NotificationPanel", scenePanel);
-            }).Scene;
-            scene.Root.SetActive(true);
-            Assert.True(StandIn.StepUntil(() => ExecutionOrderParent.IsGameSceneRunning, 10, 0.02f));
-            panel = scenePanel;
-            return scene;
-        }
-
-        /// <summary>An event target on the road, as the event's spawner puts it there.</summary>
-        private static GameEntityCollidable Target(PlayerScene scene, string name)
-        {
-            var target = new GameObject(name);
-            target.SetActive(false);
-            target.transform.SetParent(scene.Shifter.ShiftedTransform);
-            target.transform.position = scene.Car.transform.position;
-            var collider = target.AddComponent<BoxCollider2D>();
-            collider.isTrigger = true;
-            GameEntityCollidable entity = target.AddComponent<GameEntityCollidable>();
-            PlayerScene.SetField(entity, "m_ID", "Prefabs/GameEntities/Events/" + name);
-            PlayerScene.SetField(entity, "m_Collider", collider);
-            PlayerScene.SetField(entity, "m_SubEntities", new GameEntityCollidable[0]);
-            target.SetActive(true);
-            entity.Initialize(null);
-            return entity;
+            GameSceneLoader loader = EnemyTests.StartGameScene(out FlowManager flow);
+            panel = loader.Run.Scene.Root.GetComponentInChildren<NotificationPanel>();
+            return loader;
         }
 
         private static string Text(Component text)
@@ -123,31 +60,32 @@ namespace BBDrift.Tests
         public void AMissionCompletedInARunShowsItsToastWithItsIcon()
         {
             SaveManager.Instance.Save("CURRENT_MISSION0_KEY", "MissionRoadTrip");
-            var scene = new GameObject("GameScene");
-            scene.SetActive(false);
-            NotificationPanel panel = Panel(scene);
-            scene.SetActive(true);
+            GameSceneLoader loader = StartRun(out NotificationPanel panel);
             MissionDataManager missions = MissionDataManager.Instance;
-            StandIn.Step();
 
             // The road trip asks for 3 runs.
             for (int run = 0; run < 3; run++)
             {
                 GameEventDispatcher.DispatchEvent(new MissionEvent(new Dictionary<string, object> { { "MISSION_KEY", "MissionRoadTrip" }, { "ADDED_VALUE_KEY", 1 } }));
             }
-            StandIn.Step(10);
+            loader.Drive(0.95f, 0.05f);
+            loader.Drive(0.95f, 0.05f);
 
             Assert.Equal(missions.Missions[0].Title, Text(panel.transform.Find("m_TitleText")));
             Assert.True(panel.transform.Find("m_MissionIconParent").gameObject.activeSelf);
-            Assert.Equal(scene.GetComponentInChildren<InGameRenderTexture>().GetIconUV(InGameRenderTexture.eIconType.MISSION1),
+            Assert.Equal(loader.Run.Scene.IconCapture.GetIconUV(InGameRenderTexture.eIconType.MISSION1),
                 panel.transform.Find("m_MissionIconMeshFilter").GetComponent<MeshFilter>().mesh.uv);
             Assert.True(panel.transform.localPosition.x < 0f);
 
             // A later event of the completed mission shows nothing more.
-            StandIn.Step(120);
+            for (int frame = 0; frame < 60; frame++)
+            {
+                loader.Drive(0.95f, 0.05f);
+            }
             Assert.Equal(0f, panel.transform.localPosition.x, 3);
             GameEventDispatcher.DispatchEvent(new MissionEvent(new Dictionary<string, object> { { "MISSION_KEY", "MissionRoadTrip" }, { "ADDED_VALUE_KEY", 1 } }));
-            StandIn.Step(10);
+            loader.Drive(0.95f, 0.05f);
+            loader.Drive(0.95f, 0.05f);
             Assert.Equal(0f, panel.transform.localPosition.x, 3);
         }
 
@@ -159,15 +97,15 @@ namespace BBDrift.Tests
         public void HitsOnTheEventsTargetsInARunFillItsTierAndUnlockItsCrate()
         {
             StartedEvent(0, 8);
-            PlayerScene scene = StartRun(out NotificationPanel panel);
+            GameSceneLoader loader = StartRun(out NotificationPanel panel);
+            PlayerScene scene = loader.Run.Scene;
 
-            // Two snowflakes reach the first tier's 10; a traffic cone counts for nothing.
-            foreach (string name in new[] { "Snowflake", "TrafficCone", "Snowflake" })
+            // Two of the segments' seasonal targets (snowflakes in the winter event) reach the first tier's 10; a cone
+            // counts for nothing.
+            foreach (string path in new[] { GameContent.SEASONAL, GameContent.CONE, GameContent.SEASONAL })
             {
-                Collider2D target = Target(scene, name).Collider();
-                RunScene.Report(scene.Context.CarCollider, "OnTriggerEnter2D", target);
-                RunScene.Report(target, "OnTriggerEnter2D", scene.Context.CarCollider);
-                scene.Mediator.OnLatePhysicsUpdate();
+                GameEntityCollidable target = GameContent.Spawn<GameEntityCollidable>(scene, path, scene.Car.transform.position);
+                loader.Run.Touch(scene.Context.CarCollider, target.Collider());
                 scene.Mediator.OnPhysicsUpdate();
             }
 
@@ -183,7 +121,8 @@ namespace BBDrift.Tests
             Assert.Equal(new[] { 0 }, tiers);
 
             // The toast tells of the tier; leaving the run keeps the event's progress.
-            StandIn.Step(5);
+            loader.Drive(0.95f, 0.05f);
+            loader.Drive(0.95f, 0.05f);
             Assert.Equal("Smash 10 snowflakes", Text(panel.transform.Find("m_TitleText")));
             Assert.True(panel.transform.Find("EventIcon").gameObject.activeSelf);
             UnityEngine.Object.Destroy(scene.Root);
@@ -204,10 +143,7 @@ namespace BBDrift.Tests
             UnityEngine.Object.FindObjectOfType<DeviceTimeValidator>().OnDeviceTimeModified += () => timeCheats++;
 
             // The character select's event button counts the first tier's crate, and opens the screen.
-            var menu = new GameObject("CharacterSelectMenu");
-            menu.SetActive(false);
-            EventButton button = Prefabs.Fill(PlayerScene.Add<EventButton>(menu, "EventButton"), typeof(NotificationHint));
-            menu.SetActive(true);
+            EventButton button = flow.CurrentView.GetComponentInChildren<EventButton>();
             button.ShowEventNotifications();
             Assert.Equal("1", button.GetComponentInChildren<TextMesh>().text);
             button.GetComponentInChildren<UIButton>().OnButtonFire();
@@ -216,7 +152,8 @@ namespace BBDrift.Tests
             EventsView screen = Assert.IsType<EventsView>(flow.CurrentView);
             Assert.Equal(1, timeCheats);
             Assert.Equal("WINTER EVENT", Text(screen.transform.Find("m_EventNameText")));
-            Assert.Equal("2d 5h", Text(screen.transform.Find("m_TimeLeftText")));
+            TimeSpan left = new DateTime(2034, 12, 31, 23, 59, 59) - DateTime.Now;
+            Assert.Equal(left.Days + "d " + left.Hours + "h", Text(screen.transform.Find("m_TimeLeftText")));
             // The first tier done, the second at 4 of its 25 points, the third to come.
             var tiers = new List<string>();
             foreach (ScrollDataItem item in screen.GetComponentInChildren<ScrollData>().ComponentList)
