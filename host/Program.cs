@@ -48,6 +48,7 @@ public static class Program
     private static bool s_WasPaused;
     private static string s_Mode;
     private static string s_BossMode;
+    private static string s_Boss;
     private static (float Seconds, int Frames) s_Budget;
     private static bool s_RunPrinted;
     private static bool s_ScreenChanged;
@@ -107,6 +108,7 @@ public static class Program
             if (s_BossMode != s_Mode)
             {
                 s_BossMode = s_Mode;
+                s_Boss = boss.BossName;
                 Console.WriteLine("Host: boss " + boss.BossName + " comes in");
             }
         });
@@ -356,5 +358,10 @@ public static class Program
     {
         var data = (GameOverPopupView.GameOverData)popup.Parameters["IN_GAME_RUN_DATA_KEY"];
         Console.WriteLine(string.Format("Host: run over: distance {0}, score {1}, coins collected {2}", data.DistanceTravelled, data.TotalScore, data.SoftCurrencyCollected));
+        if (s_Boss != null)
+        {
+            // How the boss's fight ended: the boss beaten (its crate), or the car destroyed (the continue popup).
+            Console.WriteLine("Host: boss " + s_Boss + (popup is GameOverContinuePopupView ? " wins: the car is destroyed" : " is beaten: its crate"));
+        }
     }
 }

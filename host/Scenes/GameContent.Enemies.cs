@@ -305,6 +305,13 @@ namespace BBDrift.Scenes
             PlayerScene.SetField(mortar, "m_DamageFlash", flash);
             PlayerScene.SetField(mortar, "m_ShotController", shots);
             PlayerScene.SetField(mortar, "m_FollowDistance", 8f);
+            // Its missiles and laser are the enemies' own (the drones'), fired up the road at the car; they pass through the tank that fires them.
+            PlayerScene.SetField(shots, "m_MissileFiringData", new BaseFiringComponent.FiringData(DRONE_MISSILE));
+            PlayerScene.SetField(shots, "m_LaserFiringData", new BaseFiringComponent.FiringData(DRONE_LASER));
+            foreach (FiringComponent gun in shots.GetComponentsInChildren<FiringComponent>(true))
+            {
+                PlayerScene.SetField(gun, "m_CollidersToIgnoreCollisionsWith", new List<Collider2D> { collider });
+            }
 
             // The fight outlives its segment.
             PlayerScene.SetField(coordinator, "m_DoNotUnloadWithSegment", true);
