@@ -49,6 +49,8 @@ public static class Program
     private static List<(float At, float? X)> s_Steer;
     private static bool s_WasPaused;
     private static bool s_WasToastShown;
+    // The toasts panel's state, which it keeps to itself.
+    private static readonly FieldInfo s_ToastIsShowing = typeof(NotificationPanel).GetField("m_PanelIsShowing", BindingFlags.Instance | BindingFlags.NonPublic);
     private static string s_Mode;
     private static string s_BossMode;
     private static string s_Boss;
@@ -232,7 +234,7 @@ public static class Program
                 Console.WriteLine("Host: mode " + mode);
             }
             NotificationPanel toasts = UnityEngine.Object.FindObjectOfType<NotificationPanel>();
-            bool toastShown = toasts != null && (bool)typeof(NotificationPanel).GetField("m_PanelIsShowing", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(toasts);
+            bool toastShown = toasts != null && (bool)s_ToastIsShowing.GetValue(toasts);
             if (toastShown && !s_WasToastShown)
             {
                 PrintScreen("the toast", toasts.transform);
