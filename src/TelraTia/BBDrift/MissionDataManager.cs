@@ -154,7 +154,12 @@ namespace TelraTia.BBDrift
         {
             base.Initialize();
 
-            m_Random = new TelraTia.SeededRandom.Random(Environment.TickCount);
+            // The missions draw from the game's seed (SeededRandom.json), as its runs do.
+            if (!TelraTia.SeededRandom.Root.IsInitialized)
+            {
+                ScriptableObject.CreateInstance<TelraTia.SeededRandom.RandomInitializer>().Load();
+            }
+            m_Random = new TelraTia.SeededRandom.Random(TelraTia.SeededRandom.Root.Seed);
 
             m_Config = ScriptableObject.CreateInstance<MissionsConfiguration>();
             m_Config.Load();
