@@ -198,10 +198,13 @@ namespace BBDrift.Tests
         /// scene plays: it stays disabled, and gives its random); Camaro is unlocked, as a backup. The flow has gone
         /// from the character select to the run.
         /// </summary>
-        private static RunScene StartEndableRun(out GameOverController gameOver, out FlowManager flow)
+        private static RunScene StartEndableRun(out GameOverController gameOver, out FlowManager flow, bool unlockBackup = true)
         {
             TelraTia.SeededRandom.Root.Initialize(1);
-            PlayerCarsDataManager.Instance.UnlockCar(CarUtilities.eCars.CAMARO, false);
+            if (unlockBackup)
+            {
+                PlayerCarsDataManager.Instance.UnlockCar(CarUtilities.eCars.CAMARO, false);
+            }
             flow = StartFlow();
             PlayerFunds.GiveCurrency<Fuel>("Test", 1);
             ((CharacterSelectView)flow.CurrentView).OnPlayButtonClicked();
@@ -304,6 +307,18 @@ namespace BBDrift.Tests
             Assert.Equal(backup.Character, run.Scene.Car.CurrentCar);
             Assert.Equal(Mathf.RoundToInt(run.Scene.Health.MaxHealth * GameOverDataManager.Instance.Data.ReviveHealRatio), run.Scene.Health.CurrentHealth);
             Assert.True(SaveManager.Instance.FTUXHasUsedFreeContinue);
+        }
+
+        [Fact]
+        public void WithNoBackupOwnedADefeatBeforeTheFreeBackupGoesOnToTheGameOver()
+        {
+            RunScene run = StartEndableRun(out GameOverController gameOver, out FlowManager flow, unlockBackup: false);
+            SaveManager.Instance.FTUXHasUsedFreeContinue = false;   // the onboarding's free backup is still to come
+            Die(run, flow);
+
+            // No second character to call: the free backup's lesson has no panel to point at.
+            Assert.True(StandIn.StepUntil(() => flow.CurrentView is GameOverPopupView && !flow.IsBusy, 600));
+            Assert.False(SaveManager.Instance.FTUXHasUsedFreeContinue);
         }
 
         [Fact]

@@ -267,9 +267,9 @@ namespace TelraTia.BBDrift.GameOver
 					m_TimeoutTimer.Start();
 				}
 			}
-			else if (m_FirstLoopDefeat)
+			else if (m_FirstLoopDefeat || m_FreeContinueHintAnchor == null)
 			{
-				// The first loop's defeat by Megatron: no backup to call yet, on to the game over
+				// The first loop's defeat by Megatron, or a defeat before a second character: no backup to call yet, on to the game over
 				FlowManager.Instance.TriggerAction("CLOSE");
 			}
 			else
