@@ -3,7 +3,7 @@
 // [RuntimeInitializeOnLoadMethod] methods, creates the boot scene's objects (FlowManager first), steps frames while
 // the flow walks the screens, loads the game scene's objects when the flow loads it (GameSceneLoader), touches the
 // buttons a player taps (--tap), says whether the device has a network (--online), prints the game's log, the screens
-// with what they show, a run's toasts and its end, and exits 0, 1 if the game threw or never reached its first screen,
+// with what they show, a run's toasts, banners and end, and exits 0, 1 if the game threw or never reached its first screen,
 // or 2 if a tapped button was not there.
 using System;
 using System.Collections.Generic;
@@ -14,6 +14,7 @@ using BBDrift.Scenes;
 using TelraTia.BBDrift;
 using TelraTia.BBDrift.Currencies;
 using TelraTia.BBDrift.GameModes;
+using TelraTia.BBDrift.GameModes.Bosses;
 using TelraTia.BBDrift.GameOver;
 using TelraTia.BBDrift.Common;
 using TelraTia.BBDrift.GameScene;
@@ -49,6 +50,7 @@ public static class Program
     private static List<(float At, float? X)> s_Steer;
     private static bool s_WasPaused;
     private static bool s_WasToastShown;
+    private static string s_BannerText;
     // The toasts panel's state, which it keeps to itself.
     private static readonly FieldInfo s_ToastIsShowing = typeof(NotificationPanel).GetField("m_PanelIsShowing", BindingFlags.Instance | BindingFlags.NonPublic);
     private static string s_Mode;
@@ -240,6 +242,13 @@ public static class Program
                 PrintScreen("the toast", toasts.transform);
             }
             s_WasToastShown = toastShown;
+            InGameInfoPanel banner = UnityEngine.Object.FindObjectOfType<InGameInfoPanel>();
+            string bannerText = banner != null ? banner.GetComponentInChildren<TMPro.TextMeshPro>().text : null;
+            if (!string.IsNullOrEmpty(bannerText) && bannerText != s_BannerText)
+            {
+                PrintScreen("the banner", banner.transform);
+            }
+            s_BannerText = bannerText;
             PauseController pause = InGameServiceLocator.IsInstanceNull ? null : InGameServiceLocator.Instance.GetService<PauseController>();
             if (pause != null && pause.IsPaused != s_WasPaused)
             {

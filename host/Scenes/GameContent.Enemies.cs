@@ -214,11 +214,11 @@ namespace BBDrift.Scenes
             PlayerScene.SetField(PlayerScene.Add<BossTriggerZone>(trigger.gameObject, "BossZone"), "m_ParentCollidableEntity", trigger);
         }
 
-        /// <summary>The helicopters' boss banner: the in-game banner, with a rotor turning over the boss's portrait.</summary>
+        /// <summary>The helicopters' boss banner: the in-game banner (which shows the robot mode's base too), with a rotor turning over the boss's portrait.</summary>
         private static BossIntroSequenceHeli HeliBanner(PlayerScene scene, InGameRenderTexture portraits)
         {
+            // Active when the scene loads, as the in-game banner is: its own Awake hides it.
             BossIntroSequenceHeli banner = PlayerScene.Add<BossIntroSequenceHeli>(scene.InfoPanel.transform.parent.gameObject, "HeliBanner");
-            banner.gameObject.SetActive(false);
             var timeline = banner.gameObject.AddComponent<UnityEngine.Playables.PlayableDirector>();
             timeline.playOnAwake = false;
             PlayerScene.SetField(banner, "m_Timeline", timeline);
@@ -229,6 +229,8 @@ namespace BBDrift.Scenes
             PlayerScene.SetField(banner, "m_RobotSprite", PlayerScene.Add<MeshFilter>(banner.gameObject, "Portrait"));
             PlayerScene.SetField(banner, "m_PortraitCapture", portraits);
             banner.m_Rotor = PlayerScene.Add<Transform>(banner.gameObject, "Rotor");
+            PlayerScene.SetField(banner, "m_BaseIncomingLocalizedKey", "BASE_INCOMING");
+            PlayerScene.SetField(banner, "m_BaseDestroyedLocalizedKey", "BASE_DESTROYED");
             return banner;
         }
 

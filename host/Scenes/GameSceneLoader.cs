@@ -1,8 +1,8 @@
 // The scene "GameScene" as the start loads it. Unity instantiates a scene's objects when the flow loads it; the
 // scene is not in this repository, so its objects are built in code (GameContent: the run's scene and its content, as
 // the scene and its assets hold them). Each frame the start then plays the physics the engine would: the bodies move,
-// and each contact is reported as it begins, goes on and ends; and each renderer's object hears when the main camera
-// comes to see it and when it no longer does.
+// and at each physics step that the game asks for, each contact is reported as it begins, goes on and ends; and each
+// renderer's object hears when the main camera comes to see it and when it no longer does.
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -16,6 +16,8 @@ namespace BBDrift.Scenes
         private HashSet<(Collider2D, Collider2D)> m_Contacts = new HashSet<(Collider2D, Collider2D)>();
         private HashSet<Renderer> m_Seen = new HashSet<Renderer>();
         private readonly Collider2D[] m_Found = new Collider2D[32];
+        private readonly List<(Collider2D, Collider2D)> m_Touching = new List<(Collider2D, Collider2D)>();
+        private int m_FoundFrame = -1;
 
         /// <summary>The run of the loaded game scene; null until the flow loads it.</summary>
         public RunScene Run { get; private set; }
@@ -26,6 +28,7 @@ namespace BBDrift.Scenes
         public GameSceneLoader()
         {
             SceneManager.sceneLoaded += OnSceneLoaded;
+            Physics2D.Simulated += OnSimulated;
         }
 
         private void OnSceneLoaded(Scene scene, LoadSceneMode mode)
@@ -42,39 +45,62 @@ namespace BBDrift.Scenes
 
         /// <summary>
         /// A frame of the run with the finger held at <paramref name="steerX"/> of the screen's width, or lifted (null),
-        /// and a tap's finger, if given: the bodies move, the contacts that began, went on or ended in it are reported to
-        /// both sides, and the renderers the camera came to see or lost sight of are told.
+        /// and a tap's finger, if given: the bodies move, the game's physics steps report the contacts, and the renderers
+        /// the camera came to see or lost sight of are told.
         /// </summary>
         public void Drive(float? steerX, float deltaTime, Touch? tap = null)
         {
             Run.Drive(1, deltaTime, steerX, tap);
+            See(Run.Scene.MainCamera);
+        }
 
-            var contacts = new HashSet<(Collider2D, Collider2D)>();
-            foreach (Rigidbody2D body in Object.FindObjectsOfType<Rigidbody2D>())
+        /// <summary>
+        /// A physics step that the game asks for: each pair of colliders in contact is reported once to both sides, as
+        /// it begins, at each step while it goes on, and as it ends.
+        /// </summary>
+        private void OnSimulated(float step)
+        {
+            if (Run == null)
             {
-                foreach (Collider2D collider in body.GetComponentsInChildren<Collider2D>())
+                return;
+            }
+            // The bodies move once a frame (RunScene.Drive): the frame's later steps find what its first found, less
+            // the colliders that its contacts turned off.
+            if (Time.frameCount != m_FoundFrame)
+            {
+                m_FoundFrame = Time.frameCount;
+                m_Touching.Clear();
+                foreach (Rigidbody2D body in Object.FindObjectsOfType<Rigidbody2D>())
                 {
-                    int count = collider.attachedRigidbody == body ? collider.GetContacts(m_Found) : 0;
-                    for (int i = 0; i < count; i++)
+                    foreach (Collider2D collider in body.GetComponentsInChildren<Collider2D>())
                     {
-                        Collider2D other = m_Found[i];
-                        var pair = collider.GetInstanceID() < other.GetInstanceID() ? (collider, other) : (other, collider);
-                        if (contacts.Add(pair) && !m_Contacts.Contains(pair))
+                        int count = collider.attachedRigidbody == body ? collider.GetContacts(m_Found) : 0;
+                        for (int i = 0; i < count; i++)
                         {
-                            if (collider.isTrigger || other.isTrigger)
-                            {
-                                Run.Touch(collider, other);
-                            }
-                            else
-                            {
-                                Run.Collide(collider, other);
-                            }
-                        }
-                        else if (m_Contacts.Contains(pair))
-                        {
-                            Report(collider, other, "Stay");
+                            Collider2D other = m_Found[i];
+                            m_Touching.Add(collider.GetInstanceID() < other.GetInstanceID() ? (collider, other) : (other, collider));
                         }
                     }
+                }
+            }
+            var contacts = new HashSet<(Collider2D, Collider2D)>();
+            foreach ((Collider2D a, Collider2D b) in m_Touching)
+            {
+                if (!a.isActiveAndEnabled || !b.isActiveAndEnabled || !contacts.Add((a, b)))
+                {
+                    continue;
+                }
+                if (m_Contacts.Contains((a, b)))
+                {
+                    Report(a, b, "Stay");
+                }
+                else if (a.isTrigger || b.isTrigger)
+                {
+                    Run.Touch(a, b);
+                }
+                else
+                {
+                    Run.Collide(a, b);
                 }
             }
             foreach ((Collider2D a, Collider2D b) in m_Contacts)
@@ -85,7 +111,6 @@ namespace BBDrift.Scenes
                 }
             }
             m_Contacts = contacts;
-            See(Run.Scene.MainCamera);
         }
 
         /// <summary>A contact that goes on or ends, reported to both sides, as the physics step does.</summary>
@@ -94,7 +119,6 @@ namespace BBDrift.Scenes
             bool isTrigger = a.isTrigger || b.isTrigger;
             RunScene.Report(a, (isTrigger ? "OnTrigger" : "OnCollision") + phase + "2D", isTrigger ? (object)b : new Collision2D(b, a));
             RunScene.Report(b, (isTrigger ? "OnTrigger" : "OnCollision") + phase + "2D", isTrigger ? (object)a : new Collision2D(a, b));
-            Run.Scene.Mediator.OnLatePhysicsUpdate();
         }
 
         /// <summary>Tells each renderer's object that the camera came to see it, or no longer sees it.</summary>

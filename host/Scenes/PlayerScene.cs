@@ -351,7 +351,15 @@ namespace BBDrift.Scenes
             }
 
             var resources = Add<PlayerResourcesManager>(player, "Resources");
-            SetField(resources, "m_CharacterResources", new List<CharacterData> { BuildCharacter(prefabs) });
+            // Each character's data, built as Bumblebee's is.
+            CharacterData bumblebee = BuildCharacter(prefabs);
+            var characters = new List<CharacterData> { bumblebee };
+            for (var character = CarUtilities.eCars.CAMARO; character <= CarUtilities.eCars.PROWL; character++)
+            {
+                characters.Add(Object.Instantiate(bumblebee));
+                characters[characters.Count - 1].m_Character = character;
+            }
+            SetField(resources, "m_CharacterResources", characters);
 
             var contextObject = new GameObject("Context");
             contextObject.transform.SetParent(player.transform);

@@ -225,14 +225,13 @@ namespace BBDrift.Scenes
         }
 
         /// <summary>
-        /// A contact found by the physics step: Unity reports it to both colliders (on their own objects and on their
-        /// bodies' objects), and the step ends with the late physics update, where the mediator handles the pairs.
+        /// A contact that begins in a physics step: Unity reports it to both colliders (on their own objects and on their
+        /// bodies' objects); the frame's late physics update, where the mediator handles the pairs, comes after the steps.
         /// </summary>
         public void Collide(Collider2D a, Collider2D b)
         {
             Report(a, "OnCollisionEnter2D", new Collision2D(b, a));
             Report(b, "OnCollisionEnter2D", new Collision2D(a, b));
-            Scene.Mediator.OnLatePhysicsUpdate();
         }
 
         /// <summary>The same for two triggers.</summary>
@@ -240,7 +239,6 @@ namespace BBDrift.Scenes
         {
             Report(a, "OnTriggerEnter2D", b);
             Report(b, "OnTriggerEnter2D", a);
-            Scene.Mediator.OnLatePhysicsUpdate();
         }
 
         public static void Report(Collider2D collider, string message, object info)

@@ -100,7 +100,7 @@ namespace BBDrift.Tests
             // (The physics stops the player's swerve against the rammer's side.)
             Vector3 carPosition = run.Scene.Car.transform.position;
             run.Scene.Car.transform.position = new Vector3(attacker.transform.position.x + 1f, carPosition.y, carPosition.z);
-            run.Collide(playerCollider, attacker.Collider());
+            run.Contact(playerCollider, attacker.Collider(), true);
             Assert.Equal(EnemyRammer.eAttackState.DEAD, attacker.State);
             Assert.Contains(attacker, coordinator.CurrentDeadUnits);
             Assert.True(run.Scene.Score.Score > score);
@@ -363,6 +363,7 @@ namespace BBDrift.Tests
             Assert.Equal(RunScene.CHOPPER, heli.ID);
             BossIntroSequenceHeli banner = loader.Run.Scene.Root.GetComponentInChildren<BossIntroSequenceHeli>(true);
             Assert.Equal(InGameInfoPanel.eAnimationStates.BOSS_INCOMING, banner.CurrentState);
+            Assert.True(banner.gameObject.activeInHierarchy);
             Assert.Equal(1, loader.Run.Modes.EnemiesRemaining);
             loader.Drive(0.5f, 0.05f);
             Assert.Empty(StandIn.Exceptions);

@@ -42,8 +42,7 @@ namespace BBDrift.Tests
             Assert.Equal(health, run.Scene.Health.CurrentHealth);
 
             // Both reports: the wall hears of the car, and the car takes the wall's collision damage (30).
-            run.Scene.Mediator.OnPhysicsUpdate();
-            run.Touch(car, wall.Collider());
+            run.Contact(car, wall.Collider());
             Assert.Equal(health - 30f, run.Scene.Health.CurrentHealth);
             Assert.Equal(1, entered);
         }
@@ -135,14 +134,14 @@ namespace BBDrift.Tests
             Collider2D player = run.Scene.Context.CarCollider;
 
             // Held a second of its one and a half, then left for half a second: the barrier stays, its lights off.
-            run.Touch(player, plate.Collider());
+            run.Contact(player, plate.Collider());
             Hold(run, player, plate.Collider(), 20);
             run.Drive(10);
             Assert.True(barrier.Collider().enabled);
             Assert.False(lights.activeSelf);
 
             // Back on it, the progress has decayed by what was left: a second more opens the barrier and lights it.
-            run.Touch(player, plate.Collider());
+            run.Contact(player, plate.Collider());
             Hold(run, player, plate.Collider(), 16);
             Assert.True(barrier.Collider().enabled);
             Hold(run, player, plate.Collider(), 6);
@@ -168,7 +167,7 @@ namespace BBDrift.Tests
             Assert.Equal(car + new Vector2(0f, 10f), (Vector2)lightning.transform.position);
             Assert.Equal(5f, lightning.transform.localScale.x, 3);
             float health = run.Scene.Health.CurrentHealth;
-            run.Touch(run.Scene.Context.CarCollider, lightning.Collider());
+            run.Contact(run.Scene.Context.CarCollider, lightning.Collider());
             Assert.Equal(health - 25f, run.Scene.Health.CurrentHealth);
 
             // A coil shot down takes its lightning with it.
@@ -239,7 +238,7 @@ namespace BBDrift.Tests
             GameEntityTrigger zone = TransformZone(run, run.Scene.Car.transform.position.y, out linked);
             int triggered = 0;
             linked.OnTriggered += () => triggered++;
-            run.Touch(car, zone.Collider());
+            run.Contact(car, zone.Collider());
             run.Drive(30);
             Assert.False(run.Scene.Context.IsRobot);
             Assert.Equal(1, triggered);
@@ -248,7 +247,7 @@ namespace BBDrift.Tests
             // In the robot mode the next zone turns it into the robot.
             run.Modes.SetCurrentState(eGameModeStateId.ROBOT_STATE, eBiomeId.BASE, eBiomeId.BASE);
             zone = TransformZone(run, run.Scene.Car.transform.position.y, out linked);
-            run.Touch(car, zone.Collider());
+            run.Contact(car, zone.Collider());
             run.Drive(30);
             Assert.True(run.Scene.Context.IsRobot);
         }
@@ -262,18 +261,18 @@ namespace BBDrift.Tests
             float y = run.Scene.Car.transform.position.y;
 
             // The slow-down zone's data: 0.5 times the speed, reached in half a second; the next zone back to 1.
-            run.Touch(car, GameContent.Spawn<SpeedChangeTrigger>(run.Scene, GameContent.SLOW_ZONE, new Vector2(0f, y), null,
+            run.Contact(car, GameContent.Spawn<SpeedChangeTrigger>(run.Scene, GameContent.SLOW_ZONE, new Vector2(0f, y), null,
                 ("SPEED_MULTIPLIER_DATA_KEY", 0.5f), ("SPEED_LERP_TIME_DATA_KEY", 0.5f)).Collider());
             run.Drive(20);
             Assert.Equal(0.5f, Time.timeScale, 2);
-            run.Touch(car, GameContent.Spawn<SpeedChangeTrigger>(run.Scene, GameContent.SLOW_ZONE, new Vector2(0f, run.Scene.Car.transform.position.y), null,
+            run.Contact(car, GameContent.Spawn<SpeedChangeTrigger>(run.Scene, GameContent.SLOW_ZONE, new Vector2(0f, run.Scene.Car.transform.position.y), null,
                 ("SPEED_MULTIPLIER_DATA_KEY", 1f), ("SPEED_LERP_TIME_DATA_KEY", 0.5f)).Collider());
             run.Drive(20);
             Assert.Equal(1f, Time.timeScale, 2);
 
             // Past the city's zone, the colour dodge overlay fades in over its second.
             Renderer overlay = run.Scene.Root.transform.Find("ColorDodge").GetComponent<Renderer>();
-            run.Touch(car, GameContent.Spawn<GameEntityColorDodgeTrigger>(run.Scene, GameContent.DODGE_ON, new Vector2(0f, run.Scene.Car.transform.position.y)).Collider());
+            run.Contact(car, GameContent.Spawn<GameEntityColorDodgeTrigger>(run.Scene, GameContent.DODGE_ON, new Vector2(0f, run.Scene.Car.transform.position.y)).Collider());
             run.Drive(10);
             Assert.True(overlay.enabled);
             Assert.Equal(0.5f, overlay.material.GetFloat("_Blend"), 1);

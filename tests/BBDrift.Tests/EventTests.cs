@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using TelraTia.BBDrift;
 using TelraTia.BBDrift.Common;
+using TelraTia.BBDrift.Configs;
 using TelraTia.BBDrift.Crate;
 using TelraTia.BBDrift.Currencies;
 using TelraTia.BBDrift.ExecutionOrder;
@@ -105,8 +106,7 @@ namespace BBDrift.Tests
             foreach (string path in new[] { GameContent.SEASONAL, GameContent.CONE, GameContent.SEASONAL })
             {
                 GameEntityCollidable target = GameContent.Spawn<GameEntityCollidable>(scene, path, scene.Car.transform.position);
-                loader.Run.Touch(scene.Context.CarCollider, target.Collider());
-                scene.Mediator.OnPhysicsUpdate();
+                loader.Run.Contact(scene.Context.CarCollider, target.Collider());
             }
 
             EventManager events = EventManager.Instance;
@@ -128,6 +128,26 @@ namespace BBDrift.Tests
             UnityEngine.Object.Destroy(scene.Root);
             StandIn.Step();
             Assert.Equal(1, SaveManager.Instance.Load("EVENTS_PlayerCurrentTier", -1));
+        }
+
+        [Fact]
+        public void ASeasonalTargetAndACoinMetInOneFrameOfTheStartsRunCountOnceEach()
+        {
+            StartedEvent(0, 0);
+            GameSceneLoader loader = StartRun(out NotificationPanel panel);
+            PlayerScene scene = loader.Run.Scene;
+            int coins = scene.Currencies.GetAmount<SoftCurrency>();
+
+            // Both laid on the car: the start's physics steps find them in the same frame.
+            GameContent.Spawn<GameEntityCollidable>(scene, GameContent.SEASONAL, scene.Car.transform.position);
+            GameContent.Spawn<SoftCurrencyPickup>(scene, GameContent.COIN, scene.Car.transform.position);
+            for (int frame = 0; frame < 10; frame++)
+            {
+                loader.Drive(0.5f, 0.05f);
+            }
+
+            Assert.Equal(1, EventManager.Instance.CurrentScore);
+            Assert.Equal(coins + PickupsDataManager.Instance.GivenSoftCurrencyAmount(), scene.Currencies.GetAmount<SoftCurrency>());
         }
 
         [Fact]

@@ -68,6 +68,25 @@ namespace BBDrift.Tests
             scene.Mediator.OnLatePhysicsUpdate();
         }
 
+        /// <summary>
+        /// A contact that begins in a frame's physics step, reported by the start to both sides (two solid colliders'
+        /// if <paramref name="collision"/>), between the frame's physics update and its late one, where the mediator
+        /// handles it.
+        /// </summary>
+        public static void Contact(this RunScene run, Collider2D a, Collider2D b, bool collision = false)
+        {
+            run.Scene.Mediator.OnPhysicsUpdate();
+            if (collision)
+            {
+                run.Collide(a, b);
+            }
+            else
+            {
+                run.Touch(a, b);
+            }
+            run.Scene.Mediator.OnLatePhysicsUpdate();
+        }
+
     }
 
     /// <summary>

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Physics2D (Unity engine): settings kept, no simulation; the queries test real geometry against the live colliders.
+// Stand-in for UnityEngine.Physics2D (Unity engine): settings kept, no simulation (a step is handed to the start); the queries test real geometry against the live colliders.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -19,8 +19,15 @@ namespace UnityEngine
         /// <summary>Colliders are read from their transforms at each query, so there is nothing to sync.</summary>
         public static void SyncTransforms() { }
 
-        /// <summary>Nothing is simulated: returns false.</summary>
-        public static bool Simulate(float step) => false;
+        /// <summary>Not a Unity API: raised at each step that Simulate is asked for, where the start finds and reports the step's contacts.</summary>
+        public static event Action<float> Simulated;
+
+        /// <summary>Nothing is simulated: the step is handed to <see cref="Simulated"/>; returns false.</summary>
+        public static bool Simulate(float step)
+        {
+            Simulated?.Invoke(step);
+            return false;
+        }
 
         /// <summary>Not a Unity API: back to the start-up settings, for a reset of the stand-in world.</summary>
         internal static void Reset()
@@ -28,6 +35,7 @@ namespace UnityEngine
             autoSimulation = true;
             autoSyncTransforms = true;
             s_IgnoredPairs.Clear();
+            Simulated = null;
         }
 
         #region Ignore
