@@ -41,8 +41,11 @@ namespace BBDrift.Scenes
                 var effect = run.MainCamera.gameObject.AddComponent<PostProcessEffect>();
                 PlayerScene.SetField(effect, "m_Camera", run.MainCamera);
                 Prefabs.Fill(effect);
-                // The character's data: the car blows up once when it dies.
-                run.Car.GetComponentInChildren<PlayerResourcesManager>(true).CharacterResource[0].m_ExplosionPositionsTimes = new[] { new Vector4(0f, 0f, 0f, 0.1f) };
+                // The characters' data: the car blows up once when it dies.
+                foreach (TelraTia.BBDrift.Character.CharacterData character in run.Car.GetComponentInChildren<PlayerResourcesManager>(true).CharacterResource)
+                {
+                    character.m_ExplosionPositionsTimes = new[] { new Vector4(0f, 0f, 0f, 0.1f) };
+                }
                 Road(run);
                 ModeObjects(run);
                 Enemies(run);

@@ -126,10 +126,10 @@ namespace BBDrift.Scenes
             StandIn.RegisterBundleAsset(BUNDLE, System.IO.Path.GetFileNameWithoutExtension(path), visual);
         }
 
-        private static CharacterData BuildCharacter(GameObject prefabs)
+        private static CharacterData BuildCharacter(CarUtilities.eCars character)
         {
             CharacterData data = ScriptableObject.CreateInstance<CharacterData>();
-            data.m_Character = CarUtilities.eCars.BUMBLEBEE;
+            data.m_Character = character;
             data.m_AnimationPrefix = "BB";
             data.m_VisualTorsoPrefabResourcePath = "Assets/BundleSources/bumblebee_resources/Prefabs/Characters/BumblebeeTorso.prefab";
             data.m_VisualLegsPrefabResourcePath = "Assets/BundleSources/bumblebee_resources/Prefabs/Characters/BumblebeeLegs.prefab";
@@ -148,8 +148,6 @@ namespace BBDrift.Scenes
             data.m_CarColliderData = new ColliderData { type = TelraTia.BBDrift.Common.eColliderType.BoxCollider2D, size = new Vector2(1f, 2f), isTrigger = true };
             data.m_RobotColliderData = new ColliderData { type = TelraTia.BBDrift.Common.eColliderType.BoxCollider2D, size = new Vector2(1.5f, 2f), isTrigger = true };
             data.m_ShieldColliderData = new ColliderData { type = TelraTia.BBDrift.Common.eColliderType.CircleCollider2D, radius = 2f, isTrigger = true };
-            RegisterVisual(prefabs, data.m_VisualTorsoPrefabResourcePath, "BB");
-            RegisterVisual(prefabs, data.m_VisualLegsPrefabResourcePath, "BB");
             return data;
         }
 
@@ -351,14 +349,14 @@ namespace BBDrift.Scenes
             }
 
             var resources = Add<PlayerResourcesManager>(player, "Resources");
-            // Each character's data, built as Bumblebee's is.
-            CharacterData bumblebee = BuildCharacter(prefabs);
-            var characters = new List<CharacterData> { bumblebee };
-            for (var character = CarUtilities.eCars.CAMARO; character <= CarUtilities.eCars.PROWL; character++)
+            // Each character's data, built as Bumblebee's is (its blank art).
+            var characters = new List<CharacterData>();
+            foreach (CarUtilities.eCars character in System.Enum.GetValues(typeof(CarUtilities.eCars)))
             {
-                characters.Add(Object.Instantiate(bumblebee));
-                characters[characters.Count - 1].m_Character = character;
+                characters.Add(BuildCharacter(character));
             }
+            RegisterVisual(prefabs, characters[0].m_VisualTorsoPrefabResourcePath, "BB");
+            RegisterVisual(prefabs, characters[0].m_VisualLegsPrefabResourcePath, "BB");
             SetField(resources, "m_CharacterResources", characters);
 
             var contextObject = new GameObject("Context");

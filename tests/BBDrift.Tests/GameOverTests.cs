@@ -220,18 +220,8 @@ namespace BBDrift.Tests
                 SetField(effect, "m_Camera", scene.MainCamera);
                 Fill(effect);
 
-                var characters = scene.Car.GetComponentInChildren<PlayerResourcesManager>(true).CharacterResource;
-                foreach (CarUtilities.eCars car in Enum.GetValues(typeof(CarUtilities.eCars)))
-                {
-                    if (car != characters[0].m_Character)
-                    {
-                        TelraTia.BBDrift.Character.CharacterData backup = UnityEngine.Object.Instantiate(characters[0]);
-                        backup.m_Character = car;
-                        characters.Add(backup);
-                    }
-                }
                 // The car blows up before the run ends.
-                characters[0].m_ExplosionPositionsTimes = new[] { new Vector4(0f, 0f, 0f, 0.1f) };
+                scene.Car.GetComponentInChildren<PlayerResourcesManager>(true).CharacterResource[0].m_ExplosionPositionsTimes = new[] { new Vector4(0f, 0f, 0f, 0.1f) };
 
                 var gameScene = PlayerScene.Add<GameScene>(scene.Root, "GameSceneRoot");
                 gameScene.enabled = false;
