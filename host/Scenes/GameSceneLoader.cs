@@ -90,18 +90,7 @@ namespace BBDrift.Scenes
                 {
                     continue;
                 }
-                if (m_Contacts.Contains((a, b)))
-                {
-                    Report(a, b, "Stay");
-                }
-                else if (a.isTrigger || b.isTrigger)
-                {
-                    Run.Touch(a, b);
-                }
-                else
-                {
-                    Run.Collide(a, b);
-                }
+                Report(a, b, m_Contacts.Contains((a, b)) ? "Stay" : "Enter");
             }
             foreach ((Collider2D a, Collider2D b) in m_Contacts)
             {
@@ -113,7 +102,7 @@ namespace BBDrift.Scenes
             m_Contacts = contacts;
         }
 
-        /// <summary>A contact that goes on or ends, reported to both sides, as the physics step does.</summary>
+        /// <summary>A contact that begins, goes on or ends, reported to both sides, as the physics step does.</summary>
         private void Report(Collider2D a, Collider2D b, string phase)
         {
             bool isTrigger = a.isTrigger || b.isTrigger;

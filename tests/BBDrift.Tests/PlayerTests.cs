@@ -58,11 +58,12 @@ namespace BBDrift.Tests
         }
 
         /// <summary>
-        /// A trigger contact found by the physics step: both colliders report it, as Unity calls both, and the step
-        /// ends with the late physics update, where the mediator handles the pairs.
+        /// A trigger contact found by the physics step: both colliders report it, as Unity calls both, between the
+        /// frame's physics update (the mediator clears its pairs) and its late one, where the mediator handles them.
         /// </summary>
         public static void Contact(this PlayerScene scene, Collider2D a, Collider2D b)
         {
+            scene.Mediator.OnPhysicsUpdate();
             a.SendMessage("OnTriggerEnter2D", b, SendMessageOptions.DontRequireReceiver);
             b.SendMessage("OnTriggerEnter2D", a, SendMessageOptions.DontRequireReceiver);
             scene.Mediator.OnLatePhysicsUpdate();
