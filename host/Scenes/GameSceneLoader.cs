@@ -18,6 +18,7 @@ namespace BBDrift.Scenes
         private readonly Collider2D[] m_Found = new Collider2D[32];
         private readonly List<(Collider2D, Collider2D)> m_Touching = new List<(Collider2D, Collider2D)>();
         private int m_FoundFrame = -1;
+        private bool m_LiftFirst;
 
         /// <summary>The run of the loaded game scene; null until the flow loads it.</summary>
         public RunScene Run { get; private set; }
@@ -39,7 +40,11 @@ namespace BBDrift.Scenes
             }
             LoadedAt = Time.unscaledTime;
 
+            // A finger held through the last run's end is still on the screen: the new run's first frame lifts it, and
+            // the next puts it down on the new run, as a player's would be.
+            m_LiftFirst = Run != null && Run.IsFingerDown;
             Run = GameContent.Build();
+            Run.IsFingerDown = m_LiftFirst;
             Run.Scene.Root.SetActive(true);
         }
 
@@ -50,7 +55,9 @@ namespace BBDrift.Scenes
         /// </summary>
         public void Drive(float? steerX, float deltaTime, Touch? tap = null)
         {
-            Run.Drive(1, deltaTime, steerX, tap);
+            bool lift = m_LiftFirst;
+            m_LiftFirst = false;
+            Run.Drive(1, deltaTime, lift ? null : steerX, tap);
             See(Run.Scene.MainCamera);
         }
 

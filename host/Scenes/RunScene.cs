@@ -35,6 +35,9 @@ namespace BBDrift.Scenes
         private bool m_IsFingerDown;
         private float m_FingerX;
 
+        /// <summary>Whether the run's finger is on the screen.</summary>
+        public bool IsFingerDown { get { return m_IsFingerDown; } set { m_IsFingerDown = value; } }
+
         /// <summary>A segment asset as the segment editor saves it, registered where the loading list finds it.</summary>
         public static Segment Segment(string name, eGameModeStateId mode, eBiomeId biome, int units, params GameEntityData[] entities)
         {

@@ -84,6 +84,40 @@ namespace BBDrift.Tests
         }
 
         [Fact]
+        public void ADeathInTheFirstLoopReplaysTheRunOnTheNewScenesObjectsWhoseCarDrivesOn()
+        {
+            // A new player's run from the start, driven into the middle lane's walls: the game over replays the run
+            // (GO_TO_GAME_SCENE, additive), the old scene unloaded before the new one's objects wake.
+            GameSceneLoader loader = EnemyTests.StartGameScene(out FlowManager flow);
+            RunScene first = loader.Run;
+            first.Scene.Health.LockInvulnerable = false;
+            for (int frame = 0; frame < 2000 && loader.Run == first; ++frame)
+            {
+                if (ExecutionOrderParent.IsGameSceneRunning && flow.CurrentView == null)
+                {
+                    loader.Drive(0.5f, 0.05f);
+                }
+                else
+                {
+                    StandIn.Step();
+                }
+            }
+            Assert.NotSame(first, loader.Run);
+            Assert.True(first.Scene.Car == null && first.Spawner == null);
+            Assert.True(StandIn.StepUntil(() => ExecutionOrderParent.IsGameSceneRunning && !flow.IsBusy, 600));
+            Assert.True(FTUXManager.Instance.IsFirstLoop);
+
+            // The replayed run plays from its start, and its car drives on in the right lane.
+            Assert.Equal("STARTING_STATE", Mode(loader.Run));
+            RunScene replay = loader.Run;
+            Drive(loader, 200);
+            Assert.Same(replay, loader.Run);
+            Assert.Equal("FTUX_STATE", Mode(replay));
+            Assert.True(replay.Scene.Body.position.y > 100f);
+            Assert.Empty(StandIn.Exceptions);
+        }
+
+        [Fact]
         public void TheFirstLoopsEndInARunOffersTheOnboardingsMissionsUnderTheKeysTheNextLaunchFindsThemBy()
         {
             // A new player's run from the start; its end closes the first loop (as its game over does), which unlocks

@@ -1,7 +1,8 @@
 // Stand-in for UnityEngine.SceneManagement (Unity engine): the names of the loaded scenes and the load events.
 // The game's scenes are not in this repository: loading one records it, replaces the objects of the old scene
 // (LoadSceneMode.Single, objects kept with DontDestroyOnLoad stay) and raises sceneLoaded; it adds no objects. The
-// objects made while a scene is active belong to it, and unloading the scene destroys them.
+// objects made while a scene is active belong to it, and unloading the scene destroys them at once, before the objects
+// of a scene loaded after it wake.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -93,7 +94,7 @@ namespace UnityEngine.SceneManagement
             Scene scene = GetSceneByName(sceneName);
             if (scene.IsValid())
             {
-                foreach (GameObject root in scene.GetRootGameObjects()) Object.Destroy(root);
+                foreach (GameObject root in scene.GetRootGameObjects()) Object.DestroyImmediate(root);
                 s_Loaded.Remove(scene);
                 if (s_Active == scene) s_Active = s_Loaded.FirstOrDefault();
                 sceneUnloaded?.Invoke(scene);
