@@ -328,7 +328,7 @@ namespace BBDrift.Tests
             return loader;
         }
 
-        private static bool DriveUntil(GameSceneLoader loader, System.Func<bool> condition, int frames, float steerX = 0.5f)
+        internal static bool DriveUntil(GameSceneLoader loader, System.Func<bool> condition, int frames, float steerX = 0.5f)
         {
             // (The start's frames: the run's while it plays, the menus' once it is over.)
             for (int i = 0; i < frames && !condition(); i++)

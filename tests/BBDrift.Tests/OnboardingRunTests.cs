@@ -91,18 +91,7 @@ namespace BBDrift.Tests
             GameSceneLoader loader = EnemyTests.StartGameScene(out FlowManager flow);
             RunScene first = loader.Run;
             first.Scene.Health.LockInvulnerable = false;
-            for (int frame = 0; frame < 2000 && loader.Run == first; ++frame)
-            {
-                if (ExecutionOrderParent.IsGameSceneRunning && flow.CurrentView == null)
-                {
-                    loader.Drive(0.5f, 0.05f);
-                }
-                else
-                {
-                    StandIn.Step();
-                }
-            }
-            Assert.NotSame(first, loader.Run);
+            Assert.True(EnemyTests.DriveUntil(loader, () => loader.Run != first, 2000));
             Assert.True(first.Scene.Car == null && first.Spawner == null);
             Assert.True(StandIn.StepUntil(() => ExecutionOrderParent.IsGameSceneRunning && !flow.IsBusy, 600));
             Assert.True(FTUXManager.Instance.IsFirstLoop);
