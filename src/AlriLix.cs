@@ -531,7 +531,7 @@ public class AlriLix : MonoBehaviour
             {
                 m_CurrentMaterialPath = materialName;
                 m_CurrentMaterial = SourceBundle.LoadAsset<Material>(materialName);
-                m_CurrentMaterial.shader = FindShader(m_CurrentMaterial.shader.name);
+                m_CurrentMaterial.shader = FindShader(m_CurrentMaterial.shader.name) ?? m_CurrentMaterial.shader;
             }
         }
 
@@ -556,6 +556,6 @@ public class AlriLix : MonoBehaviour
 				ShaderMap.Add(name, shader);
 		}
 
-		return ShaderMap[name];
+		return ShaderMap.ContainsKey(name) ? ShaderMap[name] : null;
 	}
 }
