@@ -66,6 +66,7 @@ public abstract class AlriLixAnimationBehaviour
     public virtual void Play(int frame, bool playInReverse = false)
     {
         m_CurrentClip = m_AnimatedSprite.CurrentClip;
+        m_IsReversed = playInReverse;
         if (frame < 0)
         {
             m_ClipTime = 0;
@@ -74,11 +75,10 @@ public abstract class AlriLixAnimationBehaviour
         else
         {
             m_ClipTime = frame;
-            m_PreviousFrame = frame - 1;
+            m_PreviousFrame = playInReverse ? frame + 1 : frame - 1;
             SetFrame(frame);
         }
         m_IsPaused = false;
-        m_IsReversed = playInReverse;
     }
 
     /// <summary>
@@ -141,6 +141,14 @@ public abstract class AlriLixAnimationBehaviour
     protected abstract int GetNextFrame(out bool animCompleted);
 
     /// <summary>
+    /// Whether the frames are currently stepping backward.
+    /// </summary>
+    protected virtual bool IsGoingBackward
+    {
+        get { return m_IsReversed; }
+    }
+
+    /// <summary>
     /// Called every tick to set which frame we're actually displaying from the [BudgeAnimatedSprite], trigger any events that are on
     /// the current clip, and trigger the [BudgeAnimatedSprite] to refresh its mesh with the currently calculated mesh data from the sprite.
     /// </summary>
@@ -152,25 +160,40 @@ public abstract class AlriLixAnimationBehaviour
             m_AnimatedSprite.SwitchCollectionAndSprite(m_CurrentClip.ClipFrames[nextFrame].SpriteAtlas, m_CurrentClip.ClipFrames[nextFrame].SpriteId);
 
             int numFramesToCheckFor = nextFrame - m_PreviousFrame;
+            int step = 1;
             //Because sometimes, we're skipping frames. We need to know if a event frame was in a skipped frame.
-            if (nextFrame < m_PreviousFrame)
+            if (IsGoingBackward)
+            {
+                int previousFrame = m_PreviousFrame < 0 ? m_CurrentClip.ClipFrames.Count : m_PreviousFrame;
+                numFramesToCheckFor = previousFrame - nextFrame;
+                if (nextFrame > previousFrame)
+                {
+                    numFramesToCheckFor = previousFrame + (m_CurrentClip.ClipFrames.Count - nextFrame);
+                }
+                step = -1;
+            }
+            else if (nextFrame < m_PreviousFrame)
             {
                 numFramesToCheckFor = (m_CurrentClip.ClipFrames.Count - m_PreviousFrame) + nextFrame;
             }
 
-            //Start at the next frame and increment until we have the number of frames we need to check for events
-            int frameChecking = m_PreviousFrame + 1;
+            //Start at the next frame and step in the play direction until we have the number of frames we need to check for events
+            int frameChecking = m_PreviousFrame + step;
             for (int i = 0; i < numFramesToCheckFor; i++)
             {
                 if (frameChecking >= m_CurrentClip.ClipFrames.Count)
                 {
                     frameChecking = 0;
                 }
+                else if (frameChecking < 0)
+                {
+                    frameChecking = m_CurrentClip.ClipFrames.Count - 1;
+                }
                 if (m_CurrentClip.ClipFrames[frameChecking].TriggerEvent)
                 {
                     m_AnimatedSprite.TriggerFrameEvent(frameChecking);
                 }
-                frameChecking++;
+                frameChecking += step;
             }
             m_PreviousFrame = nextFrame;
         }

@@ -26,9 +26,14 @@ public class AlriLixAnimationBehaviourPingPong : AlriLixAnimationBehaviour
     /// <param name="playInReverse">[Optional] Play the animation in reverse</param>
     public override void Play(int frame, bool playInReverse)
     {
-        base.Play(frame, playInReverse);
         m_IsGoingForward = !playInReverse;
         m_HasChangedDirection = false;
+        base.Play(frame, playInReverse);
+    }
+
+    protected override bool IsGoingBackward
+    {
+        get { return !m_IsGoingForward; }
     }
 
     /// <summary>
