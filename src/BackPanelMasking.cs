@@ -72,6 +72,8 @@ public class BackPanelMasking : MonoBehaviour
             // Set Values upon Awake
             m_Material.SetFloat(  ShaderProperties.TOP_CUTOFF, m_TopRatioCutoff );
             m_Material.SetVector( ShaderProperties.DIMENSIONS, m_Dimensions );
+            m_Material.SetFloat(  ShaderProperties.LEFT_LIMIT, m_LimitLeft.position.x );
+            m_Material.SetFloat(  ShaderProperties.RIGHT_LIMIT, m_LimitRight.position.x );
         }
 
         m_PreviousLeft = m_LimitLeft.position.x;
