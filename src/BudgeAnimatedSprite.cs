@@ -79,7 +79,7 @@ public class BudgeAnimatedSprite : AlriLix
         set
         {
             m_ClipId = value;
-            if (AnimationData.AnimationClips.Count > 0)
+            if (AnimationData != null && AnimationData.AnimationClips.Count > 0)
             {
                 SwitchCollectionAndSprite(
                     AnimationData.AnimationClips[m_ClipId].ClipFrames[0].SpriteAtlas,
