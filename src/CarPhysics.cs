@@ -393,7 +393,7 @@ public class CarPhysics : MonoBehaviour
     {
         m_CurrentModifiers.Add(modifiers);
         m_CurrentModifiers.Sort((a, b) => a.Priority.CompareTo(b.Priority));
-        m_CurrentModifiers[m_CurrentModifiers.Count-1].StartModifier();
+        modifiers.StartModifier();
     }
 
     public void EndModifier(string id)
@@ -438,7 +438,7 @@ public class CarPhysics : MonoBehaviour
 
             float maxSpeed = MaxSpeed;
 
-            float speedRatio = Mathf.Clamp01(Mathf.Min(m_Velocity.magnitude, maxSpeed) / maxSpeed);
+            float speedRatio = maxSpeed == 0 ? 0 : Mathf.Clamp01(Mathf.Min(m_Velocity.magnitude, maxSpeed) / maxSpeed);
             float accelerationRatio = m_AccelerationCurve.Evaluate(speedRatio);
 
             float acceleration = Mathf.Lerp(StartAcceleration, EndAcceleration, accelerationRatio);
