@@ -43,8 +43,8 @@ public class CharacterSelectScroller : ScrollData
         // Quick sort unlocked cars by level
         unlockedCars.Sort(delegate (eCars y, eCars x)
         {
-            return SingletonComponent<PlayerCarsDataManager>.Instance.RankingScore(y).
-                CompareTo(SingletonComponent<PlayerCarsDataManager>.Instance.RankingScore(x));
+            return SingletonComponent<PlayerCarsDataManager>.Instance.RankingScore(x).
+                CompareTo(SingletonComponent<PlayerCarsDataManager>.Instance.RankingScore(y));
         });
 
         // Quicksort locked cars by ranking score as well

@@ -286,10 +286,14 @@ namespace BBDrift.Tests
             PlayerCarsDataManager.Instance.UnlockCar(CarUtilities.eCars.BUMBLEBEE, false);
             PlayerCarsDataManager.Instance.UnlockCar(CarUtilities.eCars.CAMARO, false);
             SaveManager.Instance.Save(StatDisplay.PREVIOUS_SELECTED_CHARACTER_KEY, "CAMARO");
+            PlayerCarsDataManager.Instance.UpgradeStat(CarUtilities.eCars.CAMARO, CarUtilities.eStat.BLASTER, false);
 
             FlowManager flow = StartFlow();
 
-            Assert.Equal("CAMARO", flow.CurrentView.GetComponentInChildren<ScrollItemController>().GetSelectedComponent().ItemId);
+            // The unlocked cars come first, the highest ranked (Camaro, upgraded once) leading.
+            ScrollItemController scroller = flow.CurrentView.GetComponentInChildren<ScrollItemController>();
+            Assert.Equal(new[] { "CAMARO", "BUMBLEBEE" }, scroller.ScrollData.ComponentList.Take(2).Select(item => item.ItemId));
+            Assert.Equal("CAMARO", scroller.GetSelectedComponent().ItemId);
             Transform card = flow.CurrentView.GetComponentInChildren<CharacterUI>().transform;
             Assert.Equal("AUTOBOT_NAME_UNDERCOVERBUMBLEBEE", card.Find("m_CharacterName").GetComponent<TextMesh>().text);
             Assert.Equal("1", card.Find("m_CharacterLevel").GetComponent<TextMesh>().text);
