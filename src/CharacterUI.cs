@@ -46,11 +46,20 @@ public class CharacterUI : MonoBehaviour
             }
         }
         Bounds bounds = new Bounds();
+        bool hasBounds = false;
         foreach (var item in renderers)
         {
             if (item != null)
             {
-                bounds.Encapsulate(item.bounds);
+                if (hasBounds)
+                {
+                    bounds.Encapsulate(item.bounds);
+                }
+                else
+                {
+                    bounds = item.bounds;
+                    hasBounds = true;
+                }
             }
         }
         BoxCollider boxCollider = gameObject.GetComponent<BoxCollider>();
