@@ -418,9 +418,12 @@ public class EventsView : View
 			if(output.streamName.Contains("HideScrollItem"))
 			{
 				int index = int.Parse(output.streamName.Substring(output.streamName.Length - 1));
-				Animator animator = m_Scroller.ScrollData.ComponentList[index].m_ToBeDisplayed.GetComponent<Animator>();
+				if(index < m_Scroller.ScrollData.ComponentList.Count)
+				{
+					Animator animator = m_Scroller.ScrollData.ComponentList[index].m_ToBeDisplayed.GetComponent<Animator>();
 
-				m_HidePreviousEventTimeline.SetGenericBinding(output.sourceObject, animator);
+					m_HidePreviousEventTimeline.SetGenericBinding(output.sourceObject, animator);
+				}
 			}
 		}
 
