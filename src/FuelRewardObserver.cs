@@ -171,7 +171,7 @@ public class FuelRewardObserver
         float percentMultiplier = m_FuelConfig.ActiveConfig.FasterRefillInPercentage / 100f;
 
         float totalRefillMinutes = m_FuelConfig.ActiveConfig.RefillIntervalInMinutes * amount;
-        float offset = (totalRefillMinutes - minutesOfFasterRefuel) + percentMultiplier * minutesOfFasterRefuel;
+        float offset = totalRefillMinutes - percentMultiplier * minutesOfFasterRefuel;
 
         m_LastRefuelTimeStamp = m_LastRefuelTimeStamp.AddMinutes(offset);
 
