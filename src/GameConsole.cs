@@ -161,6 +161,11 @@ public class GameConsole : SingletonComponent<GameConsole>
 			if(m_DisabledTocuhes == true)
 			{
 				TouchManager.Instance.IsHandlingTouches = true;
+				m_DisabledTocuhes = false;
+				if (m_CurrentEventSystem != null)
+				{
+					m_CurrentEventSystem.enabled = true;
+				}
 			}
 			ShowConsole = false;
 		}
