@@ -344,7 +344,7 @@ public class InterpolateValue {
     }
 
     private static float InverseQuadIn(float value, float modifier, float startValue) {
-        return Mathf.Pow((value - startValue) / modifier, 0.5f);
+        return Mathf.Pow(Mathf.Max(0f, (value - startValue) / modifier), 0.5f);
     }
 
     public static float QuadOut(float ratio, float modifier, float startValue = 0) {
