@@ -28,6 +28,7 @@ namespace TelraTia.BBDrift.Common
                 {
                     if (trueDampen > 0)
                     {
+                        m_Sprites[i].MeshRenderer.enabled = true;
                         m_Sprites[i].color = new Color(m_Sprites[i].color.r, m_Sprites[i].color.g, m_Sprites[i].color.b, trueDampen);
                     }
                     else
@@ -40,6 +41,7 @@ namespace TelraTia.BBDrift.Common
                 {
                     if (trueDampen > 0)
                     {
+                        m_Renderers[i].enabled = true;
                         Color c = m_Renderers[i].material.color;
                         c.a = trueDampen;
                         m_Renderers[i].material.color = c;
