@@ -165,11 +165,22 @@ namespace TelraTia.BBDrift.Common
 
             InitMaterials();
 
+            if(m_FlashInit)
+            {
+                m_HealthComponent.OnHit -= OnHit;
+                m_HealthComponent.OnHit += OnHit;
+            }
+
             if(m_StateChangingSprite != null && !string.IsNullOrEmpty(m_NormalStateSprite))
             {
                 m_StateChangingSprite.SwitchSprite(m_NormalStateSprite);
                 
                 InitStateChangingColorRamp();
+
+                if(m_ColorRampFlashingShader == null)
+                {
+                    m_ColorRampFlashingShader = Shader.Find(FLASHING_COLOR_RAMP_SHADER);
+                }
 
                 Material stateChangingMat = m_StateChangingSprite.MeshRenderer.sharedMaterial;
                 if(stateChangingMat.shader != m_ColorRampFlashingShader)
