@@ -17,7 +17,10 @@ namespace TelraTia.BBDrift.Common
 
             for (int i = 0; i < m_TriggerList.Count; i++)
             {
-                m_TriggerList[i].ResetTrigger();
+                if (m_TriggerList[i] != null)
+                {
+                    m_TriggerList[i].ResetTrigger();
+                }
             }
         }
 
