@@ -596,7 +596,7 @@ namespace TelraTia.BBDrift.Common
                 for (int i = 0; i < multiType.Count; i++)
                 {
                     m_LoadedBosses.Add(FormatPath(m_BossPrefabPaths[multiType[i]]));
-                    m_LoadingQueue.Enqueue(new LoadingElement(m_BossPrefabPaths[multiType[i]], eAssetType.GameObject));
+                    LoadAsync<GameObject>(m_BossPrefabPaths[multiType[i]]);
                 }
             }
             else if (activeBossData != null)
@@ -1158,6 +1158,20 @@ namespace TelraTia.BBDrift.Common
                     if (m_OverwrittenData[m_OverrittenSegmentMap[segments[i]]].OverrideSegment != null)
                     {
                         Debug.LogWarning("Trying to override an already overritten segment with data.");
+                    }
+                }
+
+                var segmentSpacingList = m_Config.ActiveConfig.SegmentSpacingData;
+
+                if (segmentSpacingList != null && segmentSpacingList.Count > 0)
+                {
+                    foreach (var item in segmentSpacingList)
+                    {
+                        if (item.Segments.Contains(segments[i]))
+                        {
+                            loadedSegment.m_Difficulty = new MinMaxInt(NEVER_SPAWN_DIFFICULTY, NEVER_SPAWN_DIFFICULTY);
+                            break;
+                        }
                     }
                 }
 
