@@ -44,7 +44,7 @@ namespace TelraTia.BBDrift.Common
         Directory.CreateDirectory(filePath);
       }
 
-      string fileName = string.Format(LogFormats.FILE_NAME, DateTime.Now.ToString("F"));
+      string fileName = string.Format(LogFormats.FILE_NAME, DateTime.Now.ToString("yyyy-MM-dd HH-mm-ss"));
       filePath += fileName;
 
       File.WriteAllText(filePath, logText);
