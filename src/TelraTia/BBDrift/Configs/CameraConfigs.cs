@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using TelraTia.Configurations;
 using TelraTia.JsonUtilities;
 using System.Collections;
+using System.Globalization;
 using UnityEngine;
 
 namespace TelraTia.BBDrift.Configs
@@ -47,7 +48,7 @@ public class CameraConfigs : SwrveDynamicConfiguration
 
             foreach (string key in values.Keys) {
                 float fKey = 0f;
-                float.TryParse(key, out fKey);
+                float.TryParse(key, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out fKey);
 
                 float fValue = 0.4f;
                 float.TryParse(values[key].ToString(), out fValue);
