@@ -226,7 +226,7 @@ namespace TelraTia.BBDrift.Configs
                             type = (CarUtilities.ePickup)Enum.Parse(typeof(CarUtilities.ePickup), keyd);
                         }
 
-                        dict.Add(type, Convert.ToInt32(dropChancesConfig[key]));
+                        dict.Add(type, Convert.ToSingle(dropChancesConfig[key]));
                     }
                 }
             }
