@@ -46,6 +46,7 @@ namespace TelraTia.BBDrift
 
         public void OnContinueSelected()
         {
+            m_HintTimer.m_OnDone = () => { };
             m_CircleTransition.ShowScreen(m_CircleParameters);
         }
 
