@@ -312,7 +312,7 @@ namespace TelraTia.BBDrift.Enemy
         }
 
         // Less available rammers than targetCount, since we promised not to use the same model twice, we skip the rest
-        if (seenCars.Count == 0) {
+        if (cars.Count == 0) {
           totalHealth = 0;  // Let the casters know we haven't spent all our health
           ChaseMode.StopRammerSpawning();
           break;
