@@ -235,7 +235,7 @@ namespace TelraTia.BBDrift.FTUX
             get
             {
                 List<string> list = m_Config.ActiveConfig.OnboardingStates;
-                int cachedIndex = 0;
+                int cachedIndex = list.Count;
                 for (int i = 0; i < list.Count; i++)
                 {
                     if (m_OnboardingStateStatus.ContainsKey(list[i]) &&
