@@ -88,6 +88,7 @@ namespace TelraTia.BBDrift.GameModes
             m_HeliEntity = null;
             m_PlaneEntity = null;
             m_MortarEntity = null;
+            m_MortarCoordinator = null;
             m_CurrentPhase = 0;
             m_BossSpawned = false;
 
