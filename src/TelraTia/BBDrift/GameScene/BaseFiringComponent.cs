@@ -244,7 +244,7 @@ namespace TelraTia.BBDrift.GameScene {
             }
             
             if (straightRows == 0){ return; }
-            if (straightRows > 2){
+            if (m_IsTrishotFiring && straightRows > 2){
                 wasVFiring = true;
             }
 
@@ -362,6 +362,7 @@ namespace TelraTia.BBDrift.GameScene {
             }
 
             if (m_AlternateBetweenRows && m_CurrentFiringData.Rows > 0) {
+                m_CenterOffset += firingLocation.right * m_CurrentFiringData.GapBetweenBullets * Mathf.Max(0, m_NextRowToFire - 1);
                 FireRow(m_NextRowToFire, firingLocation);
                 m_NextRowToFire++;
                 if (m_NextRowToFire >= m_CurrentFiringData.Rows) { m_NextRowToFire = 0; }
