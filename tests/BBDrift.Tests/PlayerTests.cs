@@ -198,6 +198,9 @@ namespace BBDrift.Tests
             scene.Cameras.SwitchCamera(eCameraType.CAR);
             Assert.Equal(11, carCamera.Priority);
             Assert.Equal(10, scene.VirtualCameras[eCameraType.LOADING].Priority);
+            // Before any zoom, the lens keeps its size.
+            StandIn.Step(10, 0.02f);
+            Assert.Equal(10f, carCamera.m_Lens.OrthographicSize);
 
             // From the config: no zoom at 15 u/s and below, 1.25 times at 32 u/s and above.
             scene.Cameras.SetVelocity(new Vector2(0f, 32f));

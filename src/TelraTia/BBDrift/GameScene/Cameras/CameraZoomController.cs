@@ -18,6 +18,7 @@ namespace TelraTia.BBDrift.GameScene.Cameras
         private void Awake()
         {
             m_InitialOrthographicSize = m_CinemachineCamera.m_Lens.OrthographicSize;
+            TargetOrthographicSize    = m_InitialOrthographicSize;
         }
 
         private void Update()
