@@ -345,19 +345,18 @@ namespace BBDrift.Scenes
             var strafe = new FlyingBossEntity.sHeliSequence
             {
                 ID = "Lane0", Duration = 1f, ShowTellBefore = true, MovementType = HeliMovementController.eMovementType.GoToLane,
-                Lane = 0, Height = 0, NumberOfBurst = 2, FiringStartDelay = 0.2f, FiringEndBuffer = 0.2f,
+                Lane = 0, Height = 0, NumberOfBurst = 1, FiringStartDelay = 0.2f, FiringEndBuffer = 0.2f,
                 Shot = new FlyingBossEntity.sShot { AttackType = HeliFiringComponent.eAttackType.SingleShot, IsAimed = true, ProjectileSpeedMod = 1f },
             };
             var patterns = new List<FlyingBossEntity.sPattern> { new FlyingBossEntity.sPattern { ID = "Strafe", Sequences = new List<FlyingBossEntity.sHeliSequence> { strafe } } };
             var drop = new FlyingBossEntity.sHeliSequence
             {
-                ID = "Drop", Duration = 1f, MovementType = HeliMovementController.eMovementType.GoToLane, Lane = 5, Height = 0,
-                NumberOfBurst = 1, FiringStartDelay = 0.9f,
-                Shot = new FlyingBossEntity.sShot { AttackType = HeliFiringComponent.eAttackType.PickUp, Pickup = CarUtilities.ePickup.LASER_PICKUP },
+                ID = "Right", Duration = 1f, MovementType = HeliMovementController.eMovementType.GoToLane, Lane = 5, Height = 0, Shot = new FlyingBossEntity.sShot(),
             };
             var hold = new FlyingBossEntity.sHeliSequence
             {
-                ID = "Hold", Duration = 4f, MovementType = HeliMovementController.eMovementType.GoToLane, Lane = 5, Height = 0, Shot = new FlyingBossEntity.sShot(),
+                ID = "Hold", Duration = 4f, MovementType = HeliMovementController.eMovementType.GoToLane, Lane = 5, Height = 0, NumberOfBurst = 1,
+                Shot = new FlyingBossEntity.sShot { AttackType = HeliFiringComponent.eAttackType.PickUp, Pickup = CarUtilities.ePickup.LASER_PICKUP },
             };
             patterns.Add(new FlyingBossEntity.sPattern { ID = "Drop", Sequences = new List<FlyingBossEntity.sHeliSequence> { drop, hold } });
             return patterns;

@@ -198,7 +198,10 @@ namespace BBDrift.Tests
             Assert.Equal("Tell", tell.CurrentAnimation);
             Assert.Equal(0f, heli.transform.position.x, 3);
             Assert.True(heli.transform.position.y > run.Scene.Car.transform.position.y + 10f);
-            run.Drive(28);
+            // Both shots are out within the move's second: the first once the firing delay is over, not twice that.
+            run.Drive(22);
+            Assert.Equal(2, run.Scene.FlyingProjectiles().Count);
+            run.Drive(6);
             Assert.Equal(-7.5f, heli.transform.position.x, 2);
             Assert.Equal(2, run.Scene.FlyingProjectiles().Count);
 

@@ -415,7 +415,7 @@ namespace TelraTia.BBDrift.GameScene
             {
 				if(i == 0)
 				{
-					m_QueuedShots.Enqueue(new sShot(shot, m_CurrentSequence.FiringStartDelay));
+					m_QueuedShots.Enqueue(new sShot(shot, 0f));
 				}
 				else
 				{
