@@ -228,8 +228,8 @@ namespace TelraTia.BBDrift.GameScene
 
         public void ExtendByDuration(float duration)
         {
+            m_TotalTime += duration - m_Lifetime;
             m_Lifetime = duration;
-            m_TotalTime = duration;
         }
 
         /// <summary>
