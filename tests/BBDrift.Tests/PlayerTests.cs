@@ -259,6 +259,20 @@ namespace BBDrift.Tests
             StandIn.Step(20, 0.02f);
             Assert.True(missile.Direction.x > 0.1f);
             Assert.True(Vector2.Distance(missile.transform.position, target.transform.position) < Vector2.Distance(start, target.transform.position));
+
+            // Far up the road, it heads for the destructible ahead, not a nearer one behind it.
+            target.gameObject.SetActive(false);
+            missile.DestroyProjectile();
+            StandIn.Step(1, 0.02f);
+            scene.Car.transform.position = new Vector3(0f, 300f, 0f);
+            var ahead = GameContent.Spawn<GameEntityDestructible>(scene, GameContent.STEEL_WALL, new Vector2(4f, 306f), "BreakableWall");
+            GameContent.Spawn<GameEntityDestructible>(scene, GameContent.STEEL_WALL, new Vector2(-2f, 298f), "BreakableWall");
+            scene.MissileLauncher.ForceFire();
+            missile = scene.Projectiles.GetComponentInChildren<MissileComponent>();
+            start = missile.transform.position;
+            StandIn.Step(20, 0.02f);
+            Assert.True(missile.Direction.x > 0.1f);
+            Assert.True(Vector2.Distance(missile.transform.position, ahead.transform.position) < Vector2.Distance(start, ahead.transform.position));
         }
 
         [Fact]

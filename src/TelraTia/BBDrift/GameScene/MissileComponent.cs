@@ -175,7 +175,7 @@ namespace TelraTia.BBDrift.GameScene
                     if (m_SeekingColliders[i].enabled)
                     {
                         float distance = Vector2.Distance(transform.position, m_SeekingColliders[i].transform.position);
-                        float newDot = Vector2.Dot(transform.position.normalized, m_SeekingColliders[i].transform.position.normalized);
+                        float newDot = Vector2.Dot(m_Direction.normalized, ((Vector2)(m_SeekingColliders[i].transform.position - transform.position)).normalized);
 
                         BoostConfig.sBoostConfig config = ConfigLoader.Instance.BoostConfig.ActiveConfig;
                         float ratio = (-newDot * config.HomingDotWeight) + (distance / SEEK_RADIUS * config.HomingDistanceWeight);
