@@ -193,11 +193,11 @@ namespace TelraTia.BBDrift.GameScene
                     {
                         if (m_Direction > 0)
                         {
-                            m_CurrentPosition = 0;
+                            m_CurrentPosition = -1;
                         }
                         else
                         {
-                            m_CurrentPosition = m_RelativePositions.Length -1;
+                            m_CurrentPosition = m_RelativePositions.Length;
                         }
                     } else if (m_PingPong && m_RelativePositions.Length >= MINIMUM_POSITIONS_FOR_PING_PONG)
                     {
