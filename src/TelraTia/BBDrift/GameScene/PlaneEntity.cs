@@ -690,6 +690,10 @@ namespace TelraTia.BBDrift.GameScene
         {
             AudioManager.Instance.PlaySFX(m_ChargeClip);
             bool isBomber = m_CurrentMode == ePlaneMode.Bomber;
+            if (isBomber)
+            {
+                CalculateCharge(m_CurrentCharge);
+            }
             Vector3[] anchors = ScreenEdgeCoordsToOffScreenAnchors(m_CurrentChargeCalculated[0], m_CurrentChargeCalculated[1], false);
             m_MovementController.SetAtoBMovement(anchors[0], anchors[1], m_CurrentCharge.m_ChargeDuration, true, true, isBomber ? m_Shadow : null, m_CurrentCharge.m_EaseType);
             if (isBomber)
