@@ -276,7 +276,7 @@ namespace TelraTia.BBDrift.GameScene
 
         public void RestrictZoneAroundEdge(Vector2 offsetPercentageFromScreenEdge)
         {
-			RestrictZoneAroundEdge(offsetPercentageFromScreenEdge.x, offsetPercentageFromScreenEdge.y, offsetPercentageFromScreenEdge.x, offsetPercentageFromScreenEdge.y);
+			RestrictZoneAroundEdge(offsetPercentageFromScreenEdge.x, offsetPercentageFromScreenEdge.x, offsetPercentageFromScreenEdge.y, offsetPercentageFromScreenEdge.y);
         }
 
 		public void RestrictZoneAroundEdge(float leftOffset, float rightOffset, float upOffset, float downOffset)
