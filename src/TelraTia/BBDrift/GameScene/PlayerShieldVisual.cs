@@ -114,13 +114,14 @@ namespace TelraTia.BBDrift.GameScene
 
         private void ResetToActiveScale()
         {
-            Vector2 colliderExtents = m_PlayerCollider.bounds.extents;
+            var activeCollider = m_PlayerCollider;
+            Vector2 colliderExtents = activeCollider.bounds.extents;
 
             if (m_PlayerCar.Context.CurrentState.StateId == CarContext.eCarStates.CAR_TO_ROBOT.ToString()
                 || m_PlayerCar.Context.CurrentState.StateId == CarContext.eCarStates.ROBOT_RUN.ToString())
             {
-                m_PlayerCollider = m_PlayerCar.Context.ShieldCollider;
-                CircleCollider2D circleCollider = m_PlayerCollider as CircleCollider2D;
+                activeCollider = m_PlayerCar.Context.ShieldCollider;
+                CircleCollider2D circleCollider = activeCollider as CircleCollider2D;
                 float radiusValue = circleCollider.radius;
                 colliderExtents = new Vector2(radiusValue, radiusValue);
             }
@@ -130,14 +131,14 @@ namespace TelraTia.BBDrift.GameScene
 
             sideletScale.y = colliderExtents.y;
 
-            m_LeftSide.localPosition = m_PlayerCollider.offset + new Vector2(-colliderExtents.x, 0f);
-            m_RightSide.localPosition = m_PlayerCollider.offset + new Vector2(colliderExtents.x, 0f);
+            m_LeftSide.localPosition = activeCollider.offset + new Vector2(-colliderExtents.x, 0f);
+            m_RightSide.localPosition = activeCollider.offset + new Vector2(colliderExtents.x, 0f);
 
             m_LeftSide.localScale = sideletScale;
             m_RightSide.localScale = sideletScale;
 
-            m_TopSide.localPosition = m_PlayerCollider.offset + new Vector2(0f, colliderExtents.y);
-            m_BottomSize.localPosition = m_PlayerCollider.offset + new Vector2(0f, -colliderExtents.y);
+            m_TopSide.localPosition = activeCollider.offset + new Vector2(0f, colliderExtents.y);
+            m_BottomSize.localPosition = activeCollider.offset + new Vector2(0f, -colliderExtents.y);
 
             m_TopSide.localScale = sideScale;
             m_BottomSize.localScale = sideScale;
