@@ -193,7 +193,10 @@ namespace TelraTia.BBDrift.GameScene
         public virtual void InitPreview(float speed)
         {
             m_Collider.enabled = false;
-            m_DistanceCollider.enabled = false;
+            if (m_DistanceCollider != null)
+            {
+                m_DistanceCollider.enabled = false;
+            }
             m_Speed = speed;
 
             if (m_Trail != null)
