@@ -64,7 +64,7 @@ namespace TelraTia.BBDrift
         {
             m_EmphasisHintTimer.Update();
             // Revert Highlights for any that have moved elsewhere
-            foreach (Transform go in m_HighlightedTransforms.Where(x => x.Key.position.z != (GetPositionForHighlight + x.Value.y)).Select(x => x.Key))
+            foreach (Transform go in m_HighlightedTransforms.Where(x => x.Key != null && x.Key.position.z != (GetPositionForHighlight + x.Value.y)).Select(x => x.Key))
             {
                 if (go != null)
                 {
@@ -105,7 +105,10 @@ namespace TelraTia.BBDrift
             {
                 if (m_HighlightedTransforms.ContainsKey(target))
                 {
-                    target.position = new Vector3(target.position.x, target.position.y, m_HighlightedTransforms[target].x);
+                    if (target != null)
+                    {
+                        target.position = new Vector3(target.position.x, target.position.y, m_HighlightedTransforms[target].x);
+                    }
                     m_HighlightedTransforms.Remove(target);
 
                     if (m_State == HighlighterState.ANIMATING)
@@ -176,6 +179,7 @@ namespace TelraTia.BBDrift
             {
                 m_BlockerButton.ButtonFiredResponse -= IncorrectTap;
                 m_BlockerButton.ButtonFiredResponse += IncorrectTap;
+                m_BlockerButton.gameObject.SetActive(true);
 
                 for (int i = 0; i < m_OverrideButtonBlockers.Length; i++)
                 {
