@@ -31,7 +31,7 @@ namespace TelraTia.BBDrift
 		public override string Description => string.Format(
 						LocalizationManager.Instance.GetLocalizedString(ConfigData.DescriptionFormat),
 						this.NumericalObjectives,
-						LocalizationManager.Instance.GetLocalizedString(LocalizationUtilities.CAR_TYPE_TOSTRING[m_CurrentCar.Value]));
+						LocalizationManager.Instance.GetLocalizedString(LocalizationUtilities.CAR_TYPE_TOSTRING[m_CurrentCar.GetValueOrDefault(CarUtilities.eCars.BUMBLEBEE)]));
 
 		public override string[] IconLayers
 		{
