@@ -389,6 +389,7 @@ namespace BBDrift.Tests
             GameEventDispatcher.DispatchEvent(new ScoreEvent(ScoreController.eScoreType.NEAR_MISS));
             Assert.Equal(16, scene.Score.Score);
             Assert.Equal(16, scene.Score.ScoreTotalPerType[ScoreController.eScoreType.NEAR_MISS]);
+            Assert.Equal("1600", scene.Score.transform.Find("ScoreText").GetComponent<TextMeshPro>().text);
 
             // Each points popup shows the points in the HUD's scale (x100) and goes back to its pool once played.
             Assert.Contains(scene.Score.GetComponentsInChildren<ScoreVisual>(), visual => visual.GetComponent<TextMeshPro>().text == "400");

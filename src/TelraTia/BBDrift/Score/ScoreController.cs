@@ -293,7 +293,7 @@ namespace TelraTia.BBDrift.Score
 				}
 				else
 				{
-					textScore = m_Score;
+					textScore = m_Score * m_Config.ScoreFactor;
 				}
 
 				m_ScoreText.text = textScore.ToString();
