@@ -47,6 +47,18 @@ namespace TelraTia.BBDrift.Timeline
         m_HorizontalShakeTimer = 0;
         m_VerticalShakeTimer = 0;
         SetShakePosition();
+
+        if (m_ShakeWasEnabled)
+        {
+          if (m_UseLocalPosition)
+          {
+            transform.localPosition = m_InitialPosition;
+          }
+          else
+          {
+            transform.position = m_InitialPosition;
+          }
+        }
       }
 
       m_ShakeWasEnabled = m_ShakeEnabled;
