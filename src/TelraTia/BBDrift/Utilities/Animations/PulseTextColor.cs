@@ -90,6 +90,10 @@ namespace TelraTia.BBDrift.Utilities.Animations
             if (m_PlayOnAwake)
             {
                 Initialize();
+                if (m_StartDelay <= 0f)
+                {
+                    TurnOn();
+                }
             }
         }
         void Update()
