@@ -42,7 +42,8 @@ namespace TelraTia.BBDrift.Utilities
             {
                 Debudge.Log("returning added up internet time");
                 // use time elapsed from last known internet time
-                callback(m_LastInternetTime.Add(diff), null); // no need to do sanity check on because we're using a previous datetime
+                bool hasSynced = m_LastDeviceTime != new DateTime();
+                callback(m_LastInternetTime.Add(diff), hasSynced ? null : new Exception("Internet Time has not been received yet. Returned LastInternetTime (remote) plus time since LastDeviceTime (local).")); // an error is only reported when no previous internet datetime exists
             }
         }
         #endregion
