@@ -84,6 +84,10 @@ namespace TelraTia.BBDrift.VFX
         private void Awake()
         {
             SetEnabled(false);
+            if (m_GlowRenderer != null)
+            {
+                m_GlowRenderer.enabled = false;
+            }
             m_Electricity.RefreshPositionsOnUpdate = true;
         }
 
