@@ -141,8 +141,15 @@ namespace TelraTia.BBDrift.WorldWideEvents
 			
 			if (hash.ContainsKey(SerializationKeys.EVENT_TYPE_KEY))
 			{
-				object eventType = System.Enum.Parse(typeof(EventManager.eEventType), hash[SerializationKeys.EVENT_TYPE_KEY] as string);
-				if (System.Enum.IsDefined(typeof(EventManager.eEventType), eventType))
+				string eventTypeName = hash[SerializationKeys.EVENT_TYPE_KEY] as string;
+				object eventType = null;
+				if (eventTypeName != null)
+				{
+					try { eventType = System.Enum.Parse(typeof(EventManager.eEventType), eventTypeName); }
+					catch (System.ArgumentException) { }
+					catch (System.OverflowException) { }
+				}
+				if (eventType != null && System.Enum.IsDefined(typeof(EventManager.eEventType), eventType))
 				{
 					eventData.EventType = (EventManager.eEventType)eventType;
 				}
