@@ -263,7 +263,7 @@ namespace TelraTia.BBDrift.WorldWideEvents
         {
             get
             {
-                if (m_CurrentEventDate == null)
+                if (m_CurrentEventDate == null || m_CurrentTier >= CurrentEventData.Tiers.Length)
                 {
                     return -1;
                 }
@@ -605,7 +605,7 @@ namespace TelraTia.BBDrift.WorldWideEvents
                 {
                     AddRewards(
                         this.PreviousEventData,
-                        m_PreviousEventTier == PreviousEventData.Tiers.Length - 1,
+                        m_PreviousEventTier == PreviousEventData.Tiers.Length,
                         m_PreviousEventLastCollectedTier,
                         m_PreviousEventTier - 1,
                         ref rewards,
@@ -620,7 +620,7 @@ namespace TelraTia.BBDrift.WorldWideEvents
                 {
                     AddRewards(
                         this.CurrentEventData,
-                        m_CurrentScore >= CurrentEventData.Tiers[CurrentTier - 1].ScoreRequirement,
+                        CurrentTier == CurrentEventData.Tiers.Length,
                         m_LastCollectedTier,
                         CurrentTier - 1,
                         ref rewards,
@@ -838,6 +838,8 @@ namespace TelraTia.BBDrift.WorldWideEvents
                 SaveManager.Instance.Save(PLAYER_PREV_TIER_KEY, m_PreviousEventTier);
                 SaveManager.Instance.Save(PREV_EVENT_INSTANCE_ID_KEY, m_PreviousEventInstanceID);
                 SaveManager.Instance.Save(LAST_REWARDED_EVENT_KEY, m_LastRewardedEventHash);
+                SaveManager.Instance.Save(PLAYER_LAST_COLLECTED_TIER_KEY, m_LastCollectedTier);
+                SaveManager.Instance.Save(PLAYER_PREVIOUS_LAST_COLLECTED_TIER_KEY, m_PreviousEventLastCollectedTier);
             }
 
             if (m_ServerEventDatas != null &&
