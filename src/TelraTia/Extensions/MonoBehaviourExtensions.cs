@@ -16,7 +16,7 @@ namespace TelraTia.Extensions
             Transform parent = self.transform.parent;
             UnityEngine.Object retVal = null;
 
-            while (parent != null && (retVal == null || (retVal != null && !(retVal as MonoBehaviour).enabled)))
+            while (parent != null && (retVal == null || (retVal is MonoBehaviour && !(retVal as MonoBehaviour).enabled)))
             {
                 retVal = parent.GetComponent(typeof(T));
                 parent = parent.parent;
