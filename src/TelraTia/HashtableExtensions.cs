@@ -26,7 +26,7 @@ namespace TelraTia
                             return returnVal; 
                         }
                     }
-                    else
+                    else if (value != null)
                     {
                         int intValue = (int)Convert.ChangeType(value, typeof(int));
                         returnVal = (T)Enum.ToObject(inputType, intValue);
@@ -37,7 +37,7 @@ namespace TelraTia
                 else if (inputType.IsValueType) //If it's a value type check it's type
                 {
                     bool emptyStringIfNotString = (value as string == string.Empty && inputType != typeof(string));
-                    if (!emptyStringIfNotString)
+                    if (!emptyStringIfNotString && value != null)
                     {
                         returnVal = (T)Convert.ChangeType(value, inputType);
                     }
