@@ -596,7 +596,7 @@ namespace BBDrift.Tests
             var canvasObject = new GameObject("HUD");
             canvasObject.SetActive(false);
             Canvas canvas = canvasObject.AddComponent<Canvas>();
-            SetField(canvasObject.AddComponent<RalvoRo.DorlaZa>(), "m_CameraToAttachTo", RalvoRo.eCameraTypes.GUI);
+            SetField(canvasObject.AddComponent<RalvoRo.AttachCanvasToCamera>(), "m_CameraToAttachTo", RalvoRo.eCameraTypes.GUI);
             canvasObject.SetActive(true);
             StandIn.Step();
 

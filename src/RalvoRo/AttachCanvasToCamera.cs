@@ -3,7 +3,7 @@ using UnityEngine;
 namespace RalvoRo
 {
     [RequireComponent(typeof(Canvas))]
-    public class DorlaZa : MonoBehaviour
+    public class AttachCanvasToCamera : MonoBehaviour
     {
         [SerializeField] private eCameraTypes m_CameraToAttachTo;
 
