@@ -15,7 +15,7 @@ using Xunit;
 namespace BBDrift.Tests
 {
     /// <summary>
-    /// Jobs 22 (character select: choose, preview, upgrade) and 32 (onboarding: the narrative over the character
+    /// The character select (choose, preview, upgrade) and the onboarding (the narrative over the character
     /// select, the forced upgrades and the forced purchase of a second character with free crystals), then the rules
     /// they rest on: the forced character offered once affordable, the saved choice, and the unlock that waits for the
     /// screen's focus.
@@ -105,7 +105,7 @@ namespace BBDrift.Tests
 
         #endregion
 
-        #region Job 22: character select
+        #region Character select
 
         [Fact]
         public void ScrollingSelectsACarAndShowsItsStatsAndAnUpgradeSpendsCoinsElseGoesToTheStore()
@@ -158,7 +158,7 @@ namespace BBDrift.Tests
 
         #endregion
 
-        #region Job 32: onboarding
+        #region Onboarding
 
         [Fact]
         public void InTheOnboardingsFourthLoopTheCharacterSelectOpensTheNarrativeOnceAfterTheFirstBoss()

@@ -14,7 +14,7 @@ using Xunit;
 
 namespace BBDrift.Tests
 {
-    /// <summary>Job 41 (remote configs, region filters, URL maps), job 42's RandomInitializer and their rules.</summary>
+    /// <summary>Remote configs, region filters, URL maps, the RandomInitializer and their rules.</summary>
     public class ConfigTests : GameTest
     {
         private static void RegisterData(string key, string json) => StandIn.RegisterResource("Configs/" + key, new TextAsset(json));

@@ -55,7 +55,7 @@ namespace BBDrift.Tests
     }
 
     /// <summary>
-    /// Jobs 29 (a crate opened and its reward given) and 31 (the boss leaderboard), and the crate sequence's rules.
+    /// A crate opened and its reward given, the boss leaderboard, and the crate sequence's rules.
     /// </summary>
     public class CrateTests : GameTest
     {
@@ -159,7 +159,7 @@ namespace BBDrift.Tests
             Assert.Equal(softCurrency + 500, PlayerFunds.GetAmount<SoftCurrency>());
         }
 
-        #region Job 31: the boss leaderboard
+        #region The boss leaderboard
 
         /// <summary>Waits for the panel to play the sequence, then plays the part of its timeline that animates the panel.</summary>
         private static void PlaySequence(BossLeaderboardPanel panel, string sequence)

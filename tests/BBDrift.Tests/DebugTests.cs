@@ -16,7 +16,7 @@ using Xunit;
 namespace BBDrift.Tests
 {
     /// <summary>
-    /// Issue 13, job 43: god mode, the log console, the show-debug flag and the device tier; then the debug panels'
+    /// God mode, the log console, the show-debug flag and the device tier; then the debug panels'
     /// wiring and the tier's save.
     /// </summary>
     public class DebugTests : GameTest
@@ -70,7 +70,7 @@ namespace BBDrift.Tests
 
         #endregion
 
-        #region Job 43: debug tools
+        #region Debug tools
 
         [Fact]
         public void GodModeToggleStaysOffInThisBuildAndThePlayerStillTakesDamage()

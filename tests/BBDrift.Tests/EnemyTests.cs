@@ -14,7 +14,7 @@ using Xunit;
 
 namespace BBDrift.Tests
 {
-    /// <summary>Jobs 15 to 18: rammers and drones, flying bosses, the mortar boss and the bosses' presentation.</summary>
+    /// <summary>Rammers and drones, flying bosses, the mortar boss and the bosses' presentation.</summary>
     public class EnemyTests : GameTest
     {
         public override void Dispose()
@@ -33,7 +33,7 @@ namespace BBDrift.Tests
 
         #endregion
 
-        #region Job 15: chase squads and drones
+        #region Chase squads and drones
 
         /// <summary>A segment's entity of the resources bundle at the given place, as the segment spawner lays it.</summary>
         private static T Spawn<T>(RunScene run, string id, Vector2 position, int seed) where T : GameEntity
@@ -134,7 +134,7 @@ namespace BBDrift.Tests
 
         #endregion
 
-        #region Job 16: flying bosses
+        #region Flying bosses
 
         /// <summary>A flying boss of the resources bundle, as its trigger takes it from the pools, with the patterns the test gives it.</summary>
         internal static T Boss<T>(RunScene run, string id, List<FlyingBossEntity.sPattern> patterns = null) where T : FlyingBossEntity
@@ -454,7 +454,7 @@ namespace BBDrift.Tests
             Assert.Equal("MULTI_TYPE_BOSS_STATE", loader.Run.Modes.CurrentGameModeState.m_GameModeStateId);
         }
 
-        #region Job 17: the mortar boss
+        #region The mortar boss
 
         [Fact]
         public void MortarsFirstShotIsAPracticeAimedAtTheCarThatTheOnboardingHelpsDodgeAndLeavesACrater()
@@ -572,7 +572,7 @@ namespace BBDrift.Tests
 
         #endregion
 
-        #region Job 18: present bosses
+        #region Present bosses
 
         [Fact]
         public void BossBannerAndMegatronShowTheirTextsAndTheDeathSequenceExplodesThenReportsDone()

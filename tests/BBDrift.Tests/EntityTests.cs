@@ -13,7 +13,7 @@ using Xunit;
 
 namespace BBDrift.Tests
 {
-    /// <summary>Jobs 8 to 11: the run's world (entities, collisions, health, obstacles, turrets, triggers).</summary>
+    /// <summary>The run's world (entities, collisions, health, obstacles, turrets, triggers).</summary>
     public class EntityTests : GameTest
     {
         public override void Dispose()
@@ -23,7 +23,7 @@ namespace BBDrift.Tests
             base.Dispose();
         }
 
-        #region Job 8: collide, take damage, heal and die
+        #region Collide, take damage, heal and die
 
         [Fact]
         public void MediatorHandlesAContactOnceBothSidesReportedIt()
@@ -76,7 +76,7 @@ namespace BBDrift.Tests
 
         #endregion
 
-        #region Job 9: road obstacles
+        #region Road obstacles
 
         [Fact]
         public void ShotBarrelExplodesHurtingThePlayerNearbyAndDestroyingTheWallBesideIt()
@@ -177,7 +177,7 @@ namespace BBDrift.Tests
 
         #endregion
 
-        #region Job 10: turrets and moving hazards
+        #region Turrets and moving hazards
 
         [Fact]
         public void TurretFiresItsBurstsOnlyWhileSeenAndStopsOncePassed()
@@ -213,7 +213,7 @@ namespace BBDrift.Tests
 
         #endregion
 
-        #region Job 11: trigger zones and triggerables
+        #region Trigger zones and triggerables
 
         /// <summary>A segment's zone that turns the car into the robot, across the road, linked (by its data) to a billboard of the segment.</summary>
         private static GameEntityTrigger TransformZone(RunScene run, float y, out GameEntityTriggerable linked)

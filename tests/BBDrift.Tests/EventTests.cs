@@ -17,7 +17,7 @@ using Xunit;
 
 namespace BBDrift.Tests
 {
-    /// <summary>Jobs 28 (the in-game mission toast) and 30 (the world-wide event), then the event's rules.</summary>
+    /// <summary>The in-game mission toast and the world-wide event, then the event's rules.</summary>
     public class EventTests : GameTest
     {
         public override void Dispose()
@@ -55,7 +55,7 @@ namespace BBDrift.Tests
 
         #endregion
 
-        #region Job 28: the in-game mission toast
+        #region The in-game mission toast
 
         [Fact]
         public void AMissionCompletedInARunShowsItsToastWithItsIcon()
@@ -92,7 +92,7 @@ namespace BBDrift.Tests
 
         #endregion
 
-        #region Job 30: the world-wide event
+        #region The world-wide event
 
         [Fact]
         public void HitsOnTheEventsTargetsInARunFillItsTierAndUnlockItsCrate()

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace BBDrift.Tests
 {
-    /// <summary>Job 35: the game-scene loop in a fixed order, manual physics stepping, scene services.</summary>
+    /// <summary>The game-scene loop in a fixed order, manual physics stepping, scene services.</summary>
     public class ExecutionOrderTests : GameTest
     {
         private readonly List<string> m_Log = new List<string>();

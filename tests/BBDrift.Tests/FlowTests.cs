@@ -22,7 +22,7 @@ namespace BBDrift.Tests
         }
     }
 
-    /// <summary>Jobs 21 (menu shell: screen flow and message boxes) and 23 (boost tab), then the flow's rules.</summary>
+    /// <summary>The menu shell (screen flow and message boxes) and the boost tab, then the flow's rules.</summary>
     public class FlowTests : GameTest
     {
         private readonly ActionRecorder m_Recorder = new ActionRecorder();

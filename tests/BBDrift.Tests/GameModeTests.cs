@@ -78,7 +78,7 @@ namespace BBDrift.Tests
 
     }
 
-    /// <summary>Job 4: a run paced by its game modes.</summary>
+    /// <summary>A run paced by its game modes.</summary>
     public class GameModeTests : GameTest
     {
         public override void Dispose()

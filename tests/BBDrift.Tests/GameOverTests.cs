@@ -20,7 +20,7 @@ using static BBDrift.Scenes.Prefabs;
 namespace BBDrift.Tests
 {
     /// <summary>
-    /// Jobs 19, 20 and 24: pausing a run, ending it (game over, backup, revive, boss defeated) and fuel.
+    /// Pausing a run, ending it (game over, backup, revive, boss defeated) and fuel.
     /// </summary>
     public class GameOverTests : GameTest
     {

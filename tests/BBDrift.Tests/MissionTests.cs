@@ -11,7 +11,7 @@ using Xunit;
 namespace BBDrift.Tests
 {
     /// <summary>
-    /// The missions (job 28) and the FTUX phases that unlock them, with the managers the persistent scene holds.
+    /// The missions and the FTUX phases that unlock them, with the managers the persistent scene holds.
     /// </summary>
     public class MissionTests : GameTest
     {

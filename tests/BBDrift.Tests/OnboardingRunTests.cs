@@ -15,7 +15,7 @@ using Xunit;
 
 namespace BBDrift.Tests
 {
-    /// <summary>Job 32: the onboarding's scripted first runs.</summary>
+    /// <summary>The onboarding's scripted first runs.</summary>
     public class OnboardingRunTests : GameTest
     {
         public override void Dispose()

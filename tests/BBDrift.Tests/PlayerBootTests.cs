@@ -9,7 +9,7 @@ using Xunit;
 
 namespace BBDrift.Tests
 {
-    /// <summary>Issue 6: the game scene's boot, GameScene, with the scene's objects as the scene holds them.</summary>
+    /// <summary>The game scene's boot, GameScene, with the scene's objects as the scene holds them.</summary>
     public class PlayerBootTests : GameTest
     {
         public override void Dispose()

@@ -91,8 +91,8 @@ namespace BBDrift.Tests
     }
 
     /// <summary>
-    /// Issue 6, the player's run: jobs 1 (drive), 5 (car and robot), 6 (camera), 7 (shoot), 12 (boosts), 13 (pickups),
-    /// 14 (score) and the character data, each through the game scene's own objects; then the rules they rest on.
+    /// The player's run: drive, car and robot, camera, shoot, boosts, pickups, score and the character data, each
+    /// through the game scene's own objects; then the rules they rest on.
     /// </summary>
     public class PlayerTests : GameTest
     {

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace BBDrift.Tests
 {
-    /// <summary>Job 44: shared plumbing (logging, type-safe enums, easing, fixed-size queue, extensions).</summary>
+    /// <summary>Shared plumbing (logging, type-safe enums, easing, fixed-size queue, extensions).</summary>
     public class PlumbingTests : GameTest
     {
         private class eLane : TypeSafeEnum

@@ -7,7 +7,7 @@ using Random = TelraTia.SeededRandom.Random;
 
 namespace BBDrift.Tests
 {
-    /// <summary>Job 42: seeded random streams.</summary>
+    /// <summary>Seeded random streams.</summary>
     public class SeededRandomTests : GameTest
     {
         private class Spawner : ISeed

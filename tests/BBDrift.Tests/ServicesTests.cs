@@ -8,7 +8,7 @@ using Xunit;
 
 namespace BBDrift.Tests
 {
-    /// <summary>Job 34: play statistics and trusted time; the save and localization rules they rest on.</summary>
+    /// <summary>Play statistics and trusted time; the save and localization rules they rest on.</summary>
     public class ServicesTests : GameTest
     {
         /// <summary>Quits and starts the game again: the world and the singletons go, the saved values are read back from disk.</summary>

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace BBDrift.Tests
 {
-    /// <summary>Job 37: sprites from atlases and their frame animations (the AlriLix kit).</summary>
+    /// <summary>Sprites from atlases and their frame animations (the AlriLix kit).</summary>
     public class SpriteAnimationTests : GameTest
     {
         private const string MATERIAL_PATH = "Atlases/Hero_Material";

@@ -24,7 +24,7 @@ using static BBDrift.Scenes.Prefabs;
 namespace BBDrift.Tests
 {
     /// <summary>
-    /// Jobs 25 (store packs), 26 (upsells) and 27 (ads), then the rules they rest on.
+    /// Store packs, upsells and ads, then the rules they rest on.
     /// </summary>
     public class StoreTests : GameTest
     {
@@ -72,7 +72,7 @@ namespace BBDrift.Tests
 
         #endregion
 
-        #region Job 25: store packs
+        #region Store packs
 
         [Fact]
         public void TheStoreListsItsPacksInTheConfiguredOrderAndPaysAMoneyPackOnlyOncePaid()
@@ -182,7 +182,7 @@ namespace BBDrift.Tests
 
         #endregion
 
-        #region Job 26: upsells
+        #region Upsells
 
         [Fact]
         public void TheStarterPackIsOfferedWhenANonPayerClosesTheStoreButNotOnceTheyPaid()
@@ -255,7 +255,7 @@ namespace BBDrift.Tests
 
         #endregion
 
-        #region Job 27: ads
+        #region Ads
 
         [Fact]
         public void NoAdIsShownWithoutTheInternetAndARewardWithNoAdWatchedGivesNothing()

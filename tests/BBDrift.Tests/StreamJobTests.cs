@@ -14,7 +14,7 @@ using Random = TelraTia.SeededRandom.Random;
 namespace BBDrift.Tests
 {
     /// <summary>
-    /// Jobs 2, 3 and 36: the road streamed around the camera, segments picked from the loaded library and placed
+    /// The road streamed around the camera, segments picked from the loaded library and placed
     /// ahead of the player, a run's assets loaded into the pools.
     /// </summary>
     public class StreamJobTests : GameTest

@@ -8,8 +8,8 @@ using Xunit;
 namespace BBDrift.Tests
 {
     /// <summary>
-    /// The rules the streamed world rests on. The tests of jobs 2, 3 and 36 (road, segments, loading) are in
-    /// StreamJobTests.cs.pending until their classes come into the build.
+    /// The rules the streamed world rests on. The tests of the road, segments and loading are in
+    /// StreamJobTests.cs.
     /// </summary>
     public class StreamTests : GameTest
     {

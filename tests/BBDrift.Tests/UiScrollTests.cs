@@ -10,7 +10,7 @@ using Xunit;
 namespace BBDrift.Tests
 {
     /// <summary>
-    /// Jobs 40 (scroller fades) and 33 (hints); the rules of the scroller, the BudgeAnimator and the TouchManager.
+    /// Scroller fades and hints; the rules of the scroller, the BudgeAnimator and the TouchManager.
     /// </summary>
     public class UiScrollTests : GameTest
     {
@@ -100,7 +100,7 @@ namespace BBDrift.Tests
 
         #endregion
 
-        #region Job 40: scroller fades
+        #region Scroller fades
 
         [Fact]
         public void ScrollerItemsScaleAndFadeByTheirDistanceFromFocusAsItMoves()
@@ -138,7 +138,7 @@ namespace BBDrift.Tests
 
         #endregion
 
-        #region Job 33: hints
+        #region Hints
 
         [Fact]
         public void HandHintPlaysSwipeAndPoint()

@@ -12,7 +12,7 @@ using Xunit;
 
 namespace BBDrift.Tests
 {
-    /// <summary>Jobs 40 (layout and bounded text), 38 (timeline effects, idle animations), 37 (ramps by difficulty); buttons.</summary>
+    /// <summary>Layout and bounded text, timeline effects, idle animations, ramps by difficulty; buttons.</summary>
     public class UiTextTests : GameTest
     {
         private static T AddChild<T>(GameObject parent, string name) where T : Component

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace BBDrift.Tests
 {
-    /// <summary>Job 35 (its engine part): the update runner made before the first scene.</summary>
+    /// <summary>The game-scene loop's engine part: the update runner made before the first scene.</summary>
     public class UpdateRunnerTests : GameTest
     {
         [Fact]

@@ -7,7 +7,7 @@ using Xunit;
 namespace BBDrift.Tests
 {
     /// <summary>
-    /// Issue 13, job 39: procedural lightning, the glitch and steered particles; then the freeze-frame capture.
+    /// Procedural lightning, the glitch and steered particles; then the freeze-frame capture.
     /// </summary>
     public class VfxTests : GameTest
     {
@@ -51,7 +51,7 @@ namespace BBDrift.Tests
 
         #endregion
 
-        #region Job 39: visual effects
+        #region Visual effects
 
         [Fact]
         public void LightningBuildsJitteredBowedBoltPointsBetweenItsEnds()
