@@ -28,7 +28,7 @@ public class RoadConfig : ABTestableConfiguration
 	const string STRAIGHT_SECTION_MIN_LENGTH_KEY = "StraightSectionMinLength";
 	const string STRAIGHT_SECTION_MAX_LENGTH_KEY = "StraightSectionMaxLength";
 	const string SINGLE_LANE_GAIN_CHANCE_KEY = "SingleLaneGainChance";
-	const string DOUBLE_LANE_GAIN_CHANCE_KEY = "DoubleLaneGainChange";
+	const string DOUBLE_LANE_GAIN_CHANCE_KEY = "DoubleLaneGainChance";
 	const string UP_LANE_DIRECTION_CHANCE_KEY = "UpLaneDirectionChance";
 
 	protected MinMaxFloat m_StraightSectionLength;

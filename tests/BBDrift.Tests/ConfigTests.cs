@@ -173,6 +173,12 @@ namespace BBDrift.Tests
             DynamicHardCurrencyConfig crystals = ConfigLoader.Instance.HardCurrencyConfig;
             Assert.Equal(new Dictionary<int, float> { { 1, 50f }, { 4, 50f } }, crystals.BasicHardCurrencyWeights);
             Assert.Equal(4, crystals.AdWatchCurrencyWeights.Count);
+
+            RegisterData("RoadConfig", @"{ ""SingleLaneGainChance"": 0.1, ""DoubleLaneGainChance"": 0.6 }");
+            RoadConfig road = ScriptableObject.CreateInstance<RoadConfig>();
+            road.Load();
+            Assert.Equal(0.6f, road.DoubleLaneGainChance);
+            Assert.Equal(0.75f, road.UpLaneDirectionChance);
         }
 
         [Fact]
