@@ -243,6 +243,12 @@ public class SegmentDataManager : Singleton<SegmentDataManager>, ISeed
 
         string currentKey = GetGameModeKey(state, biome);
 
+        // A bag of a single segment is emptied before that segment is shown: refill it now
+        if (m_AvailableSegmentBags[currentKey].Count == 0)
+        {
+            ResetShownedList(currentKey);
+        }
+
         if (m_AvailableSegmentBags[currentKey].Count > 0)
         {
             segmentNameAndDifficulty = m_AvailableSegmentBags[currentKey][0];

@@ -158,15 +158,18 @@ namespace BBDrift.Tests
         }
 
         /// <summary>
-        /// Loads the game scene's run, one of whose dodging segments in the city is of the next difficulty for this case,
-        /// then draws from the city's dodging bag.
+        /// Loads the game scene's run, one of whose dodging segments in the city (and those named) is of the next
+        /// difficulty for this case, then draws from the city's dodging bag.
         /// </summary>
-        private List<string> DrawDodgingSegments(int seed, int count)
+        private List<string> DrawDodgingSegments(int seed, int count, params string[] nextDifficulty)
         {
             StandIn.Reset(m_DataPath);
             RestartSingletons();
             RunScene run = ContentRun(seed);
-            Resources.Load<Segment>("Segments/Dodge_CITY_Turrets").m_Difficulty = new MinMaxInt(2, 3);
+            foreach (string name in nextDifficulty.Append("Dodge_CITY_Turrets"))
+            {
+                Resources.Load<Segment>("Segments/" + name).m_Difficulty = new MinMaxInt(2, 3);
+            }
 
             run.Loading.Load();
             Assert.True(StandIn.StepUntil(() => run.Loading.FinishedLoading, 100));
@@ -191,6 +194,9 @@ namespace BBDrift.Tests
             }
 
             Assert.Equal(drawn, DrawDodgingSegments(5, 12));
+            // A bag of one segment gives it at each draw.
+            Assert.Equal(Enumerable.Repeat("Dodge_CITY_Slow", 3), DrawDodgingSegments(5, 3, "Dodge_CITY_Barrels", "Dodge_CITY_Expandable", "Dodge_CITY_Walls",
+                "Transition_CITY"));
         }
 
         [Fact]
