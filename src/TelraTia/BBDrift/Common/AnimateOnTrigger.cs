@@ -29,9 +29,9 @@ namespace TelraTia.BBDrift.Common
 
         private void OnEnable()
         {
+            m_OnTriggerAnimationDone = OnTriggerAnimationCompleted;
             if (m_ResetAnim)
             {
-                m_OnTriggerAnimationDone = OnTriggerAnimationCompleted;
                 Hashtable paramTable = new Hashtable();
                 paramTable.Add(BudgeAnimator.eAnimationParameters.WRAP_MODE, WrapMode.Once);
                 m_Animator.Play(m_UntriggeredAnimationKey, paramTable);
