@@ -25,6 +25,7 @@ namespace TelraTia.BBDrift.GameScene
 
         protected virtual void Awake()
         {
+            m_PhysicsUpdater = InGameServiceLocator.Instance.GetService<PhysicsUpdateController>();
             if(m_GameEntity.IsInitialized == true)
             {
                 Init();
@@ -36,7 +37,6 @@ namespace TelraTia.BBDrift.GameScene
                 m_VisibilityUpdater.BecameVisible += BecameVisible;
                 m_VisibilityUpdater.BecameInvisible += BecameInvisible;
             }
-            m_PhysicsUpdater = InGameServiceLocator.Instance.GetService<PhysicsUpdateController>();
         }
 
         protected virtual void OnDestroy()
