@@ -178,6 +178,18 @@ namespace BBDrift.Tests
             StandIn.Step(30);
             Assert.Equal("IdleUp", animator.CurrentAnimation);
             Assert.Equal(new Vector3(0f, 50f, 0f), hand.transform.position);
+
+            // A swipe started as the last one ends starts from its own origin.
+            bool chained = false;
+            hint.PlaySwipe(Vector3.zero, new Vector3(100f, 0f, 0f), 0.5f, () =>
+            {
+                chained = true;
+                hint.PlaySwipe(new Vector3(0f, 200f, 0f), new Vector3(100f, 200f, 0f), 0.5f);
+            });
+            Assert.True(StandIn.StepUntil(() => chained, 120));
+            Assert.Equal(new Vector3(0f, 200f, 0f), hand.transform.position);
+            StandIn.Step(6);
+            Assert.Equal("SwipeDown", animator.CurrentAnimation);
         }
 
         [Fact]

@@ -172,14 +172,14 @@ namespace TelraTia.BBDrift.Hints {
         }
 
         private void FadeOutDone() {
+            ResetRotation();
+            transform.position = m_Destination;
+            m_HandAnimator.PlayIdleUp();
             if (m_OnFadeOutDone != null) {
                 var action = m_OnFadeOutDone;
                 m_OnFadeOutDone = null;
                 action();
             }
-            ResetRotation();
-            transform.position = m_Destination;
-            m_HandAnimator.PlayIdleUp();
         }
 
         #region Swipe
